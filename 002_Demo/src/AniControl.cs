@@ -27,7 +27,7 @@ public static class AniControl
     /// <summary>
     /// An unknown area only logs, and cb still runs.
     /// </summary>
-    public static void Ani_Before_Event(int area, int slot, System.Action cb)
+    public static void Ani_Before_Event(int area, int slot, System.Action cb = null)
     {
         switch (area)
         {
@@ -187,7 +187,7 @@ public static class AniControl
         });
     }
 
-    public static void Ani_After_Event(int area, int slot, System.Action cb)
+    public static void Ani_After_Event(int area, int slot, System.Action cb = null)
     {
         switch (area)
         {

@@ -72,7 +72,7 @@ public class BrushController : MonoBehaviour {
                 if (!initPos)
                 {
                     initPos = true;
-                    if (GameObject.Find("MudGenerate").GetComponent<MudGenerate>().GetRayTargetPoint(out transPos))
+                    if (GameObject.Find("MudGenerate").GetComponent<MudGenerate>().GetRayTargetPoint(ref transPos))
                     {
                         transform.position = transPos;
                     }

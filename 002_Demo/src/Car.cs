@@ -26,7 +26,7 @@ public class Car : MonoBehaviour {
         Transform tempPark = null;
         int tempIndex = 0;
         // UseParking reserves a spot; parkIndex is kept so RunToLeave can release the same spot.
-        if (environmentManager.UseParking(out tempPark, out tempIndex))
+        if (environmentManager.UseParking(ref tempPark, ref tempIndex))
         {
             aIDestinationSetter.target = tempPark.Find("pos");
             StartCoroutine(ExcuteParking(() =>

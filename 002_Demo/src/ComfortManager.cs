@@ -51,7 +51,7 @@ public class ComfortManager : MonoBehaviour
         };
     }
 
-    public void GenerateTip(bool withTongku)
+    public void GenerateTip(bool withTongku = false)
     {
         Transform tipObj = null;
         if (withTongku)

@@ -108,3 +108,14 @@ public class Conversion : MonoBehaviour {
 	}
 
 }
+
+/// <summary>
+/// Lets whole numbers be shown in units too: 12345.StringUnit() gives "12.34k".
+/// </summary>
+public static class ConversionExtensions
+{
+	public static string StringUnit(this int v)
+	{
+		return Conversion.StringUnit(v);
+	}
+}

@@ -460,7 +460,7 @@ public class MilkBathManager : MonoBehaviour
     /// <summary>
     /// The step images switch off at once, while the guide root switches off after the delay.
     /// </summary>
-    public void HideGuide(float delay)
+    public void HideGuide(float delay = 0f)
     {
         Invoke("DelayHideGuide", delay);
         guideGo.transform.Find("step1_milk").gameObject.SetActive(false);

@@ -9,7 +9,7 @@ public class TipPop : MonoBehaviour
     /// Spawns the "tip" prefab under the active object named Canvas. It grows to 1.1 scale and
     /// rises 100 local units over time seconds, then destroys itself.
     /// </summary>
-    public static void GenerateTip(string str, float time)
+    public static void GenerateTip(string str, float time = 1f)
     {
         GameObject tip = Resources.Load("tip") as GameObject;
         GameObject tipObj = Instantiate(tip, GameObject.Find("Canvas").transform);

@@ -68,7 +68,7 @@ public static class Utils
         }
     }
 
-    public static GameObject LoadPrefabs(string prefabsName, Transform parent)
+    public static GameObject LoadPrefabs(string prefabsName, Transform parent = null)
     {
         // The loaded prefab is cached by name; every call still makes a new instance.
         if (prefabsDic.ContainsKey(prefabsName))
