@@ -163,6 +163,18 @@ namespace UnityEngine
             return go;
         }
 
+        /// <summary>Puts built objects into the scene as a scene file's load does: all of them
+        /// are in place before the first Awake is sent.</summary>
+        public static void Load(params GameObject[] built)
+        {
+            foreach (GameObject go in built)
+            {
+                foreach (GameObject g in Subtree(go, false)) g.isAsset = false;
+                AddRoot(go);
+            }
+            foreach (GameObject go in built) if (go.activeInHierarchy) Activate(go);
+        }
+
         /// <summary>Sends Awake and OnEnable to a component of an active object.</summary>
         internal static void Awaken(Component c)
         {
