@@ -59,6 +59,7 @@ public class SceneBuilder
     }
 
     public GameObject this[string path] => made[path];
+    public IEnumerable<GameObject> Roots => roots;
     public T Get<T>(string path) => made[path].GetComponent<T>();
 
     /// <summary>Puts the objects into the scene: Awake and OnEnable run, Start on the next frame.</summary>

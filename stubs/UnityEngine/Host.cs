@@ -290,11 +290,13 @@ namespace UnityEngine
             Console.Error.WriteLine("[script error] " + ex.GetType().Name + ": " + ex.Message + "\n" + ex.StackTrace?.Split('\n').FirstOrDefault());
         }
 
+        /// <summary>Sends a message to the scripts of an active object; physics messages reach
+        /// disabled scripts too, as in the engine.</summary>
         static void SendToObject(GameObject go, string message, params object[] args)
         {
             if (go == null || !go.activeInHierarchy) return;
             foreach (MonoBehaviour m in go.components.OfType<MonoBehaviour>().ToList())
-                if (m.enabled) Send(m, message, args);
+                if (m.enabled || message.StartsWith("OnTrigger")) Send(m, message, args);
         }
 
         // ---- coroutines and Invoke ----
