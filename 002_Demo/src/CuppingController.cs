@@ -194,7 +194,7 @@ public class CuppingController : MonoBehaviour
                         sphere.DOScale(0f, 1f).From().SetEase(Ease.Linear);
                         // With From(), the sphere starts 0.05 lower in local space and slides back
                         // to where it was placed.
-                        sphere.DOLocalMove(sphere.localPosition - Vector3.down * 0.05f, 1f).From().SetEase(Ease.Linear);
+                        sphere.DOLocalMove(sphere.localPosition + Vector3.down * 0.05f, 1f).From().SetEase(Ease.Linear);
                         var animators = MainManager.CuppingInstance.animators;
                         Destroy(AudioManager.Instance.PlayAudio("cupIn"), 5f);
                         for (int i = 0; i < animators.Length; i++)

@@ -126,7 +126,7 @@ public class CuppingManager : MonoBehaviour
         int inuseIndex;
         // With no level forced, the saved skin level is used, defaulting to 1; levels start at 1,
         // so index 0 is level 1.
-        if (cellLevel == -1) inuseIndex = ES3.Load("toolSkinLevel" + 6, 1);
+        if (cellLevel == -1) inuseIndex = ES3.Load("toolSkinLevel" + 4, 1);
         else inuseIndex = cellLevel;
         cuppingPrefab = MainManager.Instance.cuppingTool[inuseIndex - 1];
     }

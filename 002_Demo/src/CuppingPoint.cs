@@ -12,6 +12,12 @@ public class CuppingPoint : MonoBehaviour
         gameObject.SetActive(false);
     }
 
+    private void OnEnable()
+    {
+        // A chosen point pulses while it is shown.
+        StartCoroutine(ChangeColor());
+    }
+
     private IEnumerator ChangeColor()
     {
         var sphere = GetComponent<P3dPaintSphere>();

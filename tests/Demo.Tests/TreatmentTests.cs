@@ -1,0 +1,286 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using PaintIn3D;
+using PaintIn3D.Examples;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+/// <summary>Mini-games J25-J28: cupping, ear cleaning, acupuncture and scraping, each started
+/// as MainManager starts it (or by its own scene) and played by the driver's pointer and the
+/// trigger messages the physics would send.</summary>
+public class TreatmentTests : EngineTest
+{
+    // ---- the level around a mini-game ----
+
+    /// <summary>What a level scene holds around a mini-game: the camera, the canvas with the
+    /// slider, guides, progress bar and the upsell bar that a finished job opens, sound, comfort
+    /// tips, and MainManager (kept asleep: its fields are set as its ShowBody/SetParameter would).</summary>
+    const string LevelSpec = @"
+        Main Camera#MainCamera: Camera
+        Canvas: Canvas
+        Canvas/Slider/null
+        Canvas/Guide/CuppingGuide/g0
+        Canvas/Guide/CuppingGuide/g1
+        Canvas/Guide/CuppingGuide/g2
+        -Canvas/Guide/PinGuide
+        -Canvas/Guide/GuashaGuide
+        -Canvas/Progress/fill: Image
+        Canvas/NewSell/bg/target/tool: Image
+        Canvas/NewSell/point: Image
+        Canvas/NewSell/fillBg/addition: Text
+        Canvas/NewSell/fillBg/fill: Image
+        Canvas/NewSell/fillBg/fail
+        Canvas/NewSell/sellBtn: Button
+        Canvas/NewSell/sellBtn/count: Text
+        Canvas/NewSell/failPop/bg/circle: Image
+        Canvas/NewSell/danmu/success
+        Canvas/NewSell/danmu/fail
+        Canvas/NewSell/danmu/star
+        Canvas/NewSell/danmu/up
+        Canvas/NewSell/danmu/down
+        Canvas/NewSell/successPop
+        Canvas/NewSell/rotate: Image
+        Canvas/NewSell/GuideFinger
+        Audio: AudioManager
+        Comfort: ComfortManager
+        Upsell: NewCellManager
+        -Main: MainManager, AudioSource
+        -Data: LevelData
+        -Offer: SellManager
+        -Pox: SmallPoxManager, PoxLeftHandController";
+
+    static MainManager main;
+
+    static object Field(object o, string name, object value = null)
+    {
+        Type t = o as Type ?? o.GetType();
+        FieldInfo f = t.GetField(name, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.Instance);
+        if (value != null) f.SetValue(o is Type ? null : o, value);
+        return f.GetValue(o is Type ? null : o);
+    }
+
+    /// <summary>Completions still expected by MainManager: each CheckPlayEnd lowers it by one.</summary>
+    static int PlaysLeft => (int)Field(main, "bodyPlayCount");
+
+    static GameObject Tip(string name)
+    {
+        SceneBuilder p = SceneBuilder.Build(name + "\n" + name + "/text: Image, Text\n" + name + "/image: Image");
+        return p[name];
+    }
+
+    static void At(SceneBuilder b, string path, float x, float y, float z) => b[path].transform.localPosition = new Vector3(x, y, z);
+
+    /// <summary>Builds the level around a mini-game's own objects (spec) and puts it in the
+    /// scene; MainManager's singletons are set as its ShowBody sets them.</summary>
+    static SceneBuilder Level(string spec, Action<SceneBuilder> inspector)
+    {
+        foreach (string n in new[] { "good1", "good2", "good3", "good4", "good5", "bad1", "bad2", "doubt", "fail" })
+            Host.Resources["comfortTip/comfort_" + n] = Tip("comfort_" + n);
+        Host.Resources["tip"] = Tip("tip");
+        SceneBuilder b = World.Build(LevelSpec + "\n" + spec);
+        main = b.Get<MainManager>("Main");
+        b.Get<AudioManager>("Audio").audioSource = SceneBuilder.Build("audio: AudioSource")["audio"];
+        b.Get<PoxLeftHandController>("Pox").backCamera = b["Main Camera"].transform;
+        b.Get<SmallPoxManager>("Pox").leftHandController = b.Get<PoxLeftHandController>("Pox");
+        b.Get<SellManager>("Offer").cellSprites = new List<Sprite[]> { new Sprite[9] };
+        main.tongkuAudio = b.Get<AudioSource>("Main");
+        inspector(b);
+        b.Load();
+        Field(typeof(MainManager), "instance", main);
+        Field(typeof(MainManager), "poxInstance", b.Get<SmallPoxManager>("Pox"));
+        Field(typeof(LevelData), "instance", b.Get<LevelData>("Data"));
+        Field(typeof(SellManager), "instance", b.Get<SellManager>("Offer"));
+        Field(main, "curPlayTypeList", new List<int> { 5, 5 });
+        Field(main, "bodyPlayCount", 10);
+        main.bodyType = 1;
+        Host.Step();
+        return b;
+    }
+
+    /// <summary>A drag of the pointer from one screen point by a pixel offset, frame by frame.</summary>
+    static void Drag(Vector3 from, Vector3 by, int frames = 3)
+    {
+        Host.Pointer(from);
+        Host.Mouse(0, true);
+        Host.Step();
+        for (int i = 1; i <= frames; i++)
+        {
+            Host.Pointer(from + by * i / frames);
+            Host.Step();
+        }
+        Host.Mouse(0, false);
+        Host.Step();
+    }
+
+    static void Tap()
+    {
+        Host.Mouse(0, true);
+        Host.Step();
+        Host.Mouse(0, false);
+        Host.Step();
+    }
+
+    static void StepUntil(Func<bool> done, float seconds = 5f)
+    {
+        for (float t = 0; t < seconds && !done(); t += 1f / 30f) Host.Step();
+        Assert.True(done());
+    }
+
+    // ---- J25 cupping ----
+
+    static string CuppingSpec()
+    {
+        string s = @"
+            Cupping: CuppingManager
+            Cupping/target
+            Cupping/bound/up
+            Cupping/bound/down
+            Cupping/bound/left
+            Cupping/bound/right
+            Cupping/person/skin: MeshCollider
+            Cupping/body: BoxCollider
+            Cupping/back: Animator
+            Cupping/back/fade: P3dGraduallyFade";
+        for (int i = 0; i < 5; i++)
+            s += $@"
+            Cupping/pos{i}
+            Cupping/points/point{i}: CuppingPoint, P3dPaintSphere, BoxCollider
+            Cupping/points/point{i}/Paint
+            -Cupping/points/point{i}/PaintRing: P3dPaintDecal
+            Cupping/points/point{i}/fx1: ParticleSystem
+            Cupping/points/point{i}/fx2: ParticleSystem
+            Cupping/points/point{i}/fx4: ParticleSystem
+            Cupping/points/point{i}/fx5: ParticleSystem";
+        return s;
+    }
+
+    static GameObject CupPrefab(string name) => SceneBuilder.Build($@"
+        {name}: CuppingController, BoxCollider
+        -{name}/Paint
+        -{name}/knife/knife
+        {name}/knife/target
+        {name}/knifePath/a
+        {name}/knifePath/b
+        -{name}/Sphere
+        {name}/enter
+        {name}/dir")[name];
+
+    static CuppingManager Cupping(out SceneBuilder level, int cups = 3)
+    {
+        level = Level(CuppingSpec(), b =>
+        {
+            for (int i = 0; i < 5; i++)
+            {
+                At(b, $"Cupping/pos{i}", 0.6f, 0.1f, -0.6f + 0.1f * i);
+                At(b, $"Cupping/points/point{i}", -0.4f + 0.2f * i, 0f, 0.3f);
+            }
+            At(b, "Cupping/target", 0f, 0.1f, -0.3f);
+            At(b, "Cupping/bound/up", 0, 0, 1); At(b, "Cupping/bound/down", 0, 0, -1);
+            At(b, "Cupping/bound/left", -1, 0, 0); At(b, "Cupping/bound/right", 1, 0, 0);
+            At(b, "Cupping/body", 0, -0.5f, 0);
+            b["Cupping/body"].transform.localScale = new Vector3(2, 1, 2);
+            b["Cupping/body"].layer = 14;
+            var m = b.Get<CuppingManager>("Cupping");
+            m.cuppingPos = Enumerable.Range(0, 5).Select(i => b[$"Cupping/pos{i}"].transform).ToArray();
+            m.targetPos = b["Cupping/target"].transform;
+            m.acupointParent = b["Cupping/points"].transform;
+            m.animators = new[] { b.Get<Animator>("Cupping/back") };
+            main.cuppingTool = new[] { CupPrefab("cup"), CupPrefab("goldCup") };
+            main.cuppingYuqing = Host.Prefab("yuqing");
+            main.cuppingClear = Host.Prefab("clear");
+        });
+        CuppingManager mgr = level.Get<CuppingManager>("Cupping");
+        Field(typeof(MainManager), "cuppingInstance", mgr);
+        // MainManager.SetParameter: the count from the level, the bruises; then NextPlay → Play.
+        mgr.cuppingCount = cups;
+        mgr.GenerateYuqing();
+        Host.Run(0.1f);
+        mgr.Play();
+        Host.Run(1.2f);
+        return mgr;
+    }
+
+    static List<CuppingController> Cups(CuppingManager mgr) => (List<CuppingController>)Field(mgr, "cuppingControllers");
+
+    /// <summary>Drags the cup over the point (screen x → world x, screen y → world z), then the
+    /// physics reports the touch.</summary>
+    static void DragCupOnto(CuppingController cup, GameObject point)
+    {
+        Vector3 d = point.transform.position - cup.transform.position;
+        float k = 0.001f * 0.35f;
+        Drag(new Vector3(500, 500, 0), new Vector3(d.x / (k * 750f / Screen.width), d.z / (k * 1334f / Screen.height), 0));
+        Assert.InRange(Vector3.Distance(cup.transform.position, point.transform.position + Vector3.up * 0.1f), 0f, 0.01f);
+        Host.Trigger("Enter", cup.GetComponent<Collider>(), point.GetComponent<Collider>());
+    }
+
+    [Fact]
+    public void Cupping_cups_dragged_onto_each_acupoint_placed_on_the_pulse_then_lifted_off()
+    {
+        CuppingManager mgr = Cupping(out SceneBuilder level, 3);
+        List<GameObject> points = Enumerable.Range(0, 5).Select(i => level[$"Cupping/points/point{i}"]).Where(p => p.activeSelf).ToList();
+        Assert.Equal(3, points.Count);
+
+        for (int i = 0; i < 3; i++)
+        {
+            CuppingController cup = Cups(mgr)[i];
+            Assert.Equal(mgr.targetPos.position, cup.transform.position);
+            DragCupOnto(cup, points[i]);
+            Host.Run(0.5f);
+            P3dPaintDecal ring = points[i].transform.Find("PaintRing").GetComponent<P3dPaintDecal>();
+            Assert.True(ring.gameObject.activeSelf);
+            StepUntil(() => ring.Radius <= 0.02f);
+            Tap();
+            Assert.False(ring.gameObject.activeSelf);
+            Host.Run(2.3f);
+            Transform sphere = cup.transform.Find("Sphere");
+            Assert.True(sphere.gameObject.activeSelf);
+            Host.Run(1.2f);
+        }
+        Assert.Equal(0, mgr.finishCount);
+        Host.Run(2.4f);
+        Assert.Equal(10, PlaysLeft);
+        Host.Run(0.5f);
+        Assert.Equal(9, PlaysLeft); // one completion, into the upsell bar
+        Assert.True(GameObject.Find("Canvas").transform.Find("NewSell").gameObject.activeSelf);
+        Host.Run(3f);
+        Assert.All(Cups(mgr), c => Assert.False(c.gameObject.activeSelf));
+        Assert.True(mgr.animators[0].GetComponentInChildren<P3dGraduallyFade>().enabled);
+        Assert.Equal(9, PlaysLeft);
+        Assert.Empty(Host.Errors);
+    }
+
+    [Fact]
+    public void Cupping_saved_skin_pulsing_point_a_tap_off_the_pulse_and_the_bulge_rising_into_the_cup()
+    {
+        ES3.Save("toolSkinLevel4", 2); // 拔火罐 is toolQueue[4]: its skin level picks the cup
+        CuppingManager mgr = Cupping(out SceneBuilder level, 1);
+        Assert.Equal("goldCup", mgr.cuppingPrefab.name);
+        GameObject point = Enumerable.Range(0, 5).Select(i => level[$"Cupping/points/point{i}"]).Single(p => p.activeSelf);
+        P3dPaintSphere glow = point.GetComponent<P3dPaintSphere>();
+        Assert.InRange(glow.Color.a, 40f / 255 + 0.01f, 100f / 255); // the chosen point pulses
+
+        CuppingController cup = Cups(mgr)[0];
+        DragCupOnto(cup, point);
+        Host.Run(0.5f);
+        P3dPaintDecal ring = point.transform.Find("PaintRing").GetComponent<P3dPaintDecal>();
+        Assert.InRange(ring.Radius, 0.021f, 0.04f);
+        Tap(); // off the pulse: a tip, and the cup keeps waiting
+        Assert.Contains(GameObject.Find("Canvas").GetComponentsInChildren<Text>(), t => t.text == "大哥，你对准点儿啊!");
+        Assert.True(ring.gameObject.activeSelf);
+
+        StepUntil(() => ring.Radius <= 0.02f);
+        Tap();
+        Host.Run(2.3f);
+        Transform bulge = cup.transform.Find("Sphere");
+        Assert.True(bulge.gameObject.activeSelf);
+        Assert.InRange(bulge.localPosition.y, -0.05f, -0.03f); // starts below the skin line
+        Host.Run(1f);
+        Assert.Equal(0f, bulge.localPosition.y, 3);
+        Host.Run(5f);
+        Assert.Equal(9, PlaysLeft);
+        Assert.Empty(Host.Errors);
+    }
+}
