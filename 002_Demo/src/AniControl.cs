@@ -161,6 +161,7 @@ public static class AniControl
     public static void Ani_After(int area, int slot, System.Action cb)
     {
         bool isAllEventDone = Global.ins.data.NextEvent();
+        Global.ins.data.Save();
 
         string aniName = $"Area_{area}_Index_{slot}_After";
         Animator anim = MSMgr.ins.scene.GetComponent<Animator>();
@@ -331,13 +332,13 @@ public static class AniControl
         var anim = MSMgr.ins.scene.GetComponent<Animator>();
         anim.SetTrigger(aniName);
         MSMgr.ins.ui.gameObject.SetActive(false);
-        Utils.DelayDo(Utils.AniTime(anim, aniName), () =>
+        // The start clips' end callbacks are set at once (their animation events may come before
+        // the clip's length has passed); only area 4 waits for the clip.
+        System.Action handle = () =>
         {
             switch (area)
             {
                 case 1:
-                    // The callback is assigned only after the clip length has passed, so the
-                    // animation event that invokes it must come later.
                     MSMgr.ins.scene.GetComponent<New_AniEvent>().Area1_StartAni_ToTalkCB = () =>
                     {
                         MSMgr.ins.scene.GetChild(0).GetChild(Global.ins.data.CurAreaIndex - 1).gameObject.SetActive(true);
@@ -374,6 +375,7 @@ public static class AniControl
                     Debug.Log("没有这种区域的开头动画");
                     break;
             }
-        });
+        };
+        if (area == 4) Utils.DelayDo(Utils.AniTime(anim, aniName), handle); else handle();
     }
 }

@@ -19,6 +19,7 @@ public class MSMgr : MonoBehaviour
         FreshScene();
 
         HandleEvent();
+        Global.ins.data.Save();
     }
 
     /// <summary>
@@ -56,8 +57,7 @@ public class MSMgr : MonoBehaviour
     /// </summary>
     private void InitActor()
     {
-        // The first launch plays the intro for area 1 and skips the saved camera position. firstIn
-        // is set only in memory here.
+        // The first launch plays the intro for area 1 and skips the saved camera position.
         if (Global.ins.data.firstIn == 0)
         {
             Global.ins.data.firstIn = 1;

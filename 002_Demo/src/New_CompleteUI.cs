@@ -64,6 +64,7 @@ public class New_CompleteUI : MonoBehaviour
         {
             newPro = Global.ins.data.SkinPro;
             getNewSkin = Global.ins.data.AddSkinPro();
+            if (getNewSkin) Global.ins.data.CheckGetSkin(out int skinType);
             StartCoroutine(Ani(newPro, getNewSkin));
         }
         else
@@ -77,6 +78,7 @@ public class New_CompleteUI : MonoBehaviour
         dayText.text = Utils.LoadText("TID_1").Replace("@", Global.ins.data.GetLevel().ToString());
 
         Global.ins.data.AddLevel();
+        Global.ins.data.Save();
 
         Coin_ADSBtn.onClick.AddListener(() => {
         });

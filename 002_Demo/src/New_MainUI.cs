@@ -88,11 +88,9 @@ public class New_MainUI : MonoBehaviour
                     int min = 0;
                     for(int i = 0; i < buyBtn.Count; i++)
                     {
+                        buyBtn[i].interactable = Global.ins.data.GetCoins() >= cost[i];
                         if(Global.ins.data.GetCoins() < cost[i])
                         {
-                            // Buttons are only ever disabled here; none is turned back on in this
-                            // screen.
-                            buyBtn[i].interactable = false;
                             if(min == 0)
                             {
                                 min = cost[i];
@@ -106,14 +104,12 @@ public class New_MainUI : MonoBehaviour
                 else
                 {
                     int[] cost = Utils.devForm[Global.ins.data.CurAreaIndex][Global.ins.data.CurEventIndex - 1].cost;
-                    if (Global.ins.data.GetCoins() < cost[0])
-                    {
-                        eventLeftBtn.interactable = false;
-                    }
+                    eventLeftBtn.interactable = Global.ins.data.GetCoins() >= cost[0];
                     eventLeftBtn_Text.text = selectData.cost[0].ToString();
 
                     eventBtnGroup.SetActive(true);
                     eventText.text = selectData.GetText();
+                    eventRigthBtn.gameObject.SetActive(false);
                     if (Global.ins.data.GetCoins() < selectData.cost[0])
                     {
                         eventRigthBtn.gameObject.SetActive(true);
@@ -191,7 +187,7 @@ public class New_MainUI : MonoBehaviour
         if (Global.ins.data.GetLevel() == 1)
         {
             TextGroup.gameObject.SetActive(true);
-            TextGroup.GetChild(0).GetComponent<Text>().text = Utils.Area1_NormalTalks[0];
+            TextGroup.GetChild(0).GetComponent<Text>().text = Utils.LoadText(Utils.Area1_NormalTalks[0]);
         }
         else if (Global.ins.data.GetLevel() == 2)
         {
@@ -204,7 +200,7 @@ public class New_MainUI : MonoBehaviour
             else
             {
                 TextGroup.gameObject.SetActive(true);
-                TextGroup.GetChild(0).GetComponent<Text>().text = Utils.Area1_NormalTalks[2];
+                TextGroup.GetChild(0).GetComponent<Text>().text = Utils.LoadText(Utils.Area1_NormalTalks[2]);
             }
         }
 
