@@ -20,6 +20,10 @@ public abstract class EngineTest : IDisposable
         Application.persistentDataPath = saveDir;
         Application.systemLanguage = SystemLanguage.Chinese;
         Host.Reset();
+        // A new start of the program: the game's own caches are empty again.
+        Utils.prefabsDic.Clear();
+        Utils.spriteDic.Clear();
+        InstanceCreator.IsHaveUsed = false;
     }
 
     public virtual void Dispose()
