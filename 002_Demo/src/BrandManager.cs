@@ -15,6 +15,7 @@ public class BrandManager : MonoBehaviour
         // Facility 0 is forced unlocked on every Awake, before Start builds the cells, so the
         // unlock count is at least 1 and cell 0 shows as finished.
         ES3.Save("equipmentUnlock" + 0, true);
+        UseExcel();
     }
     private void UseExcel()
     {

@@ -98,7 +98,7 @@ public class Customer : MonoBehaviour
                 environmentManager.ReleaseReceptionQueue();
                 // Every customer still waiting in the reception queue calls WalkToReception again.
                 // Those who get a slot stop waiting, and the rest are placed back in the queue.
-                foreach (var item in customerManager.inReceptionCustomer)
+                foreach (var item in customerManager.inReceptionCustomer.ToArray())
                 {
                     if (item.inWait)
                     {
@@ -131,6 +131,7 @@ public class Customer : MonoBehaviour
                 // Arrivals on foot walk to a leave point.
                 if(car!=null)
                 {
+                    customerManager.inReceptionCustomer.Remove(this);
                     aIDestinationSetter.target = car;
                     StartCoroutine(ExcuteCar(() => {
                         car.GetComponent<Car>().RunToLeave();
@@ -393,7 +394,7 @@ public class Customer : MonoBehaviour
                 // Frees a queue spot before the retry pass, so a queued customer who gets a slot
                 // leaves room in the queue behind it.
                 environmentManager.ReleaseShowerQueue();
-                foreach (var item in customerManager.inShowerCustomer)
+                foreach (var item in customerManager.inShowerCustomer.ToArray())
                 {
                     if (item.inWait)
                     {
@@ -475,7 +476,7 @@ public class Customer : MonoBehaviour
                 }
 
                 environmentManager.ReleaseShowerFemaleQueue();
-                foreach (var item in customerManager.inShowerCustomerFemale)
+                foreach (var item in customerManager.inShowerCustomerFemale.ToArray())
                 {
                     if (item.inWait)
                     {
@@ -559,7 +560,7 @@ public class Customer : MonoBehaviour
 				}
 
 				environmentManager.ReleasePoolQueue();
-				foreach (var item in customerManager.inPoolCustomer)
+				foreach (var item in customerManager.inPoolCustomer.ToArray())
 				{
 					if (item.inWait)
 					{
@@ -640,7 +641,7 @@ public class Customer : MonoBehaviour
 				}
 
 				environmentManager.ReleasePoolFemaleQueue();
-				foreach (var item in customerManager.inPoolCustomerFemale)
+				foreach (var item in customerManager.inPoolCustomerFemale.ToArray())
 				{
 					if (item.inWait)
 					{
@@ -727,7 +728,7 @@ public class Customer : MonoBehaviour
                 }
 
                 environmentManager.ReleaseSaunaQueue();
-                foreach (var item in customerManager.inSaunaCustomer)
+                foreach (var item in customerManager.inSaunaCustomer.ToArray())
                 {
                     if (item.inWait)
                     {
@@ -807,7 +808,7 @@ public class Customer : MonoBehaviour
                 }
 
                 environmentManager.ReleaseSaunaFemaleQueue();
-                foreach (var item in customerManager.inSaunaCustomerFemale)
+                foreach (var item in customerManager.inSaunaCustomerFemale.ToArray())
                 {
                     if (item.inWait)
                     {
@@ -897,7 +898,7 @@ public class Customer : MonoBehaviour
 				}
 
 				environmentManager.ReleaseRubQueue();
-				foreach (var item in customerManager.inRubCustomer)
+				foreach (var item in customerManager.inRubCustomer.ToArray())
 				{
 					if (item.inWait)
 					{
@@ -979,7 +980,7 @@ public class Customer : MonoBehaviour
                 }
 
                 environmentManager.ReleaseRubFemaleQueue();
-                foreach (var item in customerManager.inRubCustomerFemale)
+                foreach (var item in customerManager.inRubCustomerFemale.ToArray())
                 {
                     if (item.inWait)
                     {
@@ -1060,7 +1061,7 @@ public class Customer : MonoBehaviour
 				    }
 
 				    environmentManager.ReleaseBuffetQueue();
-				    foreach (var item in customerManager.inBuffetCustomer)
+				    foreach (var item in customerManager.inBuffetCustomer.ToArray())
 				    {
 					    if (item.inWait)
 					    {
@@ -1143,7 +1144,7 @@ public class Customer : MonoBehaviour
                 }
 
                 environmentManager.ReleaseSweatingQueue();
-                foreach (var item in customerManager.inSweatingCustomer)
+                foreach (var item in customerManager.inSweatingCustomer.ToArray())
                 {
                     if (item.inWait)
                     {
@@ -1227,7 +1228,7 @@ public class Customer : MonoBehaviour
                 }
 
                 environmentManager.ReleaseSpaQueue();
-                foreach (var item in customerManager.inSpaCustomer)
+                foreach (var item in customerManager.inSpaCustomer.ToArray())
                 {
                     if (item.inWait)
                     {
@@ -1310,7 +1311,7 @@ public class Customer : MonoBehaviour
                 }
 
                 environmentManager.ReleaseCinemaQueue();
-                foreach (var item in customerManager.inCinemaCustomer)
+                foreach (var item in customerManager.inCinemaCustomer.ToArray())
                 {
                     if (item.inWait)
                     {
@@ -1396,7 +1397,7 @@ public class Customer : MonoBehaviour
                 }
 
                 environmentManager.ReleaseChessQueue();
-                foreach (var item in customerManager.inChessCustomer)
+                foreach (var item in customerManager.inChessCustomer.ToArray())
                 {
                     if (item.inWait)
                     {

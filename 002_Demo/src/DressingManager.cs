@@ -50,6 +50,7 @@ public class DressingManager : MonoBehaviour
             EnvironmentManager.Instance.UpdateDressingCount();
             EnvironmentManager.Instance.UpdateDressingFemaleCount();
             EnvironmentManager.Instance.ReScan();
+            UpdateDressingRemainText(!isFemale);
         });
         UpdateUi();
     }

@@ -232,12 +232,12 @@ public class EquipmentManager : MonoBehaviour
         lastEquipmentBtn.onClick.RemoveAllListeners();
         lastEquipmentBtn.onClick.AddListener(() =>
         {
-
+            if (index > 0) { UpdateUi(index - 1); }
         });
         nextEquipmentBtn.onClick.RemoveAllListeners();
         nextEquipmentBtn.onClick.AddListener(() =>
         {
-
+            if (index < BrandManager.Instance.GetEquipmentUnlockCount() - 1) { UpdateUi(index + 1); }
         });
     }
 
