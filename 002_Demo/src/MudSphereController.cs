@@ -130,11 +130,12 @@ public class MudSphereController : MonoBehaviour
     }
 
     /// <summary>
-    /// Can run more than once, since the 80% and 90% timers are not stopped by each other
-    /// finishing.
+    /// Runs once: whichever of the progress check and the 80% and 90% timers comes first stops the
+    /// check, so the others cannot start the ball a second time.
     /// </summary>
     private void FinishPlayStep1()
     {
+        StopCoroutine("CheckProgress");
         var brushInstance = MainManager.Instance != null ? MainManager.BrushInstance : FindObjectOfType<BrushManager>();
         StartCoroutine("CheckSphere");
         transform.Find("Sphere").gameObject.SetActive(true);
@@ -247,6 +248,7 @@ public class MudSphereController : MonoBehaviour
     /// </summary>
     private IEnumerator FinishPlayStep2()
     {
+        StopCoroutine("CheckSphere");
         var brushInstance = MainManager.Instance != null ? MainManager.BrushInstance : FindObjectOfType<BrushManager>();
         if (MainManager.BrushInstance != null)
         {

@@ -17,8 +17,6 @@ public class UpdateMeshCollider : MonoBehaviour
         meshRenderer = GetComponent<SkinnedMeshRenderer>();
         meshCollider = GetComponent<MeshCollider>();
         
-        // Baked once here; because Update is empty, the collider keeps this first-frame pose and
-        // does not follow later animation.
         colliderMesh = new Mesh();
         meshRenderer.BakeMesh(colliderMesh);
         meshCollider.sharedMesh = colliderMesh;
@@ -29,6 +27,8 @@ public class UpdateMeshCollider : MonoBehaviour
     /// </summary>
     private void Update()
     {
+        meshRenderer.BakeMesh(colliderMesh);
+        meshCollider.sharedMesh = colliderMesh;
     }
     
 }

@@ -1,0 +1,286 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using PaintIn3D;
+using PaintIn3D.Examples;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+/// <summary>
+/// The level's mini-games J21-J24, each started as MainManager starts it (the setup calls of
+/// SetParameter/ShowBody, then Play) and played by the driver's presses and drags. MainManager is
+/// the level's (its Awake is another job): here it stands inactive with the singleton fields a
+/// mini-game reads, and the upsell bar (NewCellManager) that its CheckPlayEnd opens counts the ends.
+/// </summary>
+public class MiniGameTests : EngineTest
+{
+    const string LevelSpec = @"
+Data: LevelData
+Audio: AudioManager
+Comfort: ComfortManager
+Cell: NewCellManager
+-Main: MainManager, AudioSource
+-Sell: SellManager
+Main Camera#MainCamera: Camera
+Canvas: Canvas
+Canvas/Progress/fill: Image
+Canvas/Slider/brush/fill: Image
+Canvas/Guide/BrushGuide/step1Text
+Canvas/Guide/BrushGuide/step2Text
+Canvas/Guide/poxGuideText
+Canvas/Guide/MilkBathGuide/step1_milk
+Canvas/Guide/MilkBathGuide/step1_wine
+Canvas/Guide/MilkBathGuide/step2_milk
+Canvas/Guide/MilkBathGuide/step2_wine
+Canvas/Guide/PluckGuide/0
+Canvas/Guide/PluckGuide/1
+Canvas/NewSell/bg/target/tool: Image
+Canvas/NewSell/point: Image
+Canvas/NewSell/fillBg/addition: Text
+Canvas/NewSell/fillBg/fill: Image
+Canvas/NewSell/fillBg/fail
+Canvas/NewSell/sellBtn: Image, Button
+Canvas/NewSell/sellBtn/count: Text
+Canvas/NewSell/failPop/bg/circle: Image
+Canvas/NewSell/danmu/success
+Canvas/NewSell/danmu/fail
+Canvas/NewSell/danmu/star
+Canvas/NewSell/danmu/up
+Canvas/NewSell/danmu/down
+Canvas/NewSell/successPop
+Canvas/NewSell/rotate: Image
+Canvas/NewSell/GuideFinger
+";
+
+    static GameObject Prefab(string spec) => SceneBuilder.Build(spec).Roots.First();
+
+    /// <summary>The level's shared objects plus the mini-game's own (spec); the tool prefabs are
+    /// named after their skin level ("brush1".."brush3").</summary>
+    static SceneBuilder Build(string spec)
+    {
+        foreach (string n in new[] { "good1", "good2", "good3", "good4", "good5", "bad1", "bad2", "doubt", "fail" })
+            Host.Resources["comfortTip/comfort_" + n] = Prefab("tip\ntip/text: Image\ntip/image: Image");
+        SceneBuilder b = World.Build(LevelSpec + spec);
+        b.Get<AudioManager>("Audio").audioSource = Prefab("audio: AudioSource");
+        MainManager main = b.Get<MainManager>("Main");
+        GameObject[] Tools(string n) => Enumerable.Range(1, 3).Select(i => Host.Prefab(n + i)).ToArray();
+        main.brushTool = Tools("brush"); main.poxLeftTool = Tools("poxL"); main.poxRightTool = Tools("poxR");
+        main.milkTool = Tools("milk"); main.wineTool = Tools("wine"); main.pluckTool = Tools("pluck");
+        main.tongkuAudio = b.Get<AudioSource>("Main");
+        return b;
+    }
+
+    static void Set(object target, string field, object value)
+    {
+        Type t = target as Type ?? target.GetType();
+        t.GetField(field, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.Instance)
+            .SetValue(target is Type ? null : target, value);
+    }
+
+    /// <summary>Puts the scene in place with MainManager's singletons as ShowBody leaves them for
+    /// body 1 (instanceField is its static for this mini-game) and runs the first frame.</summary>
+    static MainManager Load(SceneBuilder b, string instanceField, Component manager)
+    {
+        b.Load();
+        MainManager main = b.Get<MainManager>("Main");
+        Set(typeof(MainManager), "instance", main);
+        Set(typeof(MainManager), instanceField, manager);
+        Set(main, "bodyPlayCount", 5);
+        Set(main, "curPlayTypeList", new List<int> { 1, 1, 1, 1, 1, 1 });
+        main.bodyType = 1;
+        SellManager sell = b.Get<SellManager>("Sell");
+        Set(typeof(SellManager), "instance", sell);
+        sell.cellSprites = new List<Sprite[]> { new Sprite[9] };
+        return main;
+    }
+
+    /// <summary>CheckPlayEnd calls so far: each one opens the upsell bar once more.</summary>
+    static int Ends => NewCellManager.Instance.sellCount;
+
+    static void Drag(IEnumerable<Vector3> path, Action each = null)
+    {
+        bool first = true;
+        foreach (Vector3 p in path)
+        {
+            Host.Pointer(p);
+            if (first) Host.Mouse(0, true);
+            first = false;
+            each?.Invoke();
+            Host.Step();
+        }
+        Host.Mouse(0, false);
+        Host.Step();
+    }
+
+    static IEnumerable<Vector3> Line(Vector3 from, Vector3 step, int frames) => Enumerable.Range(0, frames).Select(i => from + step * i);
+
+    // ---- J21 back scrub and mud ball ----
+
+    const string BrushSpec = @"
+Body/Rub: SkinnedMeshRenderer, MeshCollider, UpdateMeshCollider
+Body/Back: BrushManager, MeshRenderer
+Body/Back/FillBgBrush/Fill: SpriteRenderer
+Body/Back/FillBgMud/Fill: SpriteRenderer
+Body/Back/bound/up
+Body/Back/bound/down
+Body/Back/bound/left
+Body/Back/bound/right
+Body/Back/FadePaint/toolParent
+Body/Back/mudDestroy: BoxCollider, MudDestroy
+Body/Back/mudEndPos
+Body/Back/clearNormal
+Body/Back/clearYouqi
+Body/Back/Brush: BrushController
+Body/Back/Brush/b: ParticleSystem
+Body/Back/MudGenerate: MudGenerate
+Body/Back/MudGenerate/mud
+Body/Back/Ball: MudSphereController
+-Body/Back/Ball/Sphere: BoxCollider, MudSphereTrigger
+Body/Back/Ball/fx: ParticleSystem
+Body/Back/step1Fx: ParticleSystem
+Body/Back/Paint: P3dChannelCounter, MeshRenderer
+";
+
+    class Scrub
+    {
+        public SceneBuilder b;
+        public BrushManager brush;
+        public P3dChannelCounter counter;
+        public Transform mud;
+        public SkinnedMeshRenderer rub;
+    }
+
+    /// <summary>The back with its dirt counted at 0.5, started as MainManager does: InitMat in
+    /// SetParameter, Play 0.1 s later; the brush has slid in.</summary>
+    static Scrub StartScrub(bool youqi = false)
+    {
+        SceneBuilder b = Build(BrushSpec);
+        b["Body/Rub"].layer = 12;
+        b["Body/Back/Ball/Sphere"].layer = 11;
+        SkinnedMeshRenderer rub = b.Get<SkinnedMeshRenderer>("Body/Rub");
+        rub.sharedMesh.bounds = new Bounds(Vector3.zero, new Vector3(1, 0.1f, 1));
+        b["Body/Back/bound/up"].transform.position = new Vector3(0, 0, 0.4f);
+        b["Body/Back/bound/down"].transform.position = new Vector3(0, 0, -0.4f);
+        b["Body/Back/bound/left"].transform.position = new Vector3(-0.4f, 0, 0);
+        b["Body/Back/bound/right"].transform.position = new Vector3(0.4f, 0, 0);
+        b["Body/Back/Brush"].transform.position = new Vector3(0, 0.2f, 0);
+        b["Body/Back/Ball"].transform.position = new Vector3(0, 0.2f, 0);
+        b.Get<BoxCollider>("Body/Back/Ball/Sphere").size = Vector3.one * 0.1f;
+        BrushManager brush = b.Get<BrushManager>("Body/Back");
+        brush.brushController = b.Get<BrushController>("Body/Back/Brush");
+        brush.mudGenerate = b.Get<MudGenerate>("Body/Back/MudGenerate");
+        brush.mudSphereController = b.Get<MudSphereController>("Body/Back/Ball");
+        brush.zangMat = new[] { new Material(), new Material() };
+        brush.youqiMat = new[] { new Material() };
+        brush.mesh = b.Get<MeshRenderer>("Body/Back");
+        brush.clearNormal = b["Body/Back/clearNormal"];
+        brush.clearYouqi = b["Body/Back/clearYouqi"];
+        GameObject mudPiece = Prefab("mud: BoxCollider");
+        mudPiece.GetComponent<BoxCollider>().size = Vector3.one * 0.004f;
+        brush.mudGenerate.mudPrefab = new[] { mudPiece, mudPiece, mudPiece };
+        brush.mudGenerate.mudParent = b["Body/Back/MudGenerate/mud"].transform;
+        brush.mudGenerate.brush = b["Body/Back/Brush/b"].transform;
+        MudSphereController ball = brush.mudSphereController;
+        ball.step1Fx = b.Get<ParticleSystem>("Body/Back/step1Fx");
+        ball.rubBack = b["Body/Rub"];
+        ball.counter = b.Get<P3dChannelCounter>("Body/Back/Paint");
+        ball.counter.RatioA = 0.5f;
+
+        Load(b, "brushInstance", brush);
+        brush.isYouqi = youqi;
+        brush.typeIndex = 1;
+        brush.InitMat();
+        Host.Step();
+        brush.Play();
+        Host.Run(0.7f);
+        return new Scrub { b = b, brush = brush, counter = ball.counter, mud = brush.mudGenerate.mudParent, rub = rub };
+    }
+
+    /// <summary>Scrubs four rows over the back while the renderer's dirt count falls to lastRatio.</summary>
+    static void ScrubRows(Scrub s, float lastRatio)
+    {
+        int frame = 0;
+        var path = Enumerable.Range(0, 4).SelectMany(row => Line(new Vector3(row % 2 == 0 ? 0 : 1800, row * 400), new Vector3(row % 2 == 0 ? 60 : -60, 0), 30));
+        Drag(path, () => s.counter.RatioA = Mathf.Lerp(0.5f, lastRatio, ++frame / 120f));
+    }
+
+    /// <summary>Rolls the ball over the back; the ball's trigger meets mud pieces as it goes.</summary>
+    static void RollBall(Scrub s, int frames, int piecesPerFrame)
+    {
+        Collider sphere = s.b.Get<Collider>("Body/Back/Ball/Sphere");
+        Drag(Line(new Vector3(0, 0), new Vector3(40, 20), frames), () =>
+        {
+            foreach (Transform m in s.mud.Cast<Transform>().Take(piecesPerFrame).ToList())
+                Host.Trigger("Enter", sphere, m.GetComponent<Collider>());
+        });
+    }
+
+    [Fact]
+    public void J21_scrub_drops_mud_along_the_stroke_then_the_ball_rolls_it_up_and_the_job_ends_once()
+    {
+        Scrub s = StartScrub();
+        Assert.Same(s.brush.zangMat[1], s.brush.mesh.material);
+        Assert.Equal("brush1(Clone)", s.b["Body/Back/FadePaint/toolParent"].transform.GetChild(0).name);
+        Assert.True(GameObject.Find("Canvas/Guide/BrushGuide/step1Text") != null);
+        // The back breathes: its collider follows the pose, and the brush rides it.
+        s.rub.sharedMesh.bounds = new Bounds(Vector3.zero, new Vector3(1, 0.2f, 1));
+        Host.Step();
+
+        ScrubRows(s, 0.3f);
+        Assert.InRange(s.mud.childCount, 40, 200);
+        foreach (Transform m in s.mud)
+        {
+            Assert.Equal(0.1f, m.position.y, 3);
+            Assert.InRange(m.position.z, -0.38f, 0.36f);
+        }
+        Assert.Equal(0.4f, s.b.Get<Image>("Canvas/Progress/fill").fillAmount, 2);
+        Assert.True(GameObject.Find("Canvas/Guide/BrushGuide") == null);
+
+        // The renderer counts the back clean: the ball comes out.
+        s.counter.RatioA = 0.00005f;
+        Host.Run(1.5f);
+        Assert.True(s.b["Body/Back/Ball/Sphere"].activeSelf);
+        Assert.False(s.b.Get<MeshRenderer>("Body/Back/Paint").enabled);
+        Assert.False(s.b.Get<UpdateMeshCollider>("Body/Rub").enabled);
+        Assert.True(GameObject.Find("Canvas/Guide/BrushGuide/step2Text") != null);
+        int total = s.mud.childCount;
+
+        RollBall(s, 12, 3);
+        Assert.Equal(total - 36, s.mud.childCount);
+        Assert.Equal(36f / total, s.b.Get<Image>("Canvas/Progress/fill").fillAmount, 2);
+        Assert.Equal(0, Ends);
+        RollBall(s, 60, 3);
+        Assert.InRange(s.mud.childCount, 0, 4);
+        Host.Run(1.2f);
+        Assert.False(s.mud.gameObject.activeSelf);
+        Assert.Equal(1, Ends);
+        Assert.True(GameObject.Find("Canvas/NewSell") != null);
+        Host.Run(20f);
+        Assert.Equal(1, Ends);
+        Assert.Empty(Host.Errors);
+    }
+
+    [Fact]
+    public void J21_past_90_percent_the_timer_ends_the_scrub_once_even_if_the_back_is_then_counted_clean()
+    {
+        Scrub s = StartScrub(youqi: true);
+        // Oily skin: the one oily material (typeIndex clamped) and the oily cleaner.
+        Assert.Same(s.brush.youqiMat[0], s.brush.mesh.material);
+        Assert.True(s.brush.clearYouqi.activeSelf);
+        Assert.False(s.brush.clearNormal.activeSelf);
+
+        ScrubRows(s, 0.04f);
+        Host.Run(4f);
+        Assert.False(s.b["Body/Back/Ball/Sphere"].activeSelf);
+        Host.Run(1.5f);
+        Assert.True(s.b["Body/Back/Ball/Sphere"].activeSelf);
+        s.counter.RatioA = 0f;
+        Host.Run(1.5f);
+        RollBall(s, 60, 3);
+        Host.Run(20f);
+        Assert.Equal(1, Ends);
+        Assert.Empty(Host.Errors);
+    }
+}
