@@ -73,6 +73,7 @@ public class FlyGold : MonoBehaviour
         Invoke("ShowAnima", 0.05f);
         Invoke("ShowMudSaleAnima", 0.05f);
         Invoke("ShowTitleAnima", 0.05f);
+        Invoke("ShowSettleStarAnima", 0.05f);
     }
 
 

@@ -250,8 +250,7 @@ public class MainManager : MonoBehaviour
 
     /// <summary>
     /// The extra-service chance rises with the number of treatments: 1 gives 10%, 2 gives 30%, 3
-    /// gives 60%, 4 or more always. The final assignment then sets hasVip to true whenever selling
-    /// is allowed.
+    /// gives 60%, 4 or more always.
     /// </summary>
     private void CheckCouldSell()
     {
@@ -274,7 +273,6 @@ public class MainManager : MonoBehaviour
             {
                 hasVip = true;
             }
-            hasVip=true;
         }
     }
 
@@ -424,7 +422,8 @@ public class MainManager : MonoBehaviour
                     mudPlayCount++;
                 }
                 int typeIndex = bodyTypeArray[i] - 1;
-                int playIndex = playArr[j] - 1;
+                // The ear body has its one node at 0, as SellPlay uses it.
+                int playIndex = typeIndex == 3 ? 0 : playArr[j] - 1;
                 allPlays[typeIndex][playIndex].SetActive(true);
             }  
         }

@@ -237,9 +237,9 @@ public class NewCellManager : MonoBehaviour
     /// <returns></returns>
     public float GetRate(int index)
     {
-        // The index must be 0 to 4. Play reads sellCount - 1, and Success and the pops read
-        // sellCount.
-        return new float[] { 1f, 3, 5, 7, 10 }[index];
+        // Play reads sellCount - 1, and Success and the pops read sellCount; past the fifth rate
+        // the last one holds.
+        return new float[] { 1f, 3, 5, 7, 10 }[Mathf.Min(index, 4)];
     }
     /// <summary>
     /// 点击数
@@ -371,7 +371,7 @@ public class NewCellManager : MonoBehaviour
         }
         guideBtn.onClick.RemoveAllListeners();
         guideBtn.onClick.AddListener(() => {
-            DevelopManager.Instance.ButtonHaptic();
+            DevelopManager.Instance?.ButtonHaptic();
             Destroy(AudioManager.Instance.PlayAudio("normalClick"), 5);
             action();
             guideBtn.gameObject.SetActive(false);

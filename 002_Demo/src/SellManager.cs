@@ -147,6 +147,8 @@ public class SellManager : MonoBehaviour
     }
 
     private Dictionary<string, int> toolIndex;
+    private int[] sellType;
+    private int[] bodyType;
 
     private void InitUi()
     {
@@ -182,10 +184,7 @@ public class SellManager : MonoBehaviour
             }
             bodyPlayArray[i] = newItem;
         }
-        // GetSellType must run before GetBodyType, because it fills the toolIndex that GetBodyType
-        // reads.
-        int[] sellType = GetSellType();
-        int[] bodyType = GetBodyType(sellType);
+        // The offers are the ones CheckCouldSell drew and checked, so no body type is -1.
         var rateInt = new int[3];
         MainManager.Instance.vipIndex = sellType[0];
         // Reward multipliers per cell: normal, risky, ad. For a price of 100 the rewards read +50,
@@ -268,7 +267,7 @@ public class SellManager : MonoBehaviour
         backBtn.onClick.RemoveAllListeners();
         backBtn.onClick.AddListener(() =>
         {
-            DevelopManager.Instance.ButtonHaptic();
+            DevelopManager.Instance?.ButtonHaptic();
             Destroy(AudioManager.Instance.PlayAudio("normalClick"), 5f);
             CloseSell();
 
@@ -280,7 +279,7 @@ public class SellManager : MonoBehaviour
         backBtn.transform.DOScale(1, 1.5f).OnComplete(() =>
         {
             backBtn.gameObject.SetActive(true);
-            backBtn.GetComponentInChildren<Text>().DOFade(0, 0.5f).From();
+            backBtn.GetComponentInChildren<Text>(true).DOFade(0, 0.5f).From();
         });
 
         this.normalBtn.onClick.RemoveAllListeners();
@@ -328,7 +327,7 @@ public class SellManager : MonoBehaviour
                     MainManager.Instance.vipIndex = sellType[1];
                     MainManager.Instance.vipPrice = (int)(cellPrice[sellType[1] - 1] * rate[1]);
                     CloseSell();
-                    DevelopManager.Instance.ButtonHaptic();
+                    DevelopManager.Instance?.ButtonHaptic();
                     Destroy(AudioManager.Instance.PlayAudio("normalClick"), 5f);
                 });
             }
@@ -340,20 +339,20 @@ public class SellManager : MonoBehaviour
                 {
                     SettleManager.Instance.ShowSettleNew(false, playCountArr, -1);
                     CloseSell();
-                    DevelopManager.Instance.ButtonHaptic();
+                    DevelopManager.Instance?.ButtonHaptic();
                     Destroy(AudioManager.Instance.PlayAudio("normalClick"), 5f);
 
                 });
 
             }
-            DevelopManager.Instance.ButtonHaptic();
+            DevelopManager.Instance?.ButtonHaptic();
             Destroy(AudioManager.Instance.PlayAudio("normalClick"), 5f);
         });
 
         this.adBtn.onClick.RemoveAllListeners();
         this.adBtn.onClick.AddListener(() =>
         {
-            DevelopManager.Instance.ButtonHaptic();
+            DevelopManager.Instance?.ButtonHaptic();
             Destroy(AudioManager.Instance.PlayAudio("normalClick"), 5f);
             // Only the second callback grants the reward. The first one does nothing, so the popup
             // stays open.
@@ -372,7 +371,7 @@ public class SellManager : MonoBehaviour
                     MainManager.Instance.vipIndex = sellType[tempSelectedIndex];
                     MainManager.Instance.vipPrice = (int)(cellPrice[sellType[tempSelectedIndex] - 1] * rate[2]);
                     CloseSell();
-                    DevelopManager.Instance.ButtonHaptic();
+                    DevelopManager.Instance?.ButtonHaptic();
                     Destroy(AudioManager.Instance.PlayAudio("normalClick"), 5f);
                 });
             });
@@ -557,13 +556,17 @@ public class SellManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Makes its own random draw, so it can pass while the draw made later by InitUi yields -1. It
-    /// also needs totalLevel of at least 10 and titleLevel below 8.
+    /// Draws the three offers that InitUi shows later; any offer with no body type left (-1)
+    /// forbids the sale. It also needs totalLevel of at least 10 and titleLevel below 8.
     /// </summary>
     public bool CheckCouldSell()
     {
         bool could = true;
-        foreach (var item in GetBodyType(GetSellType()))
+        // GetSellType must run before GetBodyType, because it fills the toolIndex that GetBodyType
+        // reads.
+        sellType = GetSellType();
+        bodyType = GetBodyType(sellType);
+        foreach (var item in bodyType)
         {
             if (item == -1)
             {

@@ -61,11 +61,10 @@ public class SettleManager : MonoBehaviour
             var index = i;
             var toolLevel = ES3.Load("toolLevel" + index, 1);
             var toolExp = ES3.Load("toolExp" + index, 0);
-            // Price is base reward times (level buff for this level + per-exp buff times exp). The
-            // level buff is read at toolLevel - 1 and the exp buff at toolLevel, so the exp table
-            // needs one more entry than the level table. For example, with base 100, level buff
-            // 1.2, exp buff 0.05 and exp 4, the price is 100 * (1.2 + 0.2) = 140.
-            cellPrice[i] = baseReward[index] * (jinjieBuff[index][toolLevel - 1] + jinxiuBuff[index][toolLevel] * toolExp);
+            // Price is base reward times (level buff for this level + per-exp buff times exp), both
+            // read at toolLevel - 1. For example, with base 100, level buff 1.2, exp buff 0.05 and
+            // exp 4, the price is 100 * (1.2 + 0.2) = 140.
+            cellPrice[i] = baseReward[index] * (jinjieBuff[index][toolLevel - 1] + jinxiuBuff[index][toolLevel - 1] * toolExp);
         }
     }
 
@@ -231,7 +230,7 @@ public class SettleManager : MonoBehaviour
         claimBtn.onClick.RemoveAllListeners();
         claimBtn.onClick.AddListener(delegate
         {
-            DevelopManager.Instance.ButtonHaptic();
+            DevelopManager.Instance?.ButtonHaptic();
             Destroy(AudioManager.Instance.PlayAudio("normalClick"), 5);
             
             if (FullAdTime.Instance.CouldShow())
@@ -254,7 +253,7 @@ public class SettleManager : MonoBehaviour
         doubleClaimBtn.onClick.RemoveAllListeners();
         doubleClaimBtn.onClick.AddListener(delegate
         {
-            DevelopManager.Instance.ButtonHaptic();
+            DevelopManager.Instance?.ButtonHaptic();
             Destroy(AudioManager.Instance.PlayAudio("normalClick"), 5);
             // Only the second callback grants the extra copy. Each successful ad grants one more
             // copy, since the button stays wired up.
@@ -272,9 +271,10 @@ public class SettleManager : MonoBehaviour
             });
         });
 
-        // 841 is the full list height (561 + 280). With only the normal row, the VIP section (108)
-        // is removed. Each unused row of four removes 42.5. For example, with cellCount 1 the
-        // height is 841 - 108 - 3 * 42.5 = 605.5.
+        // 841 is the full list height (561 + 280), with all four VIP rows. With only the normal
+        // row, the VIP section (108, holding the first VIP row) is removed, and each other unused
+        // row removes 42.5. For example, with cellCount 1 or 2 the height is 841 - 3 * 42.5, less
+        // 108 for 1: 605.5.
         var dif = 561f + 280f;
         if (cellCount == 1)
         {
@@ -296,7 +296,7 @@ public class SettleManager : MonoBehaviour
             }
         }
 
-        dif -= (4 - cellCount) * 42.5f;
+        dif -= (5 - Mathf.Max(cellCount, 2)) * 42.5f;
 
         var targetHigh = new Vector2(596, dif);
         list.GetComponent<RectTransform>().sizeDelta = targetHigh;
@@ -348,9 +348,7 @@ public class SettleManager : MonoBehaviour
         var grid = list.Find("grid").Find("normal");
         var checkListDown = list.Find("down");
 
-        // Looks under "down" rather than "grid" as ShowSettleNew does, so the hierarchy must
-        // contain down/vip/cell.
-        var vipCell = list.Find("down").Find("vip").Find("cell");
+        var vipCell = list.Find("grid").Find("vip").Find("cell");
 
 
         var buffRewardText = checkListDown.Find("Buff").Find("Reward").GetComponent<Text>();
@@ -452,7 +450,7 @@ public class SettleManager : MonoBehaviour
         claimBtn.onClick.RemoveAllListeners();
         claimBtn.onClick.AddListener(delegate
         {
-            DevelopManager.Instance.ButtonHaptic();
+            DevelopManager.Instance?.ButtonHaptic();
             Destroy(AudioManager.Instance.PlayAudio("normalClick"), 5);
 
             var mask = GameObject.Find("Canvas").transform.Find("Mask").GetComponent<Image>();
@@ -469,7 +467,7 @@ public class SettleManager : MonoBehaviour
         doubleClaimBtn.onClick.RemoveAllListeners();
         doubleClaimBtn.onClick.AddListener(delegate
         {
-            DevelopManager.Instance.ButtonHaptic();
+            DevelopManager.Instance?.ButtonHaptic();
             Destroy(AudioManager.Instance.PlayAudio("normalClick"), 5);
             TGManager.Instance.ShowAd(() => { }, () =>
             {
@@ -573,7 +571,7 @@ public class SettleManager : MonoBehaviour
         {
             // The double button here only shows a "no ad" tip and grants nothing.
             TipPop.GenerateTip("没有广告", 0.5f);
-            DevelopManager.Instance.ButtonHaptic();
+            DevelopManager.Instance?.ButtonHaptic();
             Destroy(AudioManager.Instance.PlayAudio("normalClick"), 5);
         });
         claimBtn.onClick.RemoveAllListeners();
@@ -593,7 +591,7 @@ public class SettleManager : MonoBehaviour
                 MainManager.Instance.EnterDevelop();
             }
 
-            DevelopManager.Instance.ButtonHaptic();
+            DevelopManager.Instance?.ButtonHaptic();
             Destroy(AudioManager.Instance.PlayAudio("normalClick"), 5);
         });
     }
@@ -660,7 +658,7 @@ public class SettleManager : MonoBehaviour
                 MainManager.Instance.EnterDevelop();
             }
 
-            DevelopManager.Instance.ButtonHaptic();
+            DevelopManager.Instance?.ButtonHaptic();
             Destroy(AudioManager.Instance.PlayAudio("normalClick"), 5);
         });
     }
@@ -693,7 +691,7 @@ public class SettleManager : MonoBehaviour
         {
             MainManager.Instance.EnterDevelop();
 
-            DevelopManager.Instance.ButtonHaptic();
+            DevelopManager.Instance?.ButtonHaptic();
             Destroy(AudioManager.Instance.PlayAudio("normalClick"), 5);
         });
 
