@@ -101,7 +101,7 @@ public class GuashaManager : MonoBehaviour
         // -1 means no level was set, so the saved level (default 1) is used; levels are 1-based,
         // hence v-1.
         if(cellLevel == -1)
-            v = ES3.Load<int>("toolSkinLevel"+3,1); 
+            v = ES3.Load<int>("toolSkinLevel"+7,1); 
         else
             v = cellLevel; 
         GameObject g  = Instantiate(MainManager.Instance.guashaTool[v-1],toolParent);

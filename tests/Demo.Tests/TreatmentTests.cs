@@ -283,4 +283,120 @@ public class TreatmentTests : EngineTest
         Assert.Equal(9, PlaysLeft);
         Assert.Empty(Host.Errors);
     }
+
+    // ---- J28 scraping ----
+
+    const string GuashaSpec = @"
+        Guasha: GuashaManager
+        Guasha/initPos
+        Guasha/birthPos
+        Guasha/guashaban: GuashaController, BoxCollider
+        Guasha/guashaban/toolParent/old
+        -Guasha/guashaban/Paint1
+        -Guasha/guashaban/Paint2
+        Guasha/finishFx: ParticleSystem
+        Guasha/bound/up
+        Guasha/bound/down
+        Guasha/bound/left
+        Guasha/bound/right
+        Guasha/FillBg/Fill: SpriteRenderer
+        Guasha/body: BoxCollider
+        Guasha/back: Animator
+        Guasha/counter: P3dChannelCounter
+        Guasha/counter2: P3dChannelCounter";
+
+    static GuashaManager Guasha(out SceneBuilder level)
+    {
+        level = Level(GuashaSpec, b =>
+        {
+            At(b, "Guasha/initPos", 0, 0.02f, 0.5f); At(b, "Guasha/birthPos", 0, 0.5f, 0.5f);
+            At(b, "Guasha/bound/up", 0, 0, 1); At(b, "Guasha/bound/down", 0, 0, -1);
+            At(b, "Guasha/bound/left", -1, 0, 0); At(b, "Guasha/bound/right", 1, 0, 0);
+            At(b, "Guasha/body", 0, -0.5f, 0);
+            b["Guasha/body"].transform.localScale = new Vector3(2, 1, 2);
+            b["Guasha/body"].layer = 16;
+            var m = b.Get<GuashaManager>("Guasha");
+            m.counter = b.Get<P3dChannelCounter>("Guasha/counter");
+            m.counter2 = b.Get<P3dChannelCounter>("Guasha/counter2");
+            m.animators = new[] { b.Get<Animator>("Guasha/back") };
+            m.shiqi = new[] { SceneBuilder.Build("shiqi: ParticleSystem, ShiqiTrigger, BoxCollider")["shiqi"] };
+            main.guashaTool = new[] { Host.Prefab("board"), Host.Prefab("jadeBoard") };
+        });
+        GuashaManager mgr = level.Get<GuashaManager>("Guasha");
+        Field(typeof(MainManager), "guashaInstance", mgr);
+        mgr.counter.RatioA = mgr.counter2.RatioA = 1f; // nothing painted yet
+        // MainManager.SetParameter: the stone dust; then NextPlay → Play.
+        mgr.GenerateShiqi();
+        Host.Run(0.1f);
+        mgr.Play();
+        Host.Run(1.1f);
+        return mgr;
+    }
+
+    /// <summary>One stroke of the pointer by dy pixels a frame; the renderer reports the share
+    /// still unpainted (ratio) halfway through.</summary>
+    static void Stroke(GuashaManager mgr, float dy, float ratio)
+    {
+        Host.Pointer(new Vector3(500, 1000, 0));
+        Host.Mouse(0, true);
+        Host.Step();
+        for (int i = 1; i <= 12; i++)
+        {
+            if (i == 6) mgr.counter.RatioA = ratio;
+            Host.Pointer(new Vector3(500, 1000 + dy * i, 0));
+            Host.Step();
+        }
+        Host.Mouse(0, false);
+        Host.Step();
+    }
+
+    [Fact]
+    public void Guasha_downward_strokes_fill_the_bar_by_the_painted_share_until_it_finishes()
+    {
+        GuashaManager mgr = Guasha(out SceneBuilder level);
+        Transform board = level["Guasha/guashaban"].transform;
+        Image fill = GameObject.Find("Canvas").transform.Find("Progress/fill").GetComponent<Image>();
+        Assert.True(fill.transform.parent.gameObject.activeSelf);
+        Assert.InRange(Vector3.Distance(new Vector3(0, 0.02f, 0.5f), board.position), 0f, 1e-4f);
+        Assert.Equal("board(Clone)", board.Find("toolParent").GetChild(board.Find("toolParent").childCount - 1).name);
+
+        Stroke(mgr, -20, 0.98f);
+        Assert.InRange(fill.fillAmount, 0.55f, 0.62f); // (1 - 0.98) / (1 - 0.966)
+        Assert.InRange(board.position.z, -1f, 0.48f);
+        Assert.Equal(0f, board.position.x, 4);
+        GameObject dust = GameObject.Find("shiqi(Clone)");
+        Host.Trigger("Enter", board.GetComponent<Collider>(), dust.GetComponent<Collider>());
+        Assert.False(dust.GetComponent<ParticleSystem>().main.loop); // the dust stops at the board's first touch
+
+        Stroke(mgr, -20, 0.95f);
+        Assert.False(fill.transform.parent.gameObject.activeSelf);
+        Assert.True(level.Get<ParticleSystem>("Guasha/finishFx").isPlaying);
+        Assert.Equal(10, PlaysLeft);
+        Host.Run(2.1f);
+        Assert.Equal(9, PlaysLeft);
+        Host.Run(2f);
+        Assert.Equal(Vector3.zero, board.localScale);
+        Assert.Equal(9, PlaysLeft);
+        Assert.Empty(Host.Errors);
+    }
+
+    [Fact]
+    public void Guasha_saved_skin_picks_the_board_and_upward_strokes_or_other_touches_scrape_nothing()
+    {
+        ES3.Save("toolSkinLevel7", 2); // 刮痧 is toolQueue[7]
+        GuashaManager mgr = Guasha(out SceneBuilder level);
+        Transform tools = level["Guasha/guashaban/toolParent"].transform;
+        Assert.Equal("jadeBoard(Clone)", tools.GetChild(tools.childCount - 1).name);
+        Image fill = GameObject.Find("Canvas").transform.Find("Progress/fill").GetComponent<Image>();
+
+        Stroke(mgr, 20, 0.9f); // upward: the board only hovers
+        Assert.Equal(0f, fill.fillAmount);
+        Assert.False(level["Guasha/guashaban/Paint1"].activeSelf);
+        GameObject dust = GameObject.Find("shiqi(Clone)");
+        Host.Trigger("Enter", level.Get<Collider>("Guasha/body"), dust.GetComponent<Collider>());
+        Assert.True(dust.GetComponent<ParticleSystem>().main.loop);
+        Host.Run(3f);
+        Assert.Equal(10, PlaysLeft);
+        Assert.Empty(Host.Errors);
+    }
 }
