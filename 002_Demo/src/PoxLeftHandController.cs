@@ -147,7 +147,6 @@ public class PoxLeftHandController : MonoBehaviour {
         while (true) {
             if (Input.GetMouseButtonDown (0)) {
                 downPos = Input.mousePosition;
-                GameObject hapticObj = new GameObject ();
                 lastPos = Input.mousePosition;
             } else if (Input.GetMouseButton (0)) {
                 // Waits two frames so the delta covers that span, not one frame.

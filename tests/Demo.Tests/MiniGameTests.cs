@@ -283,4 +283,106 @@ Body/Back/Paint: P3dChannelCounter, MeshRenderer
         Assert.Equal(1, Ends);
         Assert.Empty(Host.Errors);
     }
+
+    // ---- J22 pimples ----
+
+    const string PoxSpec = @"
+Body/Pox: SmallPoxManager, Animator
+Body/Pox/initPos
+Body/Pox/hand/left: PoxLeftHandController
+Body/Pox/hand/left/toolParent2
+Body/Pox/hand/right/FillBg/Fill: SpriteRenderer
+Body/Pox/hand/right/toolParent1
+Body/Pox/hand/leftPos
+Body/Pox/arrow
+Body/Pox/cam
+-Canvas/PoxGuide: PoxGuide
+Canvas/PoxGuide/finger/finger: Image
+Canvas/PoxGuide/finger/arrow: Image
+Canvas/PoxGuide/ring/1: Image
+Canvas/PoxGuide/ring/2: Image
+Canvas/PoxGuide/initPos
+";
+
+    /// <summary>Three pit slots of two looks each; SetPitCount as SetParameter calls it, then Play
+    /// 0.1 s after the first frame and the hand's slide-in.</summary>
+    static (SceneBuilder b, SmallPoxManager pox) StartPox(int pits)
+    {
+        string spec = PoxSpec;
+        for (int i = 0; i < 3; i++)
+            foreach (string v in new[] { "a", "b" })
+                spec += $"Body/Pox/pits/{i}/{v}/pox\nBody/Pox/pits/{i}/{v}/targetPos\nBody/Pox/pits/{i}/{v}/fx: ParticleSystem\n";
+        SceneBuilder b = Build(spec);
+        for (int i = 0; i < 3; i++)
+            b["Body/Pox/pits/" + i].transform.position = new Vector3(i * 0.3f, 0, 0);
+        b["Body/Pox/hand/leftPos"].transform.localPosition = new Vector3(0.07f, 0, 0);
+        b["Body/Pox/initPos"].transform.position = new Vector3(0, 0.5f, 0);
+        SmallPoxManager pox = b.Get<SmallPoxManager>("Body/Pox");
+        PoxLeftHandController hand = b.Get<PoxLeftHandController>("Body/Pox/hand/left");
+        pox.leftHandController = hand;
+        pox.poxGuide = b.Get<PoxGuide>("Canvas/PoxGuide");
+        pox.animator = b.Get<Animator>("Body/Pox");
+        hand.pitParent = b["Body/Pox/pits"].transform;
+        hand.backCamera = b["Body/Pox/cam"].transform;
+        hand.poxGuide = b["Body/Pox/arrow"];
+        Load(b, "poxInstance", pox);
+        pox.SetPitCount(pits);
+        Host.Step();
+        Host.Run(0.1f);
+        pox.Play();
+        Host.Run(0.6f);
+        return (b, pox);
+    }
+
+    /// <summary>Presses and pushes the finger up until the pit under the hand bursts (or not).</summary>
+    static void Squeeze(int frames = 30) => Drag(Line(new Vector3(500, 300), new Vector3(0, 50), frames));
+
+    static int Burst(SceneBuilder b) => b["Body/Pox/pits"].transform.Cast<Transform>()
+        .SelectMany(slot => slot.Cast<Transform>()).Count(v => v.gameObject.activeInHierarchy && !v.Find("pox").gameObject.activeSelf);
+
+    [Fact]
+    public void J22_each_pit_is_squeezed_until_it_bursts_then_the_hand_moves_on_and_the_job_ends_once()
+    {
+        ES3.Save("toolSkinLevel1", 2);
+        var (b, pox) = StartPox(2);
+        Assert.Equal(2, b["Body/Pox/pits"].transform.Cast<Transform>().Count(t => t.gameObject.activeSelf));
+        Assert.Equal("poxL2(Clone)", b["Body/Pox/hand/left/toolParent2"].transform.GetChild(0).name);
+        Assert.Equal("poxR2(Clone)", b["Body/Pox/hand/right/toolParent1"].transform.GetChild(0).name);
+
+        Squeeze(3);
+        Assert.True(GameObject.Find("Canvas/Guide/poxGuideText") != null);
+        Assert.True(GameObject.Find("Canvas/PoxGuide") != null);
+        Assert.Equal(0, Burst(b));
+        Squeeze();
+        Assert.Equal(1, Burst(b));
+        Assert.Equal(0.5f, b.Get<Image>("Canvas/Progress/fill").fillAmount, 3);
+        Assert.Contains("tongku", pox.animator.triggers);
+        Host.Run(1.8f);
+        Squeeze();
+        Assert.Equal(2, Burst(b));
+        Assert.Equal(1f, b.Get<Image>("Canvas/Progress/fill").fillAmount, 3);
+        Assert.Equal(0, Ends);
+        Host.Run(2.5f);
+        Assert.Equal(1, Ends);
+        Assert.False(b["Canvas/Progress"].activeSelf);
+        Assert.Empty(Host.Errors);
+    }
+
+    [Fact]
+    public void J22_more_pits_asked_than_the_body_has_are_clamped_and_a_light_press_bursts_nothing()
+    {
+        var (b, pox) = StartPox(9);
+        Assert.Equal(3, b["Body/Pox/pits"].transform.Cast<Transform>().Count(t => t.gameObject.activeSelf));
+        for (int i = 1; i <= 3; i++)
+        {
+            Squeeze(4);
+            Assert.Equal(i - 1, Burst(b));
+            Squeeze();
+            Assert.Equal(i, Burst(b));
+            Host.Run(1.8f);
+        }
+        Host.Run(1f);
+        Assert.Equal(1, Ends);
+        Assert.Empty(Host.Errors);
+    }
 }
