@@ -36,6 +36,7 @@ public class PinManager : MonoBehaviour
     private List<int> shizhenLife;
     private int totalLife;
     private int maxLife;
+    private bool finished;
     private void Start()
     {
         finishFx = transform.Find("step1fx").GetComponent<ParticleSystem>();
@@ -68,6 +69,7 @@ public class PinManager : MonoBehaviour
         GenerateTool();
         ShowFill();
         curCount = 1;
+        finished = false;
         StartCoroutine("PinController");
         ShowPoint();
         SetLineColor();
@@ -339,7 +341,7 @@ public class PinManager : MonoBehaviour
         {
             // If no cellLevel was set, the saved skin level is used, with 1 as the default. Levels
             // start at 1, so the index below is level - 1.
-            curToolLevel = ES3.Load<int>("toolSkinLevel" + 8, 1);
+            curToolLevel = ES3.Load<int>("toolSkinLevel" + 6, 1);
         }
         else
         {
@@ -358,8 +360,10 @@ public class PinManager : MonoBehaviour
         // Example: maxLife 6 and totalLife 2 give 1 - 2/6 ≈ 0.67.
         float progress = 1 - (totalLife * 1.0f / maxLife);
         // The step also ends after 100 throws, the size of the pin row, even if targets remain.
-        if (progress >= 1 || curCount >=100)
+        // A pin still in flight lands after the end; finished keeps it from ending the step again.
+        if (!finished && (progress >= 1 || curCount >=100))
         {
+            finished = true;
             Invoke("CheckPlayEnd", 1);
             StopCoroutine("PinController");
             if (curPoint != null)

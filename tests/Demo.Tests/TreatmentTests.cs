@@ -399,4 +399,115 @@ public class TreatmentTests : EngineTest
         Assert.Equal(10, PlaysLeft);
         Assert.Empty(Host.Errors);
     }
+
+    // ---- J27 acupuncture in a level ----
+
+    static string PinSpec()
+    {
+        string s = @"
+            Pin: PinManager, Animator
+            Pin/step1fx: ParticleSystem
+            Pin/pinPos
+            Pin/Cube
+            Pin/body: BoxCollider, SkinnedMeshRenderer
+            Pin/floor: BoxCollider";
+        for (int i = 0; i < 4; i++) s += $"\n Pin/PointParent/c{i}";
+        for (int i = 0; i < 10; i++) s += $"\n -Pin/linePoint/l{i}: MeshRenderer";
+        return s;
+    }
+
+    static PinManager Pins(out SceneBuilder level)
+    {
+        level = Level(PinSpec(), b =>
+        {
+            for (int i = 0; i < 4; i++) At(b, $"Pin/PointParent/c{i}", -0.3f + 0.2f * i, 0f, 0.3f);
+            At(b, "Pin/pinPos", 0, 0.1f, -0.3f);
+            At(b, "Pin/body", 0, -0.5f, 0.3f);
+            b["Pin/body"].transform.localScale = new Vector3(1, 1, 0.4f);
+            At(b, "Pin/floor", 0, -0.6f, 0);
+            b["Pin/floor"].transform.localScale = new Vector3(4, 1, 4);
+            var m = b.Get<PinManager>("Pin");
+            m.animator = b.Get<Animator>("Pin");
+            m.bloodPs = Host.Prefab("blood");
+            m.successPs = Host.Prefab("success");
+            main.pinTool = new[] { Host.Prefab("pin"), Host.Prefab("silverPin") };
+            main.shizhen = new[] { SceneBuilder.Build("stone1\nstone1/c")["stone1"], SceneBuilder.Build("stone2\nstone2/c")["stone2"] };
+        });
+        PinManager mgr = level.Get<PinManager>("Pin");
+        Field(typeof(MainManager), "pinInstance", mgr);
+        // MainManager.SetParameter: the stones; then NextPlay → Play.
+        mgr.GenerateShizhen();
+        Host.Run(0.1f);
+        mgr.Play();
+        Host.Run(0.2f);
+        return mgr;
+    }
+
+    /// <summary>Aims the front pin at a spot on the body by a drag and lets go.</summary>
+    static void Fire(PinManager mgr, Vector3 at)
+    {
+        Vector3 d = at - mgr.transform.Find("pinPos").GetChild(0).position;
+        Drag(new Vector3(500, 500, 0), new Vector3(d.x / 0.001f, d.z / 0.001f, 0));
+    }
+
+    static List<Transform> Stones(PinManager mgr) => (List<Transform>)Field(mgr, "shizhenList");
+    static List<int> Lives(PinManager mgr) => (List<int>)Field(mgr, "shizhenLife");
+
+    [Fact]
+    public void Pins_fired_at_each_stone_lower_its_life_until_the_bar_is_full()
+    {
+        PinManager mgr = Pins(out SceneBuilder level);
+        Assert.InRange(Stones(mgr).Count, 2, 3);
+        Assert.Equal(100, level["Pin/pinPos"].transform.childCount);
+        Image fill = GameObject.Find("Canvas").transform.Find("Progress/fill").GetComponent<Image>();
+        int total = Lives(mgr).Sum(), hits = 0;
+        while (Lives(mgr).Any(l => l > 0))
+        {
+            int k = Lives(mgr).FindIndex(l => l > 0), before = Lives(mgr)[k];
+            Fire(mgr, Stones(mgr)[k].position);
+            Host.Run(0.7f);
+            Assert.Equal(before - 1, Lives(mgr)[k]);
+            hits++;
+            if (hits < total) Assert.Equal((float)hits / total, fill.fillAmount, 3);
+        }
+        Assert.Equal(total, mgr.animator.triggers.Count(t => t == "tongku"));
+        Assert.Equal(10, PlaysLeft);
+        Host.Run(1.1f);
+        Assert.Equal(9, PlaysLeft);
+        Assert.False(fill.transform.parent.gameObject.activeSelf);
+        Assert.True(level.Get<ParticleSystem>("Pin/step1fx").isPlaying);
+        Assert.Empty(Host.Errors);
+    }
+
+    [Fact]
+    public void Pins_saved_skin_misses_on_skin_or_beside_and_a_last_pin_fired_in_haste_end_once()
+    {
+        ES3.Save("toolSkinLevel6", 2); // 针灸 is toolQueue[6]
+        PinManager mgr = Pins(out SceneBuilder level);
+        Assert.StartsWith("silverPin", level["Pin/pinPos"].transform.GetChild(0).name);
+        Transform canvas = GameObject.Find("Canvas").transform;
+        int total = Lives(mgr).Sum();
+
+        Fire(mgr, new Vector3(0.3f, 0, 0.45f)); // on the body, off every stone
+        Host.Run(0.7f);
+        Assert.NotNull(canvas.Find("comfort_fail(Clone)"));
+        Fire(mgr, new Vector3(0.8f, 0, -0.5f)); // beside the body
+        Host.Run(0.7f);
+        Assert.NotNull(canvas.Find("comfort_doubt(Clone)"));
+        Assert.Equal(total, Lives(mgr).Sum());
+        Assert.Equal(0f, canvas.Find("Progress/fill").GetComponent<Image>().fillAmount);
+
+        while (Lives(mgr).Sum() > 1)
+        {
+            Fire(mgr, Stones(mgr)[Lives(mgr).FindIndex(l => l > 0)].position);
+            Host.Run(0.7f);
+        }
+        Vector3 last = Stones(mgr)[Lives(mgr).FindIndex(l => l > 0)].position;
+        Fire(mgr, last);
+        Host.Run(0.2f);
+        Fire(mgr, last); // a second pin already on its way when the last stone goes
+        Host.Run(3f);
+        Assert.Equal(9, PlaysLeft);
+        Assert.Empty(Host.Errors);
+    }
 }
