@@ -178,7 +178,7 @@ public class MilkBathManager : MonoBehaviour
         int toolLevel;
         if (cellLevel == -1)
         {
-            toolLevel = ES3.Load<int>("toolSkinLevel" + 4, 1);
+            toolLevel = ES3.Load<int>("toolSkinLevel" + 8, 1);
         }
         else
         {
@@ -352,7 +352,7 @@ public class MilkBathManager : MonoBehaviour
         {
             StartCoroutine("Percent80");
         }
-        else if(p >= 0.9f)
+        else if(p >= 0.9f && current > min)
         {
             StopCoroutine("Percent80");
             StartCoroutine("Percent90");

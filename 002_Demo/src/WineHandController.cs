@@ -331,7 +331,7 @@ public class WineHandController : MonoBehaviour
 		}
 		else
 		{
-			lianyi = Instantiate(lianyiLeft, lianyiRightPos.position, Quaternion.identity);
+			lianyi = Instantiate(lianyiRight, lianyiRightPos.position, Quaternion.identity);
 		}
 		P3dPaintDecal decal = lianyi.GetComponent<P3dPaintDecal>();
 		

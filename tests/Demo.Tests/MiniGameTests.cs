@@ -385,4 +385,130 @@ Canvas/PoxGuide/initPos
         Assert.Equal(1, Ends);
         Assert.Empty(Host.Errors);
     }
+
+    // ---- J23 milk or wine bath ----
+
+    const string BathSpec = @"
+Body/Bath: MilkBathManager
+Body/Bath/person: SkinnedMeshRenderer, P3dChannelCounter
+Body/Bath/skin: SkinnedMeshRenderer
+Body/Bath/Step1/milk: WineController
+Body/Bath/Step1/milk/toolParent
+Body/Bath/Step1/wine: WineController
+Body/Bath/Step1/wine/toolParent
+Body/Bath/Step1/birthPos
+Body/Bath/Step1/initPos
+-Body/Bath/Step2: WineHandController
+Body/Bath/Step2/left/hand: Animator
+Body/Bath/Step2/left/fxPos
+Body/Bath/Step2/right/hand: Animator
+Body/Bath/Step2/right/fxPos
+Body/Bath/Step2/lianyiLeft
+Body/Bath/Step2/lianyiRight
+-Body/Bath/Step2/Paint: P3dPaintDecal, WineTagAnima
+Body/Bath/Step2/LeftBirthPos
+Body/Bath/Step2/RightBirthPos
+Body/Bath/step1fx: ParticleSystem
+Body/Bath/bound/up
+Body/Bath/bound/down
+Body/Bath/bound/left
+Body/Bath/bound/right
+Body/Bath/cucao
+";
+
+    /// <summary>The bath set up as SetParameter does (isMilk, ShowCucao on the first body), its
+    /// Start, then Play 0.1 s later; the bottle has come in.</summary>
+    static (SceneBuilder b, MilkBathManager bath, P3dChannelCounter person) StartBath(bool milk)
+    {
+        Host.Resources["lianyiLeft"] = Prefab("ringL: P3dPaintDecal");
+        Host.Resources["lianyiRight"] = Prefab("ringR: P3dPaintDecal");
+        SceneBuilder b = Build(BathSpec);
+        MilkBathManager bath = b.Get<MilkBathManager>("Body/Bath");
+        bath.personCounter = b.Get<P3dChannelCounter>("Body/Bath/person");
+        bath.skinRenderer = b.Get<SkinnedMeshRenderer>("Body/Bath/skin");
+        bath.milkSkinMat = new Material();
+        bath.wineSkinMat = new Material();
+        WineHandController hands = b.Get<WineHandController>("Body/Bath/Step2");
+        hands.fx = Host.Prefab("wineFx");
+        hands.fxMilk = Host.Prefab("milkFx");
+        b["Body/Bath/bound/up"].transform.position = new Vector3(0, 0, 0.3f);
+        b["Body/Bath/bound/down"].transform.position = new Vector3(0, 0, -0.3f);
+        b["Body/Bath/bound/left"].transform.position = new Vector3(-0.3f, 0, 0);
+        b["Body/Bath/bound/right"].transform.position = new Vector3(0.3f, 0, 0);
+        b["Body/Bath/Step1/birthPos"].transform.position = new Vector3(1, 0.2f, 0);
+        Load(b, "milkInstance", bath);
+        bath.isMilk = milk;
+        bath.ShowCucao();
+        Host.Step();
+        Host.Run(0.1f);
+        bath.Play();
+        Host.Run(1.1f);
+        return (b, bath, bath.personCounter);
+    }
+
+    /// <summary>Drags over the body while the renderer's painted share moves from one value to
+    /// another (a pour raises it, the slaps rub it off).</summary>
+    static void Rub(P3dChannelCounter person, float from, float to, int frames, Action each = null)
+    {
+        int f = 0;
+        Drag(Line(new Vector3(500, 500), new Vector3(30, 10), frames), () => { person.RatioA = Mathf.Lerp(from, to, ++f / (float)frames); each?.Invoke(); });
+    }
+
+    [Fact]
+    public void J23_wine_is_poured_until_the_body_is_covered_then_the_hands_slap_it_off_and_the_job_ends_once()
+    {
+        ES3.Save("toolSkinLevel8", 2);
+        ES3.Save("toolSkinLevel4", 3);
+        var (b, bath, person) = StartBath(milk: false);
+        Assert.Equal("wine2(Clone)", b["Body/Bath/Step1/wine/toolParent"].transform.GetChild(0).name);
+        Assert.False(b["Body/Bath/Step1/milk"].activeSelf);
+        Assert.Same(bath.wineSkinMat, bath.skinRenderer.material);
+        Assert.False(b["Body/Bath/cucao"].activeSelf);
+        Assert.Same(b["Body"].transform, b["Body/Bath/cucao"].transform.parent);
+        Assert.Equal(new Vector3(0, 0, 0), b["Body/Bath/Step1/wine"].transform.position);
+
+        Rub(person, 0f, 0.2f, 20);
+        Assert.Equal(0.2f / 0.255f, b.Get<Image>("Canvas/Progress/fill").fillAmount, 2);
+        Assert.InRange(b["Body/Bath/Step1/wine"].transform.position.x, 0.05f, 0.3f);
+        Rub(person, 0.2f, 0.3f, 5);
+        Assert.False(b["Body/Bath/Step1"].activeSelf);
+        Assert.True(b["Canvas/Guide/MilkBathGuide/step2_wine"].activeSelf);
+
+        Host.Run(1.1f);
+        bool leftRing = false, rightRing = false;
+        Rub(person, 0.3f, 0.1f, 30, () =>
+        {
+            leftRing |= GameObject.Find("ringL(Clone)") != null;
+            rightRing |= GameObject.Find("ringR(Clone)") != null;
+        });
+        Assert.True(leftRing && rightRing);
+        Assert.InRange(b.Get<P3dPaintDecal>("Body/Bath/Step2/Paint").Radius, 0.025f, 0.027f);
+        Assert.Equal(0.2f / 0.295f, b.Get<Image>("Canvas/Progress/fill").fillAmount, 2);
+        Rub(person, 0.1f, 0.004f, 10);
+        Assert.Equal(0, Ends);
+        Host.Run(1.1f);
+        Assert.Equal(1, Ends);
+        Host.Run(12f);
+        Assert.Equal(1, Ends);
+        Assert.Empty(Host.Errors);
+    }
+
+    [Fact]
+    public void J23_milk_bottle_dragged_past_the_tub_stays_inside_and_milk_gone_in_one_frame_ends_the_job_once()
+    {
+        ES3.Save("toolSkinLevel2", 3);
+        var (b, bath, person) = StartBath(milk: true);
+        Assert.Equal("milk3(Clone)", b["Body/Bath/Step1/milk/toolParent"].transform.GetChild(0).name);
+        Assert.Same(bath.milkSkinMat, bath.skinRenderer.material);
+        Drag(Line(new Vector3(0, 0), new Vector3(400, 400), 10));
+        Assert.Equal(new Vector3(0.3f, 0, 0.3f), b["Body/Bath/Step1/milk"].transform.position);
+
+        Rub(person, 0f, 0.3f, 5);
+        Host.Run(1.1f);
+        // The renderer counts the milk gone at the first slap.
+        Rub(person, 0.001f, 0.001f, 1);
+        Host.Run(10f);
+        Assert.Equal(1, Ends);
+        Assert.Empty(Host.Errors);
+    }
 }
