@@ -433,4 +433,84 @@ public class LevelTests : EngineTest
         Assert.False(LevelData.Instance.inGuide);
         Assert.Empty(Host.Errors);
     }
+
+    [Fact]
+    public void Vip_guide_scene_shows_the_man_view_and_starts_its_scrub()
+    {
+        World.Build("Global: LevelData").Load();
+        LevelData.Instance.guideSceneType = 2; // as VipManager sets it for a man
+        SceneBuilder b = World.Build(@"
+Guide: GuideScenePlayCheck
+View: PlayViewChange
+-View/viewMan
+-View/viewWoman
+-View/viewGuide
+-View/posInit
+-Play1
+-Play2
+Play2/body: BrushManager
+Play2/body/FillBgBrush/Fill: SpriteRenderer
+Play2/body/FillBgMud/Fill: SpriteRenderer
+Canvas/Progress/fill: Image
+Canvas/Guide/BrushGuide");
+        b.Get<GuideScenePlayCheck>("Guide").playType = new[] { b["Play1"], b["Play2"] };
+        b.Get<BrushManager>("Play2/body").enabled = false;
+        b.Load();
+        Host.Run(0.2f);
+        Assert.True(b["Play2"].activeSelf && !b["Play1"].activeSelf);
+        Assert.True(b["View/posInit"].activeSelf && !b["View/viewMan"].activeSelf);
+        Host.Run(0.2f);
+        Assert.True(b["View/viewMan"].activeSelf && !b["View/viewWoman"].activeSelf);
+        Assert.False(b.Get<BrushManager>("Play2/body").enabled);
+        Host.Run(2f);
+        Assert.True(b.Get<BrushManager>("Play2/body").enabled);
+        Assert.Empty(Host.Errors);
+    }
+
+    [Fact]
+    public void Feedback_pops_rise_and_go_and_a_toast_too_soon_after_another_is_dropped()
+    {
+        foreach (string n in new[] { "good1", "good2", "good3", "good4", "good5", "bad1", "bad2", "doubt", "fail" })
+        {
+            GameObject pop = Host.Prefab("comfort_" + n);
+            foreach (string c in new[] { "text", "image" })
+            {
+                GameObject child = Host.Prefab(c);
+                child.AddComponent<Image>();
+                child.transform.SetParent(pop.transform, false);
+            }
+            Host.Resources["comfortTip/comfort_" + n] = pop;
+        }
+        GameObject toast = Host.Prefab("Toast");
+        toast.tag = "toast";
+        Host.Prefab("bg").transform.SetParent(toast.transform, false);
+        Host.Prefab("text").transform.SetParent(toast.transform.GetChild(0), false);
+        toast.transform.GetChild(0).GetChild(0).gameObject.AddComponent<Text>();
+        Host.Resources["Toast"] = toast;
+        SceneBuilder b = World.Build("Global: Global\nCanvas: Canvas\nComfort: ComfortManager").Load();
+        Host.Step(0.05f);
+        Transform canvas = b["Canvas"].transform;
+
+        ComfortManager.Instance.GenerateTip();
+        ComfortManager.Instance.GenerateDoubtTip();
+        ComfortManager.Instance.GenerateFailTip();
+        Assert.StartsWith("comfort_good", canvas.GetChild(0).name);
+        Assert.StartsWith("comfort_doubt", canvas.GetChild(1).name);
+        Assert.StartsWith("comfort_fail", canvas.GetChild(2).name);
+        float y = canvas.GetChild(1).localPosition.y;
+        Host.Run(1f);
+        Assert.True(canvas.GetChild(1).localPosition.y > y);
+        Host.Run(0.7f);
+        Assert.Equal(0, canvas.childCount);
+
+        // The last toast's time is kept to the second: start early in a second.
+        while (System.DateTime.Now.Millisecond > 300) System.Threading.Thread.Sleep(10);
+        New_Toast.CreateToast("hello");
+        New_Toast.CreateToast("again"); // within half a second: dropped
+        GameObject shown = Assert.Single(GameObject.FindGameObjectsWithTag("toast"));
+        Assert.Equal("hello", shown.GetComponentInChildren<Text>().text);
+        Host.Run(1.2f);
+        Assert.True(shown == null);
+        Assert.Empty(Host.Errors);
+    }
 }
