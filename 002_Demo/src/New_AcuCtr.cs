@@ -25,7 +25,7 @@ public class New_AcuCtr
         ctr.gameType = 1;
         ctr.canCtr = false;
         ctr.cb = cb;
-        ctr.points = points;
+        ctr.points = new List<New_AcuCircle>(points);
         ctr.scene = scene;
         for (int i = 0; i < points.Count; i++)
         {
@@ -117,7 +117,7 @@ public class New_AcuCtr
                 points[0].CtrCirCle(true);
             }
             int index = i;
-            DoMoveToPos(pins[i].transform, ()=> canCtr = true, new Vector3(-0.01f * 2 - 0.01f * index, -0.682f, 1.3685f - 0.005f * (i==0 ? 1 : 0)));
+            DoMoveToPos(pins[i].transform, ()=> canCtr = true, new Vector3(-0.01f * 2 - 0.01f * index, -0.682f, 1.3685f - 0.005f * (i==0 ? 0 : 1)));
         }
         // The callback runs right away, before the slide tweens end.
         cb();

@@ -510,4 +510,79 @@ public class TreatmentTests : EngineTest
         Assert.Equal(9, PlaysLeft);
         Assert.Empty(Host.Errors);
     }
+
+    // ---- J27 acupuncture, its own scene ----
+
+    /// <summary>The pin scene's assets (Resources/PinMode) and the scene: New_AcuMgr starts
+    /// itself in Awake, its callback prints 123.</summary>
+    static New_AcuMgr AcuScene(out System.IO.StringWriter log)
+    {
+        ((System.Collections.IDictionary)Field(typeof(Utils), "prefabsDic")).Clear();
+        string s = "scene\nscene/targets";
+        for (int i = 0; i < 3; i++) s += $"\nscene/targets/t{i}: New_AcuCircle, P3dPaintDecal\n-scene/targets/t{i}/ring";
+        SceneBuilder scene = SceneBuilder.Build(s);
+        for (int i = 0; i < 3; i++)
+        {
+            At(scene, $"scene/targets/t{i}", -0.05f + 0.05f * i, -0.7f, 1.5f);
+            scene[$"scene/targets/t{i}/ring"].SetActive(false);
+        }
+        Host.Resources["PinMode/PinScene_Body"] = scene["scene"];
+        Host.Resources["PinMode/PinUI"] = SceneBuilder.Build("PinUI: Canvas\nPinUI/bar/fill: Image\nPinUI/hint")["PinUI"];
+        Host.Resources["PinMode/Pin"] = SceneBuilder.Build("Pin: New_Pin, Rigidbody, BoxCollider\nPin/tip")["Pin"];
+        log = new System.IO.StringWriter();
+        Console.SetOut(log);
+        Debug.verbose = true;
+        SceneBuilder b = SceneBuilder.Build("Main Camera#MainCamera: Camera\nAcu: New_AcuMgr").Load();
+        Host.Step();
+        return b.Get<New_AcuMgr>("Acu");
+    }
+
+    public override void Dispose()
+    {
+        Debug.verbose = false;
+        Console.SetOut(new System.IO.StreamWriter(Console.OpenStandardOutput()) { AutoFlush = true });
+        base.Dispose();
+    }
+
+    /// <summary>A swipe from the front pin toward a target (aimed) or off to the side.</summary>
+    static void Swipe(New_AcuMgr mgr, bool aimed)
+    {
+        var ctr = Field(mgr, "ctr");
+        Transform pin = ((List<Transform>)Field(ctr, "pins"))[0];
+        Transform target = ((List<New_AcuCircle>)Field(ctr, "points"))[0].transform;
+        Vector3 xz = target.position - pin.position;
+        Vector3 by = aimed ? new Vector3(xz.x, xz.z, 0).normalized * 300 : new Vector3(300, -50, 0);
+        Drag(new Vector3(500, 500, 0), by, 2);
+    }
+
+    [Fact]
+    public void Acupuncture_a_pin_dropped_on_each_circle_counts_its_progress_then_the_callback_runs_once()
+    {
+        New_AcuMgr mgr = AcuScene(out var log);
+        List<New_AcuCircle> circles = GameObject.Find("scene(Clone)").transform.GetChild(0).GetComponentsInChildren<New_AcuCircle>().ToList();
+        Image fill = GameObject.Find("PinUI(Clone)").transform.GetChild(0).GetChild(0).GetComponent<Image>();
+        Assert.True(circles[0].transform.GetChild(0).gameObject.activeSelf);
+        Assert.False(circles[1].transform.GetChild(0).gameObject.activeSelf);
+
+        Swipe(mgr, true);
+        Host.Run(0.9f);
+        Assert.True(circles[0].isDone);
+        Assert.Equal(1f / 3, fill.fillAmount, 3);
+        Assert.True(circles[1].transform.GetChild(0).gameObject.activeSelf);
+        List<Transform> pins = (List<Transform>)Field(Field(mgr, "ctr"), "pins");
+        Assert.Equal(1.3685f, pins[0].position.z, 4); // the front pin stands a step ahead
+        Assert.Equal(1.3635f, pins[1].position.z, 4);
+
+        Swipe(mgr, false); // off aim: the pin falls free and still lands
+        Host.Run(1.1f);
+        Assert.Equal(2f / 3, fill.fillAmount, 3);
+        Swipe(mgr, true);
+        Host.Run(0.6f);
+        Assert.Equal(1f, fill.fillAmount);
+        Assert.DoesNotContain("123", log.ToString());
+        Host.Run(1.1f);
+        Assert.Null(GameObject.Find("PinUI(Clone)"));
+        Assert.Single(log.ToString().Split('\n'), l => l.Trim() == "123");
+        Assert.Empty(Host.Errors);
+    }
 }
