@@ -401,7 +401,7 @@ public class DevelopManager : MonoBehaviour
         tiliFill = commonUiTrans.Find("tili").Find("fill").GetComponent<Image>();
 
         upgradeEquipBuff = upgradeUiTrans.Find("equipBuff").gameObject;
-        upgradeEquipBuffText = upgradeEquipBuff.GetComponentInChildren<Text>();
+        upgradeEquipBuffText = upgradeEquipBuff.GetComponentInChildren<Text>(true);
         buildPoint = mainTrans.Find("Build").Find("buildPoint").gameObject;
         // Index order is used by ShowBuffGos: element 2 (equipContentBg) gets an extra gate there.
         oldHideGos = new List<GameObject>()
@@ -659,8 +659,8 @@ public class DevelopManager : MonoBehaviour
                 ES3.Save("firstWork", true);
             }
 
-            // inPopCount is raised here and lowered by requireBackBtn. The two must stay paired,
-            // or the pop-up counter drifts.
+            // inPopCount is raised here and lowered by requireBackBtn or GotoBuildFromGanhuo. They
+            // must stay paired, or the pop-up counter drifts.
             LevelData.Instance.inPop = true;
             LevelData.Instance.inPopCount++;
             StartGameBuild.Instance.UpdateUi();
@@ -822,6 +822,8 @@ public class DevelopManager : MonoBehaviour
     {
         upgradeTrans.gameObject.SetActive(false);
         mainTrans.gameObject.SetActive(true);
+        // The area entered next raises it again in ShowUpgadeUi.
+        LevelData.Instance.inPopCount--;
         qiantaiCamera.Priority = 2;
         linyuCamera.Priority = 2;
         paozaoCamera.Priority = 2;
@@ -1072,6 +1074,7 @@ public class DevelopManager : MonoBehaviour
     {
         rubPlayCamera.Priority = 2;
         startGameTrans.gameObject.SetActive(false);
+        LevelData.Instance.inPopCount--;
         instance.ButtonHaptic();
         Destroy(AudioManager.Instance.PlayAudio("backClick"), 5f);
         StartCoroutine(EnterUpgradeArea(area, index));
@@ -1297,7 +1300,7 @@ public class DevelopManager : MonoBehaviour
                             }
                             
 
-                            upgradeBtn.gameObject.SetActive(true);
+                            upgradeBtn.gameObject.SetActive(allEquipAdCount[areaIndex][index] <= 0);
                             int price = allEquipPrice[areaIndex][index];
                             // Button state uses the captured money. UseMoney still makes the final
                             // check on click.
@@ -1579,7 +1582,7 @@ public class DevelopManager : MonoBehaviour
                             bgSelectedAd.SetActive(true);
                         }
 
-                        upgradeBtn.gameObject.SetActive(true);
+                        upgradeBtn.gameObject.SetActive(allEquipAdCount[areaIndex][index] <= 0);
                         int price = allEquipPrice[areaIndex][index];
                         upgradeBtn.interactable = (money >= price);
                         upgradeBtn.onClick.RemoveAllListeners();
@@ -2039,8 +2042,9 @@ public class DevelopManager : MonoBehaviour
     private void UpdateTotalBuffNoAnima()
     {
         float buff = GetBuildTotalBuff();
-        // Shows the bonus above 1: a total of 1.15 reads "+15%". The cast truncates.
-        commonBuffText.text = "+" + (int)((buff - 1f) * 100f) + "%";
+        // Shows the bonus above 1: a total of 1.15 reads "+15%". Rounded, as float sums such as
+        // 1.05 fall just short.
+        commonBuffText.text = "+" + (int)((buff - 1f) * 100f + 0.5f) + "%";
         LevelData.Instance.totalBuildBuff = buff;
     }
 
@@ -2084,7 +2088,7 @@ public class DevelopManager : MonoBehaviour
             StartCoroutine(DelayAction(1.5f, () =>
             {
                 float buff = GetBuildTotalBuff();
-                commonBuffText.text = "+" + (int)((buff - 1f) * 100f) + "%";
+                commonBuffText.text = "+" + (int)((buff - 1f) * 100f + 0.5f) + "%";
                 LevelData.Instance.totalBuildBuff = buff;
             }));
         });

@@ -94,8 +94,8 @@ public class OnlineManager : MonoBehaviour
         CheckEnter();
 
         //开启
-        onlineEnter.GetComponentInChildren<Button>().onClick.RemoveAllListeners();
-        onlineEnter.GetComponentInChildren<Button>().onClick.AddListener(() => {
+        onlineEnter.GetComponentInChildren<Button>(true).onClick.RemoveAllListeners();
+        onlineEnter.GetComponentInChildren<Button>(true).onClick.AddListener(() => {
             OpenOnlinePop(); DevelopManager.Instance.ButtonHaptic(); Destroy(AudioManager.Instance.PlayAudio("normalClick"),5f);
         });
 

@@ -458,7 +458,7 @@ public class SkillManager : MonoBehaviour
                 });
                 info.gameObject.SetActive(false);
                 tag.gameObject.SetActive(false);
-                unlockBg.GetComponentInChildren<Text>().text = toolName[i];
+                unlockBg.GetComponentInChildren<Text>(true).text = toolName[i];
             }
         }
     }

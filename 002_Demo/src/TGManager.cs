@@ -50,6 +50,8 @@ public class TGManager : MonoBehaviour
             {
                 if (award)
                 {
+                    // Every rewarded ad counts toward the shop's shared ad total.
+                    ES3.Save("totalAdCount", ES3.Load("totalAdCount", 0) + 1);
                     awardAction.Invoke();
                 }
                 Time.timeScale = 1;

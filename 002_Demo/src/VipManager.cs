@@ -51,7 +51,7 @@ public class VipManager : MonoBehaviour
         vipPop = GameObject.Find("Canvas").transform.Find("VipPop");
         vipEnter = GameObject.Find("Canvas").transform.Find("Main").Find("VipEnter").gameObject;
         vipEnter.SetActive(false);
-        var enterButton = vipEnter.GetComponentInChildren<Button>();
+        var enterButton = vipEnter.GetComponentInChildren<Button>(true);
         // Cleared before adding so repeated Init calls do not stack handlers.
         enterButton.onClick.RemoveAllListeners();
         enterButton.onClick.AddListener(() => { OpenVipPop(); });

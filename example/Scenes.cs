@@ -1,0 +1,334 @@
+using System.Linq;
+using Cinemachine;
+using UnityEngine;
+using UnityEngine.UI;
+
+/// <summary>
+/// The scenes' objects that the engine would load from the game's scene files, as SceneBuilder
+/// lists: only the objects the scripts look up (GameObject.Find, transform.Find, GetChild,
+/// GetComponent, tags) and the inspector fields they read. Tests and the example share them; a
+/// test of another job may append its own lines to a list.
+/// </summary>
+public static class Scenes
+{
+    /// <summary>The objects kept across scenes: Global (DontDestroyOnLoad) with LevelData on the
+    /// same object, so LevelData's flags (firstEnter, returnMain, the settlement) outlive the scene
+    /// switches as the game expects; the ad and sound managers.</summary>
+    public const string Persistent = @"
+Global: Global, LevelData
+TGManager: TGManager
+AudioManager: AudioManager
+";
+
+    /// <summary>Old models in each area: slots 0-7 are renovated, 8 and 9 (the ad items) are new.</summary>
+    public static readonly int[] OldCount = { 8, 8, 8, 8, 8, 8 };
+
+    /// <summary>The hub ("Develop"): DevelopManager, LoadManager, StartGameBuild and the managers
+    /// DevelopManager.Start and its buttons call, with what each of them looks up.</summary>
+    public static readonly string Develop = @"
+Main Camera#MainCamera: Camera, MobileTouchCamera, TouchInputController
+Main Camera/viewCamera
+Main Camera/coin
+EventSystem: EventSystem
+Cameras/rubPlay: CinemachineVirtualCamera
+Cameras/qiantai: CinemachineVirtualCamera
+Cameras/linyu: CinemachineVirtualCamera
+Cameras/paozao: CinemachineVirtualCamera
+Cameras/cuozao: CinemachineVirtualCamera
+Cameras/zuoyu: CinemachineVirtualCamera
+Cameras/sangna: CinemachineVirtualCamera
+-Cameras/scratch
+-Cameras/female
+-Cameras/bossGuide
+Require/Text: TextMesh
+MudCount: TextMesh
+-maipiaoche/fx
+-maipiaoche/hand: SpriteRenderer
+maipiaoche/initPos
+maipiaoche/targetPos
+女澡堂/board
+女澡堂/nvzaotang
+女澡堂/car
+女澡堂/tuiche
+女澡堂/worker/person: Animator
+女澡堂/worker/initPos
+女澡堂/worker/targetPos
+女澡堂/worker/birthPos
+女澡堂/worker/carPos
+Vip/birth
+Vip/target
+Vip/leave
+Plot/lihuiPop/Text: Text
+Plot/lihuiPop/mei1: Animator
+Plot/vipPop/Text: TextMesh
+Plot/qiantaiPop/Text: TextMesh
+升级前
+升级后
+待开发
+Scene/guke_new
+CustomLink/cuozao
+" + Lines(Enumerable.Range(0, 5), k => $@"
+Areas/old{k}
+Areas/new{k}
+-Areas/unlock{k}
+-Areas/ps{k}") + @"
+-Areas/linyuPs
+-Areas/paozaoPs
+-Areas/sangnaPs
+
+# the UI
+Canvas: Canvas
+Canvas/mask: Image
+Canvas/guideMask
+Canvas/skillMask
+Canvas/Common/Setting: Button
+Canvas/Common/bg/money/moneyText#money: Text
+Canvas/Common/bg/star/starText#star: Text
+Canvas/Common/bg/title: Button
+Canvas/Common/bg/title/name: Text
+Canvas/Common/bg/title/level: Text
+Canvas/Common/bg/title/Image/Text: Text
+-Canvas/Common/bg/title/Image/titlePoint
+Canvas/Common/bg/title/progress/fillBg/fill: Image
+Canvas/Common/bg/title/progress/fillBg/fillText#title: Text
+Canvas/Common/bg/buff/buffText: Text
+Canvas/Common/bg/tili/fill: Image
+Canvas/Common/bg/tili/fillText#tili: Text
+Canvas/Common/bg/tili/timeBg/remainTime: Text
+Canvas/Common/bg/tili/tiliBtn: Button
+Canvas/Main/Start: Button
+Canvas/Main/Start/mask: Image
+-Canvas/Main/Start/GuideFinger: FingerAnima
+Canvas/Main/Start/GuideFinger/finger1: Image
+Canvas/Main/Start/GuideFinger/finger2: Image
+Canvas/Main/Build: Button
+Canvas/Main/Build/mask: Image
+-Canvas/Main/Build/buildPoint
+-Canvas/Main/BuildUnlock: Button
+Canvas/Main/skill: Button
+Canvas/Main/skill/mask: Image
+-Canvas/Main/skill/skillPoint
+Canvas/Main/skill/skillAddAnima
+-Canvas/Main/SkillUnlock: Button
+-Canvas/Main/Car: Button
+-Canvas/Main/VipEnter/Button: Button, Image
+Canvas/Main/VipEnter/Button/fill: Image
+Canvas/Main/OnlineEnter: Button
+Canvas/Main/OnlineEnter/bg/fill: Image
+Canvas/Main/OnlineEnter/bg/speed: Text
+Canvas/Main/OnlineEnter/bg/reward: Text
+-Canvas/Main/OnlineEnterUnlock: Button
+-Canvas/Main/FemaleBathEnter/enter: Button
+-Canvas/StartGame
+Canvas/StartGame/level/Text: Text
+Canvas/StartGame/backBtn: Button
+-Canvas/StartGame/backBtn/tip
+Canvas/StartGame/Start: Button
+Canvas/StartGame/buildCell: Button
+Canvas/StartGame/buildCell/Text: Text
+Canvas/StartGame/buildCell/image: Image
+Canvas/StartGame/buildCell/fill: Image
+-Canvas/StartGame/buildCell/Light/Image: Image
+Canvas/StartGame/buildCell/tag
+-Canvas/Upgrade
+Canvas/Upgrade/bg/backBtn: Button
+-Canvas/Upgrade/bg/backBtn/mask/finger
+Canvas/Upgrade/bg/equipImage: Image
+Canvas/Upgrade/bg/equipName: Text
+Canvas/Upgrade/bg/equipContent: Text
+Canvas/Upgrade/bg/equipContentBg/moneyRate: Text
+Canvas/Upgrade/bg/equipContentBg/expRate: Text
+Canvas/Upgrade/bg/equipBuff/Text: Text
+Canvas/Upgrade/bg/equipBuffBg
+Canvas/Upgrade/bg/upgradeBtn: Button
+Canvas/Upgrade/bg/upgradeBtn/price: Text
+Canvas/Upgrade/bg/upgradeBtn/Text: Text
+Canvas/Upgrade/bg/upgradeBtn/mask: Image
+-Canvas/Upgrade/bg/upgradeBtnAd: Button
+Canvas/Upgrade/bg/upgradeBtnAd/count: Text
+-Canvas/Upgrade/bg/upgradeBtnAdVersionA: Button
+Canvas/Upgrade/bg/upgradeBtnAdVersionA/count: Text
+-Canvas/Upgrade/bg/upgradeBtnAdGuide: Button
+-Canvas/Upgrade/bg/upgradeFinish
+" + Lines(new[] { "qiantai", "linyu", "paozao", "cuobei", "zuoyu", "sangna" }, a => $@"
+Canvas/Upgrade/bg/equipArea/{a}: Button
+Canvas/Upgrade/bg/equipArea/{a}/normal
+-Canvas/Upgrade/bg/equipArea/{a}/selected: Canvas") + Lines(Enumerable.Range(0, 10), i => $@"
+Canvas/Upgrade/bg/equipList/{i}/btn: Button
+Canvas/Upgrade/bg/equipList/{i}/mask: Image" + Lines(new[] { "normal", "selected", "unlock", "normalAd", "selectedAd", "unlockAd", "tagUpgrade", "tagUnlock", "tagDisUpgrade", "tagDisUnlock" }, c => $@"
+Canvas/Upgrade/bg/equipList/{i}/{c}") + Lines(new[] { "equipNormal", "equipSelected", "equipUnlock", "equipUnlockAd" }, c => $@"
+Canvas/Upgrade/bg/equipList/{i}/{c}: Image")) + @"
+-Canvas/Guide: Guide
+-Canvas/Guide/carGuide
+-Canvas/Guide/GuideFinger
+-Canvas/Guide/guideText: Text
+-Canvas/MainLine/main1/Text: Text
+-Canvas/MainLine/main2/Text: Text
+-Canvas/MainLine/main3/Text: Text
+-Canvas/MainLine/mainWork
+-Canvas/OnlineGuideBtn: Button
+-Canvas/VipPop
+-Canvas/TitleExpPop/content/enter: Button
+-Canvas/OnlinePop
+" + Lines(new[] { "title: Text", "back: Button", "moneyRate: Text", "expRate: Text", "time: Text", "moneyReward: Text", "expReward: Text", "tip: Text", "DoubleClaim: Button", "DoubleClaim/moneyReward: Text", "DoubleClaim/expReward: Text", "Claim: Button", "full" }, c => $@"
+Canvas/OnlinePop/content/{c}") + @"
+-Canvas/ScratchPop/content/ticket
+-Canvas/ScratchPop/content/ScratchGuide
+" + Lines(new[] { "lastNumber: Text", "guide: Button", "normalContent", "winContent", "failContent", "curNumberBg/line", "curNumber: Text", "winBtn", "failBtn", "expiredWinBtn", "selectBtn: Button", "addBtn: Button", "waitBtn", "rate" }, c => $@"
+Canvas/ScratchPop/content/lottery/{c}") + @"
+-Canvas/ScratchPop/content/SelectPop
+-Canvas/ScratchPop/content/lotteryGuide
+-Canvas/FemaleBathCarPop
+-Canvas/FemaleBathPop
+-Canvas/tiliPop/content/remain: Text
+Canvas/tiliPop/content/Pop1/claim: Button
+Canvas/tiliPop/content/Pop1/back: Button
+Canvas/tiliPop/content/Pop2/back: Button
+-Canvas/Title
+Canvas/Title/back: Button
+" + Lines(new[] { "curTitle: Text", "nextTitle: Text", "grid/imageBg/image: Image", "grid/imageBg/skillName: Text", "grid/imageBg/waitImage", "grid/areaBg: Image", "grid/areaBg/areaName: Text", "upgrade: Button", "upgrade/mask", "upgradeNot: Button", "unlockText", "waitText", "backBtn: Button" }, c => $@"
+Canvas/Title/bg/{c}") + Lines(Enumerable.Range(1, 3), i => $@"
+Canvas/Title/bg/requireBg/cell{i}/content: Text
+Canvas/Title/bg/requireBg/cell{i}/true/target: Text
+Canvas/Title/bg/requireBg/cell{i}/false/target: Text") + @"
+-Canvas/Setting
+Canvas/Setting/back: Button
+" + Lines(new[] { "AudioBtn: Button", "HapticBtn: Button", "audio/true", "audio/false", "haptic/true", "haptic/false", "backBtn: Button", "xieyi: Button", "yinsi: Button" }, c => $@"
+Canvas/Setting/bg/{c}") + @"
+-Canvas/Skill
+" + Lines(new[] { "back: Button", "skillGrid", "unlockDownBg", "downBg/toolBg/tool: Image", "downBg/name: Text", "downBg/level: Text", "downBg/buffBg/normal/cur: Text", "downBg/buffBg/normal/exp: Text", "downBg/buffBg/upgrade/cur: Text", "downBg/buffBg/upgrade/next: Text", "downBg/buffBg/upgrade/curExp: Text", "downBg/buffBg/upgrade/nextExp: Text", "unlockDownBg/toolBg/tool: Image", "unlockDownBg/content: Text", "downBg/jinxiu/price: Text", "downBg/tupoAd/free", "downBg/tupoAd/Text", "downBg/tupoAd/Image", "downBg/tupoAd/time: Text", "downBg/fillBg/fill: Image", "downBg/fillBg/fillText: Text", "downBg/jinxiu: Button", "downBg/jinxiu/peixunRemain/count: Text", "downBg/jinxiu/peixunRemain/time: Text", "downBg/jinxiuAd: Button", "downBg/jinxiuUnlock", "downBg/tupo: Button", "-downBg/GuideFinger", "downBg/tupoAd: Button", "downBg/manjiBtn", "downBg/jinxiuCountAd: Button" }, c => c.StartsWith("-") ? $@"
+-Canvas/Skill/bg/{c.Substring(1)}" : $@"
+Canvas/Skill/bg/{c}") + Lines(Enumerable.Range(0, 9), i => Lines(new[] { "selectedBtn: Button", "selected", "tool: Image", "unlockTool: Image", "unlockTool/Text: Text", "info/name: Text", "info/level: Text", "cd/time: Text", "tag: Image", "tag/Text: Text" }, c => $@"
+Canvas/Skill/bg/skillGrid/{i}/{c}")) + @"
+CanvasFlyGold: Canvas, FlyGold
+CanvasFlyGold/target
+CanvasFlyGold/generate
+CanvasFlyGold/buffTarget
+CanvasFlyGold/starTarget
+CanvasFlyGold/tiliTarget
+CanvasFlyGold/titleTarget
+
+# the scene's models: six areas of ten new models and fewer old ones, a camera for each
+" + Lines(Enumerable.Range(0, 6), a => Lines(Enumerable.Range(0, 10), i => $@"
+Build/new{a}/{i}
+Build/new{a}/{i}/pos1
+Build/new{a}/{i}/pos2
+Cameras/new{a}/{i}: CinemachineVirtualCamera") + Lines(Enumerable.Range(0, OldCount[a]), i => $@"
+Build/old{a}/{i}
+Cameras/old{a}/{i}: CinemachineVirtualCamera")) + @"
+
+# the managers; Start runs in this order: those DevelopManager.Start calls first, SkillManager (its
+# CheckPoint asks DevelopManager) after it
+Managers: LevelDataInit, UIPenetrate, PsManager, MoneyManager2, TimeManager, OnlineRunManager, FemaleBathRemainTime, SkillRemainTimeManager, TitleManager, GuideManager, PlotManager, VipManager, OnlineManager, ScratchManager, FemaleBath, TiliManager, SettingManager, AreaUnlockManager, LoadManager, StartGameBuild, DevelopManager, SkillManager
+AreaTrigger: AreaTrigger
+Load/bg/tag
+Load/bg/leftPos
+Load/bg/rightPos
+Load/bg/fill: Image
+Load/bg/Text: Text
+";
+
+    static string Lines<T>(System.Collections.Generic.IEnumerable<T> items, System.Func<T, string> line) => string.Concat(items.Select(line));
+
+    /// <summary>Builds the persistent objects, sets their inspector fields and loads them; registers
+    /// the Resources prefabs the hub loads (the tip).</summary>
+    public static SceneBuilder LoadPersistent()
+    {
+        GameObject tip = Host.Prefab("tip");
+        tip.AddComponent<RectTransform>();
+        Host.Prefab("Text").transform.SetParent(tip.transform, false);
+        tip.transform.GetChild(0).gameObject.AddComponent<Text>();
+        Host.Resources["tip"] = tip;
+        SceneBuilder b = World.Build(Persistent);
+        b.Get<AudioManager>("AudioManager").audioSource = Prefab("audio", typeof(AudioSource));
+        b.Load();
+        Object.DontDestroyOnLoad(b["TGManager"]);
+        Object.DontDestroyOnLoad(b["AudioManager"]);
+        return b;
+    }
+
+    /// <summary>Builds the hub with its inspector fields set; Load() puts it in the scene.</summary>
+    public static SceneBuilder BuildDevelop(string extra = "")
+    {
+        SceneBuilder b = World.Build(Develop + extra);
+        var dm = b.Get<DevelopManager>("Managers");
+        dm.mask = b.Get<Image>("Canvas/mask");
+        dm.mudCountText = b.Get<TextMesh>("MudCount");
+        dm.newEquip = Enumerable.Range(0, 6).Select(a => b["Build/new" + a].transform).ToArray();
+        dm.oldEquip = Enumerable.Range(0, 6).Select(a => b["Build/old" + a].transform).ToArray();
+        dm.newCamera = Enumerable.Range(0, 6).Select(a => b["Cameras/new" + a].transform).ToArray();
+        dm.oldCamera = Enumerable.Range(0, 6).Select(a => b["Cameras/old" + a].transform).ToArray();
+        dm.viewCamera = b["Main Camera/viewCamera"].transform;
+        dm.rubPlayCamera = b.Get<CinemachineVirtualCamera>("Cameras/rubPlay");
+        dm.qiantaiCamera = b.Get<CinemachineVirtualCamera>("Cameras/qiantai");
+        dm.linyuCamera = b.Get<CinemachineVirtualCamera>("Cameras/linyu");
+        dm.paozaoCamera = b.Get<CinemachineVirtualCamera>("Cameras/paozao");
+        dm.cuozaoCamera = b.Get<CinemachineVirtualCamera>("Cameras/cuozao");
+        dm.zuoyuCamera = b.Get<CinemachineVirtualCamera>("Cameras/zuoyu");
+        dm.sangnaCamera = b.Get<CinemachineVirtualCamera>("Cameras/sangna");
+        dm.airMat = new Material();
+        dm.area1Sprites = Sprites(10); dm.area2Sprites = Sprites(10); dm.area3Sprites = Sprites(10);
+        dm.area4Sprites = Sprites(10); dm.area5Sprites = Sprites(10); dm.area6Sprites = Sprites(10);
+        dm.area1SpritesOld = Sprites(10); dm.area2SpritesOld = Sprites(10); dm.area3SpritesOld = Sprites(10);
+        dm.area4SpritesOld = Sprites(10); dm.area5SpritesOld = Sprites(10); dm.area6SpritesOld = Sprites(10);
+
+        b.Get<LoadManager>("Managers").loadGo = b["Load"];
+        b.Get<TitleManager>("Managers").title = b["Canvas/Title"];
+        b.Get<SettingManager>("Managers").setting = b["Canvas/Setting"];
+        b.Get<PsManager>("Managers").buildPs = Host.Prefab("buildPs");
+        var guide = b.Get<GuideManager>("Managers");
+        guide.dazaPs = Host.Prefab("dazaPs");
+        guide.bossGuideCamera = b["Cameras/bossGuide"];
+        guide.bossGuideAnima = Host.Prefab("bossGuideAnima");
+        var plot = b.Get<PlotManager>("Managers");
+        plot.lihuiPop = b["Plot/lihuiPop"].transform;
+        plot.vipPop = b["Plot/vipPop"].transform;
+        plot.qiantaiPop = b["Plot/qiantaiPop"].transform;
+        plot.meiAnimator = b.Get<Animator>("Plot/lihuiPop/mei1");
+        var vip = b.Get<VipManager>("Managers");
+        vip.vipMan = Prefab("vipMan", typeof(VipCustomer));
+        vip.birthPos = b["Vip/birth"].transform;
+        vip.targetPos = b["Vip/target"].transform;
+        vip.leavePos = b["Vip/leave"].transform;
+        var areas = b.Get<AreaUnlockManager>("Managers");
+        areas.oldGos = Enumerable.Range(0, 5).Select(k => b["Areas/old" + k]).ToArray();
+        areas.newGos = Enumerable.Range(0, 5).Select(k => b["Areas/new" + k]).ToArray();
+        areas.unlockGos = Enumerable.Range(0, 5).Select(k => b["Areas/unlock" + k]).ToArray();
+        areas.unlockPs = Enumerable.Range(0, 5).Select(k => b["Areas/ps" + k]).ToArray();
+        areas.linyuPs = b["Areas/linyuPs"];
+        areas.paozaoPs = b["Areas/paozaoPs"];
+        areas.sangnaPs = b["Areas/sangnaPs"];
+        areas.titleUnlockImage = Sprites(5);
+        b.Get<ScratchManager>("Managers").scratchCamera = b["Cameras/scratch"];
+        b.Get<FemaleBath>("Managers").femaleCamera = b["Cameras/female"];
+        var skill = b.Get<SkillManager>("Managers");
+        skill.skillSprite1 = Sprites(9); skill.skillSprite2 = Sprites(9); skill.skillSprite3 = Sprites(9);
+        skill.skillSpriteShadow = Sprites(9); skill.skillSpriteShadow2 = Sprites(9); skill.tagSprites = Sprites(9);
+        skill.skillAddCell = Host.Prefab("skillAddCell");
+        var fly = b.Get<FlyGold>("CanvasFlyGold");
+        fly.flyGold = Prefab("flyGold", typeof(Image)).transform;
+        fly.flyTili = Prefab("flyTili", typeof(Image)).transform;
+        fly.flyStar = Prefab("flyStar", typeof(Image)).transform;
+        fly.flyTitle = Prefab("flyTitle", typeof(Image)).transform;
+        fly.flyBuff = Prefab("flyBuff", typeof(Image)).transform;
+        fly.generatePos = b["CanvasFlyGold/generate"].transform;
+        fly.targetPos = b["CanvasFlyGold/target"].transform;
+        fly.targetBuffPos = b["CanvasFlyGold/buffTarget"].transform;
+        fly.targetStarPos = b["CanvasFlyGold/starTarget"].transform;
+        fly.targetTiliPos = b["CanvasFlyGold/tiliTarget"].transform;
+        fly.targetTitlePos = b["CanvasFlyGold/titleTarget"].transform;
+        fly.moneyScale = b["Canvas/Common/bg/money"].transform;
+        fly.expScale1 = fly.expScale2 = b["Canvas/Common/bg/title"].transform;
+        fly.tiliScale = b["Canvas/Common/bg/tili"].transform;
+        return b;
+    }
+
+    static Sprite[] Sprites(int n) => Enumerable.Range(0, n).Select(_ => new Sprite()).ToArray();
+
+    static GameObject Prefab(string name, System.Type component)
+    {
+        GameObject go = Host.Prefab(name);
+        go.AddComponent(component);
+        return go;
+    }
+}
