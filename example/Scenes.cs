@@ -168,6 +168,10 @@ Canvas/Upgrade/bg/equipList/{i}/{c}: Image")) + @"
 -Canvas/MainLine/mainWork
 -Canvas/OnlineGuideBtn: Button
 -Canvas/VipPop
+Canvas/VipPop/contentMan/Claim: Button
+Canvas/VipPop/contentMan/back: Button
+Canvas/VipPop/contentWoman/Claim: Button
+Canvas/VipPop/contentWoman/back: Button
 -Canvas/TitleExpPop/content/enter: Button
 -Canvas/OnlinePop
 " + Lines(new[] { "title: Text", "back: Button", "moneyRate: Text", "expRate: Text", "time: Text", "moneyReward: Text", "expReward: Text", "tip: Text", "DoubleClaim: Button", "DoubleClaim/moneyReward: Text", "DoubleClaim/expReward: Text", "Claim: Button", "full" }, c => $@"
@@ -286,7 +290,10 @@ Load/bg/Text: Text
         plot.qiantaiPop = b["Plot/qiantaiPop"].transform;
         plot.meiAnimator = b.Get<Animator>("Plot/lihuiPop/mei1");
         var vip = b.Get<VipManager>("Managers");
-        vip.vipMan = Prefab("vipMan", typeof(VipCustomer));
+        vip.vipMan = Prefab("vipMan", typeof(Pathfinding.AIPath));
+        vip.vipMan.AddComponent<Pathfinding.AIDestinationSetter>();
+        Prefab("model", typeof(Animator)).transform.SetParent(vip.vipMan.transform, false);
+        vip.vipMan.AddComponent<VipCustomer>();
         vip.birthPos = b["Vip/birth"].transform;
         vip.targetPos = b["Vip/target"].transform;
         vip.leavePos = b["Vip/leave"].transform;
