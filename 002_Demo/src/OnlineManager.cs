@@ -281,10 +281,7 @@ public class OnlineManager : MonoBehaviour
                 MoneyManager2.Instance.GetMoney(moneyReward*2);
                 ES3.Save("titleExp", (int)ES3.Load("titleExp", 0) + expReward * 2);
                 FlyGold.Instance.ShowOnlineAnima(moneyReward*2, expReward*2);
-                // The back button already runs the normal claim, so after the ad the player
-                // receives the doubled amount plus the normal amount (3x in total), and the haptic
-                // and click sound play twice.
-                offBackBtn.onClick.Invoke();
+                offlinePop.gameObject.SetActive(false);
                 TitleManager.Instance.UpdateTitleProgress();
                 DevelopManager.Instance.CheckPoint();
                 DevelopManager.Instance.ShowHighlighter();

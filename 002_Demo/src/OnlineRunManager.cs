@@ -67,8 +67,9 @@ public class OnlineRunManager : MonoBehaviour
             int time = ES3.Load<int>("OnlineTime", 0);
             yield return null;
             // Rates are per hour, so each tick adds one 3600th; a rate of 7200 adds 2 per tick.
-            float _totalMoneyRate = ((float)GetTotalMoneyRate()) / 3600;
-            float _totalExpRate = ((float)GetTotalExpRate()) / 3600;
+            // Nothing accrues once the counter is at the cap.
+            float _totalMoneyRate = time < maxOnlineTime ? ((float)GetTotalMoneyRate()) / 3600 : 0;
+            float _totalExpRate = time < maxOnlineTime ? ((float)GetTotalExpRate()) / 3600 : 0;
             totalMoney += _totalMoneyRate;
             yield return null;
             totalExp += _totalExpRate;
@@ -77,8 +78,8 @@ public class OnlineRunManager : MonoBehaviour
             // is still stored.
             ES3.Save<int>("OnlineTime", time + 1);
             yield return null;
-            // At the cap the counter is pinned to maxOnlineTime, but money and experience for this
-            // tick have already been added above.
+            // At the cap the counter is pinned to maxOnlineTime; the tick that reaches it still
+            // paid above.
             if (time + 1 >= maxOnlineTime)
             {
                 ES3.Save<int>("OnlineTime", maxOnlineTime);

@@ -1,0 +1,455 @@
+using System;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+using UnityEngine.SceneManagement;
+
+/// <summary>J9 idle and offline income, J10 stamina: the hub ("Develop") with the managers these
+/// jobs call, each test from the host's start.</summary>
+public class IncomeStaminaTests : EngineTest
+{
+    const string Hub = @"
+        LevelData: LevelData
+        Time: TimeManager, OnlineRunManager, TiliRemainTime, FemaleBathRemainTime
+        Managers: LevelDataInit, AudioManager, TitleManager, GuideManager, ScratchManager, VipManager, MoneyManager2, FlyGold, TGManager, LoadManager, DevelopManager, SkillManager, SkillRemainTimeManager, OnlineManager, TiliManager
+        Require/Text: TextMesh
+        maipiaoche
+        Canvas: Canvas
+        -Canvas/Upgrade
+        -Canvas/OnlinePop
+        -Canvas/OfflinePop
+        -Canvas/tiliPop
+        -Canvas/Title
+        -Canvas/Skill
+        -Canvas/ScratchPop
+        -Canvas/TitleExpPop
+        Canvas/Main/Start: Button
+        Canvas/Main/Build: Button
+        Canvas/Main/Build/buildPoint
+        Canvas/Main/skill: Button
+        Canvas/Main/BuildUnlock: Button
+        Canvas/Main/SkillUnlock: Button
+        Canvas/Main/OnlineEnter/bg: Button
+        Canvas/Main/OnlineEnter/bg/fill: Image
+        Canvas/Main/OnlineEnter/bg/speed: Text
+        Canvas/Main/OnlineEnter/bg/reward: Text
+        Canvas/Main/OnlineEnterUnlock
+        -Canvas/Upgrade/bg/backBtn: Button
+        Canvas/Upgrade/bg/equipImage: Image
+        Canvas/Upgrade/bg/equipName: Text
+        Canvas/Upgrade/bg/equipContent: Text
+        Canvas/Upgrade/bg/equipContentBg/moneyRate: Text
+        Canvas/Upgrade/bg/equipContentBg/expRate: Text
+        Canvas/Upgrade/bg/upgradeBtn: Button
+        Canvas/Upgrade/bg/upgradeBtn/price: Text
+        Canvas/Upgrade/bg/upgradeBtn/Text: Text
+        Canvas/Upgrade/bg/upgradeBtnAd: Button
+        Canvas/Upgrade/bg/upgradeBtnAdVersionA: Button
+        Canvas/Upgrade/bg/upgradeFinish
+        Canvas/Upgrade/bg/equipList
+        Canvas/Upgrade/bg/equipBuff/Text: Text
+        Canvas/Upgrade/bg/equipBuffBg
+        Canvas/Upgrade/bg/equipArea/qiantai: Button
+        Canvas/Upgrade/bg/equipArea/linyu: Button
+        Canvas/Upgrade/bg/equipArea/paozao: Button
+        Canvas/Upgrade/bg/equipArea/cuobei: Button
+        Canvas/Upgrade/bg/equipArea/zuoyu: Button
+        Canvas/Upgrade/bg/equipArea/sangna: Button
+        -Canvas/StartGame/level/Text: Text
+        Canvas/StartGame/backBtn: Button
+        Canvas/StartGame/backBtn/tip
+        Canvas/StartGame/Start: Button
+        Canvas/Common/Setting: Button
+        Canvas/Common/bg/money/moneyText#money: Text
+        Canvas/Common/bg/title: Button
+        Canvas/Common/bg/title/name: Text
+        Canvas/Common/bg/title/level: Text
+        Canvas/Common/bg/buff/buffText: Text
+        Canvas/Common/bg/tili/fill: Image
+        Canvas/Common/bg/tili/fillText#tili: Text
+        Canvas/Common/bg/tili/timeBg/remainTime: Text
+        Canvas/Common/bg/tili/tiliBtn: Button
+        -Canvas/OnlinePop/content/title: Text
+        Canvas/OnlinePop/content/moneyRate: Text
+        Canvas/OnlinePop/content/expRate: Text
+        Canvas/OnlinePop/content/time: Text
+        Canvas/OnlinePop/content/moneyReward: Text
+        Canvas/OnlinePop/content/expReward: Text
+        Canvas/OnlinePop/content/tip: Text
+        Canvas/OnlinePop/content/back: Button
+        Canvas/OnlinePop/content/Claim: Button
+        Canvas/OnlinePop/content/DoubleClaim: Button
+        Canvas/OnlinePop/content/DoubleClaim/moneyReward: Text
+        Canvas/OnlinePop/content/DoubleClaim/expReward: Text
+        Canvas/OnlinePop/content/full
+        -Canvas/OfflinePop/content/moneyRate: Text
+        Canvas/OfflinePop/content/expRate: Text
+        Canvas/OfflinePop/content/time: Text
+        Canvas/OfflinePop/content/moneyReward: Text
+        Canvas/OfflinePop/content/expReward: Text
+        Canvas/OfflinePop/content/back: Button
+        Canvas/OfflinePop/content/Claim: Button
+        Canvas/OfflinePop/content/DoubleClaim: Button
+        Canvas/OfflinePop/content/DoubleClaim/moneyReward: Text
+        Canvas/OfflinePop/content/DoubleClaim/expReward: Text
+        Canvas/OfflinePop/content/full
+        -Canvas/tiliPop/content/remain: Text
+        Canvas/tiliPop/content/Pop1/claim: Button
+        Canvas/tiliPop/content/Pop1/back: Button
+        Canvas/tiliPop/content/Pop2/back: Button
+        Canvas/tiliPop/content/Pop2/remain: Text
+        Canvas/Main/skill/skillPoint
+        Canvas/Main/Car
+        Canvas/Main/VipEnter/Button: Button
+        Canvas/Guide/carGuide
+        Canvas/Guide/GuideFinger
+        Canvas/Guide/guideText
+        Canvas/guideMask
+        Canvas/skillMask
+        Canvas/MainLine/main1
+        Canvas/MainLine/main2
+        Canvas/MainLine/main3
+        Canvas/MainLine/mainWork
+        Canvas/OnlineGuideBtn: Button
+        Canvas/Mask: Image
+        Canvas/VipPop
+        -Canvas/TitleExpPop/content/enter: Button
+        -Canvas/Title/back: Button
+        Canvas/Title/bg/curTitle: Text
+        Canvas/Title/bg/nextTitle: Text
+        Canvas/Title/bg/grid/imageBg/image: Image
+        Canvas/Title/bg/grid/imageBg/skillName: Text
+        Canvas/Title/bg/grid/imageBg/waitImage
+        Canvas/Title/bg/grid/areaBg: Image
+        Canvas/Title/bg/grid/areaBg/areaName: Text
+        Canvas/Title/bg/upgrade: Button
+        Canvas/Title/bg/upgrade/mask
+        Canvas/Title/bg/upgradeNot: Button
+        Canvas/Title/bg/unlockText
+        Canvas/Title/bg/waitText
+        Canvas/Title/bg/backBtn: Button
+        Canvas/Common/bg/title/Image/titlePoint
+        Canvas/Common/bg/title/Image/Text: Text
+        Canvas/Common/bg/title/progress/fillBg/fill: Image
+        Canvas/Common/bg/title/progress/fillBg/fillText: Text
+        -Canvas/Skill/bg/back: Button
+        Canvas/Skill/bg/unlockDownBg
+        Canvas/Skill/bg/downBg/toolBg/tool: Image
+        Canvas/Skill/bg/downBg/name: Text
+        Canvas/Skill/bg/downBg/level: Text
+        Canvas/Skill/bg/downBg/buffBg/normal/cur: Text
+        Canvas/Skill/bg/downBg/buffBg/normal/exp: Text
+        Canvas/Skill/bg/downBg/buffBg/upgrade/cur: Text
+        Canvas/Skill/bg/downBg/buffBg/upgrade/next: Text
+        Canvas/Skill/bg/downBg/buffBg/upgrade/curExp: Text
+        Canvas/Skill/bg/downBg/buffBg/upgrade/nextExp: Text
+        Canvas/Skill/bg/downBg/fillBg/fill: Image
+        Canvas/Skill/bg/downBg/fillBg/fillText: Text
+        Canvas/Skill/bg/downBg/jinxiu: Button
+        Canvas/Skill/bg/downBg/jinxiu/price: Text
+        Canvas/Skill/bg/downBg/jinxiu/peixunRemain/count: Text
+        Canvas/Skill/bg/downBg/jinxiu/peixunRemain/time: Text
+        Canvas/Skill/bg/downBg/jinxiuUnlock
+        Canvas/Skill/bg/downBg/jinxiuAd: Button
+        Canvas/Skill/bg/downBg/tupo: Button
+        Canvas/Skill/bg/downBg/tupoAd: Button
+        Canvas/Skill/bg/downBg/tupoAd/free
+        Canvas/Skill/bg/downBg/tupoAd/Text
+        Canvas/Skill/bg/downBg/tupoAd/Image
+        Canvas/Skill/bg/downBg/manjiBtn
+        Canvas/Skill/bg/downBg/jinxiuCountAd: Button
+        -Canvas/ScratchPop/content/ticket
+        Canvas/ScratchPop/content/ScratchGuide
+        Canvas/ScratchPop/content/lottery/lastNumber: Text
+        Canvas/ScratchPop/content/lottery/guide: Button
+        Canvas/ScratchPop/content/lottery/normalContent
+        Canvas/ScratchPop/content/lottery/winContent
+        Canvas/ScratchPop/content/lottery/failContent
+        Canvas/ScratchPop/content/lottery/curNumberBg/line
+        Canvas/ScratchPop/content/lottery/curNumber
+        Canvas/ScratchPop/content/lottery/winBtn
+        Canvas/ScratchPop/content/lottery/failBtn
+        Canvas/ScratchPop/content/lottery/expiredWinBtn
+        Canvas/ScratchPop/content/lottery/selectBtn: Button
+        Canvas/ScratchPop/content/lottery/addBtn: Button
+        Canvas/ScratchPop/content/lottery/waitBtn
+        Canvas/ScratchPop/content/lottery/rate
+        Canvas/ScratchPop/content/SelectPop
+        Canvas/ScratchPop/content/lotteryGuide
+        CanvasFlyGold/target
+        Main Camera#MainCamera: Camera
+    ";
+
+    static string Cells() => string.Concat(Enumerable.Range(1, 3).Select(i => $@"
+        Canvas/Title/bg/requireBg/cell{i}/content: Text
+        Canvas/Title/bg/requireBg/cell{i}/true/target: Text
+        Canvas/Title/bg/requireBg/cell{i}/false/target: Text")) + string.Concat(Enumerable.Range(0, 9).Select(i => $@"
+        Canvas/Skill/bg/skillGrid/c{i}/tool: Image
+        Canvas/Skill/bg/skillGrid/c{i}/unlockTool: Image
+        Canvas/Skill/bg/skillGrid/c{i}/unlockTool/Text: Text
+        Canvas/Skill/bg/skillGrid/c{i}/info/name: Text
+        Canvas/Skill/bg/skillGrid/c{i}/info/level: Text
+        Canvas/Skill/bg/skillGrid/c{i}/selectedBtn: Button
+        Canvas/Skill/bg/skillGrid/c{i}/selected
+        Canvas/Skill/bg/skillGrid/c{i}/cd
+        Canvas/Skill/bg/skillGrid/c{i}/upgradeTag
+        Canvas/Skill/bg/skillGrid/c{i}/tag: Image
+        Canvas/Skill/bg/skillGrid/c{i}/tag/Text: Text"));
+
+    /// <summary>Opens the hub on a save past the tutorial (title 3, the income entry unlocked),
+    /// with the given keys saved first, as the scene would: returning to the main view.</summary>
+    static SceneBuilder Open(params (string key, object value)[] save)
+    {
+        foreach (var kv in new (string, object)[] { ("guideStep", 3), ("totalLevel", 10), ("titleLevel", 3), ("FemaleWork", true), ("OnlineGuide", true), ("equip0_0", true), ("equip0_1", true) }.Concat(save))
+            ES3.Save(kv.Item1, kv.Item2);
+        GameObject tip = Host.Prefab("tip");
+        Host.Prefab("text").AddComponent<Text>().transform.SetParent(tip.transform, false);
+        Host.Resources["tip"] = tip;
+        Host.Scenes["RubBack"] = () => { };
+        SceneBuilder b = World.Build(Hub + Cells());
+        Transform icon = Host.Prefab("icon").AddComponent<Image>().transform, target = b["CanvasFlyGold/target"].transform;
+        DevelopManager d = b.Get<DevelopManager>("Managers");
+        d.newEquip = d.oldEquip = new Transform[0];
+        d.mask = b.Get<Image>("Canvas/Mask");
+        d.mudCountText = b.Get<TextMesh>("Require/Text");
+        Sprite[] nine = Enumerable.Range(0, 9).Select(i => new Sprite()).ToArray();
+        SkillManager s = b.Get<SkillManager>("Managers");
+        s.skillSprite1 = s.skillSprite2 = s.skillSprite3 = s.skillSpriteShadow = s.skillSpriteShadow2 = s.tagSprites = nine;
+        b.Get<TitleManager>("Managers").title = b["Canvas/Title"];
+        AudioManager audio = b.Get<AudioManager>("Managers");
+        audio.audioSource = Host.Prefab("audio");
+        audio.audioSource.AddComponent<AudioSource>();
+        FlyGold fly = b.Get<FlyGold>("Managers");
+        fly.flyGold = fly.flyTili = fly.flyTitle = icon;
+        fly.generatePos = fly.targetPos = fly.targetTiliPos = fly.targetTitlePos = fly.moneyScale = fly.tiliScale = fly.expScale1 = fly.expScale2 = target;
+        OnlineManager online = b.Get<OnlineManager>("Managers");
+        online.flyGold = online.flyExp = icon;
+        online.qiantaiPos = target;
+        b.Get<VipManager>("Managers").enabled = false; // its Init is another job's (J15); only GenerateVipPop is called here
+        b.Get<LevelData>("LevelData").returnMain = true;
+        b.Get<LevelData>("LevelData").firstEnter = false;
+        b.Load();
+        Host.Step();
+        return b;
+    }
+
+    /// <summary>Quits, lets the given time pass and starts the hub again on the same save.</summary>
+    static SceneBuilder Restart(TimeSpan away, params (string key, object value)[] save)
+    {
+        Host.ApplicationQuit();
+        Host.Reset();
+        UnbiasedTime.Offset = away;
+        return Open(save);
+    }
+
+    static int Rate(Func<LevelData, System.Collections.Generic.List<int[]>> table) => table(LevelData.Instance)[0][0] + table(LevelData.Instance)[0][1];
+    static string TextOf(SceneBuilder b, string path) => b.Get<Text>(path).text;
+    static int Money => ES3.Load("money", 0);
+
+    [Fact]
+    public void J9_idle_income_accrues_from_the_built_equipment_and_the_claim_pays_it()
+    {
+        SceneBuilder b = Open(("OnlineMoney", 1000f), ("OnlineExp", 10f), ("money", 50));
+        int moneyRate = Rate(l => l.allEquipMoneyRate), expRate = Rate(l => l.allEquipExpRate);
+        Assert.True(b["Canvas/Main/OnlineEnter"].activeSelf);
+        Assert.Equal(Conversion.StringUnit(moneyRate) + "/h", TextOf(b, "Canvas/Main/OnlineEnter/bg/speed"));
+
+        Host.Run(30f);
+        int ticks = ES3.Load("OnlineTime", 0);
+        Assert.InRange(ticks, 10, 30);
+        OnlineRunManager.Instance.SettleMoney(true); // a visitor pays at the desk
+        Host.Run(1.5f);
+        float accrued = ES3.Load("OnlineMoney", 0f) - 1000f;
+        Assert.InRange(accrued, moneyRate / 3600f * ticks - 0.01f, moneyRate / 3600f * (ticks + 2) + 0.01f);
+
+        Host.Click(b.Get<Button>("Canvas/Main/OnlineEnter/bg"));
+        Assert.True(b["Canvas/OnlinePop"].activeSelf);
+        int pending = (int)ES3.Load("OnlineMoney", 0f), pendingExp = (int)ES3.Load("OnlineExp", 0f);
+        Assert.Equal(Conversion.StringUnit(ES3.Load("OnlineMoney", 0f)), TextOf(b, "Canvas/OnlinePop/content/moneyReward"));
+        Assert.Equal(Conversion.StringUnit(expRate) + "/小时", TextOf(b, "Canvas/OnlinePop/content/expRate"));
+        Host.Click("Canvas/OnlinePop/content/Claim");
+        Assert.Equal(50 + pending, Money);
+        Assert.Equal(pendingExp, ES3.Load("titleExp", 0));
+        Assert.Equal(0f, ES3.Load("OnlineMoney", -1f));
+        Assert.Equal(0, ES3.Load("OnlineTime", -1));
+        Assert.False(b["Canvas/OnlinePop"].activeSelf);
+        Host.Run(3f);
+        Assert.Empty(Host.Errors);
+    }
+
+    [Fact]
+    public void J9_idle_gains_stop_at_the_two_hour_cap_and_the_pop_shows_full()
+    {
+        int max = 120 * 60;
+        SceneBuilder b = Open(("OnlineTime", max - 2));
+        Host.Run(20f);
+        Assert.InRange(ES3.Load("OnlineTime", 0), max, max + 1); // pinned at the cap each tick
+        Host.ApplicationPause(true); // settles into the saved total
+        Host.ApplicationPause(false);
+        Assert.InRange(ES3.Load("OnlineMoney", 0f), 0f, Rate(l => l.allEquipMoneyRate) / 3600f * 2 + 0.01f);
+        Host.Click(b.Get<Button>("Canvas/Main/OnlineEnter/bg"));
+        Assert.True(b["Canvas/OnlinePop/content/full"].activeSelf);
+        Assert.False(b["Canvas/OnlinePop/content/time"].activeSelf);
+        Assert.Empty(Host.Errors);
+    }
+
+    [Fact]
+    public void J9_idle_double_claim_pays_twice_after_an_ad_and_nothing_without_one()
+    {
+        SceneBuilder b = Open(("OnlineMoney", 500f), ("OnlineExp", 20f), ("money", 0));
+        Host.Click(b.Get<Button>("Canvas/Main/OnlineEnter/bg"));
+        Assert.Equal(Conversion.StringUnit(1000f), TextOf(b, "Canvas/OnlinePop/content/DoubleClaim/moneyReward"));
+        Host.Click("Canvas/OnlinePop/content/DoubleClaim");
+        Host.Step();
+        Assert.Equal(0, Money); // no ad ready: only the tip
+        Assert.Equal("广告未准备好", GameObject.Find("Canvas").GetComponentsInChildren<Text>().Last().text);
+
+        Together.TGSDK.SetAdReady(true);
+        Host.Click("Canvas/OnlinePop/content/DoubleClaim");
+        Host.Step();
+        Assert.Equal(1000, Money);
+        Assert.Equal(40, ES3.Load("titleExp", 0));
+        Assert.Equal(0f, ES3.Load("OnlineMoney", -1f));
+        Assert.False(b["Canvas/OnlinePop"].activeSelf);
+        Assert.Empty(Host.Errors);
+    }
+
+    [Fact]
+    public void J9_offline_pop_pays_for_the_time_away_once_and_double_by_ad_pays_exactly_twice()
+    {
+        Open(("money", 0));
+        int moneyRate = Rate(l => l.allEquipMoneyRate), expRate = Rate(l => l.allEquipExpRate);
+        SceneBuilder b = Restart(TimeSpan.FromHours(1));
+        Host.Run(0.5f);
+        Assert.True(b["Canvas/OfflinePop"].activeSelf);
+        Assert.Equal(Conversion.StringUnit(moneyRate), TextOf(b, "Canvas/OfflinePop/content/moneyReward"));
+        Assert.StartsWith("01:00:0", TextOf(b, "Canvas/OfflinePop/content/time"));
+        Together.TGSDK.SetAdReady(true);
+        Host.Click("Canvas/OfflinePop/content/DoubleClaim");
+        Host.Step();
+        Assert.Equal(moneyRate * 2, Money);
+        Assert.Equal(expRate * 2, ES3.Load("titleExp", 0));
+        Assert.False(b["Canvas/OfflinePop"].activeSelf);
+
+        // Back pays the plain reward; more than 2 h counts as 2 h and shows "full".
+        b = Restart(TimeSpan.FromHours(1) + TimeSpan.FromHours(5), ("money", 0));
+        Host.Run(0.5f);
+        Assert.True(b["Canvas/OfflinePop/content/full"].activeSelf);
+        Host.Click("Canvas/OfflinePop/content/back");
+        Assert.Equal(moneyRate * 2, Money);
+        Assert.Empty(Host.Errors);
+    }
+
+    [Fact]
+    public void J9_offline_pop_needs_three_minutes_away_and_title_two_and_comes_on_resume_too()
+    {
+        Open();
+        SceneBuilder b = Restart(TimeSpan.FromSeconds(150));
+        Host.Run(0.5f);
+        Assert.False(b["Canvas/OfflinePop"].activeSelf);
+        b = Restart(TimeSpan.FromHours(1), ("titleLevel", 1));
+        Host.Run(0.5f);
+        Assert.False(b["Canvas/OfflinePop"].activeSelf);
+
+        b = Restart(TimeSpan.FromHours(2), ("titleLevel", 3), ("money", 0));
+        Host.ApplicationPause(true);
+        UnbiasedTime.Offset += TimeSpan.FromMinutes(30);
+        Host.ApplicationPause(false);
+        Host.Run(0.5f);
+        Assert.True(b["Canvas/OfflinePop"].activeSelf);
+        Host.Click("Canvas/OfflinePop/content/Claim");
+        Assert.Equal(Rate(l => l.allEquipMoneyRate) / 2, Money);
+        Assert.Empty(Host.Errors);
+    }
+
+    [Fact]
+    public void J9_a_new_day_resets_the_daily_counts_and_the_same_day_keeps_them()
+    {
+        int today = UnbiasedTime.Instance.Now().DayOfYear;
+        Open(("curDay", today), ("tiliAdCount", 1), ("todayRewardCount", 3));
+        Assert.Equal(1, ES3.Load("tiliAdCount", 0));
+        Assert.Equal(3, ES3.Load("todayRewardCount", 0));
+
+        Restart(TimeSpan.FromDays(1));
+        Assert.Equal(5, ES3.Load("tiliAdCount", 0));
+        Assert.Equal(0, ES3.Load("todayRewardCount", -1));
+        Assert.Equal(UnbiasedTime.Instance.Now().DayOfYear, ES3.Load("curDay", 0));
+        Assert.Equal(5, ES3.Load<int[]>("lottery_lastNumber", null).Distinct().Count());
+        Assert.Empty(Host.Errors);
+    }
+
+    [Fact]
+    public void J10_stamina_is_spent_on_a_shift_and_refilled_by_ad_when_short()
+    {
+        SceneBuilder b = Open(("tili", 60));
+        Assert.Equal("60/60", TextOf(b, "Canvas/Common/bg/tili/fillText"));
+        b["Canvas/StartGame"].SetActive(true);
+        Host.Click("Canvas/StartGame/Start");
+        Assert.Equal(55, ES3.Load("tili", 0));
+        Host.Run(1f);
+        Assert.Equal("RubBack", Host.ActiveScene);
+
+        b = Restart(TimeSpan.Zero, ("tili", 3), ("tiliAdCount", 2));
+        b["Canvas/StartGame"].SetActive(true);
+        Host.Click("Canvas/StartGame/Start");
+        Assert.Equal(3, ES3.Load("tili", 0));
+        Assert.True(b["Canvas/tiliPop"].activeSelf);
+        Assert.Equal("今日免费次数:2", TextOf(b, "Canvas/tiliPop/content/remain"));
+        Host.Click("Canvas/tiliPop/content/Pop1/claim"); // no ad ready
+        Host.Step();
+        Assert.Equal(3, ES3.Load("tili", 0));
+
+        Together.TGSDK.SetAdReady(true);
+        Host.Click("Canvas/tiliPop/content/Pop1/claim");
+        Host.Step();
+        Assert.Equal(33, ES3.Load("tili", 0));
+        Assert.Equal(1, ES3.Load("tiliAdCount", 0));
+        Assert.False(b["Canvas/tiliPop"].activeSelf);
+        Host.Run(3f);
+        Assert.Equal("33/60", TextOf(b, "Canvas/Common/bg/tili/fillText"));
+        Assert.Empty(Host.Errors);
+    }
+
+    [Fact]
+    public void J10_last_free_refill_turns_the_pop_to_the_wait_page()
+    {
+        SceneBuilder b = Open(("tili", 10), ("tiliAdCount", 1), ("curDay", UnbiasedTime.Instance.Now().DayOfYear));
+        int pops = LevelData.Instance.inPopCount;
+        Together.TGSDK.SetAdReady(true);
+        Host.Click("Canvas/Common/bg/tili/tiliBtn");
+        Host.Click("Canvas/tiliPop/content/Pop1/claim");
+        Host.Step();
+        Assert.Equal(40, ES3.Load("tili", 0));
+        Assert.Equal(0, ES3.Load("tiliAdCount", -1));
+
+        Host.Click("Canvas/Common/bg/tili/tiliBtn");
+        Assert.False(b["Canvas/tiliPop/content/Pop1"].activeSelf);
+        Assert.True(b["Canvas/tiliPop/content/Pop2"].activeSelf);
+        Host.Run(1.1f);
+        Assert.Equal(TimeManager.Instance.FormatTime(TimeManager.Instance.GetDayRemainSeconds(), 3).Substring(0, 5), TextOf(b, "Canvas/tiliPop/content/Pop2/remain").Substring(0, 5));
+        Host.Click("Canvas/tiliPop/content/Pop2/back");
+        Assert.False(b["Canvas/tiliPop"].activeSelf);
+        Assert.Equal(pops, LevelData.Instance.inPopCount);
+        Assert.Empty(Host.Errors);
+    }
+
+    [Fact]
+    public void J10_stamina_regenerates_one_a_minute_online_and_offline_up_to_sixty()
+    {
+        SceneBuilder b = Open(("tili", 50));
+        Host.Run(30f);
+        Assert.Equal("00:00:3", TextOf(b, "Canvas/Common/bg/tili/timeBg/remainTime").Substring(0, 7));
+        Host.Run(40f);
+        Assert.Equal(51, ES3.Load("tili", 0));
+
+        Restart(TimeSpan.FromSeconds(310));
+        Host.Run(0.5f);
+        Assert.Equal(56, ES3.Load("tili", 0));
+        b = Restart(TimeSpan.FromSeconds(310) + TimeSpan.FromHours(1));
+        Host.Run(1.5f);
+        Assert.Equal(60, ES3.Load("tili", 0));
+        Assert.Equal("00:00:00", TextOf(b, "Canvas/Common/bg/tili/timeBg/remainTime"));
+        Assert.Empty(Host.Errors);
+    }
+}
