@@ -585,4 +585,108 @@ public class TreatmentTests : EngineTest
         Assert.Single(log.ToString().Split('\n'), l => l.Trim() == "123");
         Assert.Empty(Host.Errors);
     }
+
+    // ---- J26 ear cleaning ----
+
+    const string EarSpec = @"
+        Global: Global
+        Ear: New_EarMgr
+        Ear/camera: Camera
+        Ear/far
+        Ear/close
+        Ear/light/lamp: Light";
+
+    static GameObject Tool(string spec, string name, int index)
+    {
+        GameObject go = SceneBuilder.Build(spec)[name];
+        typeof(New_EarTools).GetField("index", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(go.GetComponent<New_EarTools>(), index);
+        return go;
+    }
+
+    static New_EarMgr Ear(out GameObject mainCamera)
+    {
+        ((System.Collections.IDictionary)Field(typeof(Utils), "prefabsDic")).Clear();
+        SceneBuilder level = SceneBuilder.Build(@"
+            ear
+            ear/hair1: New_Ear_Hair, BoxCollider
+            ear/dirt: New_Ear_Dirty, BoxCollider, Rigidbody
+            ear/hair2: New_Ear_Hair, BoxCollider
+            ear/lump: New_Ear_Tumour, BoxCollider, Rigidbody, MeshRenderer");
+        Host.Resources["EarMode/1"] = level["ear"];
+        Host.Resources["EarMode/EarUI"] = SceneBuilder.Build("EarUI: Canvas\nEarUI/bar/fill: Image\nEarUI/hint")["EarUI"];
+        Host.Resources["Ear_Cut"] = Tool("Ear_Cut: New_EarTools, BoxCollider\nEar_Cut/blade", "Ear_Cut", 1);
+        GameObject cleaner = Tool("Ear_Cleaner: New_EarTool2, BoxCollider\nEar_Cleaner/tip\nEar_Cleaner/tip/cup/slot", "Ear_Cleaner", 2);
+        Field(cleaner.GetComponent<New_EarTool2>(), "pointGroup", cleaner.transform.Find("tip/cup"));
+        Host.Resources["Ear_Cleaner"] = cleaner;
+        GameObject laser = Tool("Ear_Laser: New_EarTool3, BoxCollider\nEar_Laser/head\nEar_Laser/line1\nEar_Laser/line2", "Ear_Laser", 3);
+        Field(laser.GetComponent<New_EarTool3>(), "line1", laser.transform.Find("line1").gameObject);
+        Field(laser.GetComponent<New_EarTool3>(), "line2", laser.transform.Find("line2").gameObject);
+        Host.Resources["Ear_Laser"] = laser;
+
+        SceneBuilder b = Level(EarSpec, l =>
+        {
+            At(l, "Ear/far", 0, 0.5f, -0.5f);
+            At(l, "Ear/close", 0.1f, 0, 0);
+            main.earMgr = l.Get<New_EarMgr>("Ear");
+        });
+        // MainManager.SetParameter: the ear level; then NextPlay → Init.
+        main.earMgr.levelIndex = 1;
+        Host.Run(0.1f);
+        mainCamera = Camera.main.gameObject;
+        main.earMgr.Init();
+        return main.earMgr;
+    }
+
+    static Collider Part(string name) => GameObject.Find("ear(Clone)").transform.Find(name).GetComponent<Collider>();
+    static Collider ToolNow(string name) => GameObject.Find(name + "(Clone)").GetComponent<Collider>();
+
+    [Fact]
+    public void Ear_each_ailment_is_cleared_by_its_own_tool_group_by_group_then_the_camera_flies_back()
+    {
+        New_EarMgr mgr = Ear(out GameObject mainCamera);
+        Assert.False(mainCamera.activeSelf);
+        Host.Run(1.6f); // the camera flies in, the cutter slides in
+        Transform cam = mgr.transform.GetChild(0);
+        Assert.Equal(39.2f, cam.GetComponent<Camera>().fieldOfView, 2);
+        Image fill = GameObject.Find("EarUI(Clone)").transform.GetChild(0).GetChild(0).GetComponent<Image>();
+
+        Collider cutter = ToolNow("Ear_Cut");
+        float x = cutter.transform.position.x;
+        Drag(new Vector3(500, 500, 0), new Vector3(-200, 0, 0), 4);
+        Assert.True(cutter.transform.position.x > x); // the tool follows the finger
+        Host.Trigger("Enter", cutter, Part("dirt")); // the wrong tool: nothing
+        Assert.False(Part("dirt").GetComponent<New_Ear_Dirty>().IsDone);
+        Host.Trigger("Enter", cutter, Part("hair1"));
+        Assert.Equal(0.5f, fill.fillAmount);
+        Host.Trigger("Enter", cutter, Part("hair2"));
+        Host.Run(1.1f);
+        Assert.True(cutter == null);
+
+        Collider cleanerTool = ToolNow("Ear_Cleaner");
+        Collider dirt = Part("dirt");
+        Host.Trigger("Enter", cleanerTool, dirt);
+        Assert.Equal(1f, fill.fillAmount);
+        Assert.Equal(cleanerTool.transform.Find("tip/cup/slot"), dirt.transform.parent); // scooped into the cup
+        Host.Run(1.1f);
+        Assert.Equal(0f, fill.fillAmount); // the next group's bar starts empty
+
+        Collider laser = ToolNow("Ear_Laser");
+        Transform lump = Part("lump").transform;
+        Host.Trigger("Enter", laser, lump.GetComponent<Collider>());
+        for (int i = 0; i < 90 && lump.localScale.x > 0; i++)
+        {
+            Host.Trigger("Stay", laser, lump.GetComponent<Collider>());
+            Host.Step();
+        }
+        Assert.Equal(Vector3.zero, lump.localScale);
+        Assert.Equal(10, PlaysLeft);
+        Host.Run(1.6f);
+        Assert.Equal(9, PlaysLeft);
+        Host.Run(0.5f);
+        Assert.True(mainCamera.activeSelf);
+        Assert.Equal(60f, cam.GetComponent<Camera>().fieldOfView, 2);
+        Host.Run(2f);
+        Assert.Equal(9, PlaysLeft);
+        Assert.Empty(Host.Errors);
+    }
 }
