@@ -120,7 +120,7 @@ public class PluckManager : MonoBehaviour
         // A cellLevel of -1 means no level was picked, so the saved skin level is used, defaulting
         // to 1. Levels are one-based for the pluckTool index.
         if (cellLevel == -1)
-            level = ES3.Load("toolSkinLevel" + 5, 1);
+            level = ES3.Load("toolSkinLevel" + 3, 1);
         else level = cellLevel;
 
         Instantiate(MainManager.Instance.pluckTool[level - 1], trans);

@@ -511,4 +511,118 @@ Body/Bath/cucao
         Assert.Equal(1, Ends);
         Assert.Empty(Host.Errors);
     }
+
+    // ---- J24 hair removal ----
+
+    const string PluckSpec = @"
+Body/Pluck: PluckManager, Animator
+Body/Pluck/bound/leftUp
+Body/Pluck/bound/rightDown
+Body/Pluck/hairParent
+Body/Pluck/back: Animator, PluckBackController, BoxCollider
+Body/Pluck/area: BoxCollider
+Body/Pluck/step1fx: ParticleSystem
+Body/Pluck/boundMove/up
+Body/Pluck/boundMove/down
+Body/Pluck/boundMove/left
+Body/Pluck/boundMove/right
+Body/Pluck/Step1/pluck: PluckController
+Body/Pluck/Step1/pluck/toolParent
+-Body/Pluck/Step1/pluck/paint: BoxCollider, HairChange
+Body/Pluck/Step1/initPos
+Body/Pluck/Step1/birthPos
+Body/Pluck/model1
+Body/Pluck/model2
+Body/Pluck/red
+";
+
+    /// <summary>A back (layer 17) with a hairy patch (layer 18), hairType set as SetParameter
+    /// does before the first frame's Start grows the hair, then Play; the tool has come in.</summary>
+    static (SceneBuilder b, PluckManager pluck) StartPluck()
+    {
+        SceneBuilder hair = SceneBuilder.Build("hair\nhair/1/1/m: BoxCollider, HairGo\nhair/1/1/m/a\nhair/1/1/m/b");
+        hair.Get<HairGo>("hair/1/1/m").hair1 = hair["hair/1/1/m/a"];
+        hair.Get<HairGo>("hair/1/1/m").hair2 = hair["hair/1/1/m/b"];
+        SceneBuilder b = Build(PluckSpec);
+        b["Body/Pluck/back"].layer = 17;
+        b["Body/Pluck/area"].layer = 18;
+        b.Get<BoxCollider>("Body/Pluck/back").size = new Vector3(1, 0.1f, 1);
+        b.Get<BoxCollider>("Body/Pluck/area").size = new Vector3(0.4f, 0.1f, 0.4f);
+        b["Body/Pluck/bound/leftUp"].transform.position = new Vector3(-0.3f, 0.05f, 0.3f);
+        b["Body/Pluck/bound/rightDown"].transform.position = new Vector3(0.3f, 0.05f, -0.3f);
+        b["Body/Pluck/boundMove/up"].transform.position = new Vector3(0, 0, 0.25f);
+        b["Body/Pluck/boundMove/down"].transform.position = new Vector3(0, 0, -0.25f);
+        b["Body/Pluck/boundMove/left"].transform.position = new Vector3(-0.25f, 0, 0);
+        b["Body/Pluck/boundMove/right"].transform.position = new Vector3(0.25f, 0, 0);
+        b["Body/Pluck/Step1/initPos"].transform.position = new Vector3(-0.2f, 0, -0.2f);
+        b["Body/Pluck/Step1/birthPos"].transform.position = new Vector3(0.5f, 0.3f, 0);
+        PluckManager pluck = b.Get<PluckManager>("Body/Pluck");
+        pluck.hairGo = hair["hair"];
+        pluck.type_Model = new[] { b["Body/Pluck/model1"], b["Body/Pluck/model2"] };
+        pluck.redPaint = b["Body/Pluck/red"];
+        pluck.animator = b.Get<Animator>("Body/Pluck");
+        Load(b, "pluckInstance", pluck);
+        // A test-sized patch: 100 hairs in place of the body's 2000 (the stand-in's ray casts
+        // walk every object), with the progress counted against it as in the game.
+        Set(pluck, "hairMaxCount", 100);
+        pluck.hairType = 2;
+        Host.Step();
+        Host.Run(0.1f);
+        pluck.Play();
+        Host.Run(1.1f);
+        return (b, pluck);
+    }
+
+    /// <summary>Sweeps the tool over rows of the back; its pad meets the hairs under it.</summary>
+    static void Pluck(SceneBuilder b, int rows)
+    {
+        Transform tool = b["Body/Pluck/Step1/pluck"].transform;
+        Collider pad = b.Get<Collider>("Body/Pluck/Step1/pluck/paint");
+        Transform hairs = b["Body/Pluck/hairParent"].transform;
+        var path = Enumerable.Range(0, rows).SelectMany(row => Line(new Vector3(row % 2 == 0 ? 0 : 1800, row * 200), new Vector3(row % 2 == 0 ? 120 : -120, 0), 15))
+            .TakeWhile(_ => MainManager.PluckInstance.hairFinishCount < 95);
+        Drag(path, () =>
+        {
+            foreach (Collider m in hairs.GetComponentsInChildren<Collider>().Where(c => c.enabled).ToList())
+                if (new Vector2(m.transform.position.x - tool.position.x, m.transform.position.z - tool.position.z).magnitude < 0.06f)
+                    Host.Trigger("Enter", pad, m);
+        });
+    }
+
+    [Fact]
+    public void J24_hairs_are_pulled_by_the_sweeping_tool_then_the_back_turns_and_is_pulled_out_and_the_job_ends_once()
+    {
+        ES3.Save("toolSkinLevel3", 2);
+        ES3.Save("toolSkinLevel5", 3);
+        var (b, pluck) = StartPluck();
+        Transform hairs = b["Body/Pluck/hairParent"].transform;
+        Assert.Equal("pluck2(Clone)", b["Body/Pluck/Step1/pluck/toolParent"].transform.GetChild(0).name);
+        Assert.True(b["Body/Pluck/model2"].activeSelf);
+        Assert.False(b["Body/Pluck/model1"].activeSelf);
+        Assert.Equal(100, hairs.childCount);
+        foreach (Transform h in hairs)
+        {
+            Assert.InRange(h.position.x, -0.2f, 0.2f);
+            Assert.Equal(0.05f, h.position.y, 3);
+        }
+        Assert.True(b["Canvas/Guide/PluckGuide/0"].activeSelf);
+
+        Pluck(b, 4);
+        Assert.InRange(pluck.hairFinishCount, 10, 90);
+        Assert.Equal(pluck.hairFinishCount / 100f, b.Get<Image>("Canvas/Progress/fill").fillAmount, 3);
+        Assert.False(b["Canvas/Guide/PluckGuide/0"].activeSelf);
+        Pluck(b, 9);
+        Assert.Equal(100, pluck.hairFinishCount);
+        Assert.False(b["Canvas/Progress"].activeSelf);
+        Assert.True(b["Canvas/Guide/PluckGuide/1"].activeSelf);
+
+        Drag(Line(new Vector3(500, 0), new Vector3(0, 50), 50));
+        Assert.InRange(b.Get<Animator>("Body/Pluck/back").normalizedTime, 0.7f, 0.75f);
+        Assert.Equal("jiaoshui", b.Get<Animator>("Body/Pluck/back").state);
+        Assert.Contains("tongku", pluck.animator.triggers);
+        Host.Run(1.2f);
+        Assert.Equal(1, Ends);
+        Assert.Same(b["Body/Pluck/back"].transform, hairs.parent);
+        Assert.Empty(Host.Errors);
+    }
 }
