@@ -415,12 +415,12 @@ public class Customer : MonoBehaviour
             else
             {
 
-                aIDestinationSetter.target = environmentManager.GetLeaveTarget(1);
+                // Gives up: changes back in its cabin, which frees it, then goes home or to its car.
                 if (customerManager.inShowerCustomer.Contains(this))
                 {
                     customerManager.inShowerCustomer.Remove(this);
                 }
-                StartCoroutine("ExcuteLeave");
+                ReleaseDressing();
 
             }
         }
@@ -496,12 +496,11 @@ public class Customer : MonoBehaviour
             }
             else
             {
-                aIDestinationSetter.target = environmentManager.GetLeaveTarget(1);
                 if (customerManager.inShowerCustomerFemale.Contains(this))
                 {
                     customerManager.inShowerCustomerFemale.Remove(this);
                 }
-                StartCoroutine("ExcuteLeave");
+                ReleaseDressingFemale();
             }
         }
 
@@ -581,12 +580,11 @@ public class Customer : MonoBehaviour
 			else
 			{
 
-				aIDestinationSetter.target = environmentManager.GetLeaveTarget(1);
 				if (customerManager.inPoolCustomer.Contains(this))
 				{
 					customerManager.inPoolCustomer.Remove(this);
 				}
-				StartCoroutine("ExcuteLeave");
+				ReleaseDressing();
 
 			}
 		}
@@ -662,12 +660,11 @@ public class Customer : MonoBehaviour
 			else
 			{
 
-				aIDestinationSetter.target = environmentManager.GetLeaveTarget(1);
 				if (customerManager.inPoolCustomerFemale.Contains(this))
 				{
 					customerManager.inPoolCustomerFemale.Remove(this);
 				}
-				StartCoroutine("ExcuteLeave");
+				ReleaseDressingFemale();
 
 			}
 		}
@@ -749,12 +746,11 @@ public class Customer : MonoBehaviour
             else
             {
 
-                aIDestinationSetter.target = environmentManager.GetLeaveTarget(1);
                 if (customerManager.inSaunaCustomer.Contains(this))
                 {
                     customerManager.inSaunaCustomer.Remove(this);
                 }
-                StartCoroutine("ExcuteLeave");
+                ReleaseDressing();
 
             }
         }
@@ -829,12 +825,11 @@ public class Customer : MonoBehaviour
             else
             {
 
-                aIDestinationSetter.target = environmentManager.GetLeaveTarget(1);
                 if (customerManager.inSaunaCustomerFemale.Contains(this))
                 {
                     customerManager.inSaunaCustomerFemale.Remove(this);
                 }
-                StartCoroutine("ExcuteLeave");
+                ReleaseDressingFemale();
 
             }
         }
@@ -919,12 +914,11 @@ public class Customer : MonoBehaviour
             else
             {
 
-                aIDestinationSetter.target = environmentManager.GetLeaveTarget(1);
                 if (customerManager.inRubCustomer.Contains(this))
                 {
                     customerManager.inRubCustomer.Remove(this);
                 }
-                StartCoroutine("ExcuteLeave");
+                ReleaseDressing();
 
             }
         }
@@ -1001,12 +995,11 @@ public class Customer : MonoBehaviour
             else
             {
 
-                aIDestinationSetter.target = environmentManager.GetLeaveTarget(1);
                 if (customerManager.inRubCustomerFemale.Contains(this))
                 {
                     customerManager.inRubCustomerFemale.Remove(this);
                 }
-                StartCoroutine("ExcuteLeave");
+                ReleaseDressingFemale();
 
             }
         }
@@ -1082,12 +1075,11 @@ public class Customer : MonoBehaviour
             else
             {
 
-                aIDestinationSetter.target = environmentManager.GetLeaveTarget(1);
                 if (customerManager.inBuffetCustomer.Contains(this))
                 {
                     customerManager.inBuffetCustomer.Remove(this);
                 }
-                StartCoroutine("ExcuteLeave");
+                if (isMan) { ReleaseDressing(); } else { ReleaseDressingFemale(); }
 
             }
         }
@@ -1165,12 +1157,11 @@ public class Customer : MonoBehaviour
             else
             {
 
-                aIDestinationSetter.target = environmentManager.GetLeaveTarget(1);
                 if (customerManager.inSweatingCustomer.Contains(this))
                 {
                     customerManager.inSweatingCustomer.Remove(this);
                 }
-                StartCoroutine("ExcuteLeave");
+                if (isMan) { ReleaseDressing(); } else { ReleaseDressingFemale(); }
 
             }
         }
@@ -1249,12 +1240,11 @@ public class Customer : MonoBehaviour
             else
             {
 
-                aIDestinationSetter.target = environmentManager.GetLeaveTarget(1);
                 if (customerManager.inSpaCustomer.Contains(this))
                 {
                     customerManager.inSpaCustomer.Remove(this);
                 }
-                StartCoroutine("ExcuteLeave");
+                if (isMan) { ReleaseDressing(); } else { ReleaseDressingFemale(); }
 
             }
         }
@@ -1332,12 +1322,11 @@ public class Customer : MonoBehaviour
             else
             {
 
-                aIDestinationSetter.target = environmentManager.GetLeaveTarget(1);
                 if (customerManager.inCinemaCustomer.Contains(this))
                 {
                     customerManager.inCinemaCustomer.Remove(this);
                 }
-                StartCoroutine("ExcuteLeave");
+                if (isMan) { ReleaseDressing(); } else { ReleaseDressingFemale(); }
 
             }
         }
@@ -1418,12 +1407,11 @@ public class Customer : MonoBehaviour
             else
             {
 
-                aIDestinationSetter.target = environmentManager.GetLeaveTarget(1);
                 if (customerManager.inChessCustomer.Contains(this))
                 {
                     customerManager.inChessCustomer.Remove(this);
                 }
-                StartCoroutine("ExcuteLeave");
+                if (isMan) { ReleaseDressing(); } else { ReleaseDressingFemale(); }
 
             }
         }

@@ -560,4 +560,27 @@ car#car: Car, AIPath, AIDestinationSetter
         Assert.Equal(3 + 1, Guests.Length);   // three walk-ins and the first car's guest
         Assert.Empty(Host.Errors);
     }
+
+    [Fact]
+    public void J38_a_guest_by_car_who_finds_the_shower_and_its_queue_full_changes_back_and_drives_off()
+    {
+        Scene(guests: true);
+        Host.Run(0.5f);
+        GameObject firstCar = Cars.Single();
+        Host.Run(24.5f);
+        Assert.Equal(2.2, Money, 3);
+        // Other guests hold the one shower and both queue places when the first car's guest comes.
+        Transform spot = null, place = null;
+        float time = 0; double reward = 0; int index = 0;
+        Assert.True(EnvironmentManager.Instance.UseShower(ref spot, ref time, ref reward, ref index));
+        Assert.True(EnvironmentManager.Instance.UseShowerQueue(ref place) && EnvironmentManager.Instance.UseShowerQueue(ref place));
+        Host.Run(7f);
+        Assert.Equal(1, EnvironmentManager.Instance.GetUsedDressing());
+        Host.Run(9.5f);
+        Assert.Equal(2.2, Money, 3);
+        Assert.Equal(0, EnvironmentManager.Instance.GetUsedDressing());
+        Assert.True(firstCar == null);
+        Assert.Empty(CustomerManager.Instance.inShowerCustomer);
+        Assert.Empty(Host.Errors);
+    }
 }
