@@ -311,7 +311,8 @@ public class ScratchManager : MonoBehaviour
             FlyGold.Instance.ShowOnlineAnima(2000, 0);
         });
 
-        StartCoroutine(CheckProgress(content.Find("one").GetComponentInChildren<EraseProgress>(), () =>
+        // The pop is still hidden here (OpenScratchPop shows it next), so the search includes inactive children.
+        StartCoroutine(CheckProgress(content.Find("one").GetComponentInChildren<EraseProgress>(true), () =>
         {
             backBtn.gameObject.SetActive(true);
             backBtn.transform.Find("Text").GetComponent<Text>().DOFade(0, 0.5f).From();
@@ -403,9 +404,8 @@ public class ScratchManager : MonoBehaviour
                 DevelopManager.Instance.ButtonHaptic();
                 Destroy(AudioManager.Instance.PlayAudio("normalClick"), 5);
 
-                // A stamina result always adds 30 to the stored count (default 60). The rolled
-                // value is only shown on the card.
-                ES3.Save("tili", ES3.Load<int>("tili", 60) + 30);
+                // Adds the value shown on the card to the stored count (default 60).
+                ES3.Save("tili", ES3.Load<int>("tili", 60) + money.Value);
                 TiliManager.Instance.UpdateUi();
                 FlyGold.Instance.ShowTiliAnima();
                 Destroy(one.gameObject);
@@ -604,7 +604,7 @@ public class ScratchManager : MonoBehaviour
                     KeyValuePair<string, int> tempMoney = moneyArr[3 - index];
 
                     // index reaches −1 on the fifth press. The last card still flies to reward
-                    // slot 4, but cards[-1] is then read in the completion callback below.
+                    // slot 4; no card is left to show after it.
                     if (index >= -1)
                     {
                         // The reward slots fill left to right in reveal order, from slot 0 for the
@@ -649,6 +649,7 @@ public class ScratchManager : MonoBehaviour
                                 targetTrans.Find("content").Find("reward").GetComponent<Text>().text = "+" + Conversion.StringUnit(tempMoney.Value);
                             }
 
+                            if (index < 0) return;
                             cards[index].gameObject.SetActive(true);
                             StartCoroutine(CheckProgress(cards[index].GetComponentInChildren<EraseProgress>(), () =>
                             {
@@ -1408,8 +1409,11 @@ public class ScratchManager : MonoBehaviour
             DevelopManager.Instance.ButtonHaptic();
             Destroy(AudioManager.Instance.PlayAudio("normalClick"), 5);
 
-            // Money is taken before the five-digit check, so a short selection is charged and
-            // still rejected.
+            if (numberList.Count < 5)
+            {
+                TipPop.GenerateTip("需要选择5个数字", 0.5f);
+                return;
+            }
             if (MoneyManager2.Instance.UseMoney(price))
             {
                 if (numberList.Count >= 5)
