@@ -371,7 +371,7 @@ public class NewCellManager : MonoBehaviour
         }
         guideBtn.onClick.RemoveAllListeners();
         guideBtn.onClick.AddListener(() => {
-            DevelopManager.Instance?.ButtonHaptic();
+            DevelopManager.Instance.ButtonHaptic();
             Destroy(AudioManager.Instance.PlayAudio("normalClick"), 5);
             action();
             guideBtn.gameObject.SetActive(false);

@@ -267,7 +267,7 @@ public class SellManager : MonoBehaviour
         backBtn.onClick.RemoveAllListeners();
         backBtn.onClick.AddListener(() =>
         {
-            DevelopManager.Instance?.ButtonHaptic();
+            DevelopManager.Instance.ButtonHaptic();
             Destroy(AudioManager.Instance.PlayAudio("normalClick"), 5f);
             CloseSell();
 
@@ -327,7 +327,7 @@ public class SellManager : MonoBehaviour
                     MainManager.Instance.vipIndex = sellType[1];
                     MainManager.Instance.vipPrice = (int)(cellPrice[sellType[1] - 1] * rate[1]);
                     CloseSell();
-                    DevelopManager.Instance?.ButtonHaptic();
+                    DevelopManager.Instance.ButtonHaptic();
                     Destroy(AudioManager.Instance.PlayAudio("normalClick"), 5f);
                 });
             }
@@ -339,20 +339,20 @@ public class SellManager : MonoBehaviour
                 {
                     SettleManager.Instance.ShowSettleNew(false, playCountArr, -1);
                     CloseSell();
-                    DevelopManager.Instance?.ButtonHaptic();
+                    DevelopManager.Instance.ButtonHaptic();
                     Destroy(AudioManager.Instance.PlayAudio("normalClick"), 5f);
 
                 });
 
             }
-            DevelopManager.Instance?.ButtonHaptic();
+            DevelopManager.Instance.ButtonHaptic();
             Destroy(AudioManager.Instance.PlayAudio("normalClick"), 5f);
         });
 
         this.adBtn.onClick.RemoveAllListeners();
         this.adBtn.onClick.AddListener(() =>
         {
-            DevelopManager.Instance?.ButtonHaptic();
+            DevelopManager.Instance.ButtonHaptic();
             Destroy(AudioManager.Instance.PlayAudio("normalClick"), 5f);
             // Only the second callback grants the reward. The first one does nothing, so the popup
             // stays open.
@@ -371,7 +371,7 @@ public class SellManager : MonoBehaviour
                     MainManager.Instance.vipIndex = sellType[tempSelectedIndex];
                     MainManager.Instance.vipPrice = (int)(cellPrice[sellType[tempSelectedIndex] - 1] * rate[2]);
                     CloseSell();
-                    DevelopManager.Instance?.ButtonHaptic();
+                    DevelopManager.Instance.ButtonHaptic();
                     Destroy(AudioManager.Instance.PlayAudio("normalClick"), 5f);
                 });
             });

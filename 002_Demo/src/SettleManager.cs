@@ -230,7 +230,7 @@ public class SettleManager : MonoBehaviour
         claimBtn.onClick.RemoveAllListeners();
         claimBtn.onClick.AddListener(delegate
         {
-            DevelopManager.Instance?.ButtonHaptic();
+            DevelopManager.Instance.ButtonHaptic();
             Destroy(AudioManager.Instance.PlayAudio("normalClick"), 5);
             
             if (FullAdTime.Instance.CouldShow())
@@ -253,7 +253,7 @@ public class SettleManager : MonoBehaviour
         doubleClaimBtn.onClick.RemoveAllListeners();
         doubleClaimBtn.onClick.AddListener(delegate
         {
-            DevelopManager.Instance?.ButtonHaptic();
+            DevelopManager.Instance.ButtonHaptic();
             Destroy(AudioManager.Instance.PlayAudio("normalClick"), 5);
             // Only the second callback grants the extra copy. Each successful ad grants one more
             // copy, since the button stays wired up.
@@ -450,7 +450,7 @@ public class SettleManager : MonoBehaviour
         claimBtn.onClick.RemoveAllListeners();
         claimBtn.onClick.AddListener(delegate
         {
-            DevelopManager.Instance?.ButtonHaptic();
+            DevelopManager.Instance.ButtonHaptic();
             Destroy(AudioManager.Instance.PlayAudio("normalClick"), 5);
 
             var mask = GameObject.Find("Canvas").transform.Find("Mask").GetComponent<Image>();
@@ -467,7 +467,7 @@ public class SettleManager : MonoBehaviour
         doubleClaimBtn.onClick.RemoveAllListeners();
         doubleClaimBtn.onClick.AddListener(delegate
         {
-            DevelopManager.Instance?.ButtonHaptic();
+            DevelopManager.Instance.ButtonHaptic();
             Destroy(AudioManager.Instance.PlayAudio("normalClick"), 5);
             TGManager.Instance.ShowAd(() => { }, () =>
             {
@@ -571,7 +571,7 @@ public class SettleManager : MonoBehaviour
         {
             // The double button here only shows a "no ad" tip and grants nothing.
             TipPop.GenerateTip("没有广告", 0.5f);
-            DevelopManager.Instance?.ButtonHaptic();
+            DevelopManager.Instance.ButtonHaptic();
             Destroy(AudioManager.Instance.PlayAudio("normalClick"), 5);
         });
         claimBtn.onClick.RemoveAllListeners();
@@ -591,7 +591,7 @@ public class SettleManager : MonoBehaviour
                 MainManager.Instance.EnterDevelop();
             }
 
-            DevelopManager.Instance?.ButtonHaptic();
+            DevelopManager.Instance.ButtonHaptic();
             Destroy(AudioManager.Instance.PlayAudio("normalClick"), 5);
         });
     }
@@ -658,7 +658,7 @@ public class SettleManager : MonoBehaviour
                 MainManager.Instance.EnterDevelop();
             }
 
-            DevelopManager.Instance?.ButtonHaptic();
+            DevelopManager.Instance.ButtonHaptic();
             Destroy(AudioManager.Instance.PlayAudio("normalClick"), 5);
         });
     }
@@ -691,7 +691,7 @@ public class SettleManager : MonoBehaviour
         {
             MainManager.Instance.EnterDevelop();
 
-            DevelopManager.Instance?.ButtonHaptic();
+            DevelopManager.Instance.ButtonHaptic();
             Destroy(AudioManager.Instance.PlayAudio("normalClick"), 5);
         });
 

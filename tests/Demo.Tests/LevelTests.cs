@@ -109,6 +109,8 @@ Body/ear/n0" }
     {
         ES3.Save("titleLevel", title);
         World.Build("Global: LevelData").Load();
+        // The hub ran before the level: its DevelopManager is gone, its instance is kept.
+        Object.DestroyImmediate(World.Build("Hub: DevelopManager").Load()["Hub"]);
         LevelData data = LevelData.Instance;
         data.SetUsedLevelData();
         if (bodyTypes != null)
