@@ -301,8 +301,7 @@ public class FemaleBath : MonoBehaviour
 
         while(true)
         {
-            // curCount is only updated in InitBuildState and AddBrickAnima, not after each brick
-            // delivered here.
+            // curCount counts the brick the worker picks up below, so the last trip ends the work.
             if (curCount >= totalCount)
                 yield break;
 
@@ -314,6 +313,9 @@ public class FemaleBath : MonoBehaviour
             // The index is read from the save on every trip, so bricks added offline or by the
             // cart are skipped rather than built again.
             int brickIndex = ES3.Load<int>("brickCount", 0);
+            if (brickIndex >= totalCount)
+                yield break;
+            curCount = brickIndex + 1;
 
             Transform targetBrick = building.GetChild(brickIndex);
             Transform tempBrick = Instantiate(targetBrick, Vector3.zero, Quaternion.identity, worker.Find("mixamorig:Hips").Find("brickPos")).transform;
@@ -359,7 +361,7 @@ public class FemaleBath : MonoBehaviour
     public void InitBuildState()
     {
         totalCount = building.childCount;
-        curCount = ES3.Load<int>("brickCount", 0);
+        curCount = Mathf.Min(ES3.Load<int>("brickCount", 0), totalCount);
 
         for(int i = 0; i < curCount; i++)
         {
@@ -402,9 +404,13 @@ public class FemaleBath : MonoBehaviour
         }
     }
 
+    /// <summary>
+    /// The seconds left over after GetOfflineBrickCount, kept toward the next brick.
+    /// </summary>
     public int GetOfflineBrickRemainTime(int time)
     {
-        return 1;
+        int brickCount = ES3.Load<int>("brickCount", 0);
+        return time % ((brickCount < 400 ? 5 : brickCount < 800 ? 10 : 15) * 60);
     }
 
     /// <summary>

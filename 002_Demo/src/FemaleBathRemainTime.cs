@@ -80,8 +80,8 @@ public class FemaleBathRemainTime : MonoBehaviour
     private void UpdateBrick()
     {
         int addCount = FemaleBath.Instance.GetOfflineBrickCount(time);
-        // The accumulated time is replaced by the value returned here, so counting starts over
-        // after the bricks are granted.
+        // The accumulated time is replaced by the seconds left over after the bricks granted, so
+        // they count toward the next brick.
         time = FemaleBath.Instance.GetOfflineBrickRemainTime(time);
 
         ES3.Save<int>("brickCount", ES3.Load<int>("brickCount", 0) + addCount);

@@ -67,13 +67,14 @@ public class MudCarManager : MonoBehaviour
         carScene.SetActive(true);
         StartCoroutine("CheckCarMove");
         down.SetActive(false);
-        // carDownAudio is only assigned after 0.5s. If the mud settles sooner, CheckCarMove calls
-        // Stop on null.
+        // carDownAudio is only assigned after 0.5s. If the mud settles sooner, there is none to stop
+        // and none is started.
         Invoke("PlayMudDownAudio", 0.5f);
     }
 
     private void PlayMudDownAudio()
     {
+        if (GetMudIsFinishDown()) return;
         carDownAudio = AudioManager.Instance.PlayAudio("mudDownCar").GetComponent<AudioSource>();
         carDownAudio.loop = true;
         carDownAudio.Play();
@@ -101,7 +102,7 @@ public class MudCarManager : MonoBehaviour
         {
             if (GetMudIsFinishDown() == true)
             {
-                carDownAudio.Stop();
+                if (carDownAudio != null) carDownAudio.Stop();
                 // Removes the CarMud components so the settled mud stops running its own logic
                 // while the car leaves.
                 DestroyMudCheck();

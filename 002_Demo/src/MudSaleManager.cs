@@ -55,6 +55,7 @@ public class MudSaleManager : MonoBehaviour
 	{
 		InitUi();
 		UpdateEnter(); 
+		ShowCarGuide();
 	}
 	
 	public void OpenSale()

@@ -1,0 +1,400 @@
+using System;
+using System.Linq;
+using Together;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+using Object = UnityEngine.Object;
+
+/// <summary>J11 the mud sale and the truck ("CarScene"), J12 the women's bath: the part of the hub
+/// these jobs look up, and the timers kept across scenes.</summary>
+public class MudFemaleBathTests : EngineTest
+{
+    const int Bricks = 60;
+
+    // Kept across scenes (DontDestroyOnLoad in the game): data, ads, sound, and the timers that run
+    // on through a level or the truck scene.
+    const string Keep = "Keep: LevelData, TGManager, AudioManager, TimeManager, MudSaleRemainTime, FemaleBathRemainTime\n";
+
+    // DevelopManager only answers ButtonHaptic here (disabled: its Start, the whole hub, is J3's).
+    const string Hub = @"
+Main Camera#MainCamera: Camera
+Develop: DevelopManager
+Managers: GuideManager, MoneyManager2, PsManager, MudSaleManager, FemaleBath
+-FemaleCamera
+Canvas: Canvas
+Canvas/money#money: Text
+Canvas/Main/Start
+Canvas/Main/Build
+Canvas/Main/skill
+Canvas/Main/Car: Button
+Canvas/Main/Car/Text: Text
+Canvas/Main/Car/inTime
+Canvas/Main/Car/inReady: MudInReadyAnima
+Canvas/Main/Car/inReady/car
+Canvas/Main/Car/inFull: MudInFullAnima
+Canvas/Main/Car/inFull/car
+-Canvas/Main/FemaleBathEnter
+Canvas/Main/FemaleBathEnter/enter: Button
+-Canvas/Guide: Guide
+-Canvas/Guide/carGuide
+Canvas/Guide/GuideFinger
+Canvas/Guide/guideText
+-Canvas/guideMask
+Canvas/Upgrade/bg
+Canvas/MainLine/main1
+Canvas/MainLine/main2
+Canvas/MainLine/main3
+Canvas/MainLine/mainWork
+Canvas/OnlineGuideBtn: Button
+-Canvas/mudSale
+Canvas/mudSale/sale1/remainTime: Text
+Canvas/mudSale/sale1/fillBg/fill: Image
+Canvas/mudSale/sale1/back: Button
+Canvas/mudSale/sale1/claim: Button
+Canvas/mudSale/sale2/content/value: Text
+Canvas/mudSale/sale2/content2/value: Text
+Canvas/mudSale/sale2/content3/value: Text
+Canvas/mudSale/sale2/reward/money: Text
+Canvas/mudSale/sale2/fillBg/fill: Image
+Canvas/mudSale/sale2/claim: Button
+Canvas/mudSale/sale2/claim/money: Text
+Canvas/mudSale/sale2/exit: Button
+Canvas/mudSale/sale2/back: Button
+-Canvas/mudSale/sale2/guideClaim: Button
+Canvas/mudSale/sale2/guideClaim/money: Text
+-Canvas/FemaleBathPop
+Canvas/FemaleBathPop/bg/claim: Button
+Canvas/FemaleBathPop/bg/back: Button
+-Canvas/FemaleBathCarPop
+Canvas/FemaleBathCarPop/bg/claim: Button
+Canvas/FemaleBathCarPop/bg/back: Button
+女澡堂/board: BoxCollider, BoardTrigger
+-女澡堂/board/hand: SpriteRenderer
+女澡堂/board/initPos
+女澡堂/board/targetPos
+-女澡堂/car: BoxCollider, FemaleCarTrigger
+-女澡堂/car/hand: SpriteRenderer
+女澡堂/car/initPos
+女澡堂/car/targetPos
+-女澡堂/worker/person: Animator
+-女澡堂/worker/person/fx
+女澡堂/worker/initPos
+女澡堂/worker/targetPos
+女澡堂/worker/birthPos
+女澡堂/worker/carPos
+-女澡堂/tuiche
+";
+
+    /// <summary>The hub with its inspector fields and onClick set as the scene file does; with the
+    /// kept objects on the first load.</summary>
+    static SceneBuilder BuildHub(bool keep)
+    {
+        SceneBuilder b = World.Build((keep ? Keep : "") + Hub + string.Concat(Enumerable.Range(0, Bricks).Select(i => $"-女澡堂/nvzaotang/b{i}\n")));
+        b.Make("女澡堂/worker/person/mixamorig:Hips/brickPos");
+        b.Make("女澡堂/tuiche/mixamorig:Hips/parent");
+        b.Get<DevelopManager>("Develop").enabled = false;
+        b.Get<PsManager>("Managers").buildPs = Host.Prefab("buildPs");
+        b.Get<FemaleBath>("Managers").femaleCamera = b["FemaleCamera"];
+        b["FemaleCamera"].transform.position = new Vector3(100, 0, 0);
+        foreach (var (name, x) in new[] { ("initPos", 10), ("targetPos", 20), ("birthPos", 5), ("carPos", 30) })
+            b["女澡堂/worker/" + name].transform.position = new Vector3(x, 0, 0);
+        b.Get<Button>("Canvas/mudSale/sale1/back").onClick.AddListener(b.Get<MudSaleManager>("Managers").CloseSale);
+        if (keep)
+        {
+            GameObject audio = Host.Prefab("audio");
+            audio.AddComponent<AudioSource>();
+            b.Get<AudioManager>("Keep").audioSource = audio;
+        }
+        return b;
+    }
+
+    /// <summary>The truck scene's prefab, its mud pieces at the given height.</summary>
+    static void CarScene(float mudY)
+    {
+        SceneBuilder t = SceneBuilder.Build(@"
+truck/camera
+truck/camera/mask: SpriteRenderer
+truck/car: Animator
+truck/GeneratePos
+truck/GenerateAir/down
+truck/carEndPos" + string.Concat(Enumerable.Range(0, 3).Select(i => $"\ntruck/MudParent/mud{i}: CarMud")));
+        for (int i = 0; i < 3; i++) t[$"truck/MudParent/mud{i}"].transform.localPosition = new Vector3(i, mudY, 0);
+        t["truck/carEndPos"].transform.position = new Vector3(50, 0, 0);
+        SceneBuilder c = SceneBuilder.Build("CarManager: MudCarManager");
+        c.Get<MudCarManager>("CarManager").scenePrefab = t["truck"];
+        c.Load();
+    }
+
+    /// <summary>Launches the hub on the save set so far (past the tutorial, this day seen).</summary>
+    static SceneBuilder Open(float mudY = 10f)
+    {
+        ES3.Save("guideStep", 3);
+        ES3.Save("curDay", UnbiasedTime.Instance.Now().DayOfYear);
+        GameObject tip = Host.Prefab("tip");
+        Host.Prefab("text").AddComponent<Text>().transform.SetParent(tip.transform, false);
+        Host.Resources["tip"] = tip;
+        Host.Scenes["Develop"] = () => BuildHub(false).Load();
+        Host.Scenes["CarScene"] = () => CarScene(mudY);
+        Host.Scenes["RubBack"] = () => { };
+        SceneBuilder b = BuildHub(true).Load();
+        Object.DontDestroyOnLoad(b["Keep"]);
+        Host.Run(0.5f);
+        return b;
+    }
+
+    static void Away(int seconds)
+    {
+        ES3.Save("offlineTime", UnbiasedTime.Instance.Now().ToBinary().ToString());
+        UnbiasedTime.Offset = TimeSpan.FromSeconds(seconds);
+    }
+
+    static Transform Canvas(string path) => GameObject.Find("Canvas").transform.Find(path);
+    static string Text(string path) => Canvas(path).GetComponent<Text>().text;
+    static bool Active(string path) => Canvas(path).gameObject.activeInHierarchy;
+    static string CarState() => new[] { "inTime", "inReady", "inFull" }.Single(s => Active("Main/Car/" + s));
+    static string[] Tips() => GameObject.Find("Canvas").transform.Cast<Transform>()
+        .Where(t => t.name.StartsWith("tip")).Select(t => t.GetComponentInChildren<Text>().text).ToArray();
+    static int BuiltBricks() => GameObject.Find("女澡堂").transform.Find("nvzaotang").Cast<Transform>().Count(t => t.gameObject.activeSelf);
+
+    // ---- J11 ----
+
+    [Fact]
+    public void Mud_sold_by_ad_when_the_countdown_ends_then_the_truck_leaves_and_the_hub_returns()
+    {
+        ES3.Save("mudCount", 6000);
+        ES3.Save("titleLevel", 2);
+        ES3.Save("money", 100);
+        ES3.Save("carGuide", true);
+        ES3.Save("mudSaleTime", 3);
+        Open();
+        Assert.True(Active("Main/Car"));
+        Assert.Equal("inTime", CarState());
+        Assert.StartsWith("00:00:0", Text("Main/Car/Text"));
+
+        Host.Run(4f);
+        Assert.Equal("已就绪", Text("Main/Car/Text"));
+        Assert.Equal("inFull", CarState()); // 5000 g or more
+        Assert.Equal(0, ES3.Load("mudSaleTime", -1));
+
+        Assert.True(Host.Click("Canvas/Main/Car"));
+        Assert.True(Active("mudSale/sale2") && !Active("mudSale/sale1") && !Active("mudSale/sale2/guideClaim"));
+        Assert.Equal("1920元/kg", Text("mudSale/sale2/content2/value")); // 1280 × 1.5 at title 2
+        Assert.Equal("3倍", Text("mudSale/sale2/content3/value"));
+        int reward = 6 * 1920 * 3;
+        Assert.Equal(reward.StringUnit(), Text("mudSale/sale2/claim/money"));
+        Assert.Equal(1, LevelData.Instance.inPopCount);
+
+        TGSDK.SetAdReady(true);
+        Assert.True(Host.Click("Canvas/mudSale/sale2/claim"));
+        Host.Step();
+        Assert.Equal(100 + reward, ES3.Load("money", 0));
+        Assert.Equal(0, ES3.Load("mudCount", -1));
+        Assert.InRange(ES3.Load("mudSaleTime", 0), 7190, 7200);
+        Assert.Equal(reward, LevelData.Instance.mudMoney);
+        Assert.Equal(0, LevelData.Instance.inPopCount);
+        Assert.Equal("CarScene", Host.ActiveScene);
+
+        // The mud falls into the truck (the physics engine's part): the truck shakes, then leaves.
+        Host.Run(1f);
+        Transform mud = GameObject.Find("MudParent").transform, truck = mud.parent;
+        Assert.Equal(3, mud.GetComponentsInChildren<CarMud>().Length);
+        foreach (Transform m in mud) m.localPosition = new Vector3(0, 2f, 0);
+        Host.Run(0.5f);
+        Assert.Contains("doudong", truck.Find("car").GetComponent<Animator>().triggers);
+        Assert.Empty(mud.GetComponentsInChildren<CarMud>());
+        Host.Run(4.3f);
+        Assert.Equal(new Vector3(50, 0, 0), truck.Find("car").position);
+        Host.Run(1.5f);
+        Assert.Equal("Develop", Host.ActiveScene);
+        Assert.Equal("inTime", CarState()); // the next two hours run on
+        Assert.InRange(MudSaleRemainTime.Instance.GetRemainTime(), 7180, 7199);
+        Assert.Equal(reward, LevelData.Instance.mudMoney);
+        Assert.Empty(Host.Errors);
+    }
+
+    [Fact]
+    public void Mud_countdown_is_shortened_by_the_time_away_and_before_its_end_shows_only_the_fill()
+    {
+        ES3.Save("mudCount", 2500);
+        ES3.Save("carGuide", true);
+        ES3.Save("mudSaleTime", 3600);
+        Away(3000);
+        Open();
+        Assert.False(MudSaleRemainTime.Instance.mudTimeFinish);
+        Assert.InRange(MudSaleRemainTime.Instance.GetRemainTime(), 595, 600);
+        Assert.StartsWith("00:09:", Text("mudSale/sale1/remainTime"));
+
+        Assert.True(Host.Click("Canvas/Main/Car"));
+        Assert.True(Active("mudSale/sale1") && !Active("mudSale/sale2"));
+        Assert.Equal(0.25f, Canvas("mudSale/sale1/fillBg/fill").GetComponent<Image>().fillAmount, 3);
+        Assert.True(Host.Click("Canvas/mudSale/sale1/back"));
+        Assert.False(Active("mudSale"));
+        Assert.Equal(0, LevelData.Instance.inPopCount);
+        Assert.Equal(2500, ES3.Load("mudCount", 0));
+        Assert.Empty(Host.Errors);
+    }
+
+    [Theory]
+    [InlineData(2500, 1, "inReady", "1倍", 2.5 * 1280)]
+    [InlineData(5000, 3, "inFull", "3倍", 5 * 2880 * 3)]
+    [InlineData(12000, 3, "inFull", "5倍", 12 * 2880 * 5)]
+    public void Mud_ready_after_a_long_time_away_pays_by_amount_and_title_but_only_through_a_ready_ad(int grams, int title, string car, string times, double reward)
+    {
+        ES3.Save("mudCount", grams);
+        ES3.Save("titleLevel", title);
+        ES3.Save("carGuide", true);
+        ES3.Save("mudSaleTime", 3600);
+        Away(4000);
+        Open();
+        Assert.True(MudSaleRemainTime.Instance.mudTimeFinish);
+        Assert.Equal(car, CarState());
+
+        Host.Click("Canvas/Main/Car");
+        Assert.Equal(times, Text("mudSale/sale2/content3/value"));
+        Assert.Equal(((int)reward).StringUnit(), Text("mudSale/sale2/reward/money"));
+        Host.Click("Canvas/mudSale/sale2/claim"); // no ad ready
+        Host.Step();
+        Assert.Equal(new[] { "广告未准备好" }, Tips());
+        Assert.Equal(grams, ES3.Load("mudCount", 0));
+        Assert.Equal(0, ES3.Load("money", 0));
+        Assert.Equal("", Host.ActiveScene);
+        Assert.Empty(Host.Errors);
+    }
+
+    [Fact]
+    public void Mud_car_guide_at_level_nine_shows_the_car_and_gives_the_first_sale_free()
+    {
+        ES3.Save("totalLevel", 9);
+        ES3.Save("mudCount", 3000);
+        ES3.Save("mudSaleTime", 0);
+        Open(mudY: 3f); // the mud already lies in the truck when the scene starts
+        Assert.True(ES3.Load("carGuide", false));
+        Assert.True(Active("Main/Car") && Active("Guide/carGuide"));
+        Assert.Equal("已就绪", Text("Main/Car/Text"));
+
+        Assert.True(Host.Click("Canvas/Main/Car"));
+        Assert.False(Active("Guide"));
+        Assert.True(Active("mudSale/sale2/guideClaim"));
+        Assert.True(Host.Click("Canvas/mudSale/sale2/guideClaim"));
+        Assert.Equal(3 * 1280, ES3.Load("money", 0));
+        Assert.Equal(0, ES3.Load("mudCount", -1));
+        Host.Step();
+        Assert.Equal("CarScene", Host.ActiveScene);
+        Host.Run(6f);
+        Assert.Equal("Develop", Host.ActiveScene);
+        Assert.False(Active("Guide/carGuide"));
+        Assert.True(Active("Main/Car"));
+        Assert.Empty(Host.Errors);
+    }
+
+    // ---- J12 ----
+
+    [Fact]
+    public void Bath_worker_unlocked_by_ad_carries_bricks_that_are_built_in_order_and_kept()
+    {
+        ES3.Save("titleLevel", 3);
+        SceneBuilder b = Open();
+        FemaleBath.Instance.ShowEnter(); // as DevelopManager.Start does from title 3 until the worker is bought
+        Assert.True(Host.Click("Canvas/Main/FemaleBathEnter/enter"));
+        Assert.True(b["FemaleCamera"].activeSelf && Active("guideMask"));
+        Host.Run(1f);
+        Assert.False(b["FemaleCamera"].activeSelf);
+        Assert.True(b["女澡堂/board/hand"].activeSelf);
+
+        Host.MouseUp(b["女澡堂/board"]);
+        Assert.False(b["女澡堂/board/hand"].activeSelf);
+        Assert.True(Active("FemaleBathPop"));
+        Host.Click("Canvas/FemaleBathPop/bg/claim"); // no ad ready
+        Host.Step();
+        Assert.False(ES3.Load("FemaleWork", false));
+        Assert.True(Active("FemaleBathPop"));
+
+        TGSDK.SetAdReady(true);
+        Host.Click("Canvas/FemaleBathPop/bg/claim");
+        Host.Step();
+        Assert.True(ES3.Load("FemaleWork", false));
+        Assert.False(Active("FemaleBathPop") || Active("Main/FemaleBathEnter"));
+        GameObject worker = b["女澡堂/worker/person"];
+        Assert.True(worker.activeSelf);
+        Assert.Equal(new Vector3(5, 0, 0), worker.transform.position);
+
+        Host.Run(43f); // the spin, 16 s to the pile, 24 s back, the throw
+        Assert.Equal(1, ES3.Load("brickCount", 0));
+        Assert.True(b["女澡堂/nvzaotang/b0"].activeSelf);
+        Assert.False(b["女澡堂/nvzaotang/b1"].activeSelf);
+        Host.Run(41f);
+        Assert.Equal(2, ES3.Load("brickCount", 0));
+        Assert.Equal(2, BuiltBricks());
+        Assert.Empty(Host.Errors);
+
+        Host.Reset();
+        b = Open();
+        Assert.Equal(2, BuiltBricks());
+        Assert.True(b["女澡堂/nvzaotang/b1"].activeSelf);
+        Assert.True(b["女澡堂/worker/person"].activeSelf);
+        Host.MouseUp(b["女澡堂/board"]); // bought: the board opens nothing
+        Assert.False(Active("FemaleBathPop"));
+        Assert.Empty(Host.Errors);
+    }
+
+    [Fact]
+    public void Bath_cart_shows_once_the_camera_stays_at_the_bath_and_its_ad_brings_fifty_bricks()
+    {
+        ES3.Save("FemaleWork", true);
+        ES3.Save("brickCount", 10);
+        SceneBuilder b = Open();
+        GameObject car = b["女澡堂/car"];
+        Host.Run(3f);
+        Assert.False(car.activeSelf);
+
+        GameObject.Find("Main Camera").transform.position = new Vector3(100, 0, 0);
+        Host.Run(2.5f);
+        Assert.True(ES3.Load("BrickCarGuide", false));
+        Assert.True(car.activeSelf);
+        Host.Run(2.5f);
+        Assert.True(b["女澡堂/car/hand"].activeSelf);
+
+        Host.MouseUp(car);
+        Assert.False(b["女澡堂/car/hand"].activeSelf);
+        Assert.True(Active("FemaleBathCarPop"));
+        Host.Click("Canvas/FemaleBathCarPop/bg/claim"); // no ad ready
+        Host.Step();
+        Assert.Equal(10, ES3.Load("brickCount", 0));
+
+        TGSDK.SetAdReady(true);
+        Host.Click("Canvas/FemaleBathCarPop/bg/claim");
+        Host.Step();
+        Assert.Equal(60, ES3.Load("brickCount", 0)); // kept at once
+        Assert.False(Active("FemaleBathCarPop"));
+        Assert.Equal(10, BuiltBricks());
+        Host.Run(16f);
+        Assert.Equal(Bricks, BuiltBricks());
+        Assert.False(car.activeSelf || b["女澡堂/tuiche"].activeSelf); // the bath is built: no more cart
+        Host.Run(45f);
+        Assert.Equal(60, ES3.Load("brickCount", 0)); // and no more trips
+        Assert.Empty(Host.Errors);
+    }
+
+    [Theory]
+    [InlineData(3, 4020, 16, 17)]    // 13 bricks of 5 min, 2 min kept toward the next
+    [InlineData(3, 18000, 27, 27)]   // at most 2 h count
+    [InlineData(55, 18000, 60, 60)]  // never more than the building holds
+    public void Bath_time_away_and_time_at_work_become_bricks(int bricks, int away, int built, int builtAfterShift)
+    {
+        ES3.Save("brickCount", bricks);
+        Away(away);
+        Open();
+        Assert.Equal(built, BuiltBricks());
+
+        FemaleBathRemainTime.Instance.StartTime(); // as the hub's start button does before a shift
+        SceneManager.LoadScene("RubBack");
+        Host.Run(200f, 1f);
+        SceneManager.LoadScene("Develop");
+        Host.Run(1f);
+        Assert.Equal("Develop", Host.ActiveScene);
+        Assert.Equal(builtAfterShift, BuiltBricks());
+        Assert.Empty(Host.Errors);
+    }
+}
