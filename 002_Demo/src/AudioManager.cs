@@ -70,6 +70,7 @@ public class AudioManager : MonoBehaviour
         instance = this;
         // Music starts in Awake, so audioSource and bgm must already be assigned in the inspector.
         UpdateBgm();
+        MoreMountains.NiceVibrations.MMVibrationManager.SetHapticsActive(ES3.Load("haptic", true));
     }
 
     /// <summary>

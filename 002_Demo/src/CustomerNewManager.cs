@@ -80,6 +80,7 @@ public class CustomerNewManager : MonoBehaviour
         StartCoroutine("Sangna3");
         StartCoroutine("Sangna4");
         StartCoroutine("Sangna5");
+        StartCoroutine("GenerateRoadCustomerIe");
         
         // The attendant is set up last, and CuozaoPersonWork relies on cuozaoAnimator assigned
         // here, so calling it before Start runs, or when Start returned early at the guide check,

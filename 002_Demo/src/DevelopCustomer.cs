@@ -27,6 +27,7 @@ public class DevelopCustomer : MonoBehaviour
     private void Awake()
     {
         manager = CustomerNewManager.Instnace;
+        RandomCloth();
         animator1 = transform.Find("youth").Find("normal").GetComponentInChildren<Animator>();
         animator2 = transform.Find("youth").Find("bath").GetComponentInChildren<Animator>();
         aiPath = GetComponent<AIPath>();

@@ -96,6 +96,7 @@ public class SettingManager : MonoBehaviour
             // A missing key defaults to true, so the first tap turns vibration off.
             var haptic2 = ES3.Load<bool>("haptic",true);
             ES3.Save<bool>("haptic",!haptic2);
+            MoreMountains.NiceVibrations.MMVibrationManager.SetHapticsActive(!haptic2);
             UpdateUi();
             DevelopManager.Instance.ButtonHaptic();
             Destroy(AudioManager.Instance.PlayAudio("normalClick"),5);

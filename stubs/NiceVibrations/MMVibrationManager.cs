@@ -14,19 +14,26 @@ namespace MoreMountains.NiceVibrations
         /// <summary>Type of the last Haptic call; null before any, or after a ContinuousHaptic.</summary>
         public static HapticTypes? LastType;
 
+        static bool vibrationsActive = true;
+
         static MMVibrationManager()
         {
-            Host.Resetting += () => { Count = 0; LastType = null; };
+            Host.Resetting += () => { Count = 0; LastType = null; vibrationsActive = true; };
         }
+
+        /// <summary>Turns every later vibration on or off, as the asset's switch does.</summary>
+        public static void SetHapticsActive(bool status) => vibrationsActive = status;
 
         public static void Haptic(HapticTypes type, bool defaultToRegularVibrate = false, bool alsoRumble = false)
         {
+            if (!vibrationsActive) return;
             Count++;
             LastType = type;
         }
 
         public static void ContinuousHaptic(float intensity, float sharpness, float duration)
         {
+            if (!vibrationsActive) return;
             Count++;
             LastType = null;
         }

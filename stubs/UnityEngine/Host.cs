@@ -200,7 +200,8 @@ namespace UnityEngine
 
         internal static void Deactivate(GameObject go)
         {
-            foreach (GameObject g in Subtree(go, true))
+            // The object itself is already marked inactive: walk it and its active children.
+            foreach (GameObject g in go.transform.children.SelectMany(c => Subtree(c.gameObject, true)).Prepend(go))
                 foreach (Component c in g.components.ToList())
                     if (c is MonoBehaviour m)
                     {

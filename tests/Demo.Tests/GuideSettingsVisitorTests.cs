@@ -1,0 +1,293 @@
+using System.Linq;
+using MoreMountains.NiceVibrations;
+using Pathfinding;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+/// <summary>The tutorial (J17), settings and sound (J18) and the hub's visitors (J19), in the hub
+/// built from Scenes.Develop with the few objects these jobs look up besides.</summary>
+public class GuideSettingsVisitorTests : EngineTest
+{
+    /// <summary>What the guides, the tester panel and the visitors look up beyond Scenes.Develop.</summary>
+    const string Extra = @"
+Canvas/Common/bg/title/Image/mask
+Canvas/Title/bg/requireBg/mask
+-Canvas/Title/bg/upgrade/mask/GuideFinger
+Canvas/Main/OnlineEnter/mask
+Canvas/OnlinePop/content/mask1
+Canvas/OnlinePop/content/mask2
+Canvas/Skill/bg/downBg/toolBg/mask
+Canvas/Skill/bg/downBg/normalBtnMask
+Canvas/Skill/bg/downBg/timeBtnMask
+WorkFinger: WorkFinger
+Cheat: Cheat
+Canvas/Setting/bg/cheat/1: Button
+Canvas/Setting/bg/cheat/2: Button
+Canvas/Setting/bg/cheat/3: Button
+Canvas/Setting/bg/cheat/4: Button
+-Canvas/Setting/bg/cheat/Cheat
+Canvas/Setting/bg/cheat/Cheat/100W: Button
+Canvas/Setting/bg/cheat/Cheat/999AD: Button
+Canvas/Setting/bg/cheat/Cheat/JS: Button
+Canvas/Setting/bg/cheat/Cheat/MUD: Button
+Canvas/Setting/bg/cheat/Cheat/SKILL: Button
+Canvas/Setting/bg/cheat/Cheat/TILI: Button
+Canvas/Setting/bg/cheat/Cheat/noAd: Button
+Plot/vip1
+-Plot/vip2
+Plot/normal
+升级后/泡澡/泡澡池
+升级后/桑拿/座位
+Visitors: CustomerNewManager
+Visitors/person: Animator
+Visitors/newIcebox/left
+Visitors/newIcebox/right
+Visitors/oldIcebox/right
+Visitors/road/a
+Visitors/road/b
+";
+
+    /// <summary>The visitor's places, all a step or two from the desk (x = 0).</summary>
+    static readonly (string name, float x, float z)[] Places =
+    {
+        ("target0", 1, 1), ("target1", 1, -1), ("target2", 2, 0), ("bathOld0", 3, 1), ("bathOld1", 3, -1),
+        ("bathNew0", 3, 2), ("bathNew1", 3, -2), ("leave", -2, 0), ("birth", 0, 2), ("init0", 0, 1.5f),
+        ("init1", 0, -1.5f), ("rub", -1, 1), ("rubTarget", -1, 2), ("cuozao", -1.5f, 1), ("idle", -1.5f, 0),
+        ("qiantai", 0, 0), ("icebox", 1, 0), ("zuoyu0", 2, 1),
+    };
+
+    /// <summary>Saves the given keys, loads the persistent objects and the hub with the extra
+    /// objects wired, and plays its first second.</summary>
+    static SceneBuilder Hub(params (string key, object value)[] saves)
+    {
+        foreach (var (key, value) in saves) ES3.Save(key, value);
+        SceneBuilder hub = null;
+        Scenes.LoadPersistent();
+        LevelData.Instance.returnMain = true;
+        Host.Scenes["RubBack"] = Host.Scenes["GuideScene"] = () => { };
+        Host.Scenes["Develop"] = () =>
+        {
+            hub = Scenes.BuildDevelop(Extra + string.Concat(Places.Select(p => $"\nVisitors/{p.name}")));
+            hub.Get<Cheat>("Cheat").cheat = hub["Canvas/Setting/bg/cheat"];
+            var plot = hub.Get<PlotManager>("Managers");
+            plot.vip1Person = hub["Plot/vip1"]; plot.vip2Person = hub["Plot/vip2"]; plot.normalPerson = hub["Plot/normal"];
+            var m = hub.Get<CustomerNewManager>("Visitors");
+            foreach (var (name, x, z) in Places) hub["Visitors/" + name].transform.position = new Vector3(x, 0, z);
+            Transform P(string name) => hub["Visitors/" + name].transform;
+            m.aiTargetPos = new[] { P("target0"), P("target1"), P("target2") };
+            m.bathOldPos = new[] { P("bathOld0"), P("bathOld1") };
+            m.bathNewPos = new[] { P("bathNew0"), P("bathNew1") };
+            m.aiLeavePos = new[] { P("leave") };
+            m.aiBirthPos = new[] { P("birth") };
+            m.aiInitPos = new[] { P("init0"), P("init1") };
+            m.rubPos = P("rub"); m.rubTargetPos = P("rubTarget"); m.cuozaoPos = P("cuozao"); m.idlePos = P("idle");
+            m.qiantaiPos = P("qiantai"); m.cuozaoPerson = P("person"); m.iceboxPos = P("icebox");
+            m.newIcebox = P("newIcebox"); m.oldIcebox = P("oldIcebox");
+            m.zuoyuPos = new[] { P("zuoyu0") };
+            m.roadPos = P("road");
+            P("road/b").position = new Vector3(0, 0, 140);
+            m.customers = new[] { Guest() };
+            m.roadCustomers = new[] { Host.Prefab("walker") };
+            m.roadCustomers[0].tag = "Walker";
+            hub.Load();
+        };
+        Host.LoadScene("Develop");
+        Host.Run(1f);
+        return hub;
+    }
+
+    /// <summary>A visitor prefab: two outfits and three hair styles, a bath outfit, the effects.</summary>
+    static GameObject Guest()
+    {
+        SceneBuilder g = SceneBuilder.Build(@"
+guest#Guest: AIPath, AIDestinationSetter, DevelopCustomer
+guest/youth/normal/shirt: Animator, SkinnedMeshRenderer
+guest/youth/normal/coat: Animator, SkinnedMeshRenderer
+guest/youth/bath/towel: Animator, SkinnedMeshRenderer
+guest/youth/hair/h0
+guest/youth/hair/h1
+guest/youth/hair/h2
+guest/youth/linyu: ParticleSystem
+guest/change: ParticleSystem
+guest/steam: ParticleSystem");
+        g.Get<DevelopCustomer>("guest").hairPs = g.Get<ParticleSystem>("guest/steam");
+        return g["guest"];
+    }
+
+    static Transform Canvas => GameObject.Find("Canvas").transform;
+    static bool Active(string path) => Canvas.Find(path).gameObject.activeInHierarchy;
+
+    static DevelopCustomer[] Guests() => GameObject.FindGameObjectsWithTag("Guest").Select(g => g.GetComponent<DevelopCustomer>()).ToArray();
+    static Transform Target(DevelopCustomer c) => c.GetComponent<AIDestinationSetter>().target;
+    static Transform Place(string name) => GameObject.Find("Visitors").transform.Find(name);
+
+    [Fact]
+    public void J19_visitors_use_the_unlocked_facilities_pay_at_the_desk_and_leave()
+    {
+        Hub(("guideStep", 5), ("titleLevel", 3), ("equip0_0", true), ("equip1_1", true), ("OnlineGuide", true));
+        // at start: two showering guests, then one for each open facility; the sitting bath and the
+        // sauna are still locked
+        var guests = Guests();
+        Assert.Equal(new[] { "icebox", "rub", "target0", "target0", "target1", "target1", "target2", "target2" },
+            guests.Select(c => Target(c).name).OrderBy(n => n));
+        Assert.DoesNotContain(guests, c => Target(c) == Place("zuoyu0"));
+        // each wears one outfit and one hair style of those it has
+        foreach (DevelopCustomer c in guests)
+        {
+            Assert.Single(c.transform.Find("youth/hair").Cast<Transform>(), t => t.gameObject.activeSelf);
+            Assert.Single(c.transform.Find("youth/normal").Cast<Transform>(), t => t.gameObject.activeSelf);
+        }
+        DevelopCustomer shower = guests.First(c => Target(c) == Place("target0"));
+        Animator look = shower.transform.Find("youth/normal").GetComponentInChildren<Animator>();
+
+        Host.Run(3f);
+        Assert.Equal("shower", look.state);
+        Assert.True(shower.transform.Find("youth/linyu").GetComponent<ParticleSystem>().isPlaying);
+        Host.Run(7f);
+        Assert.Contains("cuozao", Place("person").GetComponent<Animator>().triggers);   // the attendant scrubbed the rub guest
+        Assert.Equal(Place("qiantai"), Target(shower));
+        float before = ES3.Load("OnlineMoney", 0f);
+        Host.Run(4f);
+        // paid at the desk: the gains so far are settled into the idle income, then off to the exit
+        Assert.Equal(Place("leave"), Target(shower));
+        Assert.True(ES3.Load("OnlineMoney", 0f) > before);
+        Host.Run(4f);
+        Assert.True(shower == null);
+        // the walkers on the road come and go
+        Assert.NotEmpty(GameObject.FindGameObjectsWithTag("Walker"));
+        Assert.Empty(Host.Errors);
+    }
+
+    [Fact]
+    public void J19_no_visitors_during_the_story_and_the_scenery_walkers_desk_and_robot_run()
+    {
+        Hub(("guideStep", 3), ("titleLevel", 3));
+        Host.Run(5f);
+        Assert.Empty(Guests());
+        Assert.Empty(GameObject.FindGameObjectsWithTag("Walker"));
+
+        // passers-by between two corners, the desk clerk's idle, the cleaning robot
+        for (int i = 1; i <= 5; i++)
+        {
+            GameObject npc = Host.Prefab("Npc_0" + i);
+            npc.AddComponent<NPCWalk>();
+            npc.tag = "Npc";
+            Host.Resources["Npc_0" + i] = npc;
+        }
+        SceneBuilder b = SceneBuilder.Build(@"
+Street: CreateNPC
+Street/leftDown
+Street/rightUp
+Desk: Animator, QiantaiAnima
+Robot: RobotMove
+RobotArea/0/p
+RobotArea/0/q
+RobotArea/1/p
+RobotArea/1/q
+RobotArea/2/p
+RobotArea/2/q");
+        b["Street/rightUp"].transform.position = new Vector3(4, 0, 6);
+        foreach (string f in new[] { "leftDown", "rightUp" })
+            typeof(CreateNPC).GetField(f, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                .SetValue(b.Get<CreateNPC>("Street"), b["Street/" + f].transform);
+        b.Get<QiantaiAnima>("Desk").animaCount = 3;
+        for (int k = 0; k < 3; k++)
+        {
+            b[$"RobotArea/{k}/p"].transform.position = new Vector3(k, 0, 0);
+            b[$"RobotArea/{k}/q"].transform.position = new Vector3(k, 0, 4);
+        }
+        b.Get<RobotMove>("Robot").moveArea = b["RobotArea"].transform;
+        b.Load();
+        Host.Step(0.1f);
+        GameObject first = GameObject.FindGameObjectsWithTag("Npc").Single();
+        Vector3 start = first.transform.position;
+        Assert.InRange(start.x, 0f, 4f);
+        Assert.True(start.z == 0 || start.z == 6);
+        Host.Run(1f);
+        Assert.Equal(start.x, first.transform.position.x, 3);
+        Assert.Equal(3f, Mathf.Abs(first.transform.position.z - start.z), 1);   // 3 units a second
+        Host.Run(1.2f);
+        Assert.True(first == null);   // gone on arrival
+        Assert.Contains(b.Get<Animator>("Desk").state, new[] { "1", "2", "3" });
+        Vector3 robot = b["Robot"].transform.position;
+        Assert.True(robot != Vector3.zero && robot.x >= 0 && robot.x <= 2 && robot.z >= 0 && robot.z <= 4);   // among its three lanes
+        b["Robot"].SetActive(false);
+        Host.Run(2f);
+        Assert.Equal(robot, b["Robot"].transform.position);
+        Assert.Empty(Host.Errors);
+    }
+
+    static AudioSource Bgm => AudioManager.Instance.transform.GetChild(0).GetComponent<AudioSource>();
+
+    [Fact]
+    public void J18_sound_and_haptics_turned_off_are_saved_and_obeyed_after_a_restart()
+    {
+        Hub(("guideStep", 5), ("buildPurchaseGuide", true));
+        Assert.False(Bgm.mute);
+        int count = MMVibrationManager.Count;
+        Assert.True(Host.Click("Canvas/Common/Setting"));
+        Assert.Equal(count + 1, MMVibrationManager.Count);
+        Assert.True(Active("Setting/bg/haptic/true"));
+        Assert.True(Active("Setting/bg/audio/true"));
+        Assert.Equal(1, LevelData.Instance.inPopCount);
+
+        Assert.True(Host.Click("Canvas/Setting/bg/HapticBtn"));
+        Assert.False(ES3.Load("haptic", true));
+        Assert.True(Active("Setting/bg/haptic/false"));
+        Assert.True(Host.Click("Canvas/Setting/bg/AudioBtn"));
+        Assert.False(ES3.Load("audio", true));
+        Assert.True(Active("Setting/bg/audio/false"));
+        Assert.True(Bgm.mute);
+        Assert.Equal(0f, AudioManager.Instance.PlayAudio("normalClick").GetComponent<AudioSource>().volume);
+        Assert.Equal(count + 1, MMVibrationManager.Count);   // neither button vibrated once haptics were off
+
+        // the links open the agreement and the privacy terms
+        Assert.True(Host.Click("Canvas/Setting/bg/xieyi"));
+        Assert.Contains("ohayoo.cn/game_sdk/fe/dealNew", Application.openedURL);
+        Assert.True(Host.Click("Canvas/Setting/bg/yinsi"));
+        Assert.Contains("ohayoo.cn/game_sdk/fe/clauseNew", Application.openedURL);
+        Assert.True(Host.Click("Canvas/Setting/bg/backBtn"));
+        Assert.False(Active("Setting"));
+        Assert.Equal(0, LevelData.Instance.inPopCount);
+
+        // a new start of the program: music muted and no vibration from the start
+        Host.Reset();
+        Hub();
+        Assert.True(Bgm.mute);
+        Assert.True(Host.Click("Canvas/Common/Setting"));
+        Assert.True(Active("Setting/bg/haptic/false"));
+        Assert.Equal(0, MMVibrationManager.Count);
+        Assert.True(Host.Click("Canvas/Setting/bg/HapticBtn"));   // on again: this press vibrates
+        Assert.Equal(1, MMVibrationManager.Count);
+        Assert.True(Host.Click("Canvas/Setting/bg/AudioBtn"));
+        Assert.False(Bgm.mute);
+        Assert.Empty(Host.Errors);
+    }
+
+    static void Press(string button, int times = 1)
+    {
+        for (int i = 0; i < times; i++) Assert.True(Host.Click("Canvas/Setting/bg/cheat/" + button));
+        Host.Run(0.2f);
+    }
+
+    [Fact]
+    public void J18_tester_panel_opens_only_after_1_then_2_3_and_seven_4s()
+    {
+        Hub(("guideStep", 5), ("buildPurchaseGuide", true), ("money", 100));
+        Assert.True(Host.Click("Canvas/Common/Setting"));
+        Press("2"); Press("3"); Press("4", 7);   // the watch is not on before "1"
+        Assert.False(Active("Setting/bg/cheat/Cheat"));
+        Press("1"); Press("2", 2); Press("3"); Press("4", 7);   // one "2" too many
+        Assert.False(Active("Setting/bg/cheat/Cheat"));
+        Press("1"); Assert.True(Host.Click("Canvas/Setting/back"));   // closing stops the watch
+        Assert.True(Host.Click("Canvas/Common/Setting"));
+        Press("2"); Press("3"); Press("4", 7);
+        Assert.False(Active("Setting/bg/cheat/Cheat"));
+
+        Press("1"); Press("2"); Press("3"); Press("4", 7);
+        Assert.True(Active("Setting/bg/cheat/Cheat"));
+        Assert.True(Host.Click("Canvas/Setting/bg/cheat/Cheat/100W"));
+        Assert.Equal(1000100, ES3.Load("money", 0));
+        Assert.Empty(Host.Errors);
+    }}
