@@ -64,9 +64,9 @@ public class AreaUnlockManager : MonoBehaviour
     private void InitState()
     {
         int titleLevel = ES3.Load("titleLevel", 1);
-        // Shows entries 0 to titleLevel - 2 as unlocked. For example, titleLevel 3 covers entries
-        // 0 and 1.
-        for(int i = 0; i < titleLevel - 1; i++)
+        // Shows entries 0 to titleLevel - 1 as unlocked. For example, titleLevel 3 covers entries
+        // 0 to 2.
+        for(int i = 0; i < titleLevel; i++)
         {
             if (titleUnlockArea[i] != "null")
             {
@@ -91,8 +91,7 @@ public class AreaUnlockManager : MonoBehaviour
             }
         }
 
-        // Starts at titleLevel, so the entry at titleLevel - 1 is set by neither loop and keeps
-        // its scene state.
+        // Starts at titleLevel, the first entry not yet reached.
         for(int i = titleLevel; i < titleUnlockArea.Length; i++)
         {
             if (titleUnlockArea[i] != "null")

@@ -12,8 +12,8 @@ public class SkillCellAnima : MonoBehaviour
         List<Sprite[]> skillSprite = new List<Sprite[]>()
         {
             SkillManager.Instance.skillSprite1,
-            SkillManager.Instance.skillSprite1,
-            SkillManager.Instance.skillSprite1
+            SkillManager.Instance.skillSprite2,
+            SkillManager.Instance.skillSprite3
         };
         // With no saved value the level defaults to 1. Levels map to list slots 0 to 2, so a saved
         // level outside 1 to 3 throws.

@@ -473,9 +473,8 @@ public class SkillManager : MonoBehaviour
                 int index = i;
                 int exp = ES3.Load("toolExp" + index, 0);
                 int level = ES3.Load("toolLevel" + i, 1);
-                // Unlike CheckPoint, there is no level-10 guard here, so toolExperience[index]
-                // must have an entry at index level for every reachable level.
-                int meExp = toolExperience[index][level];
+                // As in CheckPoint, level 10 has no next entry, so a maxed skill shows no tag.
+                int meExp = level >= 10 ? 9999999 : toolExperience[index][level];
                 temp.gameObject.SetActive(exp >= meExp);
                 if (SkillRemainTimeManager.Instance.CheckOneInCd(index))
                 {

@@ -82,6 +82,10 @@ public class SkillRemainTimeManager : MonoBehaviour
                 //这里是防止升级工具cd完成时闪退的
                 toolRemainTime[i] = 0;
                 ES3.Save<int>("toolRemainTime" + i, 0);
+                CheckUnlockSkin(j);
+                // A running cooldown of a lower index has set skillManager to SkillManager.Instance,
+                // which is not yet this scene's during Awake.
+                skillManager = FindObjectOfType<SkillManager>();
                 skillManager.FinishRemainTime(j);
             }
             if (offlineRemainTime > 0)
