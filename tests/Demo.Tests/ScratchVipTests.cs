@@ -406,6 +406,18 @@ one/ScratchCard/result/{r}"))["one"].transform;
             Assert.True(Click(Pop, "backBtn"));
         }
 
+        // one match: an ad swaps missed digits for drawn ones, to three matches or more
+        ES3.Save("lottery_hasNumber", true);
+        ES3.Save("lottery_curNumber", draw.Take(1).Concat(misses.Take(4)).ToArray());
+        TapCar();
+        Assert.True(Active(Lottery, "failContent"));
+        TGSDK.SetAdReady(true);
+        Assert.True(Click(Lottery, "failBtn/ChangeBtn"));
+        Host.Run(1f);
+        Assert.InRange(ES3.Load<int[]>("lottery_curNumber").Count(draw.Contains), 3, 5);
+        Assert.True(Active(Lottery, "winContent"));
+        Assert.True(Click(Pop, "backBtn"));
+
         // two days away: the ticket has expired; a win is paid only after an ad
         int[] mine = draw.Take(3).Concat(misses.Take(2)).ToArray();
         Restart(TimeSpan.FromDays(2), With(("lottery_hasNumber", true), ("lottery_numberLevel", 1), ("lottery_curNumber", mine)));
