@@ -162,9 +162,12 @@ Canvas/Upgrade/bg/equipList/{i}/{c}: Image")) + @"
 -Canvas/Guide/carGuide
 -Canvas/Guide/GuideFinger
 -Canvas/Guide/guideText: Text
--Canvas/MainLine/main1/Text: Text
--Canvas/MainLine/main2/Text: Text
--Canvas/MainLine/main3/Text: Text
+-Canvas/MainLine/main1
+Canvas/MainLine/main1/Text: Text
+-Canvas/MainLine/main2
+Canvas/MainLine/main2/Text: Text
+-Canvas/MainLine/main3
+Canvas/MainLine/main3/Text: Text
 -Canvas/MainLine/mainWork
 -Canvas/OnlineGuideBtn: Button
 -Canvas/VipPop

@@ -59,16 +59,18 @@ Visitors/road/b
 
     /// <summary>Saves the given keys, loads the persistent objects and the hub with the extra
     /// objects wired, and plays its first second.</summary>
+    static SceneBuilder hub;
+
     static SceneBuilder Hub(params (string key, object value)[] saves)
     {
         foreach (var (key, value) in saves) ES3.Save(key, value);
-        SceneBuilder hub = null;
         Scenes.LoadPersistent();
         LevelData.Instance.returnMain = true;
         Host.Scenes["RubBack"] = Host.Scenes["GuideScene"] = () => { };
         Host.Scenes["Develop"] = () =>
         {
             hub = Scenes.BuildDevelop(Extra + string.Concat(Places.Select(p => $"\nVisitors/{p.name}")));
+            hub["Plot/lihuiPop"].SetActive(false);
             hub.Get<Cheat>("Cheat").cheat = hub["Canvas/Setting/bg/cheat"];
             var plot = hub.Get<PlotManager>("Managers");
             plot.vip1Person = hub["Plot/vip1"]; plot.vip2Person = hub["Plot/vip2"]; plot.normalPerson = hub["Plot/normal"];
@@ -290,4 +292,106 @@ RobotArea/2/q");
         Assert.True(Host.Click("Canvas/Setting/bg/cheat/Cheat/100W"));
         Assert.Equal(1000100, ES3.Load("money", 0));
         Assert.Empty(Host.Errors);
-    }}
+    }
+
+    static void Tap()
+    {
+        Host.Mouse(0, true); Host.Step(0.1f);
+        Host.Mouse(0, false); Host.Step(0.1f);
+    }
+    static Guide Spot => Canvas.Find("Guide").GetComponent<Guide>();
+    static string Caption => Canvas.Find("Guide/guideText").GetComponent<Text>().text;
+    static string Mei => GameObject.Find("Plot").transform.Find("lihuiPop/Text").GetComponent<Text>().text;
+    static bool MeiShown => GameObject.Find("Plot").transform.Find("lihuiPop").gameObject.activeSelf;
+    static bool Scene(string path) => hub[path].activeSelf;
+
+    [Fact]
+    public void J17_opening_story_from_a_fresh_save_through_the_guide_level_to_the_work_spotlight()
+    {
+        Hub();   // no guideStep saved: the story starts
+        Assert.False(Active("Common"));
+        Assert.False(Active("Main"));
+        Assert.False(Active("StartGame"));
+        Assert.True(Scene("Cameras/bossGuide"));
+        Assert.False(Scene("Scene/guke_new"));
+        Assert.True(LevelData.Instance.inGuide);
+        Assert.Equal(1, LevelData.Instance.guideSceneType);
+        Assert.Empty(Guests());   // no visitors during the story
+
+        GuideManager.Instance.ShowMain1();   // the boss's entrance clip ends
+        Host.Run(3f);
+        Assert.Equal("我们老大要搓背, 搓好了重重有赏, 搓不好店给你砸了!", Canvas.Find("MainLine/main1/Text").GetComponent<Text>().text);
+        Tap();
+        Host.Run(0.5f);
+        Assert.Equal("GuideScene", Host.ActiveScene);
+
+        // the guide level saves step 2 at its end and the hub opens again
+        ES3.Save("guideStep", 2);
+        Host.LoadScene("Develop");
+        Host.Run(0.2f);
+        Assert.Equal(3, ES3.Load("guideStep", 0));
+        Assert.True(Scene("升级后"));
+        Host.Run(6.5f);   // the boss's order is typed, then the shop is smashed under the mask
+        Assert.True(Scene("升级前"));
+        Assert.False(Scene("升级后"));
+        Assert.True(Scene("待开发"));
+        Host.Run(2f);
+        Assert.Equal("不要啊，哥哥咱们店被砸了。", Mei);
+        Tap();
+        Assert.Equal(4, ES3.Load("guideStep", 0));
+        Assert.False(MeiShown);
+        Host.Run(3f);
+        Tap();   // the gang leaves; the sister weeps
+        Host.Run(5f);
+        Assert.Equal("哥哥咱们店被拆了，员工也没了，呜呜呜......", Mei);
+        Tap();
+        Tap();
+        Assert.False(MeiShown);
+        Assert.Equal(5, ES3.Load("guideStep", 0));
+        Assert.True(Active("Guide"));
+        Assert.True(Active("MainLine/mainWork"));
+        Assert.Same(Canvas.Find("Main/Start/mask"), Spot.target);
+        Assert.Empty(Host.Errors);
+    }
+
+    [Fact]
+    public void J17_build_guide_leads_through_the_first_purchase_once_and_then_to_work()
+    {
+        Hub(("guideStep", 5), ("money", 300));
+        Host.Run(4f);
+        Assert.Equal("哥哥，咱们店现在破破烂烂的都没人来了，赚了钱先装修下店铺吧!", Mei);
+        Tap();
+        Host.Run(1f);
+        Assert.Same(Canvas.Find("Main/Build/mask"), Spot.target);
+        Assert.Equal(Vector3.one, Canvas.Find("Main/Build/mask").localScale);   // zoomed in on it
+        Assert.Equal("这里可以对店铺进行装修和改造", Caption);
+        Assert.True(Active("Guide/GuideFinger"));
+
+        Assert.True(Host.Click("Canvas/Main/Build"));
+        Host.Run(1f);
+        Assert.Same(Canvas.Find("Upgrade/bg/upgradeBtn/mask"), Spot.target);
+        Assert.Equal("赚到钱就可以购买新的家具", Caption);
+        Assert.True(Host.Click("Canvas/Upgrade/bg/upgradeBtn"));
+        Assert.True(ES3.Load("equip0_0", false));
+        Assert.Equal(100, ES3.Load("money", 0));
+        Assert.False(Active("Guide"));
+        Assert.True(Active("Upgrade/bg/backBtn/mask/finger"));
+        Host.Run(1f);
+        Assert.True(Host.Click("Canvas/Upgrade/bg/backBtn"));
+        Assert.True(ES3.Load("buildPurchaseGuide", false));
+        Assert.False(Active("Upgrade/bg/backBtn/mask/finger"));
+        Assert.True(Canvas.Find("Main/Start/GuideFinger").gameObject.activeSelf);
+        Host.Run(5f);
+        Tap();
+        Host.Run(1f);
+        Assert.True(Active("StartGame"));   // on to the work page
+
+        // once done it never comes again
+        Host.Reset();
+        Hub(("money", 900));
+        Host.Run(5f);
+        Assert.False(MeiShown);
+        Assert.False(Active("Guide"));
+        Assert.Empty(Host.Errors);
+    }
+}
