@@ -60,17 +60,21 @@ Visitors/road/b
     /// <summary>Saves the given keys, loads the persistent objects and the hub with the extra
     /// objects wired, and plays its first second.</summary>
     static SceneBuilder hub;
+    static int settle;   // a level's pay just brought back to the hub
 
     static SceneBuilder Hub(params (string key, object value)[] saves)
     {
         foreach (var (key, value) in saves) ES3.Save(key, value);
         Scenes.LoadPersistent();
         LevelData.Instance.returnMain = true;
+        LevelData.Instance.settleMoney = settle;
+        settle = 0;
         Host.Scenes["RubBack"] = Host.Scenes["GuideScene"] = () => { };
         Host.Scenes["Develop"] = () =>
         {
             hub = Scenes.BuildDevelop(Extra + string.Concat(Places.Select(p => $"\nVisitors/{p.name}")));
             hub["Plot/lihuiPop"].SetActive(false);
+            hub.Get<AreaUnlockManager>("Managers").unlockCameraPos = Enumerable.Range(0, 5).Select(k => hub["Areas/new" + k].transform).ToArray();
             hub.Get<Cheat>("Cheat").cheat = hub["Canvas/Setting/bg/cheat"];
             var plot = hub.Get<PlotManager>("Managers");
             plot.vip1Person = hub["Plot/vip1"]; plot.vip2Person = hub["Plot/vip2"]; plot.normalPerson = hub["Plot/normal"];
@@ -392,6 +396,120 @@ RobotArea/2/q");
         Host.Run(5f);
         Assert.False(MeiShown);
         Assert.False(Active("Guide"));
+        Assert.Empty(Host.Errors);
+    }
+
+    [Fact]
+    public void J17_title_and_idle_income_guides_walk_through_their_pages_and_are_saved()
+    {
+        Hub(("guideStep", 5), ("buildPurchaseGuide", true), ("totalLevel", 5));
+        Host.Run(6f);
+        Assert.Equal("哥哥，顾客们好评不断，现在可以去晋升了，晋升后可以解锁新的区域和技能!", Mei);
+        Tap();
+        Host.Run(1f);
+        Assert.Same(Canvas.Find("Common/bg/title/Image/mask"), Spot.target);
+        Assert.Equal("点击这里可以进入晋升界面", Caption);
+        Assert.True(Host.Click("Canvas/Common/bg/title"));
+        Host.Run(1f);
+        Assert.Same(Canvas.Find("Title/bg/requireBg/mask"), Spot.target);
+        Assert.Equal("好评度达到满值，并且满足晋升条件即可晋升", Caption);
+        Assert.True(Host.Click("Canvas/OnlineGuideBtn"));
+        Assert.True(ES3.Load("titleGuide", false));
+        Assert.False(Active("Guide"));
+        Assert.False(Active("OnlineGuideBtn"));
+        Assert.True(Canvas.Find("Title/bg/upgrade/mask/GuideFinger").gameObject.activeSelf);   // under the promotion button
+        Assert.True(Host.Click("Canvas/Title/back"));
+
+        // promoted to title 2: the shower area opens, and with it the idle income
+        ES3.Save("titleLevel", 2);
+        AreaUnlockManager.Instance.UnlockArea();
+        Host.Run(8f);
+        Assert.Equal(1000f, ES3.Load("OnlineMoney", 0f));
+        Assert.Equal("哥哥，咱们现在有淋浴区了!你忙的时候，店铺也能有收益了!", Mei);
+        Tap();
+        Host.Run(1f);
+        Assert.Same(Canvas.Find("Main/OnlineEnter/mask"), Spot.target);
+        Assert.Equal("恭喜晋升,现在小店可以自行营业产生收益了!", Caption);
+        Assert.True(Host.Click("Canvas/Main/OnlineEnter"));
+        Host.Run(1f);
+        Assert.Same(Canvas.Find("OnlinePop/content/mask1"), Spot.target);
+        Assert.Equal("这是店铺当前的营收效益,可以通过装修来提升", Caption);
+        Assert.True(Host.Click("Canvas/OnlineGuideBtn"));
+        Host.Run(1f);
+        Assert.Same(Canvas.Find("OnlinePop/content/mask2"), Spot.target);
+        Assert.False(ES3.Load("OnlineGuide", false));   // saved only on the last press
+        Assert.True(Host.Click("Canvas/OnlineGuideBtn"));
+        Assert.True(ES3.Load("OnlineGuide", false));
+        Assert.False(Active("Guide"));
+        Assert.False(Active("OnlineGuideBtn"));
+
+        // a new start at the same level plays neither again
+        Host.Reset();
+        Hub();
+        Host.Run(6f);
+        Assert.False(MeiShown);
+        Assert.False(Active("Guide"));
+        Assert.Empty(Host.Errors);
+    }
+
+    [Fact]
+    public void J17_training_guide_gives_one_free_training_after_a_paid_level()
+    {
+        settle = 300;
+        Hub(("guideStep", 5), ("buildPurchaseGuide", true), ("totalLevel", 8), ("toolUnlock0", true), ("toolLevel0", 3), ("toolExp0", 0));
+        Host.Run(5f);
+        Assert.Equal("哥哥，你现在可以去参加技能培训了，可以更快的提升技能哦", Mei);
+        Tap();
+        Host.Run(1f);
+        Assert.Same(Canvas.Find("Main/skill/mask"), Spot.target);
+        Assert.True(Host.Click("Canvas/Main/skill"));
+        Host.Run(1f);
+        Assert.Same(Canvas.Find("Skill/bg/downBg/normalBtnMask"), Spot.target);
+        Assert.Equal("免费", Canvas.Find("Skill/bg/downBg/jinxiu/price").GetComponent<Text>().text);
+        int money = ES3.Load("money", 0);
+        Assert.True(Host.Click("Canvas/Skill/bg/downBg/jinxiu"));
+        Assert.True(ES3.Load("peixunGuide", false));
+        Assert.Equal(5, ES3.Load("toolExp0", 0));
+        Assert.Equal(9, ES3.Load("peixunCount", 10));
+        Assert.Equal(money, ES3.Load("money", 0));
+        Assert.False(Active("Guide"));
+        Assert.Equal("2000", Canvas.Find("Skill/bg/downBg/jinxiu/price").GetComponent<Text>().text);
+
+        // the next paid level brings no guide
+        Host.Reset();
+        settle = 300;
+        Hub();
+        Host.Run(5f);
+        Assert.False(MeiShown);
+        Assert.Empty(Host.Errors);
+    }
+
+    [Fact]
+    public void J17_build_guide_waits_for_the_first_price_is_skipped_once_owned_and_the_ad_item_guide_is_off()
+    {
+        Hub(("guideStep", 5), ("money", 150));   // too few coins for the first item (200)
+        // nothing open, no guide: the work finger taps on the start button, 2 s off then 4 s on
+        GameObject finger = Canvas.Find("Main/Start/GuideFinger").gameObject;
+        Host.Run(1.5f);
+        Assert.True(finger.activeSelf);
+        Assert.NotEqual(finger.transform.Find("finger1").gameObject.activeSelf, finger.transform.Find("finger2").gameObject.activeSelf);
+        Host.Run(4.5f);
+        Assert.False(finger.activeSelf);
+        Assert.False(MeiShown);
+        Assert.False(ES3.Load("buildPurchaseGuide", false));
+
+        Host.Reset();
+        Hub(("equip0_0", true), ("money", 5000));   // already owned: done without being shown
+        Host.Run(5f);
+        Assert.False(MeiShown);
+        Assert.True(ES3.Load("buildPurchaseGuide", false));
+        // the ad item's free-unlock guide (steps 2-5) is switched off: its step 1 starts nothing
+        Assert.True(Host.Click("Canvas/Main/Build"));
+        Host.Run(1f);
+        Assert.True(Host.Click("Canvas/Upgrade/bg/equipList/8/btn"));
+        Assert.False(Active("Upgrade/bg/upgradeBtnAdGuide"));
+        Assert.False(Active("Guide"));
+        Assert.False(ES3.Load("buildAdGuide", false));
         Assert.Empty(Host.Errors);
     }
 }
