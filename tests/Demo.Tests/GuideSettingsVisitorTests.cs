@@ -72,7 +72,8 @@ Visitors/road/b
         Host.Scenes["RubBack"] = Host.Scenes["GuideScene"] = () => { };
         Host.Scenes["Develop"] = () =>
         {
-            hub = Scenes.BuildDevelop(Extra + string.Concat(Places.Select(p => $"\nVisitors/{p.name}")));
+            hub = Scenes.BuildDevelop(Extra + string.Concat(Places.Select(p => $"\nVisitors/{p.name}"))
+                + string.Concat(Enumerable.Range(0, 9).Select(i => $"\nCanvas/Skill/bg/skillGrid/{i}/upgradeTag")));
             hub["Plot/lihuiPop"].SetActive(false);
             hub.Get<AreaUnlockManager>("Managers").unlockCameraPos = Enumerable.Range(0, 5).Select(k => hub["Areas/new" + k].transform).ToArray();
             hub.Get<Cheat>("Cheat").cheat = hub["Canvas/Setting/bg/cheat"];
@@ -510,6 +511,26 @@ RobotArea/2/q");
         Assert.False(Active("Upgrade/bg/upgradeBtnAdGuide"));
         Assert.False(Active("Guide"));
         Assert.False(ES3.Load("buildAdGuide", false));
+        Assert.Empty(Host.Errors);
+    }
+
+    [Fact]
+    public void J17_skill_guide_at_level_seven_shows_the_skill_page_and_points_at_the_level_up()
+    {
+        Hub(("guideStep", 5), ("buildPurchaseGuide", true), ("totalLevel", 7), ("toolUnlock0", true));
+        Host.Run(5f);
+        Assert.Equal("哥哥，你的技能熟练度已经满了，现在可以去提升了!", Mei);
+        Tap();
+        Host.Run(1f);
+        Assert.Same(Canvas.Find("Main/skill/mask"), Spot.target);
+        Assert.True(Host.Click("Canvas/Main/skill"));
+        Host.Run(1f);
+        Assert.Same(Canvas.Find("Skill/bg/downBg/toolBg/mask"), Spot.target);
+        Assert.Equal("服务顾客即可提升对应技能的熟练度，达到满值即可升级，提升收入与好评", Caption);
+        Assert.True(Host.Click("Canvas/OnlineGuideBtn"));
+        Assert.False(Active("Guide"));
+        Assert.True(Active("Skill/bg/downBg/GuideFinger"));
+        Assert.False(ES3.Load("SkillGuide", false));   // saved once the level-up is sped up
         Assert.Empty(Host.Errors);
     }
 }
