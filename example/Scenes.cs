@@ -42,6 +42,7 @@ Cameras/sangna: CinemachineVirtualCamera
 -Cameras/bossGuide
 Require/Text: TextMesh
 MudCount: TextMesh
+maipiaoche: ScratchTrigger, BoxCollider
 -maipiaoche/fx
 -maipiaoche/hand: SpriteRenderer
 maipiaoche/initPos
@@ -62,16 +63,22 @@ Plot/lihuiPop/Text: Text
 Plot/lihuiPop/mei1: Animator
 Plot/vipPop/Text: TextMesh
 Plot/qiantaiPop/Text: TextMesh
+Plot/vip1
+-Plot/vip2
+Plot/normal
 升级前
 升级后
 待开发
 Scene/guke_new
+Scene/qiantai
 CustomLink/cuozao
 " + Lines(Enumerable.Range(0, 5), k => $@"
 Areas/old{k}
 Areas/new{k}
 -Areas/unlock{k}
--Areas/ps{k}") + @"
+-Areas/ps{k}
+Areas/cameraPos{k}") + Lines(new[] { "nicun", "linyu", "paozao", "zuoyu", "sangna", "cuozao" }, a => $@"
+Areas/{a}: AreaTrigger, BoxCollider") + @"
 -Areas/linyuPs
 -Areas/paozaoPs
 -Areas/sangnaPs
@@ -179,18 +186,58 @@ Canvas/VipPop/contentWoman/back: Button
 -Canvas/OnlinePop
 " + Lines(new[] { "title: Text", "back: Button", "moneyRate: Text", "expRate: Text", "time: Text", "moneyReward: Text", "expReward: Text", "tip: Text", "DoubleClaim: Button", "DoubleClaim/moneyReward: Text", "DoubleClaim/expReward: Text", "Claim: Button", "full" }, c => $@"
 Canvas/OnlinePop/content/{c}") + @"
+-Canvas/OfflinePop
+" + Lines(new[] { "back: Button", "moneyRate: Text", "expRate: Text", "time: Text", "moneyReward: Text", "expReward: Text", "DoubleClaim: Button", "DoubleClaim/moneyReward: Text", "DoubleClaim/expReward: Text", "Claim: Button", "full" }, c => $@"
+Canvas/OfflinePop/content/{c}") + @"
+-Canvas/ScratchPop
+Canvas/ScratchPop/content/backBtn: Button
+Canvas/ScratchPop/content/scratch/scratchReward: Text
+Canvas/ScratchPop/content/scratch/personCount: Text
+Canvas/ScratchPop/content/scratch/BuyOne: Button
+Canvas/ScratchPop/content/scratch/BuyOne/price: Text
+Canvas/ScratchPop/content/scratch/BuyFree: Button
+Canvas/ScratchPop/content/scratch/BuyFive: Button
 -Canvas/ScratchPop/content/ticket
+Canvas/ScratchPop/content/ticket/claimFive: Button
+Canvas/ScratchPop/content/ticket/claimFive/Text: Text
 -Canvas/ScratchPop/content/ScratchGuide
+-Canvas/ScratchPop/content/ScratchGuide/content/one/back: Button
+Canvas/ScratchPop/content/ScratchGuide/content/one/back/Text: Text
+Canvas/ScratchPop/content/ScratchGuide/content/one/card: ScratchCardManager, EraseProgress
 " + Lines(new[] { "lastNumber: Text", "guide: Button", "normalContent", "winContent", "failContent", "curNumberBg/line", "curNumber: Text", "winBtn", "failBtn", "expiredWinBtn", "selectBtn: Button", "addBtn: Button", "waitBtn", "rate" }, c => $@"
 Canvas/ScratchPop/content/lottery/{c}") + @"
+Canvas/ScratchPop/content/lottery/normalContent/lotteryReward: Text
+Canvas/ScratchPop/content/lottery/addBtn/price: Text
+Canvas/ScratchPop/content/lottery/rate/Text: Text
+Canvas/ScratchPop/content/lottery/winContent/level: Text
+Canvas/ScratchPop/content/lottery/winContent/reward: Text
+-Canvas/ScratchPop/content/lottery/winContent/expired
+Canvas/ScratchPop/content/lottery/winBtn/ClaimBtn: Button
+Canvas/ScratchPop/content/lottery/winBtn/ChangeBtn: Button
+Canvas/ScratchPop/content/lottery/failBtn/ClaimBtn: Button
+Canvas/ScratchPop/content/lottery/failBtn/ChangeBtn: Button
+Canvas/ScratchPop/content/lottery/expiredWinBtn/ClaimBtn: Button
+Canvas/ScratchPop/content/lottery/expiredWinBtn/backBtn: Button
+" + Lines(Enumerable.Range(0, 5), i => Lines(new[] { "line", "no", "yes", "normal" }, c => $@"
+Canvas/ScratchPop/content/lottery/curNumberBg/line/{i}/{c}")) + @"
 -Canvas/ScratchPop/content/SelectPop
+" + Lines(new[] { "lastNumber: Text", "clearBtn: Button", "randomBtn: Button", "curNumber: Text", "ClaimBtn: Button", "ClaimBtn/price: Text", "backBtn: Button" }, c => $@"
+Canvas/ScratchPop/content/SelectPop/content/bg/{c}") + Lines(Enumerable.Range(0, 10), i => $@"
+Canvas/ScratchPop/content/SelectPop/content/bg/grid/{i}/select: Button
+Canvas/ScratchPop/content/SelectPop/content/bg/grid/{i}/select/Text: Text
+Canvas/ScratchPop/content/SelectPop/content/bg/grid/{i}/clear: Button
+Canvas/ScratchPop/content/SelectPop/content/bg/grid/{i}/clear/Text: Text") + @"
 -Canvas/ScratchPop/content/lotteryGuide
+Canvas/ScratchPop/content/lotteryGuide/content/back: Button
+Canvas/ScratchPop/content/lotteryGuide/content/5: Text
 -Canvas/FemaleBathCarPop
 -Canvas/FemaleBathPop
+-Canvas/tiliPop
 -Canvas/tiliPop/content/remain: Text
 Canvas/tiliPop/content/Pop1/claim: Button
 Canvas/tiliPop/content/Pop1/back: Button
 Canvas/tiliPop/content/Pop2/back: Button
+Canvas/tiliPop/content/Pop2/remain: Text
 -Canvas/Title
 Canvas/Title/back: Button
 " + Lines(new[] { "curTitle: Text", "nextTitle: Text", "grid/imageBg/image: Image", "grid/imageBg/skillName: Text", "grid/imageBg/waitImage", "grid/areaBg: Image", "grid/areaBg/areaName: Text", "upgrade: Button", "upgrade/mask", "upgradeNot: Button", "unlockText", "waitText", "backBtn: Button" }, c => $@"
@@ -198,6 +245,14 @@ Canvas/Title/bg/{c}") + Lines(Enumerable.Range(1, 3), i => $@"
 Canvas/Title/bg/requireBg/cell{i}/content: Text
 Canvas/Title/bg/requireBg/cell{i}/true/target: Text
 Canvas/Title/bg/requireBg/cell{i}/false/target: Text") + @"
+Canvas/Title/bg/requireBg/mask
+-Canvas/Title/upgradePop
+Canvas/Title/upgradePop/name: Text
+Canvas/Title/upgradePop/imageBg/image: Image
+Canvas/Title/upgradePop/imageBg/name: Text
+Canvas/Title/upgradePop/descriptionBg/description: Text
+Canvas/Title/upgradePop/claim: Button
+Canvas/Title/upgradePop/ring
 -Canvas/Setting
 Canvas/Setting/back: Button
 " + Lines(new[] { "AudioBtn: Button", "HapticBtn: Button", "audio/true", "audio/false", "haptic/true", "haptic/false", "backBtn: Button", "xieyi: Button", "yinsi: Button" }, c => $@"
@@ -205,8 +260,14 @@ Canvas/Setting/bg/{c}") + @"
 -Canvas/Skill
 " + Lines(new[] { "back: Button", "skillGrid", "unlockDownBg", "downBg/toolBg/tool: Image", "downBg/name: Text", "downBg/level: Text", "downBg/buffBg/normal/cur: Text", "downBg/buffBg/normal/exp: Text", "downBg/buffBg/upgrade/cur: Text", "downBg/buffBg/upgrade/next: Text", "downBg/buffBg/upgrade/curExp: Text", "downBg/buffBg/upgrade/nextExp: Text", "unlockDownBg/toolBg/tool: Image", "unlockDownBg/content: Text", "downBg/jinxiu/price: Text", "downBg/tupoAd/free", "downBg/tupoAd/Text", "downBg/tupoAd/Image", "downBg/tupoAd/time: Text", "downBg/fillBg/fill: Image", "downBg/fillBg/fillText: Text", "downBg/jinxiu: Button", "downBg/jinxiu/peixunRemain/count: Text", "downBg/jinxiu/peixunRemain/time: Text", "downBg/jinxiuAd: Button", "downBg/jinxiuUnlock", "downBg/tupo: Button", "-downBg/GuideFinger", "downBg/tupoAd: Button", "downBg/manjiBtn", "downBg/jinxiuCountAd: Button" }, c => c.StartsWith("-") ? $@"
 -Canvas/Skill/bg/{c.Substring(1)}" : $@"
-Canvas/Skill/bg/{c}") + Lines(Enumerable.Range(0, 9), i => Lines(new[] { "selectedBtn: Button", "selected", "tool: Image", "unlockTool: Image", "unlockTool/Text: Text", "info/name: Text", "info/level: Text", "cd/time: Text", "tag: Image", "tag/Text: Text" }, c => $@"
+Canvas/Skill/bg/{c}") + Lines(Enumerable.Range(0, 9), i => Lines(new[] { "selectedBtn: Button", "selected", "tool: Image", "unlockTool: Image", "unlockTool/Text: Text", "info/name: Text", "info/level: Text", "cd/time: Text", "tag: Image", "tag/Text: Text", "upgradeTag" }, c => $@"
 Canvas/Skill/bg/skillGrid/{i}/{c}")) + @"
+-Canvas/Skill/bg/linggan
+Canvas/Skill/bg/linggan/mask/guang
+Canvas/Skill/bg/linggan/deng/Star/0
+Canvas/Skill/bg/linggan/deng/Star/1
+Canvas/Skill/bg/linggan/count: Text
+Canvas/Skill/bg/linggan/adBtn: Button
 CanvasFlyGold: Canvas, FlyGold
 CanvasFlyGold/target
 CanvasFlyGold/generate
@@ -226,13 +287,26 @@ Cameras/old{a}/{i}: CinemachineVirtualCamera")) + @"
 
 # the managers; Start runs in this order: those DevelopManager.Start calls first, SkillManager (its
 # CheckPoint asks DevelopManager) after it
-Managers: LevelDataInit, UIPenetrate, PsManager, MoneyManager2, TimeManager, OnlineRunManager, FemaleBathRemainTime, SkillRemainTimeManager, TitleManager, GuideManager, PlotManager, VipManager, OnlineManager, ScratchManager, FemaleBath, TiliManager, SettingManager, AreaUnlockManager, LoadManager, StartGameBuild, DevelopManager, SkillManager
-AreaTrigger: AreaTrigger
+Managers: LevelDataInit, UIPenetrate, PsManager, MoneyManager2, TimeManager, OnlineRunManager, FemaleBathRemainTime, TiliRemainTime, SkillRemainTimeManager, TitleManager, GuideManager, PlotManager, VipManager, OnlineManager, ScratchManager, FemaleBath, TiliManager, SettingManager, AreaUnlockManager, LoadManager, StartGameBuild, DevelopManager, SkillManager
+Linggan: LingganManager
+Money: MoneyUpManager
+Money/pos/linyu
+Money/pos/paozao
 Load/bg/tag
 Load/bg/leftPos
 Load/bg/rightPos
 Load/bg/fill: Image
 Load/bg/Text: Text
+
+# the guides' spotlight targets (GuideManager)
+Canvas/Common/bg/title/Image/mask
+-Canvas/Title/bg/upgrade/mask/GuideFinger
+Canvas/Main/OnlineEnter/mask
+Canvas/OnlinePop/content/mask1
+Canvas/OnlinePop/content/mask2
+Canvas/Skill/bg/downBg/toolBg/mask
+Canvas/Skill/bg/downBg/normalBtnMask
+Canvas/Skill/bg/downBg/timeBtnMask
 ";
 
     static string Lines<T>(System.Collections.Generic.IEnumerable<T> items, System.Func<T, string> line) => string.Concat(items.Select(line));
@@ -292,6 +366,7 @@ Load/bg/Text: Text
         plot.vipPop = b["Plot/vipPop"].transform;
         plot.qiantaiPop = b["Plot/qiantaiPop"].transform;
         plot.meiAnimator = b.Get<Animator>("Plot/lihuiPop/mei1");
+        plot.vip1Person = b["Plot/vip1"]; plot.vip2Person = b["Plot/vip2"]; plot.normalPerson = b["Plot/normal"];
         var vip = b.Get<VipManager>("Managers");
         vip.vipMan = Prefab("vipMan", typeof(Pathfinding.AIPath));
         vip.vipMan.AddComponent<Pathfinding.AIDestinationSetter>();
@@ -308,13 +383,27 @@ Load/bg/Text: Text
         areas.linyuPs = b["Areas/linyuPs"];
         areas.paozaoPs = b["Areas/paozaoPs"];
         areas.sangnaPs = b["Areas/sangnaPs"];
+        areas.unlockCameraPos = Enumerable.Range(0, 5).Select(k => b["Areas/cameraPos" + k].transform).ToArray();
         areas.titleUnlockImage = Sprites(5);
-        b.Get<ScratchManager>("Managers").scratchCamera = b["Cameras/scratch"];
+        var money = b.Get<MoneyUpManager>("Money");
+        money.posParent = b["Money/pos"].transform;
+        money.moneyUp = Host.Prefab("moneyUp");
+        var scratch = b.Get<ScratchManager>("Managers");
+        scratch.scratchCamera = b["Cameras/scratch"];
+        scratch.oneTicket = Ticket(false);
+        scratch.fiveTicket = Ticket(true);
         b.Get<FemaleBath>("Managers").femaleCamera = b["Cameras/female"];
         var skill = b.Get<SkillManager>("Managers");
         skill.skillSprite1 = Sprites(9); skill.skillSprite2 = Sprites(9); skill.skillSprite3 = Sprites(9);
         skill.skillSpriteShadow = Sprites(9); skill.skillSpriteShadow2 = Sprites(9); skill.tagSprites = Sprites(9);
-        skill.skillAddCell = Host.Prefab("skillAddCell");
+        skill.skillAddCell = SceneBuilder.Build("skillAddCell: SkillCellAnima\nskillAddCell/image: Image\nskillAddCell/text: Text")["skillAddCell"];
+        var online = b.Get<OnlineManager>("Managers");
+        online.qiantaiPos = b["Scene/qiantai"].transform;
+        online.flyGold = Prefab("onlineGold", typeof(Image)).transform;
+        online.flyExp = Prefab("onlineExp", typeof(Image)).transform;
+        online.flyGoldWithText = Prefab("flyGoldWithText", typeof(Image)).transform;
+        online.flyExpWithText = Prefab("flyExpWithText", typeof(Image)).transform;
+        online.flySkillExp = Prefab("flySkillExp", typeof(Image)).transform;
         var fly = b.Get<FlyGold>("CanvasFlyGold");
         fly.flyGold = Prefab("flyGold", typeof(Image)).transform;
         fly.flyTili = Prefab("flyTili", typeof(Image)).transform;
@@ -332,6 +421,25 @@ Load/bg/Text: Text
         fly.tiliScale = b["Canvas/Common/bg/tili"].transform;
         return b;
     }
+
+    static readonly string[] Results = { "thank", "money/count: Text", "title/count: Text", "tili/count: Text", "skill/count: Text" };
+
+    /// <summary>The scratch card prefabs (assets outside the scene): one card, and five under
+    /// "five" with their reward slots.</summary>
+    static Transform Ticket(bool five) => five
+        ? SceneBuilder.Build(Lines(Enumerable.Range(0, 5), i => $@"
+five/five/{i}/card: ScratchCardManager, EraseProgress
+five/five/{i}/back: Button
+five/five/{i}/back/Text: Text
+-five/bg/reward/{i}/content
+five/bg/reward/{i}/content/reward: Text" + Lines(Results, r => $@"
+five/five/{i}/result/{r}") + Lines(new[] { "money", "title", "tili", "skill" }, r => $@"
+-five/bg/reward/{i}/content/{r}")))["five"].transform
+        : SceneBuilder.Build(@"
+one/ScratchCard: ScratchCardManager, EraseProgress
+one/back: Button
+one/back/Text: Text" + Lines(Results, r => $@"
+one/ScratchCard/result/{r}"))["one"].transform;
 
     static Sprite[] Sprites(int n) => Enumerable.Range(0, n).Select(_ => new Sprite()).ToArray();
 

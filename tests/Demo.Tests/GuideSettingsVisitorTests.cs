@@ -9,17 +9,8 @@ using Xunit;
 /// built from Scenes.Develop with the few objects these jobs look up besides.</summary>
 public class GuideSettingsVisitorTests : EngineTest
 {
-    /// <summary>What the guides, the tester panel and the visitors look up beyond Scenes.Develop.</summary>
+    /// <summary>What the tutorial's work finger, the tester panel and the visitors look up beyond Scenes.Develop.</summary>
     const string Extra = @"
-Canvas/Common/bg/title/Image/mask
-Canvas/Title/bg/requireBg/mask
--Canvas/Title/bg/upgrade/mask/GuideFinger
-Canvas/Main/OnlineEnter/mask
-Canvas/OnlinePop/content/mask1
-Canvas/OnlinePop/content/mask2
-Canvas/Skill/bg/downBg/toolBg/mask
-Canvas/Skill/bg/downBg/normalBtnMask
-Canvas/Skill/bg/downBg/timeBtnMask
 WorkFinger: WorkFinger
 Cheat: Cheat
 Canvas/Setting/bg/cheat/1: Button
@@ -34,9 +25,6 @@ Canvas/Setting/bg/cheat/Cheat/MUD: Button
 Canvas/Setting/bg/cheat/Cheat/SKILL: Button
 Canvas/Setting/bg/cheat/Cheat/TILI: Button
 Canvas/Setting/bg/cheat/Cheat/noAd: Button
-Plot/vip1
--Plot/vip2
-Plot/normal
 升级后/泡澡/泡澡池
 升级后/桑拿/座位
 Visitors: CustomerNewManager
@@ -72,13 +60,9 @@ Visitors/road/b
         Host.Scenes["RubBack"] = Host.Scenes["GuideScene"] = () => { };
         Host.Scenes["Develop"] = () =>
         {
-            hub = Scenes.BuildDevelop(Extra + string.Concat(Places.Select(p => $"\nVisitors/{p.name}"))
-                + string.Concat(Enumerable.Range(0, 9).Select(i => $"\nCanvas/Skill/bg/skillGrid/{i}/upgradeTag")));
+            hub = Scenes.BuildDevelop(Extra + string.Concat(Places.Select(p => $"\nVisitors/{p.name}")));
             hub["Plot/lihuiPop"].SetActive(false);
-            hub.Get<AreaUnlockManager>("Managers").unlockCameraPos = Enumerable.Range(0, 5).Select(k => hub["Areas/new" + k].transform).ToArray();
             hub.Get<Cheat>("Cheat").cheat = hub["Canvas/Setting/bg/cheat"];
-            var plot = hub.Get<PlotManager>("Managers");
-            plot.vip1Person = hub["Plot/vip1"]; plot.vip2Person = hub["Plot/vip2"]; plot.normalPerson = hub["Plot/normal"];
             var m = hub.Get<CustomerNewManager>("Visitors");
             foreach (var (name, x, z) in Places) hub["Visitors/" + name].transform.position = new Vector3(x, 0, z);
             Transform P(string name) => hub["Visitors/" + name].transform;

@@ -3,233 +3,24 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
-using UnityEngine.SceneManagement;
 
-/// <summary>J9 idle and offline income, J10 stamina: the hub ("Develop") with the managers these
-/// jobs call, each test from the host's start.</summary>
+/// <summary>J9 idle and offline income, J10 stamina: the hub from Scenes.Develop, each test from
+/// the host's start.</summary>
 public class IncomeStaminaTests : EngineTest
 {
-    const string Hub = @"
-        LevelData: LevelData
-        Time: TimeManager, OnlineRunManager, TiliRemainTime, FemaleBathRemainTime
-        Managers: LevelDataInit, AudioManager, TitleManager, GuideManager, ScratchManager, VipManager, MoneyManager2, FlyGold, TGManager, LoadManager, DevelopManager, SkillManager, SkillRemainTimeManager, OnlineManager, TiliManager
-        Require/Text: TextMesh
-        maipiaoche
-        Canvas: Canvas
-        -Canvas/Upgrade
-        -Canvas/OnlinePop
-        -Canvas/OfflinePop
-        -Canvas/tiliPop
-        -Canvas/Title
-        -Canvas/Skill
-        -Canvas/ScratchPop
-        -Canvas/TitleExpPop
-        Canvas/Main/Start: Button
-        Canvas/Main/Build: Button
-        Canvas/Main/Build/buildPoint
-        Canvas/Main/skill: Button
-        Canvas/Main/BuildUnlock: Button
-        Canvas/Main/SkillUnlock: Button
-        Canvas/Main/OnlineEnter/bg: Button
-        Canvas/Main/OnlineEnter/bg/fill: Image
-        Canvas/Main/OnlineEnter/bg/speed: Text
-        Canvas/Main/OnlineEnter/bg/reward: Text
-        Canvas/Main/OnlineEnterUnlock
-        -Canvas/Upgrade/bg/backBtn: Button
-        Canvas/Upgrade/bg/equipImage: Image
-        Canvas/Upgrade/bg/equipName: Text
-        Canvas/Upgrade/bg/equipContent: Text
-        Canvas/Upgrade/bg/equipContentBg/moneyRate: Text
-        Canvas/Upgrade/bg/equipContentBg/expRate: Text
-        Canvas/Upgrade/bg/upgradeBtn: Button
-        Canvas/Upgrade/bg/upgradeBtn/price: Text
-        Canvas/Upgrade/bg/upgradeBtn/Text: Text
-        Canvas/Upgrade/bg/upgradeBtnAd: Button
-        Canvas/Upgrade/bg/upgradeBtnAdVersionA: Button
-        Canvas/Upgrade/bg/upgradeFinish
-        Canvas/Upgrade/bg/equipList
-        Canvas/Upgrade/bg/equipBuff/Text: Text
-        Canvas/Upgrade/bg/equipBuffBg
-        Canvas/Upgrade/bg/equipArea/qiantai: Button
-        Canvas/Upgrade/bg/equipArea/linyu: Button
-        Canvas/Upgrade/bg/equipArea/paozao: Button
-        Canvas/Upgrade/bg/equipArea/cuobei: Button
-        Canvas/Upgrade/bg/equipArea/zuoyu: Button
-        Canvas/Upgrade/bg/equipArea/sangna: Button
-        -Canvas/StartGame/level/Text: Text
-        Canvas/StartGame/backBtn: Button
-        Canvas/StartGame/backBtn/tip
-        Canvas/StartGame/Start: Button
-        Canvas/Common/Setting: Button
-        Canvas/Common/bg/money/moneyText#money: Text
-        Canvas/Common/bg/title: Button
-        Canvas/Common/bg/title/name: Text
-        Canvas/Common/bg/title/level: Text
-        Canvas/Common/bg/buff/buffText: Text
-        Canvas/Common/bg/tili/fill: Image
-        Canvas/Common/bg/tili/fillText#tili: Text
-        Canvas/Common/bg/tili/timeBg/remainTime: Text
-        Canvas/Common/bg/tili/tiliBtn: Button
-        -Canvas/OnlinePop/content/title: Text
-        Canvas/OnlinePop/content/moneyRate: Text
-        Canvas/OnlinePop/content/expRate: Text
-        Canvas/OnlinePop/content/time: Text
-        Canvas/OnlinePop/content/moneyReward: Text
-        Canvas/OnlinePop/content/expReward: Text
-        Canvas/OnlinePop/content/tip: Text
-        Canvas/OnlinePop/content/back: Button
-        Canvas/OnlinePop/content/Claim: Button
-        Canvas/OnlinePop/content/DoubleClaim: Button
-        Canvas/OnlinePop/content/DoubleClaim/moneyReward: Text
-        Canvas/OnlinePop/content/DoubleClaim/expReward: Text
-        Canvas/OnlinePop/content/full
-        -Canvas/OfflinePop/content/moneyRate: Text
-        Canvas/OfflinePop/content/expRate: Text
-        Canvas/OfflinePop/content/time: Text
-        Canvas/OfflinePop/content/moneyReward: Text
-        Canvas/OfflinePop/content/expReward: Text
-        Canvas/OfflinePop/content/back: Button
-        Canvas/OfflinePop/content/Claim: Button
-        Canvas/OfflinePop/content/DoubleClaim: Button
-        Canvas/OfflinePop/content/DoubleClaim/moneyReward: Text
-        Canvas/OfflinePop/content/DoubleClaim/expReward: Text
-        Canvas/OfflinePop/content/full
-        -Canvas/tiliPop/content/remain: Text
-        Canvas/tiliPop/content/Pop1/claim: Button
-        Canvas/tiliPop/content/Pop1/back: Button
-        Canvas/tiliPop/content/Pop2/back: Button
-        Canvas/tiliPop/content/Pop2/remain: Text
-        Canvas/Main/skill/skillPoint
-        Canvas/Main/Car
-        Canvas/Main/VipEnter/Button: Button
-        Canvas/Guide/carGuide
-        Canvas/Guide/GuideFinger
-        Canvas/Guide/guideText
-        Canvas/guideMask
-        Canvas/skillMask
-        Canvas/MainLine/main1
-        Canvas/MainLine/main2
-        Canvas/MainLine/main3
-        Canvas/MainLine/mainWork
-        Canvas/OnlineGuideBtn: Button
-        Canvas/Mask: Image
-        Canvas/VipPop
-        -Canvas/TitleExpPop/content/enter: Button
-        -Canvas/Title/back: Button
-        Canvas/Title/bg/curTitle: Text
-        Canvas/Title/bg/nextTitle: Text
-        Canvas/Title/bg/grid/imageBg/image: Image
-        Canvas/Title/bg/grid/imageBg/skillName: Text
-        Canvas/Title/bg/grid/imageBg/waitImage
-        Canvas/Title/bg/grid/areaBg: Image
-        Canvas/Title/bg/grid/areaBg/areaName: Text
-        Canvas/Title/bg/upgrade: Button
-        Canvas/Title/bg/upgrade/mask
-        Canvas/Title/bg/upgradeNot: Button
-        Canvas/Title/bg/unlockText
-        Canvas/Title/bg/waitText
-        Canvas/Title/bg/backBtn: Button
-        Canvas/Common/bg/title/Image/titlePoint
-        Canvas/Common/bg/title/Image/Text: Text
-        Canvas/Common/bg/title/progress/fillBg/fill: Image
-        Canvas/Common/bg/title/progress/fillBg/fillText: Text
-        -Canvas/Skill/bg/back: Button
-        Canvas/Skill/bg/unlockDownBg
-        Canvas/Skill/bg/downBg/toolBg/tool: Image
-        Canvas/Skill/bg/downBg/name: Text
-        Canvas/Skill/bg/downBg/level: Text
-        Canvas/Skill/bg/downBg/buffBg/normal/cur: Text
-        Canvas/Skill/bg/downBg/buffBg/normal/exp: Text
-        Canvas/Skill/bg/downBg/buffBg/upgrade/cur: Text
-        Canvas/Skill/bg/downBg/buffBg/upgrade/next: Text
-        Canvas/Skill/bg/downBg/buffBg/upgrade/curExp: Text
-        Canvas/Skill/bg/downBg/buffBg/upgrade/nextExp: Text
-        Canvas/Skill/bg/downBg/fillBg/fill: Image
-        Canvas/Skill/bg/downBg/fillBg/fillText: Text
-        Canvas/Skill/bg/downBg/jinxiu: Button
-        Canvas/Skill/bg/downBg/jinxiu/price: Text
-        Canvas/Skill/bg/downBg/jinxiu/peixunRemain/count: Text
-        Canvas/Skill/bg/downBg/jinxiu/peixunRemain/time: Text
-        Canvas/Skill/bg/downBg/jinxiuUnlock
-        Canvas/Skill/bg/downBg/jinxiuAd: Button
-        Canvas/Skill/bg/downBg/tupo: Button
-        Canvas/Skill/bg/downBg/tupoAd: Button
-        Canvas/Skill/bg/downBg/tupoAd/free
-        Canvas/Skill/bg/downBg/tupoAd/Text
-        Canvas/Skill/bg/downBg/tupoAd/Image
-        Canvas/Skill/bg/downBg/manjiBtn
-        Canvas/Skill/bg/downBg/jinxiuCountAd: Button
-        -Canvas/ScratchPop/content/ticket
-        Canvas/ScratchPop/content/ScratchGuide
-        Canvas/ScratchPop/content/lottery/lastNumber: Text
-        Canvas/ScratchPop/content/lottery/guide: Button
-        Canvas/ScratchPop/content/lottery/normalContent
-        Canvas/ScratchPop/content/lottery/winContent
-        Canvas/ScratchPop/content/lottery/failContent
-        Canvas/ScratchPop/content/lottery/curNumberBg/line
-        Canvas/ScratchPop/content/lottery/curNumber
-        Canvas/ScratchPop/content/lottery/winBtn
-        Canvas/ScratchPop/content/lottery/failBtn
-        Canvas/ScratchPop/content/lottery/expiredWinBtn
-        Canvas/ScratchPop/content/lottery/selectBtn: Button
-        Canvas/ScratchPop/content/lottery/addBtn: Button
-        Canvas/ScratchPop/content/lottery/waitBtn
-        Canvas/ScratchPop/content/lottery/rate
-        Canvas/ScratchPop/content/SelectPop
-        Canvas/ScratchPop/content/lotteryGuide
-        CanvasFlyGold/target
-        Main Camera#MainCamera: Camera
-    ";
-
-    static string Cells() => string.Concat(Enumerable.Range(1, 3).Select(i => $@"
-        Canvas/Title/bg/requireBg/cell{i}/content: Text
-        Canvas/Title/bg/requireBg/cell{i}/true/target: Text
-        Canvas/Title/bg/requireBg/cell{i}/false/target: Text")) + string.Concat(Enumerable.Range(0, 9).Select(i => $@"
-        Canvas/Skill/bg/skillGrid/c{i}/tool: Image
-        Canvas/Skill/bg/skillGrid/c{i}/unlockTool: Image
-        Canvas/Skill/bg/skillGrid/c{i}/unlockTool/Text: Text
-        Canvas/Skill/bg/skillGrid/c{i}/info/name: Text
-        Canvas/Skill/bg/skillGrid/c{i}/info/level: Text
-        Canvas/Skill/bg/skillGrid/c{i}/selectedBtn: Button
-        Canvas/Skill/bg/skillGrid/c{i}/selected
-        Canvas/Skill/bg/skillGrid/c{i}/cd
-        Canvas/Skill/bg/skillGrid/c{i}/upgradeTag
-        Canvas/Skill/bg/skillGrid/c{i}/tag: Image
-        Canvas/Skill/bg/skillGrid/c{i}/tag/Text: Text"));
-
-    /// <summary>Opens the hub on a save past the tutorial (title 3, the income entry unlocked),
-    /// with the given keys saved first, as the scene would: returning to the main view.</summary>
+    /// <summary>Opens the hub (Scenes.Develop) on a save past the tutorial (title 3, the income
+    /// entry unlocked), with the given keys saved first, returning to the main view.</summary>
     static SceneBuilder Open(params (string key, object value)[] save)
     {
         foreach (var kv in new (string, object)[] { ("guideStep", 3), ("totalLevel", 10), ("titleLevel", 3), ("FemaleWork", true), ("OnlineGuide", true), ("equip0_0", true), ("equip0_1", true) }.Concat(save))
             ES3.Save(kv.Item1, kv.Item2);
-        GameObject tip = Host.Prefab("tip");
-        Host.Prefab("text").AddComponent<Text>().transform.SetParent(tip.transform, false);
-        Host.Resources["tip"] = tip;
+        Scenes.LoadPersistent();
+        LevelData.Instance.returnMain = true;
+        LevelData.Instance.firstEnter = false;
+        SceneBuilder b = null;
         Host.Scenes["RubBack"] = () => { };
-        SceneBuilder b = World.Build(Hub + Cells());
-        Transform icon = Host.Prefab("icon").AddComponent<Image>().transform, target = b["CanvasFlyGold/target"].transform;
-        DevelopManager d = b.Get<DevelopManager>("Managers");
-        d.newEquip = d.oldEquip = new Transform[0];
-        d.mask = b.Get<Image>("Canvas/Mask");
-        d.mudCountText = b.Get<TextMesh>("Require/Text");
-        Sprite[] nine = Enumerable.Range(0, 9).Select(i => new Sprite()).ToArray();
-        SkillManager s = b.Get<SkillManager>("Managers");
-        s.skillSprite1 = s.skillSprite2 = s.skillSprite3 = s.skillSpriteShadow = s.skillSpriteShadow2 = s.tagSprites = nine;
-        b.Get<TitleManager>("Managers").title = b["Canvas/Title"];
-        AudioManager audio = b.Get<AudioManager>("Managers");
-        audio.audioSource = Host.Prefab("audio");
-        audio.audioSource.AddComponent<AudioSource>();
-        FlyGold fly = b.Get<FlyGold>("Managers");
-        fly.flyGold = fly.flyTili = fly.flyTitle = icon;
-        fly.generatePos = fly.targetPos = fly.targetTiliPos = fly.targetTitlePos = fly.moneyScale = fly.tiliScale = fly.expScale1 = fly.expScale2 = target;
-        OnlineManager online = b.Get<OnlineManager>("Managers");
-        online.flyGold = online.flyExp = icon;
-        online.qiantaiPos = target;
-        b.Get<VipManager>("Managers").enabled = false; // its Init is another job's (J15); only GenerateVipPop is called here
-        b.Get<LevelData>("LevelData").returnMain = true;
-        b.Get<LevelData>("LevelData").firstEnter = false;
-        b.Load();
+        Host.Scenes["Develop"] = () => b = Scenes.BuildDevelop().Load();
+        Host.LoadScene("Develop");
         Host.Step();
         return b;
     }
@@ -263,7 +54,7 @@ public class IncomeStaminaTests : EngineTest
         float accrued = ES3.Load("OnlineMoney", 0f) - 1000f;
         Assert.InRange(accrued, moneyRate / 3600f * ticks - 0.01f, moneyRate / 3600f * (ticks + 2) + 0.01f);
 
-        Host.Click(b.Get<Button>("Canvas/Main/OnlineEnter/bg"));
+        Host.Click(b.Get<Button>("Canvas/Main/OnlineEnter"));
         Assert.True(b["Canvas/OnlinePop"].activeSelf);
         int pending = (int)ES3.Load("OnlineMoney", 0f), pendingExp = (int)ES3.Load("OnlineExp", 0f);
         Assert.Equal(Conversion.StringUnit(ES3.Load("OnlineMoney", 0f)), TextOf(b, "Canvas/OnlinePop/content/moneyReward"));
@@ -288,7 +79,7 @@ public class IncomeStaminaTests : EngineTest
         Host.ApplicationPause(true); // settles into the saved total
         Host.ApplicationPause(false);
         Assert.InRange(ES3.Load("OnlineMoney", 0f), 0f, Rate(l => l.allEquipMoneyRate) / 3600f * 2 + 0.01f);
-        Host.Click(b.Get<Button>("Canvas/Main/OnlineEnter/bg"));
+        Host.Click(b.Get<Button>("Canvas/Main/OnlineEnter"));
         Assert.True(b["Canvas/OnlinePop/content/full"].activeSelf);
         Assert.False(b["Canvas/OnlinePop/content/time"].activeSelf);
         Assert.Empty(Host.Errors);
@@ -298,7 +89,7 @@ public class IncomeStaminaTests : EngineTest
     public void J9_idle_double_claim_pays_twice_after_an_ad_and_nothing_without_one()
     {
         SceneBuilder b = Open(("OnlineMoney", 500f), ("OnlineExp", 20f), ("money", 0));
-        Host.Click(b.Get<Button>("Canvas/Main/OnlineEnter/bg"));
+        Host.Click(b.Get<Button>("Canvas/Main/OnlineEnter"));
         Assert.Equal(Conversion.StringUnit(1000f), TextOf(b, "Canvas/OnlinePop/content/DoubleClaim/moneyReward"));
         Host.Click("Canvas/OnlinePop/content/DoubleClaim");
         Host.Step();

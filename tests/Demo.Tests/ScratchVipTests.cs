@@ -6,79 +6,9 @@ using UnityEngine.UI;
 using Xunit;
 
 /// <summary>The hub's side attractions: scratch cards (J13), the lottery (J14), the VIP guest (J15)
-/// and inspiration stars (J16); the hub from Scenes.Develop with the parts these jobs look up.</summary>
+/// and inspiration stars (J16); the hub from Scenes.Develop as the example builds it.</summary>
 public class ScratchVipTests : EngineTest
 {
-    /// <summary>The scratch car's trigger, the scratch pop's and the lottery's parts, the
-    /// inspiration panel on the skill page and its manager.</summary>
-    static readonly string Extra = @"
-maipiaoche: ScratchTrigger, BoxCollider
--Canvas/ScratchPop
-Canvas/ScratchPop/content/backBtn: Button
-Canvas/ScratchPop/content/scratch/scratchReward: Text
-Canvas/ScratchPop/content/scratch/personCount: Text
-Canvas/ScratchPop/content/scratch/BuyOne: Button
-Canvas/ScratchPop/content/scratch/BuyOne/price: Text
-Canvas/ScratchPop/content/scratch/BuyFree: Button
-Canvas/ScratchPop/content/scratch/BuyFive: Button
-Canvas/ScratchPop/content/ticket/claimFive: Button
-Canvas/ScratchPop/content/ticket/claimFive/Text: Text
--Canvas/ScratchPop/content/ScratchGuide/content/one/back: Button
-Canvas/ScratchPop/content/ScratchGuide/content/one/back/Text: Text
-Canvas/ScratchPop/content/ScratchGuide/content/one/card: ScratchCardManager, EraseProgress
-Canvas/ScratchPop/content/lottery/normalContent/lotteryReward: Text
-Canvas/ScratchPop/content/lottery/addBtn/price: Text
-Canvas/ScratchPop/content/lottery/rate/Text: Text
-Canvas/ScratchPop/content/lottery/winContent/level: Text
-Canvas/ScratchPop/content/lottery/winContent/reward: Text
--Canvas/ScratchPop/content/lottery/winContent/expired
-Canvas/ScratchPop/content/lottery/winBtn/ClaimBtn: Button
-Canvas/ScratchPop/content/lottery/winBtn/ChangeBtn: Button
-Canvas/ScratchPop/content/lottery/failBtn/ClaimBtn: Button
-Canvas/ScratchPop/content/lottery/failBtn/ChangeBtn: Button
-Canvas/ScratchPop/content/lottery/expiredWinBtn/ClaimBtn: Button
-Canvas/ScratchPop/content/lottery/expiredWinBtn/backBtn: Button
-Canvas/ScratchPop/content/lotteryGuide/content/back: Button
-Canvas/ScratchPop/content/lotteryGuide/content/5: Text
-" + Lines(new[] { "lastNumber: Text", "clearBtn: Button", "randomBtn: Button", "curNumber: Text", "ClaimBtn: Button", "ClaimBtn/price: Text", "backBtn: Button" }, c => $@"
-Canvas/ScratchPop/content/SelectPop/content/bg/{c}") + Lines(Enumerable.Range(0, 10), i => $@"
-Canvas/ScratchPop/content/SelectPop/content/bg/grid/{i}/select: Button
-Canvas/ScratchPop/content/SelectPop/content/bg/grid/{i}/select/Text: Text
-Canvas/ScratchPop/content/SelectPop/content/bg/grid/{i}/clear: Button
-Canvas/ScratchPop/content/SelectPop/content/bg/grid/{i}/clear/Text: Text") + Lines(Enumerable.Range(0, 5), i => Lines(new[] { "line", "no", "yes", "normal" }, c => $@"
-Canvas/ScratchPop/content/lottery/curNumberBg/line/{i}/{c}")) + @"
-Linggan: LingganManager
-" + Lines(Enumerable.Range(0, 9), i => $@"
-Canvas/Skill/bg/skillGrid/{i}/upgradeTag") + @"
--Canvas/Skill/bg/linggan
-Canvas/Skill/bg/linggan/mask/guang
-Canvas/Skill/bg/linggan/deng/Star/0
-Canvas/Skill/bg/linggan/deng/Star/1
-Canvas/Skill/bg/linggan/count: Text
-Canvas/Skill/bg/linggan/adBtn: Button
-";
-
-    static string Lines<T>(System.Collections.Generic.IEnumerable<T> items, Func<T, string> line) => string.Concat(items.Select(line));
-
-    static readonly string[] Results = { "thank", "money/count: Text", "title/count: Text", "tili/count: Text", "skill/count: Text" };
-
-    /// <summary>The card prefabs (assets outside the scene): one card, and five under "five" with
-    /// their reward slots.</summary>
-    static Transform Ticket(bool five) => five
-        ? SceneBuilder.Build(Lines(Enumerable.Range(0, 5), i => $@"
-five/five/{i}/card: ScratchCardManager, EraseProgress
-five/five/{i}/back: Button
-five/five/{i}/back/Text: Text
--five/bg/reward/{i}/content
-five/bg/reward/{i}/content/reward: Text" + Lines(Results, r => $@"
-five/five/{i}/result/{r}") + Lines(new[] { "money", "title", "tili", "skill" }, r => $@"
--five/bg/reward/{i}/content/{r}")))["five"].transform
-        : SceneBuilder.Build(@"
-one/ScratchCard: ScratchCardManager, EraseProgress
-one/back: Button
-one/back/Text: Text" + Lines(Results, r => $@"
-one/ScratchCard/result/{r}"))["one"].transform;
-
     /// <summary>Saves the keys (past the opening story, the VIP guest's spots apart), loads the
     /// persistent objects and the hub on its main view, and plays its first second.</summary>
     static SceneBuilder built;
@@ -97,9 +27,7 @@ one/ScratchCard/result/{r}"))["one"].transform;
         Host.Scenes["GuideScene"] = () => { };
         Host.Scenes["Develop"] = () =>
         {
-            SceneBuilder b = built = Scenes.BuildDevelop(Extra);
-            b.Get<ScratchManager>("Managers").oneTicket = Ticket(false);
-            b.Get<ScratchManager>("Managers").fiveTicket = Ticket(true);
+            SceneBuilder b = built = Scenes.BuildDevelop();
             b["Vip/target"].transform.position = new Vector3(3, 0, 0);
             b["Vip/leave"].transform.position = new Vector3(6, 0, 0);
             b.Load();
