@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using PaintIn3D;
 using PaintIn3D.Examples;
 using UnityEngine;
@@ -36,23 +35,7 @@ Canvas/Guide/MilkBathGuide/step2_milk
 Canvas/Guide/MilkBathGuide/step2_wine
 Canvas/Guide/PluckGuide/0
 Canvas/Guide/PluckGuide/1
-Canvas/NewSell/bg/target/tool: Image
-Canvas/NewSell/point: Image
-Canvas/NewSell/fillBg/addition: Text
-Canvas/NewSell/fillBg/fill: Image
-Canvas/NewSell/fillBg/fail
-Canvas/NewSell/sellBtn: Image, Button
-Canvas/NewSell/sellBtn/count: Text
-Canvas/NewSell/failPop/bg/circle: Image
-Canvas/NewSell/danmu/success
-Canvas/NewSell/danmu/fail
-Canvas/NewSell/danmu/star
-Canvas/NewSell/danmu/up
-Canvas/NewSell/danmu/down
-Canvas/NewSell/successPop
-Canvas/NewSell/rotate: Image
-Canvas/NewSell/GuideFinger
-";
+" + MiniGameLevel.NewSell;
 
     static GameObject Prefab(string spec) => SceneBuilder.Build(spec).Roots.First();
 
@@ -72,26 +55,19 @@ Canvas/NewSell/GuideFinger
         return b;
     }
 
-    static void Set(object target, string field, object value)
-    {
-        Type t = target as Type ?? target.GetType();
-        t.GetField(field, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.Instance)
-            .SetValue(target is Type ? null : target, value);
-    }
-
     /// <summary>Puts the scene in place with MainManager's singletons as ShowBody leaves them for
     /// body 1 (instanceField is its static for this mini-game) and runs the first frame.</summary>
     static MainManager Load(SceneBuilder b, string instanceField, Component manager)
     {
         b.Load();
         MainManager main = b.Get<MainManager>("Main");
-        Set(typeof(MainManager), "instance", main);
-        Set(typeof(MainManager), instanceField, manager);
-        Set(main, "bodyPlayCount", 5);
-        Set(main, "curPlayTypeList", new List<int> { 1, 1, 1, 1, 1, 1 });
+        MiniGameLevel.Field(typeof(MainManager), "instance", main);
+        MiniGameLevel.Field(typeof(MainManager), instanceField, manager);
+        MiniGameLevel.Field(main, "bodyPlayCount", 5);
+        MiniGameLevel.Field(main, "curPlayTypeList", new List<int> { 1, 1, 1, 1, 1, 1 });
         main.bodyType = 1;
         SellManager sell = b.Get<SellManager>("Sell");
-        Set(typeof(SellManager), "instance", sell);
+        MiniGameLevel.Field(typeof(SellManager), "instance", sell);
         sell.cellSprites = new List<Sprite[]> { new Sprite[9] };
         return main;
     }
@@ -564,7 +540,7 @@ Body/Pluck/red
         Load(b, "pluckInstance", pluck);
         // A test-sized patch: 100 hairs in place of the body's 2000 (the stand-in's ray casts
         // walk every object), with the progress counted against it as in the game.
-        Set(pluck, "hairMaxCount", 100);
+        MiniGameLevel.Field(pluck, "hairMaxCount", 100);
         pluck.hairType = 2;
         Host.Step();
         Host.Run(0.1f);

@@ -7,6 +7,7 @@ using PaintIn3D.Examples;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static MiniGameLevel;
 
 /// <summary>Mini-games J25-J28: cupping, ear cleaning, acupuncture and scraping, each started
 /// as MainManager starts it (or by its own scene) and played by the driver's pointer and the
@@ -28,22 +29,7 @@ public class TreatmentTests : EngineTest
         -Canvas/Guide/PinGuide
         -Canvas/Guide/GuashaGuide
         -Canvas/Progress/fill: Image
-        Canvas/NewSell/bg/target/tool: Image
-        Canvas/NewSell/point: Image
-        Canvas/NewSell/fillBg/addition: Text
-        Canvas/NewSell/fillBg/fill: Image
-        Canvas/NewSell/fillBg/fail
-        Canvas/NewSell/sellBtn: Button
-        Canvas/NewSell/sellBtn/count: Text
-        Canvas/NewSell/failPop/bg/circle: Image
-        Canvas/NewSell/danmu/success
-        Canvas/NewSell/danmu/fail
-        Canvas/NewSell/danmu/star
-        Canvas/NewSell/danmu/up
-        Canvas/NewSell/danmu/down
-        Canvas/NewSell/successPop
-        Canvas/NewSell/rotate: Image
-        Canvas/NewSell/GuideFinger
+" + MiniGameLevel.NewSell + @"
         Audio: AudioManager
         Comfort: ComfortManager
         Upsell: NewCellManager
@@ -53,14 +39,6 @@ public class TreatmentTests : EngineTest
         -Pox: SmallPoxManager, PoxLeftHandController";
 
     static MainManager main;
-
-    static object Field(object o, string name, object value = null)
-    {
-        Type t = o as Type ?? o.GetType();
-        FieldInfo f = t.GetField(name, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.Instance);
-        if (value != null) f.SetValue(o is Type ? null : o, value);
-        return f.GetValue(o is Type ? null : o);
-    }
 
     /// <summary>Completions still expected by MainManager: each CheckPlayEnd lowers it by one.</summary>
     static int PlaysLeft => (int)Field(main, "bodyPlayCount");
@@ -688,5 +666,38 @@ public class TreatmentTests : EngineTest
         Host.Run(2f);
         Assert.Equal(9, PlaysLeft);
         Assert.Empty(Host.Errors);
+    }
+}
+
+/// <summary>What the level's mini-game tests (TreatmentTests, MiniGameTests) share: the upsell bar
+/// that a finished mini-game opens, and a field read or set by reflection (MainManager stays asleep,
+/// so its singletons and counters are set as its ShowBody would).</summary>
+static class MiniGameLevel
+{
+    public const string NewSell = @"
+Canvas/NewSell/bg/target/tool: Image
+Canvas/NewSell/point: Image
+Canvas/NewSell/fillBg/addition: Text
+Canvas/NewSell/fillBg/fill: Image
+Canvas/NewSell/fillBg/fail
+Canvas/NewSell/sellBtn: Image, Button
+Canvas/NewSell/sellBtn/count: Text
+Canvas/NewSell/failPop/bg/circle: Image
+Canvas/NewSell/danmu/success
+Canvas/NewSell/danmu/fail
+Canvas/NewSell/danmu/star
+Canvas/NewSell/danmu/up
+Canvas/NewSell/danmu/down
+Canvas/NewSell/successPop
+Canvas/NewSell/rotate: Image
+Canvas/NewSell/GuideFinger
+";
+
+    public static object Field(object o, string name, object value = null)
+    {
+        Type t = o as Type ?? o.GetType();
+        FieldInfo f = t.GetField(name, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.Instance);
+        if (value != null) f.SetValue(o is Type ? null : o, value);
+        return f.GetValue(o is Type ? null : o);
     }
 }
