@@ -38,7 +38,8 @@ public static class ES3
 
 namespace ES3Internal
 {
-    /// <summary>Keys and JSON values in one file of Application.persistentDataPath.</summary>
+    /// <summary>Keys and JSON values in one file of Application.persistentDataPath (ES3 and
+    /// PlayerPrefs each keep one).</summary>
     internal class JsonFileStore
     {
         internal static readonly JsonSerializerOptions Options = new JsonSerializerOptions { IncludeFields = true };
