@@ -13,12 +13,17 @@ public static class Scenes
 {
     /// <summary>The objects kept across scenes: Global (DontDestroyOnLoad) with LevelData on the
     /// same object, so LevelData's flags (firstEnter, returnMain, the settlement) outlive the scene
-    /// switches as the game expects; the ad and sound managers.</summary>
+    /// switches as the game expects; the ad and sound managers. (The timers kept across scenes come
+    /// from the hub's InstanceCreator.)</summary>
     public const string Persistent = @"
 Global: Global, LevelData
 TGManager: TGManager
 AudioManager: AudioManager
 ";
+
+    /// <summary>The women's bath's bricks: the cart brings 50 while the building is at most 80 % built,
+    /// so it holds at least 250.</summary>
+    public const int BathBricks = 250;
 
     /// <summary>Old models in each area: slots 0-7 are renovated, 8 and 9 (the ad items) are new.</summary>
     public static readonly int[] OldCount = { 8, 8, 8, 8, 8, 8 };
@@ -47,15 +52,23 @@ maipiaoche: ScratchTrigger, BoxCollider
 -maipiaoche/hand: SpriteRenderer
 maipiaoche/initPos
 maipiaoche/targetPos
-女澡堂/board
-女澡堂/nvzaotang
-女澡堂/car
-女澡堂/tuiche
-女澡堂/worker/person: Animator
+女澡堂/board: BoxCollider, BoardTrigger
+-女澡堂/board/hand: SpriteRenderer
+女澡堂/board/initPos
+女澡堂/board/targetPos
+-女澡堂/car: BoxCollider, FemaleCarTrigger
+-女澡堂/car/hand: SpriteRenderer
+女澡堂/car/initPos
+女澡堂/car/targetPos
+-女澡堂/tuiche
+-女澡堂/worker/person: Animator
+-女澡堂/worker/person/fx
 女澡堂/worker/initPos
 女澡堂/worker/targetPos
 女澡堂/worker/birthPos
 女澡堂/worker/carPos
+" + Lines(Enumerable.Range(0, BathBricks), i => $@"
+-女澡堂/nvzaotang/b{i}") + @"
 Vip/birth
 Vip/target
 Vip/leave
@@ -118,6 +131,12 @@ Canvas/Main/skill/mask: Image
 Canvas/Main/skill/skillAddAnima
 -Canvas/Main/SkillUnlock: Button
 -Canvas/Main/Car: Button
+Canvas/Main/Car/Text: Text
+Canvas/Main/Car/inTime
+Canvas/Main/Car/inReady: MudInReadyAnima
+Canvas/Main/Car/inReady/car
+Canvas/Main/Car/inFull: MudInFullAnima
+Canvas/Main/Car/inFull/car
 -Canvas/Main/VipEnter/Button: Button, Image
 Canvas/Main/VipEnter/Button/fill: Image
 Canvas/Main/OnlineEnter: Button
@@ -125,7 +144,8 @@ Canvas/Main/OnlineEnter/bg/fill: Image
 Canvas/Main/OnlineEnter/bg/speed: Text
 Canvas/Main/OnlineEnter/bg/reward: Text
 -Canvas/Main/OnlineEnterUnlock: Button
--Canvas/Main/FemaleBathEnter/enter: Button
+-Canvas/Main/FemaleBathEnter
+Canvas/Main/FemaleBathEnter/enter: Button
 -Canvas/StartGame
 Canvas/StartGame/level/Text: Text
 Canvas/StartGame/backBtn: Button
@@ -231,7 +251,15 @@ Canvas/ScratchPop/content/SelectPop/content/bg/grid/{i}/clear/Text: Text") + @"
 Canvas/ScratchPop/content/lotteryGuide/content/back: Button
 Canvas/ScratchPop/content/lotteryGuide/content/5: Text
 -Canvas/FemaleBathCarPop
+Canvas/FemaleBathCarPop/bg/claim: Button
+Canvas/FemaleBathCarPop/bg/back: Button
 -Canvas/FemaleBathPop
+Canvas/FemaleBathPop/bg/claim: Button
+Canvas/FemaleBathPop/bg/back: Button
+-Canvas/mudSale
+" + Lines(new[] { "sale1/remainTime: Text", "sale1/fillBg/fill: Image", "sale1/back: Button", "sale1/claim: Button", "sale2/content/value: Text", "sale2/content2/value: Text", "sale2/content3/value: Text", "sale2/reward/money: Text", "sale2/fillBg/fill: Image", "sale2/claim: Button", "sale2/claim/money: Text", "sale2/exit: Button", "sale2/back: Button", "-sale2/guideClaim: Button", "sale2/guideClaim/money: Text" }, c => c.StartsWith("-") ? $@"
+-Canvas/mudSale/{c.Substring(1)}" : $@"
+Canvas/mudSale/{c}") + @"
 -Canvas/tiliPop
 -Canvas/tiliPop/content/remain: Text
 Canvas/tiliPop/content/Pop1/claim: Button
@@ -285,9 +313,12 @@ Cameras/new{a}/{i}: CinemachineVirtualCamera") + Lines(Enumerable.Range(0, OldCo
 Build/old{a}/{i}
 Cameras/old{a}/{i}: CinemachineVirtualCamera")) + @"
 
-# the managers; Start runs in this order: those DevelopManager.Start calls first, SkillManager (its
-# CheckPoint asks DevelopManager) after it
-Managers: LevelDataInit, UIPenetrate, PsManager, MoneyManager2, TimeManager, OnlineRunManager, FemaleBathRemainTime, TiliRemainTime, SkillRemainTimeManager, TitleManager, GuideManager, PlotManager, VipManager, OnlineManager, ScratchManager, FemaleBath, TiliManager, SettingManager, AreaUnlockManager, LoadManager, StartGameBuild, DevelopManager, SkillManager
+# the managers; Start runs in this order: those DevelopManager.Start calls first (FemaleBath.ShowEnter),
+# those that answer its checks after it (MudSaleManager saves the car guide flag, which DevelopManager reads
+# first; SkillManager's CheckPoint asks DevelopManager)
+Managers: LevelDataInit, UIPenetrate, PsManager, MoneyManager2, TimeManager, OnlineRunManager, TiliRemainTime, SkillRemainTimeManager, TitleManager, GuideManager, PlotManager, VipManager, OnlineManager, ScratchManager, FemaleBath, TiliManager, SettingManager, AreaUnlockManager, LoadManager, StartGameBuild, DevelopManager, MudSaleManager, SkillManager
+# the timers that run on through the other scenes, kept from the first load (BuildDevelop)
+InstanceCreator: InstanceCreator
 Linggan: LingganManager
 Money: MoneyUpManager
 Money/pos/linyu
@@ -311,10 +342,11 @@ Canvas/Skill/bg/downBg/timeBtnMask
 
     static string Lines<T>(System.Collections.Generic.IEnumerable<T> items, System.Func<T, string> line) => string.Concat(items.Select(line));
 
-    /// <summary>Builds the persistent objects, sets their inspector fields and loads them; registers
-    /// the Resources prefabs the hub loads (the tip).</summary>
+    /// <summary>A new run of the program: builds the persistent objects, sets their inspector fields
+    /// and loads them; registers the Resources prefabs the hub loads (the tip).</summary>
     public static SceneBuilder LoadPersistent()
     {
+        InstanceCreator.IsHaveUsed = false; // a new run of the program
         GameObject tip = Host.Prefab("tip");
         tip.AddComponent<RectTransform>();
         Host.Prefab("Text").transform.SetParent(tip.transform, false);
@@ -393,6 +425,14 @@ Canvas/Skill/bg/downBg/timeBtnMask
         scratch.oneTicket = Ticket(false);
         scratch.fiveTicket = Ticket(true);
         b.Get<FemaleBath>("Managers").femaleCamera = b["Cameras/female"];
+        b.Make("女澡堂/worker/person/mixamorig:Hips/brickPos");
+        b.Make("女澡堂/tuiche/mixamorig:Hips/parent");
+        var mud = b.Get<MudSaleManager>("Managers");
+        b.Get<Button>("Canvas/mudSale/sale1/back").onClick.AddListener(mud.CloseSale);
+        b.Get<Button>("Canvas/mudSale/sale2/back").onClick.AddListener(mud.CloseSale);
+        // Kept across scenes by InstanceCreator (once a run of the program): the mud sale's countdown
+        // goes on in the truck scene and the levels; the bath's work time is counted during a shift.
+        b.Get<InstanceCreator>("InstanceCreator").instances = new[] { Prefab("MudSaleRemainTime", typeof(MudSaleRemainTime)), Prefab("FemaleBathRemainTime", typeof(FemaleBathRemainTime)) };
         var skill = b.Get<SkillManager>("Managers");
         skill.skillSprite1 = Sprites(9); skill.skillSprite2 = Sprites(9); skill.skillSprite3 = Sprites(9);
         skill.skillSpriteShadow = Sprites(9); skill.skillSpriteShadow2 = Sprites(9); skill.tagSprites = Sprites(9);
