@@ -7,107 +7,23 @@ using UnityEngine.UI;
 using Xunit;
 using Object = UnityEngine.Object;
 
-/// <summary>J11 the mud sale and the truck ("CarScene"), J12 the women's bath: the part of the hub
-/// these jobs look up, and the timers kept across scenes.</summary>
+/// <summary>J11 the mud sale and the truck ("CarScene"), J12 the women's bath, in the hub
+/// (Scenes.Develop) with DevelopManager running.</summary>
 public class MudFemaleBathTests : EngineTest
 {
     const int Bricks = 60;
 
-    // Kept across scenes (DontDestroyOnLoad in the game): data, ads, sound, and the timers that run
-    // on through a level or the truck scene.
-    const string Keep = "Keep: LevelData, TGManager, AudioManager, TimeManager, MudSaleRemainTime, FemaleBathRemainTime\n";
-
-    // DevelopManager only answers ButtonHaptic here (disabled: its Start, the whole hub, is J3's).
-    const string Hub = @"
-Main Camera#MainCamera: Camera
-Develop: DevelopManager
-Managers: GuideManager, MoneyManager2, PsManager, MudSaleManager, FemaleBath
--FemaleCamera
-Canvas: Canvas
-Canvas/money#money: Text
-Canvas/Main/Start
-Canvas/Main/Build
-Canvas/Main/skill
-Canvas/Main/Car: Button
-Canvas/Main/Car/Text: Text
-Canvas/Main/Car/inTime
-Canvas/Main/Car/inReady: MudInReadyAnima
-Canvas/Main/Car/inReady/car
-Canvas/Main/Car/inFull: MudInFullAnima
-Canvas/Main/Car/inFull/car
--Canvas/Main/FemaleBathEnter
-Canvas/Main/FemaleBathEnter/enter: Button
--Canvas/Guide: Guide
--Canvas/Guide/carGuide
-Canvas/Guide/GuideFinger
-Canvas/Guide/guideText
--Canvas/guideMask
-Canvas/Upgrade/bg
-Canvas/MainLine/main1
-Canvas/MainLine/main2
-Canvas/MainLine/main3
-Canvas/MainLine/mainWork
-Canvas/OnlineGuideBtn: Button
--Canvas/mudSale
-Canvas/mudSale/sale1/remainTime: Text
-Canvas/mudSale/sale1/fillBg/fill: Image
-Canvas/mudSale/sale1/back: Button
-Canvas/mudSale/sale1/claim: Button
-Canvas/mudSale/sale2/content/value: Text
-Canvas/mudSale/sale2/content2/value: Text
-Canvas/mudSale/sale2/content3/value: Text
-Canvas/mudSale/sale2/reward/money: Text
-Canvas/mudSale/sale2/fillBg/fill: Image
-Canvas/mudSale/sale2/claim: Button
-Canvas/mudSale/sale2/claim/money: Text
-Canvas/mudSale/sale2/exit: Button
-Canvas/mudSale/sale2/back: Button
--Canvas/mudSale/sale2/guideClaim: Button
-Canvas/mudSale/sale2/guideClaim/money: Text
--Canvas/FemaleBathPop
-Canvas/FemaleBathPop/bg/claim: Button
-Canvas/FemaleBathPop/bg/back: Button
--Canvas/FemaleBathCarPop
-Canvas/FemaleBathCarPop/bg/claim: Button
-Canvas/FemaleBathCarPop/bg/back: Button
-女澡堂/board: BoxCollider, BoardTrigger
--女澡堂/board/hand: SpriteRenderer
-女澡堂/board/initPos
-女澡堂/board/targetPos
--女澡堂/car: BoxCollider, FemaleCarTrigger
--女澡堂/car/hand: SpriteRenderer
-女澡堂/car/initPos
-女澡堂/car/targetPos
--女澡堂/worker/person: Animator
--女澡堂/worker/person/fx
-女澡堂/worker/initPos
-女澡堂/worker/targetPos
-女澡堂/worker/birthPos
-女澡堂/worker/carPos
--女澡堂/tuiche
-";
-
-    /// <summary>The hub with its inspector fields and onClick set as the scene file does; with the
-    /// kept objects on the first load.</summary>
-    static SceneBuilder BuildHub(bool keep)
+    /// <summary>The hub with a bath of 60 bricks (the cart's 50 finish it from the 10 at which its
+    /// guide starts), the bath camera away from the main camera and the worker's path along x.</summary>
+    static SceneBuilder Hub()
     {
-        SceneBuilder b = World.Build((keep ? Keep : "") + Hub + string.Concat(Enumerable.Range(0, Bricks).Select(i => $"-女澡堂/nvzaotang/b{i}\n")));
-        b.Make("女澡堂/worker/person/mixamorig:Hips/brickPos");
-        b.Make("女澡堂/tuiche/mixamorig:Hips/parent");
-        b.Get<DevelopManager>("Develop").enabled = false;
-        b.Get<PsManager>("Managers").buildPs = Host.Prefab("buildPs");
-        b.Get<FemaleBath>("Managers").femaleCamera = b["FemaleCamera"];
-        b["FemaleCamera"].transform.position = new Vector3(100, 0, 0);
+        SceneBuilder b = Scenes.BuildDevelop();
+        Transform building = b["女澡堂/nvzaotang"].transform;
+        while (building.childCount > Bricks) Object.DestroyImmediate(building.GetChild(Bricks).gameObject);
+        b["Cameras/female"].transform.position = new Vector3(100, 0, 0);
         foreach (var (name, x) in new[] { ("initPos", 10), ("targetPos", 20), ("birthPos", 5), ("carPos", 30) })
             b["女澡堂/worker/" + name].transform.position = new Vector3(x, 0, 0);
-        b.Get<Button>("Canvas/mudSale/sale1/back").onClick.AddListener(b.Get<MudSaleManager>("Managers").CloseSale);
-        if (keep)
-        {
-            GameObject audio = Host.Prefab("audio");
-            audio.AddComponent<AudioSource>();
-            b.Get<AudioManager>("Keep").audioSource = audio;
-        }
-        return b;
+        return b.Load();
     }
 
     /// <summary>The truck scene's prefab, its mud pieces at the given height.</summary>
@@ -127,19 +43,18 @@ truck/carEndPos" + string.Concat(Enumerable.Range(0, 3).Select(i => $"\ntruck/Mu
         c.Load();
     }
 
-    /// <summary>Launches the hub on the save set so far (past the tutorial, this day seen).</summary>
+    /// <summary>Launches the hub on the save set so far (past the tutorial, this day seen), on the
+    /// main view.</summary>
     static SceneBuilder Open(float mudY = 10f)
     {
         ES3.Save("guideStep", 3);
         ES3.Save("curDay", UnbiasedTime.Instance.Now().DayOfYear);
-        GameObject tip = Host.Prefab("tip");
-        Host.Prefab("text").AddComponent<Text>().transform.SetParent(tip.transform, false);
-        Host.Resources["tip"] = tip;
-        Host.Scenes["Develop"] = () => BuildHub(false).Load();
+        Scenes.LoadPersistent();
+        LevelData.Instance.returnMain = true;
+        SceneBuilder b = Hub(); // the start scene
+        Host.Scenes["Develop"] = () => b = Hub();
         Host.Scenes["CarScene"] = () => CarScene(mudY);
         Host.Scenes["RubBack"] = () => { };
-        SceneBuilder b = BuildHub(true).Load();
-        Object.DontDestroyOnLoad(b["Keep"]);
         Host.Run(0.5f);
         return b;
     }
@@ -210,7 +125,7 @@ truck/carEndPos" + string.Concat(Enumerable.Range(0, 3).Select(i => $"\ntruck/Mu
         Assert.Equal("Develop", Host.ActiveScene);
         Assert.Equal("inTime", CarState()); // the next two hours run on
         Assert.InRange(MudSaleRemainTime.Instance.GetRemainTime(), 7180, 7199);
-        Assert.Equal(reward, LevelData.Instance.mudMoney);
+        Assert.Equal(0, LevelData.Instance.mudMoney); // the hub's FlyGold flew the sale to the counter
         Assert.Empty(Host.Errors);
     }
 
@@ -295,12 +210,11 @@ truck/carEndPos" + string.Concat(Enumerable.Range(0, 3).Select(i => $"\ntruck/Mu
     public void Bath_worker_unlocked_by_ad_carries_bricks_that_are_built_in_order_and_kept()
     {
         ES3.Save("titleLevel", 3);
-        SceneBuilder b = Open();
-        FemaleBath.Instance.ShowEnter(); // as DevelopManager.Start does from title 3 until the worker is bought
+        SceneBuilder b = Open(); // DevelopManager.Start shows the bath's entry from title 3 until the worker is bought
         Assert.True(Host.Click("Canvas/Main/FemaleBathEnter/enter"));
-        Assert.True(b["FemaleCamera"].activeSelf && Active("guideMask"));
+        Assert.True(b["Cameras/female"].activeSelf && Active("guideMask"));
         Host.Run(1f);
-        Assert.False(b["FemaleCamera"].activeSelf);
+        Assert.False(b["Cameras/female"].activeSelf);
         Assert.True(b["女澡堂/board/hand"].activeSelf);
 
         Host.MouseUp(b["女澡堂/board"]);
