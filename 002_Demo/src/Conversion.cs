@@ -110,7 +110,7 @@ public class Conversion : MonoBehaviour {
 }
 
 /// <summary>
-/// Lets whole numbers be shown in units too: 12345.StringUnit() gives "12.34k".
+/// Lets whole numbers be shown in units too: 12345.StringUnit() gives "12.3k".
 /// </summary>
 public static class ConversionExtensions
 {
