@@ -7,10 +7,15 @@ using UnityEngine.UI;
 
 /// <summary>
 /// The host's part of the game's start, on the engine stand-in: the data folder, the Config asset,
-/// the persistent managers and the hub ("Develop") scene, then the frame loop and the player's
-/// taps on the buttons given by their paths.
-///   dotnet run --project example -- [--data DIR] [--seconds N] [--set key=number ...] ["Canvas/.../button" ...]
-/// (--set saves a whole number under an ES3 key before the start, e.g. money=5000 or guideStep=5.)
+/// the persistent managers and the first scene (the hub, "Develop", unless --scene names another
+/// of example/Scenes.cs), then the frame loop and the player's steps:
+///   dotnet run --project example -- [--data DIR] [--seconds N] [--scene NAME] [--ads] [--set key=value ...] [STEP ...]
+/// A step is a button's hierarchy path ("Canvas/Main/Build"), pressed as a tap on it, or
+/// tap:PATH, hold:PATH or drag:PATH: the pointer over that object on screen, pressed one frame,
+/// pressed for --seconds, or sweeping back and forth across it for --seconds, then released.
+/// --set saves a value under an ES3 key before the start: true or false as a yes/no value, a whole
+/// number as a number, anything else as text (money=5000, guideStep=5, ShopAB=B). --ads makes an
+/// ad ready each time one is asked for, played to its end with its reward.
 /// </summary>
 public static class Program
 {
@@ -27,31 +32,49 @@ public static class Program
         }
         Application.persistentDataPath = Path.GetFullPath(Option("--data", Path.Combine(AppContext.BaseDirectory, "save")));
         float seconds = float.Parse(Option("--seconds", "3"), System.Globalization.CultureInfo.InvariantCulture);
+        string first = Option("--scene", "Develop");
+        bool ads = list.Remove("--ads");
         Directory.CreateDirectory(Application.persistentDataPath);
         Application.systemLanguage = SystemLanguage.Chinese;
 
         for (string set; (set = Option("--set", null)) != null;)
-            ES3.Save(set.Split('=')[0], int.Parse(set.Split('=')[1]));
+        {
+            string key = set.Substring(0, set.IndexOf('=')), value = set.Substring(set.IndexOf('=') + 1);
+            if (bool.TryParse(value, out bool yes)) ES3.Save(key, yes);
+            else if (int.TryParse(value, out int number)) ES3.Save(key, number);
+            else ES3.Save(key, value);
+        }
 
         Host.Reset();
-        Host.Scenes["Develop"] = () => Scenes.BuildDevelop().Load();
+        if (ads) Together.TGSDK.SetAdReady(true);
+        Scenes.Register();
         Scenes.LoadPersistent();
-        Host.LoadScene("Develop");
+        Host.LoadScene(first);
         Console.WriteLine($"data folder {Application.persistentDataPath}; scene {Host.ActiveScene}");
         Run(seconds);
         Print("started");
 
-        foreach (string path in list)
+        foreach (string step in list)
         {
-            bool pressed = Host.Click(path);
+            string how = step.Contains(':') && !step.StartsWith("Canvas") ? step.Substring(0, step.IndexOf(':')) : "";
+            string path = how.Length > 0 ? step.Substring(how.Length + 1) : step;
+            GameObject go = GameObject.Find(path);
+            bool done = true;
+            if (how == "tap" && go != null) Player.Tap(go);
+            else if (how == "hold" && go != null) Player.Hold(go, seconds);
+            else if (how == "drag" && go != null) Player.Drag(go, seconds);
+            else done = how.Length == 0 && Host.Click(path);
             Run(seconds);
-            Print(pressed ? "pressed " + path : "not pressable " + path);
+            Print(done ? (how.Length > 0 ? how : "pressed") + " " + path : (go == null ? "not found " : "not pressable ") + step);
         }
         Host.ApplicationQuit();
         return Host.Errors.Count == 0 ? 0 : 1;
     }
 
-    /// <summary>Plays frames, telling each scene switch.</summary>
+    static readonly HashSet<GameObject> tipsSeen = new HashSet<GameObject>();
+    static readonly List<string> tips = new List<string>();
+
+    /// <summary>Plays frames, telling each scene switch and keeping each tip that shows.</summary>
     static void Run(float seconds)
     {
         for (float t = 0; t < seconds - 1e-4f; t += 0.1f)
@@ -59,16 +82,23 @@ public static class Program
             string scene = Host.ActiveScene;
             Host.Step(0.1f);
             if (Host.ActiveScene != scene) Console.WriteLine($"scene switch: {scene} -> {Host.ActiveScene}");
+            Transform canvas = GameObject.Find("Canvas")?.transform;
+            for (int i = 0; canvas != null && i < canvas.childCount; i++)
+                if (canvas.GetChild(i).name == "tip(Clone)" && tipsSeen.Add(canvas.GetChild(i).gameObject))
+                    tips.Add(canvas.GetChild(i).GetComponentInChildren<Text>().text);
         }
     }
 
-    /// <summary>The hub's texts: coins, level, title, buff, stamina, and the tips shown.</summary>
+    /// <summary>What changed for the player: the hub's coins, level, title, buff and stamina, and
+    /// the tips shown since the last step.</summary>
     static void Print(string what)
     {
         string Text(string path) => GameObject.Find("Canvas")?.transform.Find(path)?.GetComponent<Text>()?.text ?? "-";
         Console.WriteLine($"{what}: coins {Text("Common/bg/money/moneyText")}, level {Text("StartGame/level/Text")}, " +
             $"title {Text("Common/bg/title/name")} {Text("Common/bg/title/level")}, buff {Text("Common/bg/buff/buffText")}, " +
             $"stamina {ES3.Load("tili", 60)}, scene {Host.ActiveScene}");
+        foreach (string tip in tips) Console.WriteLine("  tip: " + tip);
+        tips.Clear();
         foreach (Exception e in Host.Errors) Console.WriteLine("  error: " + e);
         Host.Errors.Clear();
     }

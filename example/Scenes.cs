@@ -9,7 +9,7 @@ using UnityEngine.UI;
 /// GetComponent, tags) and the inspector fields they read. Tests and the example share them; a
 /// test of another job may append its own lines to a list.
 /// </summary>
-public static class Scenes
+public static partial class Scenes
 {
     /// <summary>The objects kept across scenes: Global (DontDestroyOnLoad) with LevelData on the
     /// same object, so LevelData's flags (firstEnter, returnMain, the settlement) outlive the scene
@@ -339,6 +339,12 @@ Canvas/Skill/bg/downBg/toolBg/mask
 Canvas/Skill/bg/downBg/normalBtnMask
 Canvas/Skill/bg/downBg/timeBtnMask
 ";
+
+    /// <summary>The builder of each scene the game loads by name, run when it is loaded.</summary>
+    public static void Register()
+    {
+        Host.Scenes["Develop"] = () => BuildDevelop().Load();
+    }
 
     static string Lines<T>(System.Collections.Generic.IEnumerable<T> items, System.Func<T, string> line) => string.Concat(items.Select(line));
 

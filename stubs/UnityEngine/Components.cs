@@ -189,9 +189,25 @@ namespace UnityEngine
 
     public class Collider : Component
     {
-        public bool enabled = true;
+        public bool enabled = true, isTrigger;
         /// <summary>The box in the object's space that the collider fills.</summary>
         internal virtual Bounds LocalBounds => new Bounds(Vector3.zero, Vector3.one);
+
+        /// <summary>The world box around the collider.</summary>
+        public Bounds bounds
+        {
+            get
+            {
+                Bounds b = LocalBounds;
+                Vector3 min = Vector3.one * float.MaxValue, max = Vector3.one * float.MinValue;
+                for (int i = 0; i < 8; i++)
+                {
+                    Vector3 p = transform.TransformPoint(b.center + Vector3.Scale(b.size / 2, new Vector3(i % 2 * 2 - 1, i / 2 % 2 * 2 - 1, i / 4 * 2 - 1)));
+                    for (int k = 0; k < 3; k++) { min[k] = Math.Min(min[k], p[k]); max[k] = Math.Max(max[k], p[k]); }
+                }
+                return new Bounds((min + max) / 2, max - min);
+            }
+        }
     }
 
     public class BoxCollider : Collider
