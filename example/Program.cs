@@ -97,6 +97,9 @@ public static class Program
         Console.WriteLine($"{what}: coins {Text("Common/bg/money/moneyText")}, level {Text("StartGame/level/Text")}, " +
             $"title {Text("Common/bg/title/name")} {Text("Common/bg/title/level")}, buff {Text("Common/bg/buff/buffText")}, " +
             $"stamina {ES3.Load("tili", 60)}, scene {Host.ActiveScene}");
+        if (GameObject.Find("Canvas/Settle") != null) Console.WriteLine($"  bill: coins {Text("Settle/bg/Mask/CheckList/down/Normal/Reward")}");
+        else if (MainManager.Instance != null && NewCellManager.Instance != null)
+            Console.WriteLine($"  playing: {LevelData.toolQueue[MainManager.Instance.GetPlayIndex(NewCellManager.Instance.sellCount) - 1]} on {MainManager.Instance.bodyScene[MainManager.Instance.bodyType - 1].name}");
         foreach (string tip in tips) Console.WriteLine("  tip: " + tip);
         tips.Clear();
         foreach (Exception e in Host.Errors) Console.WriteLine("  error: " + e);

@@ -344,6 +344,8 @@ Canvas/Skill/bg/downBg/timeBtnMask
     public static void Register()
     {
         Host.Scenes["Develop"] = () => BuildDevelop().Load();
+        Host.Scenes["RubBack"] = () => BuildLevel().Load();
+        Host.Scenes["GuideScene"] = () => BuildLevel(guide: true).Load();
     }
 
     static string Lines<T>(System.Collections.Generic.IEnumerable<T> items, System.Func<T, string> line) => string.Concat(items.Select(line));
@@ -360,6 +362,8 @@ Canvas/Skill/bg/downBg/timeBtnMask
         Host.Resources["tip"] = tip;
         SceneBuilder b = World.Build(Persistent);
         b.Get<AudioManager>("AudioManager").audioSource = Prefab("audio", typeof(AudioSource));
+        // the level's pain sounds: one at random, the guide's the fifth
+        b.Get<AudioManager>("AudioManager").tongku = Enumerable.Range(0, 5).Select(_ => new AudioClip()).ToArray();
         b.Load();
         Object.DontDestroyOnLoad(b["TGManager"]);
         Object.DontDestroyOnLoad(b["AudioManager"]);
