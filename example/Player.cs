@@ -48,11 +48,11 @@ public static class Player
     }
 
     /// <summary>Pressed over the object, the pointer sweeping back and forth across it (one sweep
-    /// each half second) while it goes down the object and back up, then released.</summary>
+    /// each quarter second) while it goes down the object and back up, then released.</summary>
     public static void Drag(GameObject go, float seconds)
     {
         var (min, size) = ScreenRect(go);
-        Move(seconds, t => new Vector3(min.x + size.x * Triangle(t), min.y + size.y * (1 - Triangle(t / seconds)), 0));
+        Move(seconds, t => new Vector3(min.x + size.x * Triangle(t * 2), min.y + size.y * (1 - Triangle(t / seconds)), 0));
     }
 
     /// <summary>Pressed at one screen point, moved in a straight line to another over the given

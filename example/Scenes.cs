@@ -370,6 +370,7 @@ Canvas/Skill/bg/downBg/timeBtnMask
     public static SceneBuilder BuildDevelop(string extra = "")
     {
         SceneBuilder b = World.Build(Develop + extra);
+        b["Main Camera"].transform.position = new Vector3(0, 0, -20); // the town before it
         var dm = b.Get<DevelopManager>("Managers");
         dm.mask = b.Get<Image>("Canvas/mask");
         dm.mudCountText = b.Get<TextMesh>("MudCount");
@@ -422,6 +423,7 @@ Canvas/Skill/bg/downBg/timeBtnMask
         areas.paozaoPs = b["Areas/paozaoPs"];
         areas.sangnaPs = b["Areas/sangnaPs"];
         areas.unlockCameraPos = Enumerable.Range(0, 5).Select(k => b["Areas/cameraPos" + k].transform).ToArray();
+        foreach (Transform pos in areas.unlockCameraPos) pos.position = new Vector3(0, 0, -20);
         areas.titleUnlockImage = Sprites(5);
         var money = b.Get<MoneyUpManager>("Money");
         money.posParent = b["Money/pos"].transform;

@@ -22,6 +22,8 @@ namespace UnityEngine
         static readonly Dictionary<(Type, string), MethodInfo> methods = new Dictionary<(Type, string), MethodInfo>();
         static string pendingScene;
         static float fixedAccumulator;
+        static GameObject pressed;
+        static List<(Collider a, Collider b)> touching = new List<(Collider, Collider)>();
 
         /// <summary>Builders of each scene's objects, run when the scene is loaded (the engine
         /// would load them from the scene file).</summary>
@@ -45,7 +47,7 @@ namespace UnityEngine
             foreach (GameObject go in roots.ToList()) MarkDestroyed(go);
             roots.Clear(); coroutines.Clear(); invokes.Clear(); destroys.Clear(); pendingStart.Clear(); later.Clear();
             Scenes.Clear(); Resources.Clear(); Errors.Clear();
-            pendingScene = null; ActiveScene = ""; fixedAccumulator = 0;
+            pendingScene = null; ActiveScene = ""; fixedAccumulator = 0; pressed = null; touching.Clear();
             Time.ResetClock();
             Input.Clear();
             Resetting?.Invoke();
@@ -83,7 +85,10 @@ namespace UnityEngine
                 foreach (MonoBehaviour m in Running()) Send(m, "FixedUpdate");
             }
             RunStarts();
+            SendMouse();
             foreach (MonoBehaviour m in Running()) Send(m, "Update");
+            MoveBodies();
+            SendTriggers();
             ResumeCoroutines(false);
             foreach (var inv in invokes.Where(i => i.due <= Time.time + 1e-5f).ToList())
             {
@@ -371,11 +376,72 @@ namespace UnityEngine
         public static void Mouse(int button, bool down) => Input.SetButton(button, down);
         /// <summary>Presses a key for the next frame.</summary>
         public static void Key(KeyCode key) => Input.PressKey(key);
-        /// <summary>Sends OnMouseDown to the scripts of a collider's object, as a tap on it does.</summary>
+        /// <summary>Sends OnMouseDown to the object whose collider the pointer is over (a ray from
+        /// the main camera) when button 0 goes down, and OnMouseUp to that same object when it is
+        /// released, as the engine does.</summary>
+        static void SendMouse()
+        {
+            if (Input.GetMouseButtonDown(0))
+            {
+                Camera camera = Camera.main;
+                pressed = camera != null && Physics.Raycast(camera.ScreenPointToRay(Input.mousePosition), out RaycastHit hit, float.MaxValue)
+                    ? hit.collider.gameObject : null;
+                SendToObject(pressed, "OnMouseDown");
+            }
+            if (Input.GetMouseButtonUp(0) && pressed != null)
+            {
+                GameObject go = pressed;
+                pressed = null;
+                SendToObject(go, "OnMouseUp");
+            }
+        }
+
+        /// <summary>Moves each rigidbody that is not kinematic by its velocity, gravity added.</summary>
+        static void MoveBodies()
+        {
+            foreach (Rigidbody r in AllSceneObjects().Where(g => g.activeInHierarchy).SelectMany(g => g.components.OfType<Rigidbody>()).ToList())
+            {
+                if (r.isKinematic) continue;
+                if (r.useGravity) r.velocity += Physics.gravity * Time.deltaTime;
+                r.transform.position += r.velocity * Time.deltaTime;
+            }
+        }
+
+        /// <summary>The physics engine's trigger messages: two enabled colliders of active objects
+        /// whose boxes overlap, one a trigger and one of them with a rigidbody (on the object or
+        /// a parent), get OnTriggerEnter on the first frame, OnTriggerStay while they overlap and
+        /// OnTriggerExit when they part or one is gone, both of them.</summary>
+        static void SendTriggers()
+        {
+            Rigidbody Body(Transform t) => t == null ? null : t.GetComponent<Rigidbody>() ?? Body(t.parent);
+            var all = AllSceneObjects().Where(g => g.activeInHierarchy).SelectMany(g => g.components.OfType<Collider>())
+                .Where(c => c.enabled).Select(c => (c, body: Body(c.transform), box: c.bounds)).ToList();
+            var now = new List<(Collider a, Collider b)>();
+            for (int i = 0; i < all.Count; i++)
+                for (int j = 0; j < all.Count && all[i].body != null; j++)
+                {
+                    var (a, b) = (all[i], all[j]);
+                    if ((b.body == null || j > i) && (a.c.isTrigger || b.c.isTrigger) && a.body != b.body
+                        && a.c.gameObject != b.c.gameObject && Overlap(a.box, b.box))
+                        now.Add((a.c, b.c));
+                }
+            foreach (var p in touching.Where(p => !now.Contains(p) && !now.Contains((p.b, p.a))).ToList())
+                Trigger("Exit", p.a, p.b);
+            var before = touching;
+            touching = now;
+            foreach (var p in now) Trigger(before.Contains(p) || before.Contains((p.b, p.a)) ? "Stay" : "Enter", p.a, p.b);
+        }
+
+        static bool Overlap(Bounds a, Bounds b)
+        {
+            for (int k = 0; k < 3; k++)
+                if (Math.Abs(a.center[k] - b.center[k]) > (a.size[k] + b.size[k]) / 2) return false;
+            return true;
+        }
+
+        // Until every test goes through the pointer and the physics: the driver's own messages.
         public static void MouseDown(GameObject go) => SendToObject(go, "OnMouseDown");
         public static void MouseUp(GameObject go) => SendToObject(go, "OnMouseUp");
-        /// <summary>Sends OnTriggerEnter/Stay/Exit to both colliders' scripts, as the physics
-        /// engine does ("Enter", "Stay" or "Exit").</summary>
         public static void Trigger(string phase, Collider a, Collider b)
         {
             SendToObject(a.gameObject, "OnTrigger" + phase, b);
