@@ -273,6 +273,13 @@ View: PlayViewChange
         SceneBuilder b = World.Build(guide ? GuideScene : RubBack);
         void At(string path, float x, float y, float z) => b[path].transform.localPosition = new Vector3(x, y, z);
         void Box(string path, float x, float y, float z) => b.Get<BoxCollider>(path).size = new Vector3(x, y, z);
+        // a paint sphere: the alpha it paints and its radius
+        void Paints(string path, float alpha, float radius)
+        {
+            var sphere = b.Get<P3dPaintSphere>(path);
+            sphere.Color = new Color(1, 1, 1, alpha);
+            sphere.Radius = radius;
+        }
         GameObject[] Skins(string name, params System.Type[] components) => Enumerable.Range(1, 3).Select(i => Prefab(name + i, components)).ToArray();
 
         At("Main Camera", 0, 0.4f, 0);
@@ -308,7 +315,8 @@ View: PlayViewChange
             b[p + "Brush/Ball/Sphere"].layer = 11;
             b.Get<BoxCollider>(p + "Brush/Ball/Sphere").isTrigger = true;
             Box(p + "Brush/Ball/Sphere", 1.2f, 1.2f, 1.2f);
-            At(p + "Brush/mudDestroy", 0, 0, 0.3f);
+            At(p + "Brush/mudDestroy", 0, 0, 0.3f); // beyond the neck, out of the ball's reach
+            Box(p + "Brush/mudDestroy", 0.2f, 0.02f, 0.05f);
             b.Get<BoxCollider>(p + "Brush/mudDestroy").isTrigger = true;
             At(p + "Brush/mudEndPos", 0.2f, 0.1f, 0.2f);
             var brush = b.Get<BrushManager>(p + "Brush");
@@ -317,7 +325,7 @@ View: PlayViewChange
             brush.mudGenerate = b.Get<MudGenerate>(p + "Brush/MudGenerate");
             brush.mudSphereController = b.Get<MudSphereController>(p + "Brush/Ball");
             brush.zangMat = Materials(3);
-            brush.youqiMat = Materials(3);
+            brush.youqiMat = Materials(1); // one oily look: a higher look number is clamped
             brush.mesh = b.Get<MeshRenderer>(p + "Brush");
             brush.clearNormal = b[p + "Brush/clearNormal"];
             brush.clearYouqi = b[p + "Brush/clearYouqi"];
@@ -329,6 +337,8 @@ View: PlayViewChange
             ball.step1Fx = b.Get<ParticleSystem>(p + "Brush/step1Fx");
             ball.rubBack = b[p + "Brush/Rub"];
             ball.counter = b.Get<P3dChannelCounter>(p + "Brush/Paint");
+            ball.counter.StartA = 1;
+            Paints(p + "Brush/Brush", 0, 0.03f);
 
             // the pimples: pit slots of two looks over the back, the hand squeezes one at a time
             for (int i = 0; i < PoxPits; i++)
@@ -358,6 +368,7 @@ View: PlayViewChange
                 At(p + "Cupping/points/point" + i, i % 2 == 0 ? -0.05f : 0.05f, 0.01f, -0.08f + 0.08f * (i / 2));
                 Box(p + "Cupping/points/point" + i, 0.02f, 0.02f, 0.02f);
                 b.Get<BoxCollider>(p + "Cupping/points/point" + i).isTrigger = true;
+                Paints(p + "Cupping/points/point" + i, 0.16f, 0.01f);
             }
             At(p + "Cupping/bound/up", 0, 0, 0.15f); At(p + "Cupping/bound/down", 0, 0, -0.15f);
             At(p + "Cupping/bound/left", -0.09f, 0, 0); At(p + "Cupping/bound/right", 0.09f, 0, 0);
@@ -386,6 +397,9 @@ View: PlayViewChange
             var guasha = b.Get<GuashaManager>(p + "Guasha");
             guasha.counter = b.Get<P3dChannelCounter>(p + "Guasha/counter");
             guasha.counter2 = b.Get<P3dChannelCounter>(p + "Guasha/counter2");
+            guasha.counter.StartA = guasha.counter2.StartA = 1;
+            Paints(p + "Guasha/guashaban/Paint1", 0, 0.008f);
+            Paints(p + "Guasha/guashaban/Paint2", 0, 0.008f);
             guasha.animators = new[] { b.Get<Animator>(p + "Guasha/back") };
             guasha.shiqi = new[] { Prefab("shiqi", typeof(ParticleSystem), typeof(ShiqiTrigger), typeof(BoxCollider)) };
             guasha.shiqi[0].GetComponent<BoxCollider>().isTrigger = true;
@@ -406,6 +420,9 @@ View: PlayViewChange
             At(p + "MilkBath/Step2/RightBirthPos", 0.2f, 0.1f, 0.2f);
             var bath = b.Get<MilkBathManager>(p + "MilkBath");
             bath.personCounter = b.Get<P3dChannelCounter>(p + "MilkBath/person");
+            Paints(p + "MilkBath/Step1/milk", 1, 0.03f);
+            Paints(p + "MilkBath/Step1/wine", 1, 0.03f);
+            Paints(p + "MilkBath/Step2/Paint", 0, 0.04f);
             bath.skinRenderer = b.Get<SkinnedMeshRenderer>(p + "MilkBath/skin");
             bath.milkSkinMat = new Material();
             bath.wineSkinMat = new Material();
@@ -425,7 +442,7 @@ View: PlayViewChange
             At(p + "Pluck/boundMove/left", -0.09f, 0, 0); At(p + "Pluck/boundMove/right", 0.09f, 0, 0);
             At(p + "Pluck/Step1/initPos", -0.09f, 0.02f, 0.15f);
             At(p + "Pluck/Step1/birthPos", 0.2f, 0.1f, 0.2f);
-            Box(p + "Pluck/Step1/pluck/paint", 0.03f, 0.03f, 0.03f);
+            Box(p + "Pluck/Step1/pluck/paint", 0.05f, 0.03f, 0.05f);
             b.Get<BoxCollider>(p + "Pluck/Step1/pluck/paint").isTrigger = true;
             b.Get<Rigidbody>(p + "Pluck/Step1/pluck/paint").isKinematic = true;
             var pluck = b.Get<PluckManager>(p + "Pluck");

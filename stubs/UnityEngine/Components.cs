@@ -189,6 +189,11 @@ namespace UnityEngine
 
     public class Collider : Component
     {
+        /// <summary>Every collider made; the physics queries look among these (those of active
+        /// objects in the scene) rather than walk every object.</summary>
+        internal static readonly List<Collider> made = new List<Collider>();
+        static Collider() { Host.Resetting += made.Clear; }
+        public Collider() { made.Add(this); }
         public bool enabled = true, isTrigger;
         /// <summary>The box in the object's space that the collider fills.</summary>
         internal virtual Bounds LocalBounds => new Bounds(Vector3.zero, Vector3.one);
@@ -200,9 +205,12 @@ namespace UnityEngine
             {
                 Bounds b = LocalBounds;
                 Vector3 min = Vector3.one * float.MaxValue, max = Vector3.one * float.MinValue;
+                Vector3 position = transform.position, scale = transform.lossyScale;
+                Quaternion rotation = transform.rotation;
                 for (int i = 0; i < 8; i++)
                 {
-                    Vector3 p = transform.TransformPoint(b.center + Vector3.Scale(b.size / 2, new Vector3(i % 2 * 2 - 1, i / 2 % 2 * 2 - 1, i / 4 * 2 - 1)));
+                    // transform.TransformPoint, its transform read once for the eight corners
+                    Vector3 p = position + rotation * Vector3.Scale(scale, b.center + Vector3.Scale(b.size / 2, new Vector3(i % 2 * 2 - 1, i / 2 % 2 * 2 - 1, i / 4 * 2 - 1)));
                     for (int k = 0; k < 3; k++) { min[k] = Math.Min(min[k], p[k]); max[k] = Math.Max(max[k], p[k]); }
                 }
                 return new Bounds((min + max) / 2, max - min);
@@ -236,9 +244,11 @@ namespace UnityEngine
         public static Vector3 gravity = new Vector3(0, -9.81f, 0);
         const int DefaultRaycastLayers = ~(1 << 2);
 
-        static IEnumerable<Collider> Colliders(int mask) => Host.AllSceneObjects()
-            .Where(g => g.activeInHierarchy && (mask & (1 << g.layer)) != 0)
-            .SelectMany(g => g.components.OfType<Collider>()).Where(c => c.enabled);
+        static IEnumerable<Collider> Colliders(int mask)
+        {
+            Collider.made.RemoveAll(c => c.destroyed);
+            return Collider.made.Where(c => c.enabled && (mask & (1 << c.gameObject.layer)) != 0 && c.gameObject.activeInHierarchy).ToList();
+        }
 
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance, int layerMask) =>
             Raycast(new Ray(origin, direction), out hitInfo, maxDistance, layerMask);

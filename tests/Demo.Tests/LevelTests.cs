@@ -97,6 +97,25 @@ public static class Shift
     /// squeezes its pit (the first press after the hand comes in takes it to the pit).</summary>
     public static void Squeeze() => Player.Stroke(new Vector3(540, 200), new Vector3(540, 1700), 1f);
 
+    /// <summary>The finger pressed at the top left of the screen, then across it row after row
+    /// (over the given share of its width) down to the bottom, back to where it was pressed (so
+    /// what it moved is back where it started), and released.</summary>
+    public static void Rows(int rows, float seconds, float width = 1, System.Action<float> each = null)
+    {
+        float w = Screen.width * width, h = Screen.height, across = seconds * 0.8f;
+        Vector3 At(float t)
+        {
+            float x = t / across * rows, f = x - Mathf.Min((int)x, rows - 1);
+            int r = Mathf.Min((int)x, rows - 1);
+            return new Vector3(r % 2 == 0 ? f * w : (1 - f) * w, h - h * r / (rows - 1), 0);
+        }
+        Player.Move(seconds, t =>
+        {
+            each?.Invoke(t);
+            return t <= across ? At(t) : Vector3.Lerp(At(across), new Vector3(0, h, 0), (t - across) / (seconds * 0.1f));
+        });
+    }
+
     /// <summary>Plays one round of the upsell bar to its success: taps while the pointer is on
     /// the target (in the tutorial the bar waits there), then claims.</summary>
     public static void WinRound()
@@ -357,14 +376,17 @@ public class LevelTests : EngineTest
         Assert.True(Shift.Find("Body/back/Brush").GetComponent<BrushManager>().enabled);
 
         Host.Run(1f); // the brush comes in
-        for (int i = 0; i < 4 && !Shift.Shown("Canvas/Settle"); i++)
+        Shift.Rows(9, 5f); // the back scrubbed clean
+        Host.Run(1.2f);
+        int paid = -1;
+        Shift.Rows(9, 5f, 1, t => { if (paid < 0 && Shift.Shown("Canvas/Settle")) paid = ES3.Load("money", 0); }); // the ball rolls up the mud
+        for (float t = 0; t < 3 && paid < 0; t += 0.1f)
         {
-            Player.Drag(GameObject.Find("Canvas"), 4f);
-            for (float t = 0; t < 6 && !Shift.Shown("Canvas/Settle"); t += 0.1f) Host.Step(0.1f);
+            Host.Step(0.1f);
+            if (Shift.Shown("Canvas/Settle")) paid = ES3.Load("money", 0);
         }
         // the guide's bill: nothing paid until its animation ends
-        Assert.True(Shift.Shown("Canvas/Settle"));
-        Assert.Equal(0, ES3.Load("money", 0));
+        Assert.Equal(0, paid);
         Assert.False(Shift.Shown("Canvas/Settle/bg/Mask/CheckList/grid/vip"));
         Host.Run(1.2f);
         Assert.Equal(500, ES3.Load("money", 0)); // 100 x 5
@@ -374,6 +396,26 @@ public class LevelTests : EngineTest
         Host.Run(0.6f);
         Assert.Equal("Develop", Host.ActiveScene);
         Assert.False(LevelData.Instance.inGuide);
+        Assert.Empty(Host.Errors);
+    }
+
+    [Fact]
+    public void Vip_woman_guide_scene_bathes_the_leg_then_its_bill_leads_back_to_the_hub()
+    {
+        Shift.Vip(man: false);
+        Assert.True(Shift.Shown("Body/leg") && !Shift.Shown("Body/back"));
+        Host.Run(0.4f);
+        Assert.True(Shift.Shown("View/viewWoman") && !Shift.Shown("View/viewMan"));
+        Host.Run(3.5f); // 2.3 s, then the bottle comes in
+        Shift.Rows(9, 5f); // poured
+        Host.Run(1.1f); // the hands come in
+        Shift.Rows(9, 5f); // slapped off
+        Host.Run(2.5f);
+        Assert.True(Shift.Shown("Canvas/Settle"));
+        Assert.Equal(500, ES3.Load("money", 0));
+        Host.Click("Canvas/Settle/bg/Mask/CheckList/down/Claim");
+        Host.Run(0.6f);
+        Assert.Equal("Develop", Host.ActiveScene);
         Assert.Empty(Host.Errors);
     }
 
