@@ -404,6 +404,7 @@ View: PlayViewChange
             guasha.shiqi = new[] { Prefab("shiqi", typeof(ParticleSystem), typeof(ShiqiTrigger), typeof(BoxCollider)) };
             guasha.shiqi[0].GetComponent<BoxCollider>().isTrigger = true;
             guasha.shiqi[0].GetComponent<BoxCollider>().size = new Vector3(0.05f, 0.05f, 0.05f);
+            guasha.shiqi[0].transform.localPosition = new Vector3(0, 0.01f, 0.07f); // where the first stroke begins
 
             // the milk or wine bath: the bottle pours (paints the body), the hands slap it off
             b[p + "MilkBath/body"].layer = 15;
@@ -577,9 +578,9 @@ View: PlayViewChange
         return go;
     }
 
-    /// <summary>Ear level k: hairs for the cutter (x 0.08 and 0.17 at the cutter's depth), dirt
-    /// for the cleaner's scoop, and from level 3 a growth on the laser's line; which and how many
-    /// change with k.</summary>
+    /// <summary>Ear level k: hairs and dirt where the cutter sweeps (its depth, x 0.065 to 0.18;
+    /// the cleaner reaches the dirt deeper in), and from level 3 a growth on the laser's line;
+    /// which and how many change with k.</summary>
     static GameObject EarLevel(int k)
     {
         string root = "ear" + k;
@@ -595,8 +596,8 @@ View: PlayViewChange
         }
         Part("hair0", 0.08f, -0.332f, 0.096f, typeof(New_Ear_Hair), typeof(BoxCollider));
         if (k % 2 == 1) Part("hair1", 0.17f, -0.332f, 0.096f, typeof(New_Ear_Hair), typeof(BoxCollider));
-        if (k % 3 != 0) Part("dirt0", 0.09f, -0.29f, 0.1f, typeof(New_Ear_Dirty), typeof(BoxCollider), typeof(Rigidbody));
-        if (k % 3 != 1) Part("dirt1", 0.17f, -0.29f, 0.1f, typeof(New_Ear_Dirty), typeof(BoxCollider), typeof(Rigidbody));
+        if (k % 3 != 0) Part("dirt0", 0.1f, -0.332f, 0.096f, typeof(New_Ear_Dirty), typeof(BoxCollider), typeof(Rigidbody));
+        if (k % 3 != 1) Part("dirt1", 0.16f, -0.332f, 0.096f, typeof(New_Ear_Dirty), typeof(BoxCollider), typeof(Rigidbody));
         if (k >= 3)
         {
             GameObject lump = Part("lump", 0.12f, -0.25f, 0.005f, typeof(New_Ear_Tumour), typeof(BoxCollider), typeof(Rigidbody), typeof(MeshRenderer));
