@@ -28,6 +28,43 @@ AudioManager: AudioManager
     /// <summary>Old models in each area: slots 0-7 are renovated, 8 and 9 (the ad items) are new.</summary>
     public static readonly int[] OldCount = { 8, 8, 8, 8, 8, 8 };
 
+    /// <summary>The visitors' places on their floor (x, z), a step or two from the desk at x = 0; the
+    /// changing room stands at x = 0.5, between the desk's side and the facilities'.</summary>
+    static readonly (string name, float x, float z)[] VisitorPlaces = new (string, float, float)[]
+    {
+        ("target0", 1, 1), ("target1", 1, -1), ("target2", 2, 0), ("bathOld0", 3, 1), ("bathOld1", 3, -1),
+        ("bathNew0", 3, 2), ("bathNew1", 3, -2), ("leave", -2, 0), ("birth", 0, 2), ("init0", 0, 1.5f),
+        ("init1", 0, -1.5f), ("rub", -1, 1), ("rubTarget", -1, 2), ("cuozao", -1.5f, 1), ("idle", -1.5f, 0), ("icebox", 1, 0f),
+    }.Concat(Enumerable.Range(0, 4).Select(i => ("zuoyu" + i, 2f, i - 1.5f)))
+     .Concat(Enumerable.Range(0, 5).SelectMany(i => new[] { ("sangna" + i, 4f, i - 2f), ("sangnaOld" + i, 5f, i - 2f), ("sangnaNew" + i, 6f, i - 2f) })).ToArray();
+
+    /// <summary>Where the hub's objects stand. The main camera looks along +z at the objects a
+    /// player taps, on the plane z = 0 (the areas, the ticket truck, the women's bath's board and
+    /// cart, which the bath camera sees too); the visitors' floor lies behind them, from z = 20.</summary>
+    const float Floor = 20;
+    static readonly (string path, Vector3 at)[] Positions =
+    {
+        ("Main Camera", new Vector3(0, 0, -30)), ("Cameras/female", new Vector3(12, -8, -30)),
+        ("Areas/nicun", new Vector3(-6, 10, 0)), ("Areas/linyu", new Vector3(-3, 10, 0)), ("Areas/paozao", new Vector3(0, 10, 0)),
+        ("Areas/zuoyu", new Vector3(3, 10, 0)), ("Areas/sangna", new Vector3(6, 10, 0)), ("Areas/cuozao", new Vector3(0, 6, 0)),
+        ("Areas/cameraPos0", new Vector3(-3, 10, -30)), ("Areas/cameraPos1", new Vector3(0, 10, -30)), ("Areas/cameraPos2", new Vector3(3, 10, -30)),
+        ("Areas/cameraPos3", new Vector3(6, 10, -30)), ("Areas/cameraPos4", new Vector3(0, 6, -30)),
+        ("maipiaoche", new Vector3(-6, -6, 0)), ("女澡堂/board", new Vector3(6, -6, 0)), ("女澡堂/car", new Vector3(6, -10, 0)),
+        ("女澡堂/worker/birthPos", new Vector3(5, 0, 0)), ("女澡堂/worker/initPos", new Vector3(10, 0, 0)),
+        ("女澡堂/worker/targetPos", new Vector3(20, 0, 0)), ("女澡堂/worker/carPos", new Vector3(30, 0, 0)),
+        ("Vip/target", new Vector3(3, 0, 0)), ("Vip/leave", new Vector3(6, 0, 0)),
+        ("Scene/qiantai", new Vector3(0, 0, Floor)), ("Visitors/Change", new Vector3(0.5f, 0, Floor)),
+        ("Visitors/road/a", new Vector3(-4, 0, Floor - 70)), ("Visitors/road/b", new Vector3(-4, 0, Floor + 70)),
+        ("Street/leftDown", new Vector3(-9, 0, Floor + 4)), ("Street/rightUp", new Vector3(-6, 0, Floor + 10)),
+        ("Robot", new Vector3(8, 0, Floor)), ("RobotArea/0/p", new Vector3(8, 0, Floor)), ("RobotArea/0/q", new Vector3(8, 0, Floor + 4)),
+        ("RobotArea/1/p", new Vector3(9, 0, Floor)), ("RobotArea/1/q", new Vector3(9, 0, Floor + 4)),
+        ("RobotArea/2/p", new Vector3(10, 0, Floor)), ("RobotArea/2/q", new Vector3(10, 0, Floor + 4)),
+        ("Canvas", new Vector3(540, 960, 0)),
+    };
+
+    /// <summary>A scratch card's size on screen, in pixels.</summary>
+    static readonly Vector2 CardSize = new Vector2(600, 400);
+
     /// <summary>The hub ("Develop"): DevelopManager, LoadManager, StartGameBuild and the managers
     /// DevelopManager.Start and its buttons call, with what each of them looks up.</summary>
     public static readonly string Develop = @"
@@ -72,6 +109,7 @@ maipiaoche/targetPos
 Vip/birth
 Vip/target
 Vip/leave
+-Plot/lihuiPop
 Plot/lihuiPop/Text: Text
 Plot/lihuiPop/mei1: Animator
 Plot/vipPop/Text: TextMesh
@@ -81,9 +119,12 @@ Plot/vip1
 Plot/normal
 升级前
 升级后
+升级后/泡澡/泡澡池
+升级后/桑拿/座位
 待开发
 Scene/guke_new
 Scene/qiantai
+Scene/qiantai/clerk: Animator, QiantaiAnima
 CustomLink/cuozao
 " + Lines(Enumerable.Range(0, 5), k => $@"
 Areas/old{k}
@@ -95,6 +136,27 @@ Areas/{a}: AreaTrigger, BoxCollider") + @"
 -Areas/linyuPs
 -Areas/paozaoPs
 -Areas/sangnaPs
+
+# the visitors (CustomerNewManager): their places around the desk (Scene/qiantai), the changing room
+# that they cross on the way to a facility and back, the scrub attendant, the fridges' doors, the road
+Visitors: CustomerNewManager
+Visitors/Change: BoxCollider
+Visitors/person: Animator
+Visitors/newIcebox/left
+Visitors/newIcebox/right
+Visitors/oldIcebox/right
+Visitors/road/a
+Visitors/road/b
+" + Lines(VisitorPlaces, p => $@"
+Visitors/{p.name}") + @"
+# the street's passers-by, the cleaning robot and its three lanes
+Street: CreateNPC
+Street/leftDown
+Street/rightUp
+Robot: RobotMove
+" + Lines(Enumerable.Range(0, 3), k => $@"
+RobotArea/{k}/p
+RobotArea/{k}/q") + @"
 
 # the UI
 Canvas: Canvas
@@ -329,6 +391,15 @@ Load/bg/rightPos
 Load/bg/fill: Image
 Load/bg/Text: Text
 
+# the work finger (GuideManager's start hint); the tester panel behind the settings' buttons 1-4
+WorkFinger: WorkFinger
+Cheat: Cheat
+" + Lines(Enumerable.Range(1, 4), i => $@"
+Canvas/Setting/bg/cheat/{i}: Button") + @"
+-Canvas/Setting/bg/cheat/Cheat
+" + Lines(new[] { "100W", "999AD", "JS", "MUD", "SKILL", "TILI", "noAd" }, c => $@"
+Canvas/Setting/bg/cheat/Cheat/{c}: Button") + @"
+
 # the guides' spotlight targets (GuideManager)
 Canvas/Common/bg/title/Image/mask
 -Canvas/Title/bg/upgrade/mask/GuideFinger
@@ -344,12 +415,13 @@ Canvas/Skill/bg/downBg/timeBtnMask
     public static void Register()
     {
         Host.Scenes["Develop"] = () => BuildDevelop().Load();
+        Host.Scenes["CarScene"] = () => BuildCar().Load();
     }
 
     static string Lines<T>(System.Collections.Generic.IEnumerable<T> items, System.Func<T, string> line) => string.Concat(items.Select(line));
 
     /// <summary>A new run of the program: builds the persistent objects, sets their inspector fields
-    /// and loads them; registers the Resources prefabs the hub loads (the tip).</summary>
+    /// and loads them; registers the Resources prefabs the hub loads (the tip, the street's passers-by).</summary>
     public static SceneBuilder LoadPersistent()
     {
         InstanceCreator.IsHaveUsed = false; // a new run of the program
@@ -358,6 +430,11 @@ Canvas/Skill/bg/downBg/timeBtnMask
         Host.Prefab("Text").transform.SetParent(tip.transform, false);
         tip.transform.GetChild(0).gameObject.AddComponent<Text>();
         Host.Resources["tip"] = tip;
+        for (int i = 1; i <= 5; i++)
+        {
+            Host.Resources["Npc_0" + i] = Prefab("Npc_0" + i, typeof(NPCWalk));
+            ((GameObject)Host.Resources["Npc_0" + i]).tag = "Npc";
+        }
         SceneBuilder b = World.Build(Persistent);
         b.Get<AudioManager>("AudioManager").audioSource = Prefab("audio", typeof(AudioSource));
         b.Load();
@@ -370,6 +447,10 @@ Canvas/Skill/bg/downBg/timeBtnMask
     public static SceneBuilder BuildDevelop(string extra = "")
     {
         SceneBuilder b = World.Build(Develop + extra);
+        foreach (var (path, at) in Positions) b[path].transform.position = at;
+        foreach (var (name, x, z) in VisitorPlaces) b["Visitors/" + name].transform.position = new Vector3(x, 0, z + Floor);
+        ((RectTransform)b["Canvas"].transform).sizeDelta = new Vector2(Screen.width, Screen.height);
+        ((RectTransform)b["Canvas/ScratchPop/content/ScratchGuide/content/one/card"].transform).sizeDelta = CardSize;
         var dm = b.Get<DevelopManager>("Managers");
         dm.mask = b.Get<Image>("Canvas/mask");
         dm.mudCountText = b.Get<TextMesh>("MudCount");
@@ -431,6 +512,8 @@ Canvas/Skill/bg/downBg/timeBtnMask
         scratch.oneTicket = Ticket(false);
         scratch.fiveTicket = Ticket(true);
         b.Get<FemaleBath>("Managers").femaleCamera = b["Cameras/female"];
+        b.Get<Cheat>("Cheat").cheat = b["Canvas/Setting/bg/cheat"];
+        Visitors(b);
         b.Make("女澡堂/worker/person/mixamorig:Hips/brickPos");
         b.Make("女澡堂/tuiche/mixamorig:Hips/parent");
         var mud = b.Get<MudSaleManager>("Managers");
@@ -468,13 +551,69 @@ Canvas/Skill/bg/downBg/timeBtnMask
         return b;
     }
 
+    /// <summary>The visitors' manager's places and prefabs, the changing room, the street's corners,
+    /// the desk clerk's idles and the robot's lanes.</summary>
+    static void Visitors(SceneBuilder b)
+    {
+        var change = b.Get<BoxCollider>("Visitors/Change");
+        change.isTrigger = true;
+        change.size = new Vector3(0.2f, 2, 8);
+        Transform V(string name) => b["Visitors/" + name].transform;
+        Transform[] Row(string name, int n) => Enumerable.Range(0, n).Select(i => V(name + i)).ToArray();
+        var m = b.Get<CustomerNewManager>("Visitors");
+        m.aiTargetPos = Row("target", 3);
+        m.bathOldPos = Row("bathOld", 2);
+        m.bathNewPos = Row("bathNew", 2);
+        m.aiLeavePos = new[] { V("leave") };
+        m.aiBirthPos = new[] { V("birth") };
+        m.aiInitPos = Row("init", 2);
+        m.rubPos = V("rub"); m.rubTargetPos = V("rubTarget"); m.cuozaoPos = V("cuozao"); m.idlePos = V("idle");
+        m.qiantaiPos = b["Scene/qiantai"].transform; m.cuozaoPerson = V("person"); m.iceboxPos = V("icebox");
+        m.newIcebox = V("newIcebox"); m.oldIcebox = V("oldIcebox");
+        m.zuoyuPos = Row("zuoyu", 4);
+        m.sangnaTargetPos = Row("sangna", 5); m.sangnaOldPos = Row("sangnaOld", 5); m.sangnaNewPos = Row("sangnaNew", 5);
+        m.roadPos = V("road");
+        m.roadCustomers = new[] { Prefab("walker", typeof(Animator)) };
+        m.roadCustomers[0].tag = "Walker";
+        // a visitor: two outfits and three hair styles, a bath outfit, the effects; a body that the
+        // changing room's trigger meets
+        SceneBuilder g = SceneBuilder.Build(@"
+guest#Guest: AIPath, AIDestinationSetter, DevelopCustomer, Rigidbody, BoxCollider
+guest/youth/normal/shirt: Animator, SkinnedMeshRenderer
+guest/youth/normal/coat: Animator, SkinnedMeshRenderer
+guest/youth/bath/towel: Animator, SkinnedMeshRenderer
+guest/youth/hair/h0
+guest/youth/hair/h1
+guest/youth/hair/h2
+guest/youth/linyu: ParticleSystem
+guest/change: ParticleSystem
+guest/steam: ParticleSystem");
+        g.Get<DevelopCustomer>("guest").hairPs = g.Get<ParticleSystem>("guest/steam");
+        g.Get<Rigidbody>("guest").isKinematic = true;
+        g.Get<BoxCollider>("guest").size = new Vector3(0.5f, 2, 0.5f);
+        m.customers = new[] { g["guest"] };
+
+        var street = b.Get<CreateNPC>("Street");
+        foreach (string corner in new[] { "leftDown", "rightUp" })
+            typeof(CreateNPC).GetField(corner, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(street, b["Street/" + corner].transform);
+        b.Get<QiantaiAnima>("Scene/qiantai/clerk").animaCount = 3;
+        b.Get<RobotMove>("Robot").moveArea = b["RobotArea"].transform;
+    }
+
     static readonly string[] Results = { "thank", "money/count: Text", "title/count: Text", "tili/count: Text", "skill/count: Text" };
 
     /// <summary>The scratch card prefabs (assets outside the scene): one card, and five under
-    /// "five" with their reward slots.</summary>
-    static Transform Ticket(bool five) => five
+    /// "five" with their reward slots; each card is CardSize on screen.</summary>
+    static Transform Ticket(bool five)
+    {
+        Transform ticket = TicketLayout(five);
+        foreach (EraseProgress card in ticket.GetComponentsInChildren<EraseProgress>(true)) ((RectTransform)card.transform).sizeDelta = CardSize;
+        return ticket;
+    }
+
+    static Transform TicketLayout(bool five) => five
         ? SceneBuilder.Build(Lines(Enumerable.Range(0, 5), i => $@"
-five/five/{i}/card: ScratchCardManager, EraseProgress
+five/five/{i}/card: RectTransform, ScratchCardManager, EraseProgress
 five/five/{i}/back: Button
 five/five/{i}/back/Text: Text
 -five/bg/reward/{i}/content
@@ -482,7 +621,7 @@ five/bg/reward/{i}/content/reward: Text" + Lines(Results, r => $@"
 five/five/{i}/result/{r}") + Lines(new[] { "money", "title", "tili", "skill" }, r => $@"
 -five/bg/reward/{i}/content/{r}")))["five"].transform
         : SceneBuilder.Build(@"
-one/ScratchCard: ScratchCardManager, EraseProgress
+one/ScratchCard: RectTransform, ScratchCardManager, EraseProgress
 one/back: Button
 one/back/Text: Text" + Lines(Results, r => $@"
 one/ScratchCard/result/{r}"))["one"].transform;

@@ -140,6 +140,8 @@ public class GuideManager : MonoBehaviour
         GameObject.Find("Canvas").transform.Find("Main").gameObject.SetActive(false);
         GameObject.Find("Scene").transform.Find("guke_new").gameObject.SetActive(false);
         GameObject.Find("CustomLink").transform.Find("cuozao").gameObject.SetActive(false);
+        // The first line of the story follows the boss's entrance.
+        Invoke("ShowMain1", 3f);
     }
 
     //开始搓背

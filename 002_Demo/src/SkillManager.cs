@@ -216,6 +216,7 @@ public class SkillManager : MonoBehaviour
         // must be matched by a close through backBtn.
         LevelData.Instance.inPopCount += 1;
         UpdateUpgradeTagUi();
+        LingganManager.Instance.ShowLinggan();
     }
 
     /// <summary>

@@ -6,50 +6,14 @@ using UnityEngine.UI;
 using Xunit;
 
 /// <summary>The tutorial (J17), settings and sound (J18) and the hub's visitors (J19), in the hub
-/// built from Scenes.Develop with the few objects these jobs look up besides.</summary>
+/// built from Scenes.Develop.</summary>
 public class GuideSettingsVisitorTests : EngineTest
 {
-    /// <summary>What the tutorial's work finger, the tester panel and the visitors look up beyond Scenes.Develop.</summary>
-    const string Extra = @"
-WorkFinger: WorkFinger
-Cheat: Cheat
-Canvas/Setting/bg/cheat/1: Button
-Canvas/Setting/bg/cheat/2: Button
-Canvas/Setting/bg/cheat/3: Button
-Canvas/Setting/bg/cheat/4: Button
--Canvas/Setting/bg/cheat/Cheat
-Canvas/Setting/bg/cheat/Cheat/100W: Button
-Canvas/Setting/bg/cheat/Cheat/999AD: Button
-Canvas/Setting/bg/cheat/Cheat/JS: Button
-Canvas/Setting/bg/cheat/Cheat/MUD: Button
-Canvas/Setting/bg/cheat/Cheat/SKILL: Button
-Canvas/Setting/bg/cheat/Cheat/TILI: Button
-Canvas/Setting/bg/cheat/Cheat/noAd: Button
-升级后/泡澡/泡澡池
-升级后/桑拿/座位
-Visitors: CustomerNewManager
-Visitors/person: Animator
-Visitors/newIcebox/left
-Visitors/newIcebox/right
-Visitors/oldIcebox/right
-Visitors/road/a
-Visitors/road/b
-";
-
-    /// <summary>The visitor's places, all a step or two from the desk (x = 0).</summary>
-    static readonly (string name, float x, float z)[] Places =
-    {
-        ("target0", 1, 1), ("target1", 1, -1), ("target2", 2, 0), ("bathOld0", 3, 1), ("bathOld1", 3, -1),
-        ("bathNew0", 3, 2), ("bathNew1", 3, -2), ("leave", -2, 0), ("birth", 0, 2), ("init0", 0, 1.5f),
-        ("init1", 0, -1.5f), ("rub", -1, 1), ("rubTarget", -1, 2), ("cuozao", -1.5f, 1), ("idle", -1.5f, 0),
-        ("qiantai", 0, 0), ("icebox", 1, 0), ("zuoyu0", 2, 1),
-    };
-
-    /// <summary>Saves the given keys, loads the persistent objects and the hub with the extra
-    /// objects wired, and plays its first second.</summary>
     static SceneBuilder hub;
     static int settle;   // a level's pay just brought back to the hub
 
+    /// <summary>Saves the given keys, loads the persistent objects and the hub, and plays its
+    /// first second.</summary>
     static SceneBuilder Hub(params (string key, object value)[] saves)
     {
         foreach (var (key, value) in saves) ES3.Save(key, value);
@@ -58,52 +22,10 @@ Visitors/road/b
         LevelData.Instance.settleMoney = settle;
         settle = 0;
         Host.Scenes["RubBack"] = Host.Scenes["GuideScene"] = () => { };
-        Host.Scenes["Develop"] = () =>
-        {
-            hub = Scenes.BuildDevelop(Extra + string.Concat(Places.Select(p => $"\nVisitors/{p.name}")));
-            hub["Plot/lihuiPop"].SetActive(false);
-            hub.Get<Cheat>("Cheat").cheat = hub["Canvas/Setting/bg/cheat"];
-            var m = hub.Get<CustomerNewManager>("Visitors");
-            foreach (var (name, x, z) in Places) hub["Visitors/" + name].transform.position = new Vector3(x, 0, z);
-            Transform P(string name) => hub["Visitors/" + name].transform;
-            m.aiTargetPos = new[] { P("target0"), P("target1"), P("target2") };
-            m.bathOldPos = new[] { P("bathOld0"), P("bathOld1") };
-            m.bathNewPos = new[] { P("bathNew0"), P("bathNew1") };
-            m.aiLeavePos = new[] { P("leave") };
-            m.aiBirthPos = new[] { P("birth") };
-            m.aiInitPos = new[] { P("init0"), P("init1") };
-            m.rubPos = P("rub"); m.rubTargetPos = P("rubTarget"); m.cuozaoPos = P("cuozao"); m.idlePos = P("idle");
-            m.qiantaiPos = P("qiantai"); m.cuozaoPerson = P("person"); m.iceboxPos = P("icebox");
-            m.newIcebox = P("newIcebox"); m.oldIcebox = P("oldIcebox");
-            m.zuoyuPos = new[] { P("zuoyu0") };
-            m.roadPos = P("road");
-            P("road/b").position = new Vector3(0, 0, 140);
-            m.customers = new[] { Guest() };
-            m.roadCustomers = new[] { Host.Prefab("walker") };
-            m.roadCustomers[0].tag = "Walker";
-            hub.Load();
-        };
+        Host.Scenes["Develop"] = () => hub = Scenes.BuildDevelop().Load();
         Host.LoadScene("Develop");
         Host.Run(1f);
         return hub;
-    }
-
-    /// <summary>A visitor prefab: two outfits and three hair styles, a bath outfit, the effects.</summary>
-    static GameObject Guest()
-    {
-        SceneBuilder g = SceneBuilder.Build(@"
-guest#Guest: AIPath, AIDestinationSetter, DevelopCustomer
-guest/youth/normal/shirt: Animator, SkinnedMeshRenderer
-guest/youth/normal/coat: Animator, SkinnedMeshRenderer
-guest/youth/bath/towel: Animator, SkinnedMeshRenderer
-guest/youth/hair/h0
-guest/youth/hair/h1
-guest/youth/hair/h2
-guest/youth/linyu: ParticleSystem
-guest/change: ParticleSystem
-guest/steam: ParticleSystem");
-        g.Get<DevelopCustomer>("guest").hairPs = g.Get<ParticleSystem>("guest/steam");
-        return g["guest"];
     }
 
     static Transform Canvas => GameObject.Find("Canvas").transform;
@@ -111,7 +33,7 @@ guest/steam: ParticleSystem");
 
     static DevelopCustomer[] Guests() => GameObject.FindGameObjectsWithTag("Guest").Select(g => g.GetComponent<DevelopCustomer>()).ToArray();
     static Transform Target(DevelopCustomer c) => c.GetComponent<AIDestinationSetter>().target;
-    static Transform Place(string name) => GameObject.Find("Visitors").transform.Find(name);
+    static Transform Place(string name) => name == "qiantai" ? hub["Scene/qiantai"].transform : hub["Visitors/" + name].transform;
 
     [Fact]
     public void J19_visitors_use_the_unlocked_facilities_pay_at_the_desk_and_leave()
@@ -158,54 +80,33 @@ guest/steam: ParticleSystem");
         Assert.Empty(Guests());
         Assert.Empty(GameObject.FindGameObjectsWithTag("Walker"));
 
-        // passers-by between two corners, the desk clerk's idle, the cleaning robot
-        for (int i = 1; i <= 5; i++)
+        // passers-by along the street between its two corners, the desk clerk's idle, the cleaning robot
+        Vector3 low = hub["Street/leftDown"].transform.position, high = hub["Street/rightUp"].transform.position;
+        GameObject[] seen = GameObject.FindGameObjectsWithTag("Npc");
+        Assert.NotEmpty(seen);
+        GameObject first = null;
+        for (int i = 0; i < 50 && first == null; i++)
         {
-            GameObject npc = Host.Prefab("Npc_0" + i);
-            npc.AddComponent<NPCWalk>();
-            npc.tag = "Npc";
-            Host.Resources["Npc_0" + i] = npc;
+            Host.Step(0.1f);
+            first = GameObject.FindGameObjectsWithTag("Npc").Except(seen).FirstOrDefault();
         }
-        SceneBuilder b = SceneBuilder.Build(@"
-Street: CreateNPC
-Street/leftDown
-Street/rightUp
-Desk: Animator, QiantaiAnima
-Robot: RobotMove
-RobotArea/0/p
-RobotArea/0/q
-RobotArea/1/p
-RobotArea/1/q
-RobotArea/2/p
-RobotArea/2/q");
-        b["Street/rightUp"].transform.position = new Vector3(4, 0, 6);
-        foreach (string f in new[] { "leftDown", "rightUp" })
-            typeof(CreateNPC).GetField(f, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
-                .SetValue(b.Get<CreateNPC>("Street"), b["Street/" + f].transform);
-        b.Get<QiantaiAnima>("Desk").animaCount = 3;
-        for (int k = 0; k < 3; k++)
-        {
-            b[$"RobotArea/{k}/p"].transform.position = new Vector3(k, 0, 0);
-            b[$"RobotArea/{k}/q"].transform.position = new Vector3(k, 0, 4);
-        }
-        b.Get<RobotMove>("Robot").moveArea = b["RobotArea"].transform;
-        b.Load();
-        Host.Step(0.1f);
-        GameObject first = GameObject.FindGameObjectsWithTag("Npc").Single();
         Vector3 start = first.transform.position;
-        Assert.InRange(start.x, 0f, 4f);
-        Assert.True(start.z == 0 || start.z == 6);
+        Assert.InRange(start.x, low.x, high.x);
+        Assert.True(start.z == low.z || start.z == high.z);
         Host.Run(1f);
         Assert.Equal(start.x, first.transform.position.x, 3);
         Assert.Equal(3f, Mathf.Abs(first.transform.position.z - start.z), 1);   // 3 units a second
         Host.Run(1.2f);
         Assert.True(first == null);   // gone on arrival
-        Assert.Contains(b.Get<Animator>("Desk").state, new[] { "1", "2", "3" });
-        Vector3 robot = b["Robot"].transform.position;
-        Assert.True(robot != Vector3.zero && robot.x >= 0 && robot.x <= 2 && robot.z >= 0 && robot.z <= 4);   // among its three lanes
-        b["Robot"].SetActive(false);
+        Assert.Contains(hub.Get<Animator>("Scene/qiantai/clerk").state, new[] { "1", "2", "3" });
+        Vector3 robot = hub["Robot"].transform.position, lane0 = hub["RobotArea/0/p"].transform.position, lane2 = hub["RobotArea/2/q"].transform.position;
+        Assert.True(robot.x >= lane0.x && robot.x <= lane2.x && robot.z >= lane0.z && robot.z <= lane2.z);   // among its three lanes
+        Host.Run(1f);
+        Assert.NotEqual(robot, hub["Robot"].transform.position);
+        robot = hub["Robot"].transform.position;
+        hub["Robot"].SetActive(false);
         Host.Run(2f);
-        Assert.Equal(robot, b["Robot"].transform.position);
+        Assert.Equal(robot, hub["Robot"].transform.position);
         Assert.Empty(Host.Errors);
     }
 
@@ -307,8 +208,8 @@ RobotArea/2/q");
         Assert.Equal(1, LevelData.Instance.guideSceneType);
         Assert.Empty(Guests());   // no visitors during the story
 
-        GuideManager.Instance.ShowMain1();   // the boss's entrance clip ends
-        Host.Run(3f);
+        Assert.False(Active("MainLine/main1"));   // the boss comes in first
+        Host.Run(5f);
         Assert.Equal("我们老大要搓背, 搓好了重重有赏, 搓不好店给你砸了!", Canvas.Find("MainLine/main1/Text").GetComponent<Text>().text);
         Tap();
         Host.Run(0.5f);

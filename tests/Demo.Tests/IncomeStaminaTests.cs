@@ -34,6 +34,13 @@ public class IncomeStaminaTests : EngineTest
         return Open(save);
     }
 
+    /// <summary>The main view's start button opens the work page; its buttons wait out the camera move.</summary>
+    static void WorkPage()
+    {
+        Assert.True(Host.Click("Canvas/Main/Start"));
+        Host.Run(0.8f);
+    }
+
     static int Rate(Func<LevelData, System.Collections.Generic.List<int[]>> table) => table(LevelData.Instance)[0][0] + table(LevelData.Instance)[0][1];
     static string TextOf(SceneBuilder b, string path) => b.Get<Text>(path).text;
     static int Money => ES3.Load("money", 0);
@@ -41,18 +48,17 @@ public class IncomeStaminaTests : EngineTest
     [Fact]
     public void J9_idle_income_accrues_from_the_built_equipment_and_the_claim_pays_it()
     {
-        SceneBuilder b = Open(("OnlineMoney", 1000f), ("OnlineExp", 10f), ("money", 50));
+        // past the story the visitors come: the first pays at the desk after its shower
+        SceneBuilder b = Open(("guideStep", 5), ("OnlineMoney", 1000f), ("OnlineExp", 10f), ("money", 50));
         int moneyRate = Rate(l => l.allEquipMoneyRate), expRate = Rate(l => l.allEquipExpRate);
         Assert.True(b["Canvas/Main/OnlineEnter"].activeSelf);
         Assert.Equal(Conversion.StringUnit(moneyRate) + "/h", TextOf(b, "Canvas/Main/OnlineEnter/bg/speed"));
 
-        Host.Run(30f);
+        for (int i = 0; i < 300 && ES3.Load("OnlineMoney", 0f) == 1000f; i++) Host.Step(0.1f);
         int ticks = ES3.Load("OnlineTime", 0);
-        Assert.InRange(ticks, 10, 30);
-        OnlineRunManager.Instance.SettleMoney(true); // a visitor pays at the desk
-        Host.Run(1.5f);
+        Assert.InRange(ticks, 2, 30);
         float accrued = ES3.Load("OnlineMoney", 0f) - 1000f;
-        Assert.InRange(accrued, moneyRate / 3600f * ticks - 0.01f, moneyRate / 3600f * (ticks + 2) + 0.01f);
+        Assert.InRange(accrued, moneyRate / 3600f * (ticks - 1) - 0.01f, moneyRate / 3600f * (ticks + 1) + 0.01f);
 
         Host.Click(b.Get<Button>("Canvas/Main/OnlineEnter"));
         Assert.True(b["Canvas/OnlinePop"].activeSelf);
@@ -175,14 +181,14 @@ public class IncomeStaminaTests : EngineTest
     {
         SceneBuilder b = Open(("tili", 60));
         Assert.Equal("60/60", TextOf(b, "Canvas/Common/bg/tili/fillText"));
-        b["Canvas/StartGame"].SetActive(true);
+        WorkPage();
         Host.Click("Canvas/StartGame/Start");
         Assert.Equal(55, ES3.Load("tili", 0));
         Host.Run(1f);
         Assert.Equal("RubBack", Host.ActiveScene);
 
         b = Restart(TimeSpan.Zero, ("tili", 3), ("tiliAdCount", 2));
-        b["Canvas/StartGame"].SetActive(true);
+        WorkPage();
         Host.Click("Canvas/StartGame/Start");
         Assert.Equal(3, ES3.Load("tili", 0));
         Assert.True(b["Canvas/tiliPop"].activeSelf);

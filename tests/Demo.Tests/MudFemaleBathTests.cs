@@ -11,50 +11,21 @@ using Object = UnityEngine.Object;
 /// (Scenes.Develop) with DevelopManager running.</summary>
 public class MudFemaleBathTests : EngineTest
 {
-    const int Bricks = 60;
-
-    /// <summary>The hub with a bath of 60 bricks (the cart's 50 finish it from the 10 at which its
-    /// guide starts), the bath camera away from the main camera and the worker's path along x.</summary>
-    static SceneBuilder Hub()
-    {
-        SceneBuilder b = Scenes.BuildDevelop();
-        Transform building = b["女澡堂/nvzaotang"].transform;
-        while (building.childCount > Bricks) Object.DestroyImmediate(building.GetChild(Bricks).gameObject);
-        b["Cameras/female"].transform.position = new Vector3(100, 0, 0);
-        foreach (var (name, x) in new[] { ("initPos", 10), ("targetPos", 20), ("birthPos", 5), ("carPos", 30) })
-            b["女澡堂/worker/" + name].transform.position = new Vector3(x, 0, 0);
-        return b.Load();
-    }
-
-    /// <summary>The truck scene's prefab, its mud pieces at the given height.</summary>
-    static void CarScene(float mudY)
-    {
-        SceneBuilder t = SceneBuilder.Build(@"
-truck/camera
-truck/camera/mask: SpriteRenderer
-truck/car: Animator
-truck/GeneratePos
-truck/GenerateAir/down
-truck/carEndPos" + string.Concat(Enumerable.Range(0, 3).Select(i => $"\ntruck/MudParent/mud{i}: CarMud")));
-        for (int i = 0; i < 3; i++) t[$"truck/MudParent/mud{i}"].transform.localPosition = new Vector3(i, mudY, 0);
-        t["truck/carEndPos"].transform.position = new Vector3(50, 0, 0);
-        SceneBuilder c = SceneBuilder.Build("CarManager: MudCarManager");
-        c.Get<MudCarManager>("CarManager").scenePrefab = t["truck"];
-        c.Load();
-    }
+    const int Bricks = Scenes.BathBricks;
 
     /// <summary>Launches the hub on the save set so far (past the tutorial, this day seen), on the
-    /// main view.</summary>
-    static SceneBuilder Open(float mudY = 10f)
+    /// main view; the truck scene is the example's.</summary>
+    static SceneBuilder Open()
     {
         ES3.Save("guideStep", 3);
         ES3.Save("curDay", UnbiasedTime.Instance.Now().DayOfYear);
         Scenes.LoadPersistent();
         LevelData.Instance.returnMain = true;
-        SceneBuilder b = Hub(); // the start scene
-        Host.Scenes["Develop"] = () => b = Hub();
-        Host.Scenes["CarScene"] = () => CarScene(mudY);
+        Scenes.Register();
+        SceneBuilder b = null;
+        Host.Scenes["Develop"] = () => b = Scenes.BuildDevelop().Load();
         Host.Scenes["RubBack"] = () => { };
+        Host.LoadScene("Develop");
         Host.Run(0.5f);
         return b;
     }
@@ -174,7 +145,7 @@ truck/carEndPos" + string.Concat(Enumerable.Range(0, 3).Select(i => $"\ntruck/Mu
         Assert.Equal(new[] { "广告未准备好" }, Tips());
         Assert.Equal(grams, ES3.Load("mudCount", 0));
         Assert.Equal(0, ES3.Load("money", 0));
-        Assert.Equal("", Host.ActiveScene);
+        Assert.Equal("Develop", Host.ActiveScene);
         Assert.Empty(Host.Errors);
     }
 
@@ -184,7 +155,7 @@ truck/carEndPos" + string.Concat(Enumerable.Range(0, 3).Select(i => $"\ntruck/Mu
         ES3.Save("totalLevel", 9);
         ES3.Save("mudCount", 3000);
         ES3.Save("mudSaleTime", 0);
-        Open(mudY: 3f); // the mud already lies in the truck when the scene starts
+        Open();
         Assert.True(ES3.Load("carGuide", false));
         Assert.True(Active("Main/Car") && Active("Guide/carGuide"));
         Assert.Equal("已就绪", Text("Main/Car/Text"));
@@ -197,7 +168,7 @@ truck/carEndPos" + string.Concat(Enumerable.Range(0, 3).Select(i => $"\ntruck/Mu
         Assert.Equal(0, ES3.Load("mudCount", -1));
         Host.Step();
         Assert.Equal("CarScene", Host.ActiveScene);
-        Host.Run(6f);
+        Host.Run(7.5f);
         Assert.Equal("Develop", Host.ActiveScene);
         Assert.False(Active("Guide/carGuide"));
         Assert.True(Active("Main/Car"));
@@ -257,13 +228,13 @@ truck/carEndPos" + string.Concat(Enumerable.Range(0, 3).Select(i => $"\ntruck/Mu
     public void Bath_cart_shows_once_the_camera_stays_at_the_bath_and_its_ad_brings_fifty_bricks()
     {
         ES3.Save("FemaleWork", true);
-        ES3.Save("brickCount", 10);
+        ES3.Save("brickCount", 200);
         SceneBuilder b = Open();
         GameObject car = b["女澡堂/car"];
         Host.Run(3f);
         Assert.False(car.activeSelf);
 
-        GameObject.Find("Main Camera").transform.position = new Vector3(100, 0, 0);
+        GameObject.Find("Main Camera").transform.position = b["Cameras/female"].transform.position;   // the player's pan to the bath
         Host.Run(2.5f);
         Assert.True(ES3.Load("BrickCarGuide", false));
         Assert.True(car.activeSelf);
@@ -275,26 +246,26 @@ truck/carEndPos" + string.Concat(Enumerable.Range(0, 3).Select(i => $"\ntruck/Mu
         Assert.True(Active("FemaleBathCarPop"));
         Host.Click("Canvas/FemaleBathCarPop/bg/claim"); // no ad ready
         Host.Step();
-        Assert.Equal(10, ES3.Load("brickCount", 0));
+        Assert.Equal(200, ES3.Load("brickCount", 0));
 
         TGSDK.SetAdReady(true);
         Host.Click("Canvas/FemaleBathCarPop/bg/claim");
         Host.Step();
-        Assert.Equal(60, ES3.Load("brickCount", 0)); // kept at once
+        Assert.Equal(Bricks, ES3.Load("brickCount", 0)); // kept at once
         Assert.False(Active("FemaleBathCarPop"));
-        Assert.Equal(10, BuiltBricks());
+        Assert.Equal(200, BuiltBricks());
         Host.Run(16f);
         Assert.Equal(Bricks, BuiltBricks());
         Assert.False(car.activeSelf || b["女澡堂/tuiche"].activeSelf); // the bath is built: no more cart
         Host.Run(45f);
-        Assert.Equal(60, ES3.Load("brickCount", 0)); // and no more trips
+        Assert.Equal(Bricks, ES3.Load("brickCount", 0)); // and no more trips
         Assert.Empty(Host.Errors);
     }
 
     [Theory]
     [InlineData(3, 4020, 16, 17)]    // 13 bricks of 5 min, 2 min kept toward the next
     [InlineData(3, 18000, 27, 27)]   // at most 2 h count
-    [InlineData(55, 18000, 60, 60)]  // never more than the building holds
+    [InlineData(245, 18000, Bricks, Bricks)]  // never more than the building holds
     public void Bath_time_away_and_time_at_work_become_bricks(int bricks, int away, int built, int builtAfterShift)
     {
         ES3.Save("brickCount", bricks);

@@ -9,8 +9,8 @@ using Xunit;
 /// and inspiration stars (J16); the hub from Scenes.Develop as the example builds it.</summary>
 public class ScratchVipTests : EngineTest
 {
-    /// <summary>Saves the keys (past the opening story, the VIP guest's spots apart), loads the
-    /// persistent objects and the hub on its main view, and plays its first second.</summary>
+    /// <summary>Saves the keys (past the opening story), loads the persistent objects and the hub
+    /// on its main view, and plays its first second.</summary>
     static SceneBuilder built;
     static GameObject Car => built["maipiaoche"];
 
@@ -25,13 +25,7 @@ public class ScratchVipTests : EngineTest
         LevelData.Instance.returnMain = true;
         before?.Invoke();
         Host.Scenes["GuideScene"] = () => { };
-        Host.Scenes["Develop"] = () =>
-        {
-            SceneBuilder b = built = Scenes.BuildDevelop();
-            b["Vip/target"].transform.position = new Vector3(3, 0, 0);
-            b["Vip/leave"].transform.position = new Vector3(6, 0, 0);
-            b.Load();
-        };
+        Host.Scenes["Develop"] = () => built = Scenes.BuildDevelop().Load();
         Host.LoadScene("Develop");
         Host.Run(1f);
     }
@@ -429,10 +423,8 @@ public class ScratchVipTests : EngineTest
     {
         Hub(("totalLevel", 8), ("titleLevel", 3), ("star", 10));
         int stars = LevelData.Instance.titleLingganStar[2];
-        Assert.True(Host.Click("Canvas/Main/skill"));
+        Assert.True(Host.Click("Canvas/Main/skill"));   // the skill page brings the stars' pop
         Transform panel = Canvas.Find("Skill/bg/linggan");
-        Assert.False(panel.gameObject.activeSelf);
-        LingganManager.Instance.ShowLinggan();   // nothing in the game calls it (see the report)
         Host.Run(0.6f);
         Assert.True(panel.gameObject.activeSelf);
         Assert.Equal("+" + stars, Text(panel, "count"));
@@ -454,11 +446,13 @@ public class ScratchVipTests : EngineTest
         Assert.False(panel.gameObject.activeSelf);
         Assert.False(LingganManager.Instance.isOpen);
 
-        // five minutes of cooldown
-        LingganManager.Instance.ShowLinggan();
+        // five minutes of cooldown before the skill page brings it again
+        Assert.True(Host.Click("Canvas/Skill/bg/back"));
+        Assert.True(Host.Click("Canvas/Main/skill"));
         Assert.False(panel.gameObject.activeSelf);
+        Assert.True(Host.Click("Canvas/Skill/bg/back"));
         Host.Run(300f, 1f);
-        LingganManager.Instance.ShowLinggan();
+        Assert.True(Host.Click("Canvas/Main/skill"));
         Assert.True(panel.gameObject.activeSelf);
         Assert.Empty(Host.Errors);
     }
