@@ -11,7 +11,7 @@ CarManager: MudCarManager
 ";
 
     /// <summary>The truck prefab (an asset outside the scene): its camera with the fade mask, the
-    /// truck, the mud dropped from above it under gravity, where the truck drives off to.</summary>
+    /// truck, the mud dropped one piece after another from above it, where the truck drives off to.</summary>
     public static readonly string Truck = @"
 truck/camera
 truck/camera/mask: SpriteRenderer
@@ -26,7 +26,7 @@ truck/MudParent/mud{i}: CarMud, Rigidbody");
     public static SceneBuilder BuildCar()
     {
         SceneBuilder truck = SceneBuilder.Build(Truck);
-        for (int i = 0; i < 3; i++) truck[$"truck/MudParent/mud{i}"].transform.localPosition = new Vector3(i, 10, 0);
+        for (int i = 0; i < 3; i++) truck[$"truck/MudParent/mud{i}"].transform.localPosition = new Vector3(i, 8 + 2 * i, 0);
         truck["truck/carEndPos"].transform.position = new Vector3(50, 0, 0);
         SceneBuilder b = World.Build(Car);
         b.Get<MudCarManager>("CarManager").scenePrefab = truck["truck"];

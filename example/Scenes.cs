@@ -557,7 +557,7 @@ Canvas/Skill/bg/downBg/timeBtnMask
     {
         var change = b.Get<BoxCollider>("Visitors/Change");
         change.isTrigger = true;
-        change.size = new Vector3(0.2f, 2, 8);
+        change.size = new Vector3(0.1f, 2, 8);
         Transform V(string name) => b["Visitors/" + name].transform;
         Transform[] Row(string name, int n) => Enumerable.Range(0, n).Select(i => V(name + i)).ToArray();
         var m = b.Get<CustomerNewManager>("Visitors");
@@ -590,7 +590,7 @@ guest/change: ParticleSystem
 guest/steam: ParticleSystem");
         g.Get<DevelopCustomer>("guest").hairPs = g.Get<ParticleSystem>("guest/steam");
         g.Get<Rigidbody>("guest").isKinematic = true;
-        g.Get<BoxCollider>("guest").size = new Vector3(0.5f, 2, 0.5f);
+        g.Get<BoxCollider>("guest").size = new Vector3(0.3f, 2, 0.3f);
         m.customers = new[] { g["guest"] };
 
         var street = b.Get<CreateNPC>("Street");

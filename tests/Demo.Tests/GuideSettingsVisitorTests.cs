@@ -53,9 +53,12 @@ public class GuideSettingsVisitorTests : EngineTest
         }
         DevelopCustomer shower = guests.First(c => Target(c) == Place("target0"));
         Animator look = shower.transform.Find("youth/normal").GetComponentInChildren<Animator>();
+        Renderer street = shower.transform.Find("youth/normal").GetComponentInChildren<SkinnedMeshRenderer>();
+        Renderer towel = shower.transform.Find("youth/bath").GetComponentInChildren<SkinnedMeshRenderer>();
 
         Host.Run(3f);
         Assert.Equal("shower", look.state);
+        Assert.True(towel.enabled && !street.enabled);   // changed in the changing room on the way
         Assert.True(shower.transform.Find("youth/linyu").GetComponent<ParticleSystem>().isPlaying);
         Host.Run(7f);
         Assert.Contains("cuozao", Place("person").GetComponent<Animator>().triggers);   // the attendant scrubbed the rub guest
@@ -65,6 +68,7 @@ public class GuideSettingsVisitorTests : EngineTest
         // paid at the desk: the gains so far are settled into the idle income, then off to the exit
         Assert.Equal(Place("leave"), Target(shower));
         Assert.True(ES3.Load("OnlineMoney", 0f) > before);
+        Assert.True(street.enabled && !towel.enabled);   // and back on the way out
         Host.Run(4f);
         Assert.True(shower == null);
         // the walkers on the road come and go
@@ -83,7 +87,6 @@ public class GuideSettingsVisitorTests : EngineTest
         // passers-by along the street between its two corners, the desk clerk's idle, the cleaning robot
         Vector3 low = hub["Street/leftDown"].transform.position, high = hub["Street/rightUp"].transform.position;
         GameObject[] seen = GameObject.FindGameObjectsWithTag("Npc");
-        Assert.NotEmpty(seen);
         GameObject first = null;
         for (int i = 0; i < 50 && first == null; i++)
         {

@@ -82,15 +82,15 @@ public class MudFemaleBathTests : EngineTest
         Assert.Equal(0, LevelData.Instance.inPopCount);
         Assert.Equal("CarScene", Host.ActiveScene);
 
-        // The mud falls into the truck (the physics engine's part): the truck shakes, then leaves.
-        Host.Run(1f);
+        // The mud falls into the truck: the truck shakes, then leaves.
+        Host.Run(0.5f);
         Transform mud = GameObject.Find("MudParent").transform, truck = mud.parent;
         Assert.Equal(3, mud.GetComponentsInChildren<CarMud>().Length);
-        foreach (Transform m in mud) m.localPosition = new Vector3(0, 2f, 0);
-        Host.Run(0.5f);
+        Assert.DoesNotContain("doudong", truck.Find("car").GetComponent<Animator>().triggers);
+        Host.Run(1.5f);
         Assert.Contains("doudong", truck.Find("car").GetComponent<Animator>().triggers);
         Assert.Empty(mud.GetComponentsInChildren<CarMud>());
-        Host.Run(4.3f);
+        Host.Run(4f);
         Assert.Equal(new Vector3(50, 0, 0), truck.Find("car").position);
         Host.Run(1.5f);
         Assert.Equal("Develop", Host.ActiveScene);
@@ -188,7 +188,7 @@ public class MudFemaleBathTests : EngineTest
         Assert.False(b["Cameras/female"].activeSelf);
         Assert.True(b["女澡堂/board/hand"].activeSelf);
 
-        Host.MouseUp(b["女澡堂/board"]);
+        Player.Tap(b["女澡堂/board"]);
         Assert.False(b["女澡堂/board/hand"].activeSelf);
         Assert.True(Active("FemaleBathPop"));
         Host.Click("Canvas/FemaleBathPop/bg/claim"); // no ad ready
@@ -219,7 +219,7 @@ public class MudFemaleBathTests : EngineTest
         Assert.Equal(2, BuiltBricks());
         Assert.True(b["女澡堂/nvzaotang/b1"].activeSelf);
         Assert.True(b["女澡堂/worker/person"].activeSelf);
-        Host.MouseUp(b["女澡堂/board"]); // bought: the board opens nothing
+        Player.Tap(b["女澡堂/board"]); // bought: the board opens nothing
         Assert.False(Active("FemaleBathPop"));
         Assert.Empty(Host.Errors);
     }
@@ -241,7 +241,7 @@ public class MudFemaleBathTests : EngineTest
         Host.Run(2.5f);
         Assert.True(b["女澡堂/car/hand"].activeSelf);
 
-        Host.MouseUp(car);
+        Player.Tap(car);
         Assert.False(b["女澡堂/car/hand"].activeSelf);
         Assert.True(Active("FemaleBathCarPop"));
         Host.Click("Canvas/FemaleBathCarPop/bg/claim"); // no ad ready

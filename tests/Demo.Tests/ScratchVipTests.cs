@@ -48,8 +48,13 @@ public class ScratchVipTests : EngineTest
     static int Money => ES3.Load("money", 0);
     static string[] Tips() => Canvas.Cast<Transform>().Where(t => t.name.StartsWith("tip")).Select(t => t.GetComponentInChildren<Text>().text).ToArray();
     static Transform NewCard() => Pop.Find("ticket").Cast<Transform>().Last();
-    static void TapCar() => Host.MouseUp(Car);
-    static void Scratch(Transform card, float share) { card.GetComponentInChildren<EraseProgress>().Progress = share; Host.Step(); }
+    static void TapCar() => Player.Tap(Car);
+    /// <summary>Scratches the whole card once it has popped in: the pointer sweeps over it for two seconds.</summary>
+    static void Scratch(Transform card)
+    {
+        Host.Run(0.6f);
+        Player.Drag(card.GetComponentInChildren<EraseProgress>().gameObject, 2f);
+    }
 
     /// <summary>Only the prize of this slot of the scratch table can be drawn.</summary>
     static void OnlyPrize(int slot)
@@ -80,7 +85,7 @@ public class ScratchVipTests : EngineTest
         Transform guide = Pop.Find("ScratchGuide/content/one");
         Assert.True(Active(Pop, "ScratchGuide"));
         Assert.Equal("接待5位客人后免费抽一次", Text(Pop, "scratch/personCount"));
-        Scratch(guide, 0.9f);
+        Scratch(guide);
         Assert.True(Click(guide, "back"));
         Assert.Equal(7000, Money);
 
@@ -93,9 +98,13 @@ public class ScratchVipTests : EngineTest
         Assert.Equal("one(Clone)", card.name);
         int prize = l.scratchRewardBase[0] * 2;
         Assert.Equal(Conversion.StringUnit(prize), Text(card, "ScratchCard/result/money/count"));
-        Scratch(card, 0.8f);
+        GameObject face = card.GetComponentInChildren<EraseProgress>().gameObject;
+        Host.Run(0.6f);
+        var (min, size) = Player.ScreenRect(face);
+        Player.Stroke(new Vector3(min.x, min.y + size.y / 2), new Vector3(min.x + size.x, min.y + size.y / 2), 0.5f);   // one stroke across the middle
+        Assert.InRange(face.GetComponent<EraseProgress>().GetProgress(), 0.2f, 0.8f);
         Assert.False(Active(card, "back"));
-        Scratch(card, 0.85f);
+        Scratch(card);
         Assert.True(Click(card, "back"));
         Assert.Equal(7000 - l.scratchPrice[2] + prize, Money);
         Assert.False(Active(Pop, "ticket"));
@@ -148,7 +157,7 @@ public class ScratchVipTests : EngineTest
         Assert.Equal("接待5位客人后免费抽一次", Text(Pop, "scratch/personCount"));
         Transform card = NewCard();
         Assert.Equal("6", Text(card, "ScratchCard/result/title/count"));   // 3 x (title 3 - 1)
-        Scratch(card, 1f);
+        Scratch(card);
         Assert.True(Click(card, "back"));
         Assert.Equal(7, ES3.Load("titleExp", 0));
         Assert.Equal(100, Money);
@@ -166,14 +175,14 @@ public class ScratchVipTests : EngineTest
         Assert.True(Click(Pop, "scratch/BuyOne"));
         card = NewCard();
         Assert.Equal("20", Text(card, "ScratchCard/result/tili/count"));
-        Scratch(card, 1f);
+        Scratch(card);
         Assert.True(Click(card, "back"));
         Assert.Equal(60, ES3.Load("tili", 0));
         OnlyPrize(9);
         Host.Step();
         Assert.True(Click(Pop, "scratch/BuyOne"));
         card = NewCard();
-        Scratch(card, 1f);
+        Scratch(card);
         Assert.True(Click(card, "back"));
         Assert.Equal(2 + l.scratchRewardBase[9], ES3.Load("peixunCount", 0));
         Assert.Equal(10000 - 2 * l.scratchPrice[2], Money);
@@ -202,7 +211,7 @@ public class ScratchVipTests : EngineTest
         {
             Transform card = five.Find("five/" + k + "/card");
             Assert.True(card.gameObject.activeSelf);
-            Scratch(card, 0.9f);
+            Scratch(card);
             Host.Run(1.2f);   // its back is pressed, it flies to its reward slot, the next shows
             Assert.Equal("+30", Text(five, "bg/reward/" + (4 - k) + "/content/reward"));
             Assert.True(Active(five, "bg/reward/" + (4 - k) + "/content/tili"));

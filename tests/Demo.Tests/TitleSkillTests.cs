@@ -132,16 +132,15 @@ public class TitleSkillTests : EngineTest
         ES3.Save("titleLevel", 2);
         Hub();
         Host.Run(1f);
-        void Tap(string area) { Host.MouseDown(GameObject.Find("Areas/" + area)); Host.MouseUp(GameObject.Find("Areas/" + area)); }
+        void Tap(string area) => Player.Tap(GameObject.Find("Areas/" + area));
 
         Tap("nicun");
         Assert.Equal(new[] { "Lv.4 解锁区域" }, Tips());
         Tap("linyu"); // unlocked at title 2: no tip
         Assert.Single(Tips());
-        Host.Pointer(new Vector3(50, 0, 0)); // a drag, not a tap
-        Host.MouseUp(GameObject.Find("Areas/nicun"));
+        Vector3 nicun = Player.ScreenPoint(GameObject.Find("Areas/nicun"));
+        Player.Stroke(nicun, nicun + new Vector3(50, 0, 0), 0.2f); // a drag, not a tap
         Assert.Single(Tips());
-        Host.Pointer(Vector3.zero);
         Tap("cuozao");
         Assert.True(Active("Canvas/StartGame"));
         Assert.False(Active("Canvas/Main"));
