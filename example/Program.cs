@@ -65,7 +65,7 @@ public static class Program
             else if (how == "drag" && go != null) Player.Drag(go, seconds);
             else done = how.Length == 0 && Host.Click(path);
             Run(seconds);
-            Print(done ? (how.Length > 0 ? how : "pressed") + " " + path : (go == null ? "not found " : "not pressable ") + step);
+            Print(done ? (how.Length > 0 ? how : "pressed") + " " + path : (go == null ? "not found or hidden " : "not pressable ") + step);
         }
         Host.ApplicationQuit();
         return Host.Errors.Count == 0 ? 0 : 1;
@@ -89,8 +89,8 @@ public static class Program
         }
     }
 
-    /// <summary>What changed for the player: the hub's coins, level, title, buff and stamina, and
-    /// the tips shown since the last step.</summary>
+    /// <summary>What changed for the player: the hub's coins, level, title, buff and stamina, the
+    /// tips shown since the last step and the story's lines shown now.</summary>
     static void Print(string what)
     {
         string Text(string path) => GameObject.Find("Canvas")?.transform.Find(path)?.GetComponent<Text>()?.text ?? "-";
@@ -99,6 +99,8 @@ public static class Program
             $"stamina {ES3.Load("tili", 60)}, scene {Host.ActiveScene}");
         foreach (string tip in tips) Console.WriteLine("  tip: " + tip);
         tips.Clear();
+        foreach (string shown in new[] { "Canvas/MainLine", "Plot/lihuiPop" })
+            foreach (Text line in GameObject.Find(shown)?.GetComponentsInChildren<Text>() ?? new Text[0]) Console.WriteLine("  story: " + line.text);
         foreach (Exception e in Host.Errors) Console.WriteLine("  error: " + e);
         Host.Errors.Clear();
     }

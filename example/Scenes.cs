@@ -444,9 +444,9 @@ Canvas/Skill/bg/downBg/timeBtnMask
     }
 
     /// <summary>Builds the hub with its inspector fields set; Load() puts it in the scene.</summary>
-    public static SceneBuilder BuildDevelop(string extra = "")
+    public static SceneBuilder BuildDevelop()
     {
-        SceneBuilder b = World.Build(Develop + extra);
+        SceneBuilder b = World.Build(Develop);
         foreach (var (path, at) in Positions) b[path].transform.position = at;
         foreach (var (name, x, z) in VisitorPlaces) b["Visitors/" + name].transform.position = new Vector3(x, 0, z + Floor);
         ((RectTransform)b["Canvas"].transform).sizeDelta = new Vector2(Screen.width, Screen.height);
