@@ -9,13 +9,14 @@ using UnityEngine.UI;
 /// The host's part of the game's start, on the engine stand-in: the data folder, the Config asset,
 /// the persistent managers and the first scene (the hub, "Develop", unless --scene names another
 /// of example/Scenes.cs), then the frame loop and the player's steps:
-///   dotnet run --project example -- [--data DIR] [--seconds N] [--scene NAME] [--ads] [--set key=value ...] [STEP ...]
+///   dotnet run --project example -- [--data DIR] [--seconds N] [--scene NAME] [--ads] [--set key=value ...] [--prefs key=text ...] [STEP ...]
 /// A step is a button's hierarchy path ("Canvas/Main/Build"), pressed as a tap on it, or
 /// tap:PATH, hold:PATH or drag:PATH: the pointer over that object on screen, pressed one frame,
 /// pressed for --seconds, or sweeping back and forth across it for --seconds, then released.
 /// --set saves a value under an ES3 key before the start: true or false as a yes/no value, a whole
 /// number as a number, anything else as text (money=5000, guideStep=5, ShopAB=B). --ads makes an
-/// ad ready each time one is asked for, played to its end with its reward.
+/// ad ready each time one is asked for, played to its end with its reward. --prefs key=text saves a
+/// PlayerPrefs text first (the story map's save, New_Save, as GameData's JSON).
 /// </summary>
 public static class Program
 {
@@ -44,6 +45,8 @@ public static class Program
             else if (int.TryParse(value, out int number)) ES3.Save(key, number);
             else ES3.Save(key, value);
         }
+        for (string set; (set = Option("--prefs", null)) != null;)
+            PlayerPrefs.SetString(set.Substring(0, set.IndexOf('=')), set.Substring(set.IndexOf('=') + 1));
 
         Host.Reset();
         if (ads) Together.TGSDK.SetAdReady(true);
@@ -97,6 +100,12 @@ public static class Program
         Console.WriteLine($"{what}: coins {Text("Common/bg/money/moneyText")}, level {Text("StartGame/level/Text")}, " +
             $"title {Text("Common/bg/title/name")} {Text("Common/bg/title/level")}, buff {Text("Common/bg/buff/buffText")}, " +
             $"stamina {ES3.Load("tili", 60)}, scene {Host.ActiveScene}");
+        if (MSMgr.ins != null) Console.WriteLine($"  story map: coins {Global.ins.data.GetCoins()}, level {Global.ins.data.GetLevel()}, " +
+            $"day {Global.ins.data.GetUseLevel()}, area {Global.ins.data.CurAreaIndex} event {Global.ins.data.CurEventIndex}");
+        if (MoneyManager.Instance != null) Console.WriteLine($"  facility: money {ES3.Load<double>("money", 0):0.##}, open panel " +
+            (new[] { "Board", "Equipment", "Reception", "Parking", "Dressing", "Remodel" }.FirstOrDefault(p => GameObject.Find("Canvas/" + p) != null) ?? "none"));
+        New_AcuCircle[] points = GameObject.Find("PinScene_Body(Clone)")?.GetComponentsInChildren<New_AcuCircle>();
+        if (points != null) Console.WriteLine($"  acupuncture: points done {points.Count(p => p.isDone)}/{points.Length}");
         foreach (string tip in tips) Console.WriteLine("  tip: " + tip);
         tips.Clear();
         foreach (Exception e in Host.Errors) Console.WriteLine("  error: " + e);

@@ -62,6 +62,14 @@ public class SceneBuilder
     public IEnumerable<GameObject> Roots => roots;
     public T Get<T>(string path) => made[path].GetComponent<T>();
 
+    /// <summary>The built objects as a prefab (an asset outside the scene): those marked "-" are
+    /// left inactive; returns the object at the root path.</summary>
+    public GameObject Prefab(string root)
+    {
+        foreach (GameObject go in inactive) go.SetActive(false);
+        return made[root];
+    }
+
     /// <summary>Puts the objects into the scene: Awake and OnEnable run, Start on the next frame.</summary>
     public SceneBuilder Load()
     {

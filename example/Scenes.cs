@@ -340,10 +340,15 @@ Canvas/Skill/bg/downBg/normalBtnMask
 Canvas/Skill/bg/downBg/timeBtnMask
 ";
 
-    /// <summary>The builder of each scene the game loads by name, run when it is loaded.</summary>
+    /// <summary>The builder of each scene the game loads by name (and of the two it loads by none,
+    /// under the example's names), run when it is loaded; the story's prefabs in Resources.</summary>
     public static void Register()
     {
         Host.Scenes["Develop"] = () => BuildDevelop().Load();
+        Host.Scenes["MainScene"] = () => BuildMainScene().Load();
+        Host.Scenes["Facility"] = () => BuildFacility().Load();
+        Host.Scenes["Acupuncture"] = () => BuildAcupuncture().Load();
+        StoryPrefabs();
     }
 
     static string Lines<T>(System.Collections.Generic.IEnumerable<T> items, System.Func<T, string> line) => string.Concat(items.Select(line));
@@ -352,7 +357,9 @@ Canvas/Skill/bg/downBg/timeBtnMask
     /// and loads them; registers the Resources prefabs the hub loads (the tip).</summary>
     public static SceneBuilder LoadPersistent()
     {
-        InstanceCreator.IsHaveUsed = false; // a new run of the program
+        InstanceCreator.IsHaveUsed = false; // a new run of the program: the game's static caches are empty
+        Utils.prefabsDic.Clear();
+        Utils.spriteDic.Clear();
         GameObject tip = Host.Prefab("tip");
         tip.AddComponent<RectTransform>();
         Host.Prefab("Text").transform.SetParent(tip.transform, false);
