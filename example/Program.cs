@@ -104,8 +104,8 @@ public static class Program
             $"day {Global.ins.data.GetUseLevel()}, area {Global.ins.data.CurAreaIndex} event {Global.ins.data.CurEventIndex}");
         if (MoneyManager.Instance != null) Console.WriteLine($"  facility: money {ES3.Load<double>("money", 0):0.##}, open panel " +
             (new[] { "Board", "Equipment", "Reception", "Parking", "Dressing", "Remodel" }.FirstOrDefault(p => GameObject.Find("Canvas/" + p) != null) ?? "none"));
-        New_AcuCircle[] points = GameObject.Find("PinScene_Body(Clone)")?.GetComponentsInChildren<New_AcuCircle>();
-        if (points != null) Console.WriteLine($"  acupuncture: points done {points.Count(p => p.isDone)}/{points.Length}");
+        New_AcuCircle[] points = UnityEngine.Object.FindObjectsOfType<New_AcuCircle>();
+        if (points.Length > 0) Console.WriteLine($"  acupuncture: points done {points.Count(p => p.isDone)}/{points.Length}");
         foreach (string tip in tips) Console.WriteLine("  tip: " + tip);
         tips.Clear();
         foreach (Exception e in Host.Errors) Console.WriteLine("  error: " + e);

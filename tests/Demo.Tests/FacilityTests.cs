@@ -1,6 +1,4 @@
 using System.Linq;
-using System.Text;
-using Pathfinding;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -10,215 +8,17 @@ using Xunit;
 /// rooms, remodel and the walk-in guests.</summary>
 public class FacilityTests : EngineTest
 {
-    static readonly string[] Areas = { "showerArea", "bathArea", "saunaArea", "rubArea", "showerFemaleArea", "bathFemaleArea",
-        "saunaFemaleArea", "rubFemaleArea", "buffetArea", "sweatingArea", "spaArea", "cinemaArea", "chessArea" };
-
-    const string Ui = @"
-Main Camera#MainCamera: Camera
-Canvas: Canvas
-Canvas/Main/money#money: Text
-Canvas/Main/top/renwu: Button
-Canvas/Main/top/shuju: Button
-Canvas/Main/top/yingxiao: Button
-Canvas/Main/top/gaizao: Button
-Canvas/Main/top/rewardAd: Button
-Canvas/Main/top/addCustomer: Button
-Canvas/Main/top/finishQuick: Button
-Canvas/Main/down/double: Button
-Canvas/Main/down/offline: Button
-Canvas/Main/down/doubleBuff: Button
-Canvas/Main/down/vip: Button
-Canvas/Main/down/setting: Button
--Canvas/Board
-Canvas/Board/bg/build: Button
-Canvas/Board/bg/marketing: Button
-Canvas/Board/bg/data: Button
-Canvas/Board/bg/back: Button
-Canvas/Board/bg/buildPop/Scroll View/Viewport/Content/layout
--Canvas/Board/bg/marketingPop
-Canvas/Board/bg/marketingPop/grand/state/number: Text
-Canvas/Board/bg/marketingPop/grand/upgrade: Button
-Canvas/Board/bg/marketingPop/grand/upgrade/price: Text
-Canvas/Board/bg/marketingPop/grand/progress/fill: Image
-Canvas/Board/bg/marketingPop/grand/progress/text: Text
-Canvas/Board/bg/marketingPop/ad/type/a1: Button
-Canvas/Board/bg/marketingPop/ad/type/a1/selected
-Canvas/Board/bg/marketingPop/ad/type/a2: Button
-Canvas/Board/bg/marketingPop/ad/type/a2/selected
-Canvas/Board/bg/marketingPop/ad/type/a3: Button
-Canvas/Board/bg/marketingPop/ad/type/a3/selected
-Canvas/Board/bg/marketingPop/ad/type/a4: Button
-Canvas/Board/bg/marketingPop/ad/type/a4/selected
-Canvas/Board/bg/marketingPop/ad/progress/fill: Image
-Canvas/Board/bg/marketingPop/ad/progress/remainTime: Text
-Canvas/Board/bg/marketingPop/ad/progress/buff: Text
-Canvas/Board/bg/marketingPop/ad/upgrade: Button
-Canvas/Board/bg/marketingPop/ad/upgrade/price: Text
--Canvas/Board/bg/dataPop
-Canvas/Board/bg/dataPop/Scroll View/Viewport/Content
-Canvas/Board/bg/dataPop/total/Text: Text
-Canvas/Board/bg/dataPop/content/customer/number: Text
-Canvas/Board/bg/dataPop/content/rongliang/number: Text
-Canvas/Board/bg/dataPop/content/queue/number: Text
-Canvas/Board/bg/dataPop/content/dressing/number: Text
--Canvas/Equipment
-Canvas/Equipment/content/back: Button
-Canvas/Equipment/content/name/name: Text
-Canvas/Equipment/content/name/content: Text
-Canvas/Equipment/content/income/income: Text
-Canvas/Equipment/content/upgradeValue/targetLevel: Text
-Canvas/Equipment/content/upgradeValue/targetMultiple/Text: Text
-Canvas/Equipment/content/upgradeValue/progress/level: Text
-Canvas/Equipment/content/upgradeValue/progress/multiple/Text: Text
-Canvas/Equipment/content/upgradeValue/progress/fill: Image
-Canvas/Equipment/content/upgradeValue/upgrade: Button, EventTrigger
-Canvas/Equipment/content/upgradeValue/upgrade/price: Text
-Canvas/Equipment/content/upgradeCount/number: Text
-Canvas/Equipment/content/upgradeCount/progress/u0/on
-Canvas/Equipment/content/upgradeCount/progress/u1/on
-Canvas/Equipment/content/upgradeCount/progress/u2/on
-Canvas/Equipment/content/upgradeCount/levelLimit
-Canvas/Equipment/content/upgradeCount/upgrade: Button
-Canvas/Equipment/content/upgradeCount/upgrade/price: Text
-Canvas/Equipment/content/upgradeTime/time: Text
-Canvas/Equipment/content/upgradeTime/upgrade: Button
-Canvas/Equipment/content/upgradeTime/upgrade/price: Text
-Canvas/Equipment/content/change/last: Button
-Canvas/Equipment/content/change/next: Button
--Canvas/Reception
-Canvas/Reception/bg/back: Button
-Canvas/Reception/bg/Scroll View/Viewport/Content/layout
--Canvas/Parking
-Canvas/Parking/bg/back: Button
-Canvas/Parking/bg/upgrade/tag/percent: Text
-Canvas/Parking/bg/upgrade/bg/percent: Text
-Canvas/Parking/bg/upgrade/bg/fill: Image
-Canvas/Parking/bg/upgrade/upgrade: Button
-Canvas/Parking/bg/upgrade/upgrade/price: Text
--Canvas/Parking/bg/upgrade/upgradeFinish
-Canvas/Parking/bg/ad/upgrade: Button
-Canvas/Parking/bg/ad/bg/fill: Image
-Canvas/Parking/bg/ad/bg/percent: Text
--Canvas/Dressing
-Canvas/Dressing/bg/back: Button
-Canvas/Dressing/bg/title: Text
-Canvas/Dressing/bg/upgrade/tag/percent: Text
-Canvas/Dressing/bg/upgrade/bg/percent: Text
-Canvas/Dressing/bg/upgrade/bg/fill: Image
-Canvas/Dressing/bg/upgrade/upgrade: Button
-Canvas/Dressing/bg/upgrade/upgrade/price: Text
-Canvas/Dressing/bg/upgrade/upgradeFinish
--Canvas/Remodel
-Canvas/Remodel/bg/back: Button
-Canvas/Remodel/bg/Scroll View/Viewport/Content
-Astar: AstarPath
-";
-
-    // The cells and small assets that Resources.Load hands out.
-    const string Assets = @"
-tip/text: Text
-incomeTip: TextMesh
-buildCell/bg/name: Text
-buildCell/bg/upgrade: Button
-buildCell/bg/upgrade/price: Text
-buildCell/bg/lock1
-buildCell/bg/lock2
-buildCell/bg/finish
-dataCell/name: Text
-dataCell/value/Text: Text
-dataCell/rongliang/Text: Text
-dataCell/level/level: Text
-dataCell/tag1
-dataCell/tag2
-receptionCell/tag/percent: Text
-receptionCell/value: Text
-receptionCell/upgrade: Button
-receptionCell/upgrade/price: Text
-receptionCell/lockBtn: Button
-receptionCell/lockBtn/price: Text
-receptionCell/content
-receptionCell/lockContent
-remodelCell/tag/buff: Text
-remodelCell/title: Text
-remodelCell/content: Text
-remodelCell/upgrade: Button
-remodelCell/upgrade/price: Text
-remodelCell/finish
-customer#guest: Customer, AIPath, AIDestinationSetter
-customer/incomePos
-customerFemale#guest: Customer, AIPath, AIDestinationSetter
-customerFemale/incomePos
-car#car: Car, AIPath, AIDestinationSetter
-";
-
-    /// <summary>The town: every area with three units and a two-place queue, one desk (two in
-    /// the second layout) with a two-place queue, two changing cabins, two parking spots.</summary>
-    static string Environment()
+    /// <summary>The program's start on the facility scene, as the example's.</summary>
+    static void Open()
     {
-        var s = new StringBuilder("Environment\nEnvironment/doorPos/d0\nEnvironment/walkArea/walkBirth/w0\nEnvironment/walkArea/walkLeave/w0\n"
-            + "Environment/carArea/carBirth/c0\nEnvironment/carArea/carLeave/c0\nEnvironment/building/dressingFemaleCube\n"
-            + "Environment/EquipmentTrigger/femaleDressingTrigger\nEnvironment/EquipmentTrigger/reception_0: BoxCollider\n"
-            + "Environment/dressingArea/dressQueue\nEnvironment/dressingArea/remainCount: TextMesh\nEnvironment/dressingFemaleArea/remainCount: TextMesh\n");
-        void Spot(string p) => s.Append($"{p}/pos\n{p}/Fill/fill: SpriteRenderer\n");
-        // The scene holds each area's first unit on and the others off; buying units turns them on.
-        for (int i = 0; i < 3; i++) s.Append($"Environment/EquipmentTrigger/equipment/equipment_{i}: BoxCollider\n");
-        foreach (string a in Areas)
-        {
-            s.Append($"Environment/{a}/Wall\nEnvironment/{a}/queue/q0\nEnvironment/{a}/queue/q1\n");
-            for (int u = 0; u < 3; u++) { if (u > 0) s.Append($"-Environment/{a}/equipment/u{u}\n"); Spot($"Environment/{a}/equipment/u{u}"); }
-        }
-        for (int l = 0; l < 2; l++)
-            for (int d = 0; d <= l; d++)
-            {
-                Spot($"Environment/receptionArea/r{l}/desk{d}");
-                s.Append($"Environment/receptionArea/r{l}/desk{d}/queue/q0\nEnvironment/receptionArea/r{l}/desk{d}/queue/q1\n");
-            }
-        foreach (string a in new[] { "dressingArea", "dressingFemaleArea" })
-            for (int l = 0; l < 2; l++)
-                for (int c = 0; c < 2 + 4 * l; c++) Spot($"Environment/{a}/equipment/lv{l}/cabin{c}");
-        for (int l = 0; l < 2; l++)
-            for (int p = 0; p < 2; p++) s.Append($"Environment/parkingArea/lv{l}/parkingArea/p{p}/pos\n");
-        return s.ToString();
-    }
-
-    /// <summary>The facility scene as the game holds it: DataReader wakes first, the environment
-    /// starts before the panels that read it, guests come only with <paramref name="guests"/>.</summary>
-    static SceneBuilder Scene(bool excel = false, bool guests = false)
-    {
-        SceneBuilder assets = SceneBuilder.Build(Assets);
-        foreach (string r in new[] { "tip", "incomeTip", "buildCell", "dataCell", "receptionCell", "remodelCell" })
-            Host.Resources[r] = assets[r];
-        string managers = "Data: DataReader\nManagers: MoneyManager, EnvironmentManager, BrandManager, EquipmentManager, ReceptionManager, "
-            + "ParkingManager, DressingManager, RemodelManager, MainUIManager, MouseDownManager, UIPenetrate\n" + (guests ? "Guests: CustomerManager\n" : "");
-        SceneBuilder b = World.Build(managers + Ui + Environment());
-        b.Get<DataReader>("Data").UseExcel = excel;
-        b["Main Camera"].transform.position = new Vector3(0, 0, -10);
-        foreach (GameObject go in new[] { b["Environment/EquipmentTrigger/equipment/equipment_0"], b["Environment/EquipmentTrigger/reception_0"] })
-        {
-            go.layer = 10;
-            go.transform.position = new Vector3(50, 0, 0);
-        }
-        // The street: guests walk in from the south, cars park to the west, the rooms lie north.
-        b["Environment/walkArea/walkBirth/w0"].transform.position = new Vector3(0, 0, -30);
-        b["Environment/walkArea/walkLeave/w0"].transform.position = new Vector3(0, 0, -40);
-        b["Environment/carArea/carBirth/c0"].transform.position = new Vector3(-60, 0, 0);
-        b["Environment/carArea/carLeave/c0"].transform.position = new Vector3(-80, 0, 0);
-        b["Environment/parkingArea"].transform.position = new Vector3(-20, 0, 0);
-        b["Environment/receptionArea"].transform.position = new Vector3(0, 0, 5);
-        b["Environment/dressingArea"].transform.position = new Vector3(5, 0, 10);
-        b["Environment/showerArea"].transform.position = new Vector3(10, 0, 15);
-        b["Environment/bathArea"].transform.position = new Vector3(15, 0, 20);
-        if (guests)
-        {
-            var g = b.Get<CustomerManager>("Guests");
-            g.customer = assets["customer"];
-            g.customerFemale = assets["customerFemale"];
-            g.car = assets["car"];
-        }
-        b.Load();
+        Scenes.Register();
+        Scenes.LoadPersistent();
+        Host.LoadScene("Facility");
         Host.Step();
-        return b;
     }
+
+    /// <summary>A tap on a facility in the town (a tap target of MouseDownManager).</summary>
+    static void TapOn(string target) => Player.Tap(GameObject.Find("Environment/EquipmentTrigger/" + target));
 
     static double Money => ES3.Load<double>("money", 0);
     static void SetMoney(double m) => ES3.Save<double>("money", m);
@@ -231,7 +31,7 @@ car#car: Car, AIPath, AIDestinationSetter
     [Fact]
     public void J33_board_unlocks_a_facility_for_coins_and_the_data_tab_counts_it()
     {
-        Scene();
+        Open();
         SetMoney(20000);
         Assert.True(Host.Click("Canvas/Main/top/shuju"));
         Assert.True(GameObject.Find("Canvas/Board/bg/dataPop") != null);
@@ -242,7 +42,10 @@ car#car: Car, AIPath, AIDestinationSetter
 
         Host.Click("Canvas/Board/bg/build");
         Transform cell = Cell(BuildLayout, 1);
+        // The board lists the workbook's facilities by their names and prices.
+        Assert.Equal(DataReader.Instance.equipmentName.Length, cell.parent.childCount);
         Assert.Equal("男泡澡池", cell.Find("bg/name").GetComponent<Text>().text);
+        Assert.Equal(10000, DataReader.Instance.equipmentUnlockPrice[1]);
         Assert.True(Host.Click(cell.Find("bg/upgrade").GetComponent<Button>()));
         Assert.Equal(10000, Money);
         Assert.True(ES3.Load("equipmentUnlock1", false));
@@ -263,7 +66,7 @@ car#car: Car, AIPath, AIDestinationSetter
     [Fact]
     public void J33_too_few_coins_leave_a_facility_locked_and_the_brand_level_rises_once_a_press()
     {
-        Scene();
+        Open();
         SetMoney(9999);
         Host.Click("Canvas/Main/top/shuju");
         Host.Click("Canvas/Board/bg/build");
@@ -290,47 +93,28 @@ car#car: Car, AIPath, AIDestinationSetter
     }
 
     [Fact]
-    public void J33_with_the_workbook_on_the_board_shows_its_names_and_prices()
-    {
-        Scene(excel: true);
-        DataReader reader = DataReader.Instance;
-        Transform layout = GameObject.Find("Canvas").transform.Find("Board/bg/buildPop/Scroll View/Viewport/Content/layout");
-        Assert.Equal(reader.equipmentName.Length, layout.childCount);
-        Assert.Equal(reader.equipmentName[1], layout.GetChild(1).Find("bg/name").GetComponent<Text>().text);
-        SetMoney(reader.equipmentUnlockPrice[1]);
-        Host.Click("Canvas/Main/top/shuju");
-        Host.Click("Canvas/Board/bg/build");
-        Host.Click(layout.GetChild(1).Find("bg/upgrade").GetComponent<Button>());
-        Assert.True(ES3.Load("equipmentUnlock1", false));
-        Assert.Equal(0, Money);
-        Assert.Empty(Host.Errors);
-    }
-
-    [Fact]
     public void J33_a_tap_on_a_facility_opens_its_panel_but_a_drag_or_a_tap_on_the_ui_does_not()
     {
-        SceneBuilder b = Scene();
-        var centre = new Vector3(Screen.width / 2f, Screen.height / 2f, 0);
+        Open();
+        Transform canvas = GameObject.Find("Canvas").transform;
+        GameObject equipment = canvas.Find("Equipment").gameObject, reception = canvas.Find("Reception").gameObject;
+        Vector3 shower = Player.ScreenPoint(GameObject.Find("Environment/EquipmentTrigger/equipment/equipment_0"));
         void Tap(Vector3 from, Vector3 to)
         {
             Host.Pointer(from); Host.Mouse(0, true); Host.Step();
             Host.Pointer(to); Host.Mouse(0, false); Host.Step();
         }
-        GameObject equipment = b["Canvas/Equipment"], reception = b["Canvas/Reception"];
-        b["Environment/EquipmentTrigger/equipment/equipment_0"].transform.position = new Vector3(0, 0, 10);
-        Tap(centre, centre + new Vector3(10, 0, 0));
+        Tap(shower, shower + new Vector3(10, 0, 0));
         Assert.False(equipment.activeSelf);
-        EventSystem.pointerOver.Add(b["Canvas/Main/top/renwu"]);
-        Tap(centre, centre);
+        EventSystem.pointerOver.Add(GameObject.Find("Canvas/Main/top/renwu"));
+        Tap(shower, shower);
         Assert.False(equipment.activeSelf);
         EventSystem.pointerOver.Clear();
-        Tap(centre, centre + new Vector3(2, 0, 0));
+        Tap(shower, shower + new Vector3(2, 0, 0));
         Assert.True(equipment.activeSelf);
         Assert.Equal("男淋浴头1", TextAt("Canvas/Equipment/content/name/name"));
 
-        b["Environment/EquipmentTrigger/equipment/equipment_0"].transform.position = new Vector3(50, 0, 0);
-        b["Environment/EquipmentTrigger/reception_0"].transform.position = new Vector3(0, 0, 10);
-        Tap(centre, centre);
+        TapOn("reception_0");
         Assert.True(reception.activeSelf);
         Assert.Empty(Host.Errors);
     }
@@ -338,8 +122,8 @@ car#car: Car, AIPath, AIDestinationSetter
     [Fact]
     public void J34_holding_the_income_button_buys_levels_until_released_and_income_rises()
     {
-        Scene();
-        EquipmentManager.Instance.OpenEquipment(0);
+        Open();
+        TapOn("equipment/equipment_0");
         double before = EquipmentManager.Instance.GetIncome(0);
         Assert.Equal("1", TextAt("Canvas/Equipment/content/upgradeValue/progress/level"));
         Assert.Equal("等级 25", TextAt("Canvas/Equipment/content/upgradeValue/targetLevel"));
@@ -363,8 +147,8 @@ car#car: Car, AIPath, AIDestinationSetter
     public void J34_units_and_service_time_cost_coins_and_a_held_button_without_coins_only_tips()
     {
         ES3.Save("equipmentUnlock1", true);
-        Scene();
-        EquipmentManager.Instance.OpenEquipment(0);
+        Open();
+        TapOn("equipment/equipment_0");
         SetMoney(1000 + 180);
         double income = EquipmentManager.Instance.GetIncome(0);
         Host.Click("Canvas/Equipment/content/upgradeCount/upgrade");
@@ -405,8 +189,8 @@ car#car: Car, AIPath, AIDestinationSetter
     [Fact]
     public void J35_reception_unlocks_a_second_desk_and_levels_a_desk()
     {
-        Scene();
-        ReceptionManager.Instance.OpenReception();
+        Open();
+        TapOn("reception_0");
         Transform desk0 = Cell(ReceptionLayout, 0), desk1 = Cell(ReceptionLayout, 1);
         Assert.Equal("5/分钟", desk0.Find("value").GetComponent<Text>().text);
         Assert.True(desk1.Find("lockBtn").gameObject.activeSelf);
@@ -435,18 +219,19 @@ car#car: Car, AIPath, AIDestinationSetter
     [Fact]
     public void J36_parking_and_changing_rooms_grow_for_coins()
     {
-        SceneBuilder b = Scene();
+        for (int i = 1; i < 5; i++) ES3.Save("equipmentUnlock" + i, true); // the women's changing room opens with the fifth area
+        Open();
         SetMoney(1000 + 1600 + 1000);
-        ParkingManager.Instance.OpenParking();
-        Assert.Equal("0/6", TextAt("Canvas/Parking/bg/upgrade/tag/percent"));
+        TapOn("parkingTrigger");
+        Assert.EndsWith("/6", TextAt("Canvas/Parking/bg/upgrade/tag/percent")); // cars parked of the places
         Host.Click("Canvas/Parking/bg/upgrade/upgrade");
         Assert.Equal(2, ParkingManager.Instance.GetParkingLevel());
-        Assert.Equal("0/12", TextAt("Canvas/Parking/bg/upgrade/tag/percent"));
+        Assert.EndsWith("/12", TextAt("Canvas/Parking/bg/upgrade/tag/percent"));
         Assert.Equal("等级 2/6", TextAt("Canvas/Parking/bg/upgrade/bg/percent"));
         Host.Click("Canvas/Parking/bg/back");
         Assert.True(GameObject.Find("Environment/parkingArea/lv1/parkingArea/p0") != null);
 
-        DressingManager.Instance.OpenDressing(false);
+        TapOn("dressingTrigger");
         Assert.Equal("男更衣室", TextAt("Canvas/Dressing/bg/title"));
         Host.Click("Canvas/Dressing/bg/upgrade/upgrade");
         Assert.Equal(2, DressingManager.Instance.GetDressingLevel(true));
@@ -455,10 +240,10 @@ car#car: Car, AIPath, AIDestinationSetter
         Assert.Equal(1000, Money, 3);
         Host.Click("Canvas/Dressing/bg/back");
         Assert.True(GameObject.Find("Environment/dressingArea/equipment/lv1/cabin5") != null);
-        Assert.Equal("6", b.Get<TextMesh>("Environment/dressingArea/remainCount").text);
+        Assert.Equal("6", GameObject.Find("Environment/dressingArea/remainCount").GetComponent<TextMesh>().text);
 
         // The women's room: level 1 costs 1600, more than is left.
-        DressingManager.Instance.OpenDressing(true);
+        TapOn("femaleDressingTrigger");
         Assert.Equal("女更衣室", TextAt("Canvas/Dressing/bg/title"));
         Host.Click("Canvas/Dressing/bg/upgrade/upgrade");
         Assert.Equal(1, DressingManager.Instance.GetDressingLevel(false));
@@ -469,10 +254,10 @@ car#car: Car, AIPath, AIDestinationSetter
     [Fact]
     public void J36_parking_stops_at_its_top_level()
     {
-        Scene();
+        Open();
         ES3.Save<int>("parkingLevel", 5);
         SetMoney(3000 * 10000);
-        ParkingManager.Instance.OpenParking();
+        TapOn("parkingTrigger");
         Host.Click("Canvas/Parking/bg/upgrade/upgrade");
         Assert.Equal(6, ParkingManager.Instance.GetParkingLevel());
         Assert.True(GameObject.Find("Canvas/Parking/bg/upgrade/upgradeFinish") != null);
@@ -485,7 +270,7 @@ car#car: Car, AIPath, AIDestinationSetter
     [Fact]
     public void J37_remodels_are_bought_in_order_and_raise_income()
     {
-        Scene();
+        Open();
         Host.Click("Canvas/Main/top/gaizao");
         double income = EquipmentManager.Instance.GetIncome(0);
         SetMoney(200 + 300);
@@ -507,14 +292,14 @@ car#car: Car, AIPath, AIDestinationSetter
         Assert.Empty(Host.Errors);
     }
 
-    static GameObject[] Guests => GameObject.FindGameObjectsWithTag("guest");
-    static GameObject[] Cars => GameObject.FindGameObjectsWithTag("car");
+    static GameObject[] Guests => Object.FindObjectsOfType<Customer>().Select(c => c.gameObject).ToArray();
+    static GameObject[] Cars => Object.FindObjectsOfType<Car>().Select(c => c.gameObject).ToArray();
 
     [Fact]
     public void J38_guests_walk_the_open_stations_pay_at_each_stop_and_leave()
     {
         ES3.Save("equipmentUnlock1", true);   // the shower and the pool are open
-        Scene(guests: true);
+        Open();
         Host.Run(0.5f);
         GameObject walker = Guests.Single();
         Host.Run(23.5f);
@@ -533,7 +318,7 @@ car#car: Car, AIPath, AIDestinationSetter
     [Fact]
     public void J38_a_guest_by_car_who_finds_the_desk_and_its_queue_full_drives_off()
     {
-        Scene(guests: true);
+        Open();
         var guests = CustomerManager.Instance.inReceptionCustomer;
         Host.Run(17f);
         // One at the desk and two in its queue; the second car's guest found no place, walked back
@@ -555,7 +340,7 @@ car#car: Car, AIPath, AIDestinationSetter
     public void J38_guests_come_faster_with_the_brand_level()
     {
         ES3.Save("brandLevel", 11);   // 16 a minute: one every 3.75 s instead of 7.5 s
-        Scene(guests: true);
+        Open();
         Host.Run(8f);
         Assert.Equal(3 + 1, Guests.Length);   // three walk-ins and the first car's guest
         Assert.Empty(Host.Errors);
@@ -564,7 +349,7 @@ car#car: Car, AIPath, AIDestinationSetter
     [Fact]
     public void J38_a_guest_by_car_who_finds_the_shower_and_its_queue_full_changes_back_and_drives_off()
     {
-        Scene(guests: true);
+        Open();
         Host.Run(0.5f);
         GameObject firstCar = Cars.Single();
         Host.Run(24.5f);
