@@ -31,8 +31,8 @@ public class FacilityTests : EngineTest
     [Fact]
     public void J33_board_unlocks_a_facility_for_coins_and_the_data_tab_counts_it()
     {
-        Open();
         SetMoney(20000);
+        Open();
         Assert.True(Host.Click("Canvas/Main/top/shuju"));
         Assert.True(GameObject.Find("Canvas/Board/bg/dataPop") != null);
         Assert.Equal("8/分钟", TextAt("Canvas/Board/bg/dataPop/content/customer/number"));
@@ -66,8 +66,8 @@ public class FacilityTests : EngineTest
     [Fact]
     public void J33_too_few_coins_leave_a_facility_locked_and_the_brand_level_rises_once_a_press()
     {
-        Open();
         SetMoney(9999);
+        Open();
         Host.Click("Canvas/Main/top/shuju");
         Host.Click("Canvas/Board/bg/build");
         Transform cell = Cell(BuildLayout, 2);
@@ -122,12 +122,12 @@ public class FacilityTests : EngineTest
     [Fact]
     public void J34_holding_the_income_button_buys_levels_until_released_and_income_rises()
     {
+        SetMoney(100);
         Open();
         TapOn("equipment/equipment_0");
         double before = EquipmentManager.Instance.GetIncome(0);
         Assert.Equal("1", TextAt("Canvas/Equipment/content/upgradeValue/progress/level"));
         Assert.Equal("等级 25", TextAt("Canvas/Equipment/content/upgradeValue/targetLevel"));
-        SetMoney(100);
         var hold = GameObject.Find("Canvas/Equipment/content/upgradeValue/upgrade").GetComponent<EventTrigger>();
         hold.Send(EventTriggerType.PointerDown);
         Host.Run(0.4f);
@@ -147,9 +147,9 @@ public class FacilityTests : EngineTest
     public void J34_units_and_service_time_cost_coins_and_a_held_button_without_coins_only_tips()
     {
         ES3.Save("equipmentUnlock1", true);
+        SetMoney(1000 + 180);
         Open();
         TapOn("equipment/equipment_0");
-        SetMoney(1000 + 180);
         double income = EquipmentManager.Instance.GetIncome(0);
         Host.Click("Canvas/Equipment/content/upgradeCount/upgrade");
         Assert.Equal(2, EquipmentManager.Instance.GetEquipmentCount(0));
@@ -189,12 +189,12 @@ public class FacilityTests : EngineTest
     [Fact]
     public void J35_reception_unlocks_a_second_desk_and_levels_a_desk()
     {
+        SetMoney(10000 + 160 + 50);
         Open();
         TapOn("reception_0");
         Transform desk0 = Cell(ReceptionLayout, 0), desk1 = Cell(ReceptionLayout, 1);
         Assert.Equal("5/分钟", desk0.Find("value").GetComponent<Text>().text);
         Assert.True(desk1.Find("lockBtn").gameObject.activeSelf);
-        SetMoney(10000 + 160 + 50);
         Host.Click(desk1.Find("lockBtn").GetComponent<Button>());
         Host.Click(desk0.Find("upgrade").GetComponent<Button>());
         Assert.True(ES3.Load("receptionUnlock1", false));
@@ -220,8 +220,8 @@ public class FacilityTests : EngineTest
     public void J36_parking_and_changing_rooms_grow_for_coins()
     {
         for (int i = 1; i < 5; i++) ES3.Save("equipmentUnlock" + i, true); // the women's changing room opens with the fifth area
-        Open();
         SetMoney(1000 + 1600 + 1000);
+        Open();
         TapOn("parkingTrigger");
         Assert.EndsWith("/6", TextAt("Canvas/Parking/bg/upgrade/tag/percent")); // cars parked of the places
         Host.Click("Canvas/Parking/bg/upgrade/upgrade");
@@ -254,9 +254,9 @@ public class FacilityTests : EngineTest
     [Fact]
     public void J36_parking_stops_at_its_top_level()
     {
+        SetMoney(3000 * 10000);
         Open();
         ES3.Save<int>("parkingLevel", 5);
-        SetMoney(3000 * 10000);
         TapOn("parkingTrigger");
         Host.Click("Canvas/Parking/bg/upgrade/upgrade");
         Assert.Equal(6, ParkingManager.Instance.GetParkingLevel());
@@ -270,10 +270,10 @@ public class FacilityTests : EngineTest
     [Fact]
     public void J37_remodels_are_bought_in_order_and_raise_income()
     {
+        SetMoney(200 + 300);
         Open();
         Host.Click("Canvas/Main/top/gaizao");
         double income = EquipmentManager.Instance.GetIncome(0);
-        SetMoney(200 + 300);
         Host.Click(Cell(RemodelContent, 2).Find("upgrade").GetComponent<Button>());
         Assert.False(ES3.Load("remodelUnlock2", false));
         Assert.Equal(1, Tips);
