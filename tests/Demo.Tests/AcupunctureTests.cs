@@ -55,11 +55,13 @@ public class AcupunctureTests : EngineTest
 
         // Off aim: the pin falls by gravity into the back onto its point, well before its 0.7 s.
         Swipe();
-        Host.Run(0.3f);
+        Host.Run(0.3f, Player.Frame);
         Assert.Equal(2f / 3, fill.fillAmount, 3);
         Assert.Contains("tongku", body.GetComponent<Animator>().triggers);
         Transform dropped = UnityEngine.Object.FindObjectsOfType<New_Pin>().Select(p => p.transform).Single(p => p.position.x < 0 && p.position.y < -0.69f);
-        Assert.InRange(Vector3.Distance(dropped.position, circles[1].transform.position), 0, 0.02f);
+        Vector3 off = dropped.position - circles[1].transform.position;
+        Assert.InRange(new Vector2(off.x, off.z).magnitude, 0, 0.01f);
+        Assert.InRange(off.y, -0.02f, 0);
         Host.Run(0.8f);
 
         Swipe();
