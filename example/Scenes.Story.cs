@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
@@ -11,7 +12,7 @@ using UnityEngine;
 /// </summary>
 public static partial class Scenes
 {
-    /// <summary>The scene: the camera, whose clip flies over area 1 on the first launch, and MSMgr,
+    /// <summary>The scene: the camera, whose clips fly over area 1 on the first launch, and MSMgr,
     /// which loads the map and its UI.</summary>
     public const string MainScene = @"
 Main Camera#MainCamera: Camera, MobileTouchCamera, Animator, New_CameraAni
@@ -32,6 +33,8 @@ New_MainScene/Players/P1: Animator
 New_MainScene/Players/P2: Animator
 New_MainScene/Players/P3: Animator
 New_MainScene/Players/Customer: Animator
+-New_MainScene/Area1/S5/V2/C1
+New_MainScene/Area3/S6/V1/C0: Animator
 ";
 
     /// <summary>The map's UI: area, coins, the level's line, the progress bar, the play and event
@@ -102,11 +105,34 @@ CompleteUI/skins
     static void StoryPrefabs()
     {
         SceneBuilder map = SceneBuilder.Build(NewMainScene);
-        Clips(map.Get<Animator>("New_MainScene"), ("AreaStartAni_1", 3f), ("AreaStartAni_2", 2f), ("PlayBtnAni", 1f),
-            ("Area_1_Index_1_Before", 1f), ("Area_1_Index_1_After", 1f));
+        // The clips of the map's animator (New_AniEvent's methods are their events): each area's
+        // start (area 1's in two parts around its talk), the play button's and the slots' (a buy
+        // slot has nothing to play before its purchase, so no Before clip).
+        Clips(map.Get<Animator>("New_MainScene"),
+            ("AreaStartAni_1", 3f, "0 Area1_StartCamera; 2.5 Area1_StartAni_ToTalk"),
+            ("AreaStartAni_1_2", 2f, "0 Area1_StartCamera2; 0.5 Area1_StartAni_ToMove; 1.5 Area1_StartAni_End"),
+            ("AreaStartAni_2", 2f, "0 Area2_StartAni_Start; 0.5 Area2_StartAni_Camera; 1.8 Area2_StartAni_End"),
+            ("AreaStartAni_3", 2f, "0 Area3_StartAni_Start; 0.5 Area3_StartAni_Camera; 1.8 Area3_StartAni_End"),
+            ("PlayBtnAni", 1f, "0.8 PlayeBtnAni"),
+            ("Area_1_Index_1_After", 1f, ""),
+            ("Area_1_Index_5_After", 1f, "0.2 Area1_Slot5_2_Ani"),
+            ("Area_1_Index_7_After", 1f, "0.2 Area1_Slot7_2_Ani1; 0.8 Area1_Slot7_2_Ani2"),
+            ("Area_2_Index_4_After", 1f, "0.2 Area2_Slot4_2_Ani"),
+            ("Area_2_Index_6_Before", 1f, "0.2 Area2_Slot6_1_Ani"),
+            ("Area_2_Index_6_After", 1f, "0.8 Area2_Slot6_2_Ani"),
+            ("Area_2_Index_8_After", 1f, "0.2 Area2_Slot8_2_Ani"),
+            ("Area_3_Index_2_After", 1f, "0.2 Area3_Slot2_Ani1; 0.8 Area3_Slot2_Ani2"),
+            ("Area_3_Index_4_After", 1f, "0.8 Area3_Slot4_Ani2"),
+            ("Area_3_Index_6_Before", 1f, "0.8 Area3_Slot6_Ani1"),
+            ("Area_3_Index_6_After", 1f, "0.8 Area3_Slot6_Ani2"),
+            ("Area_3_Index_8_After", 1f, "0.8 Area3_Slot8_Ani2"));
         Inspect(map.Get<New_AniEvent>("New_MainScene"), map, @"BtnAni_Customer=New_MainScene/Players/Customer;
-            Area1_StartAni_Player=New_MainScene/Players/P1; area2_Player=New_MainScene/Players/P2; area3_Player=New_MainScene/Players/P3");
-        Host.Resources["New_MainScene"] = map["New_MainScene"];
+            Area1_StartAni_Player=New_MainScene/Players/P1; area2_Player=New_MainScene/Players/P2; area3_Player=New_MainScene/Players/P3;
+            Area1_Slot5_2=New_MainScene/Area1/S5/V2/C0/G0; Area1_Slot5_2_1=New_MainScene/Area1/S5/V2/C1;
+            Area1_Slot7_2=New_MainScene/Area1/S7/V2/C0/G0; landlord=New_MainScene/Area2/S4/V2/C0/G0; robber=New_MainScene/Area2/S8/V2/C0/G0;
+            Area3_Slot2_1=New_MainScene/Area3/S2/V1/C0/G0; Area3_Slot4_2=New_MainScene/Area3/S4/V2/C0/G0;
+            Area3_Slot6_1=New_MainScene/Area3/S6/V1/C0; Area3_Slot6_2=New_MainScene/Area3/S6/V2/C0/G0");
+        Host.Resources["New_MainScene"] = map.Prefab("New_MainScene");
 
         SceneBuilder ui = SceneBuilder.Build(MainUI);
         string Each(string format) => string.Join("|", Enumerable.Range(0, 3).Select(i => string.Format(format, i)));
@@ -135,7 +161,7 @@ CompleteUI/skins
             gift_noadsbtn=CompleteUI/GetSkin/skip; coin_noADS_Btn=CompleteUI/noAds; skinPos=CompleteUI/skinPos; giftBox=CompleteUI/giftBox;
             skinGroup=CompleteUI/skins; coinAniGroup=CompleteUI/coinAni; partiList=CompleteUI/p0|CompleteUI/p1");
         typeof(New_Text).GetField("TID", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(done.Get<New_Text>("CompleteUI/title"), "TID_11");
-        Clips(done.Get<Animator>("CompleteUI/coinAni"), ("Complete_CoinAni", 1f));
+        Clips(done.Get<Animator>("CompleteUI/coinAni"), ("Complete_CoinAni", 1f, ""));
         Host.Resources["CompleteUI"] = done.Prefab("CompleteUI");
     }
 
@@ -143,15 +169,21 @@ CompleteUI/skins
     public static SceneBuilder BuildMainScene()
     {
         SceneBuilder b = World.Build(MainScene);
-        Clips(b.Get<Animator>("Main Camera"), ("Area1_StartCamera", 1f));
+        Clips(b.Get<Animator>("Main Camera"), ("Area1_StartCamera", 1f, ""), ("Area1_StartCamera2", 1f, ""));
         // Looking down on the map as MSMgr places it: the current slot 51.7 left and 47.5 behind.
         b["Main Camera"].transform.rotation = Quaternion.LookRotation(new Vector3(-51.7f, -78.7f, -47.5f), Vector3.up);
         return b;
     }
 
-    /// <summary>An animator's clips (their lengths as the scripts read them).</summary>
-    static void Clips(Animator a, params (string name, float length)[] clips) =>
-        a.runtimeAnimatorController.animationClips = clips.Select(c => new AnimationClip { name = c.name, length = c.length }).ToArray();
+    /// <summary>An animator's clips: their lengths as the scripts read them and their events
+    /// ("seconds Method; ..."), sent to the scripts on the animator's object.</summary>
+    static void Clips(Animator a, params (string name, float length, string events)[] clips) =>
+        a.runtimeAnimatorController.animationClips = clips.Select(c => new AnimationClip
+        {
+            name = c.name, length = c.length,
+            events = c.events.Split(';', StringSplitOptions.RemoveEmptyEntries).Select(e => e.Trim().Split(' '))
+                .Select(e => new AnimationEvent { time = float.Parse(e[0], CultureInfo.InvariantCulture), functionName = e[1] }).ToArray(),
+        }).ToArray();
 
     /// <summary>Sets a script's inspector fields "field=path; list=path|path" to the objects built
     /// at those paths (or their component of the field's type), as the engine deserializes them.</summary>

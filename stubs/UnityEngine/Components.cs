@@ -1,7 +1,8 @@
 // Stand-in for the Unity engine's built-in components and assets, written for this build. The
 // renderer, the audio device and the particle system are not rebuilt: their components keep the
 // values the scripts set and read. The camera projects, the colliders answer ray and sphere
-// queries, and the Animator keeps its parameters, the state played and its normalized time.
+// queries, and the Animator keeps its parameters, the state played and its normalized time, and
+// sends the events of the state's clip as its time passes them.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -127,6 +128,15 @@ namespace UnityEngine
     public class AnimationClip : Object
     {
         public float length = 1f;
+        public AnimationEvent[] events = new AnimationEvent[0];
+    }
+
+    /// <summary>A clip's event: the message sent to the scripts on the Animator's object when the
+    /// clip's time passes its time (seconds).</summary>
+    public class AnimationEvent
+    {
+        public string functionName;
+        public float time;
     }
 
     public class RuntimeAnimatorController : Object
@@ -149,7 +159,15 @@ namespace UnityEngine
         public readonly Dictionary<string, bool> bools = new Dictionary<string, bool>();
         public readonly List<string> triggers = new List<string>();
 
-        public void SetTrigger(string name) { triggers.Add(name); state = name; normalizedTime = 0; }
+        /// <summary>A controller given its clips has no state of another name: such a trigger is
+        /// kept but takes no transition. A controller given none takes every trigger.</summary>
+        public void SetTrigger(string name)
+        {
+            triggers.Add(name);
+            AnimationClip[] clips = runtimeAnimatorController?.animationClips;
+            if (clips != null && clips.Length > 0 && !clips.Any(c => c != null && c.name == name)) return;
+            state = name; normalizedTime = 0;
+        }
         public void SetBool(string name, bool value) => bools[name] = value;
         public void Play(string stateName, int layer, float normalizedTime) { state = stateName; this.normalizedTime = normalizedTime; }
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layer) => new AnimatorStateInfo { normalizedTime = normalizedTime };
@@ -158,7 +176,12 @@ namespace UnityEngine
         {
             AnimationClip clip = runtimeAnimatorController?.animationClips.FirstOrDefault(c => c != null && c.name == state);
             float length = clip != null && clip.length > 0 ? clip.length : 1f;
+            float from = normalizedTime * length;
             normalizedTime += dt * speed / length;
+            if (clip == null) return;
+            string playing = state;
+            foreach (AnimationEvent e in clip.events.Where(e => e.time >= from && e.time < normalizedTime * length).OrderBy(e => e.time).ToList())
+                if (state == playing) Host.SendToObject(gameObject, e.functionName);
         }
     }
 

@@ -298,7 +298,7 @@ namespace UnityEngine
 
         /// <summary>Sends a message to the scripts of an active object; physics messages reach
         /// disabled scripts too, as in the engine.</summary>
-        static void SendToObject(GameObject go, string message, params object[] args)
+        internal static void SendToObject(GameObject go, string message, params object[] args)
         {
             if (go == null || !go.activeInHierarchy) return;
             foreach (MonoBehaviour m in go.components.OfType<MonoBehaviour>().ToList())

@@ -31,7 +31,6 @@ public class StoryTests : EngineTest
     static GameObject UI(string path) => MSMgr.ins.ui.transform.Find(path).gameObject;
     static string Txt(string path) => UI(path).GetComponent<Text>().text;
     static GameObject Slot(int area, int slot, int variant) => MSMgr.ins.GetSceneSlot(area, slot, variant).gameObject;
-    static New_AniEvent AniEvent => MSMgr.ins.scene.GetComponent<New_AniEvent>();
 
     /// <summary>A tap: the button goes down for a frame, then up for a moment.</summary>
     static void Tap() { Host.Mouse(0, true); Host.Step(); Host.Mouse(0, false); Host.Run(0.2f); }
@@ -52,6 +51,8 @@ public class StoryTests : EngineTest
         Host.Run(0.3f);
         Assert.True(UI("buy").activeSelf);
         Assert.Equal(new[] { "100", "150", "200" }, new[] { "b0", "b1", "b2" }.Select(b => Txt("buy/" + b + "/t")));
+        Assert.All(new[] { "b0", "b1", "b2" }, b => Assert.True(UI("buy/" + b).GetComponent<Button>().interactable));
+        Assert.False(UI("buy/ad").activeSelf);
         Assert.True(Host.Click("MainUI(Clone)/buy/b1"));
         Assert.Equal(850, Data.GetCoins());
         Assert.Equal(2, Data.GetEventStatus(1, 1));
@@ -99,29 +100,26 @@ public class StoryTests : EngineTest
         Assert.False(Host.Click("MainUI(Clone)/ev/left"));
         Assert.True(Host.Click("MainUI(Clone)/ev/close"));
 
-        Data.AddCoins(200);
+        // With the coins there (a save of 450), the event is bought.
+        Host.Reset();
+        SaveGame(3, 450, d => { d.NextEvent(); d.NextEvent(); });
+        Open("MainScene");
+        Host.Run(1.5f);
         Host.Click("MainUI(Clone)/event");
         Host.Run(0.3f);
         Assert.False(UI("ev/right").activeSelf);
         Assert.True(Host.Click("MainUI(Clone)/ev/left"));
         Host.Run(2f);
-        Assert.Equal(120, Data.GetCoins());
+        Assert.Equal(250, Data.GetCoins());
         Assert.Equal(1, Data.GetEventStatus(1, 3));
         Assert.True(Slot(1, 3, 2).activeSelf);
         Assert.Equal(4, Data.CurEventIndex);
 
         // A three-option purchase (250, 300, 350): the dear ones stay off until the coins come.
-        Data.AddCoins(130);
         Host.Click("MainUI(Clone)/event");
         Host.Run(0.3f);
         Assert.Equal(new[] { true, false, false }, new[] { "b0", "b1", "b2" }.Select(b => UI("buy/" + b).GetComponent<Button>().interactable));
         Assert.True(UI("buy/ad").activeSelf);
-        Host.Click("MainUI(Clone)/buy/close");
-        Data.AddCoins(1000);
-        Host.Click("MainUI(Clone)/event");
-        Host.Run(0.3f);
-        Assert.All(new[] { "b0", "b1", "b2" }, b => Assert.True(UI("buy/" + b).GetComponent<Button>().interactable));
-        Assert.False(UI("buy/ad").activeSelf);
         Assert.Empty(Host.Errors);
     }
 
@@ -146,10 +144,9 @@ public class StoryTests : EngineTest
         Assert.Equal((2, 1), (Data.CurAreaIndex, Data.CurEventIndex));
         Assert.Contains("AreaStartAni_2", MSMgr.ins.scene.GetComponent<Animator>().triggers);
         Assert.False(MSMgr.ins.ui.gameObject.activeSelf);
-        // The clip's events, as the animator sends them.
-        AniEvent.Area2_StartAni_Start();
-        AniEvent.Area2_StartAni_Camera();
-        AniEvent.Area2_StartAni_End();
+        // The clip's events walk area 2's player in, fly the camera over and open the talk.
+        Host.Run(2f);
+        Assert.Equal(new Vector3(45.7f, 78.7f, 52.6f), Camera.main.transform.position);
         Tap();
         Assert.Equal("扩建了VIP休息区，给顾客提供更好的服务", GameObject.Find("TalkUI(Clone)/text").GetComponent<Text>().text);
         Tap();
@@ -172,10 +169,9 @@ public class StoryTests : EngineTest
         Assert.Contains("AreaStartAni_1", MSMgr.ins.scene.GetComponent<Animator>().triggers);
         Assert.False(MSMgr.ins.ui.gameObject.activeSelf);
 
-        AniEvent.Area1_StartCamera();
+        // The intro clip's first event flies the camera; at 2.5 s the player stops to talk.
         Assert.True(Camera.main.GetComponent<Animator>().enabled);
-        AniEvent.Area1_StartAni_ToTalk();
-        Host.Run(0.3f);
+        Host.Run(2.8f);
         Text line = GameObject.Find("TalkUI(Clone)/text").GetComponent<Text>();
         Assert.InRange(line.text.Length, 2, 5); // typed a character every 0.1 s
         Assert.True(GameObject.Find("TalkUI(Clone)/hand").activeSelf);
@@ -185,9 +181,8 @@ public class StoryTests : EngineTest
         Assert.Null(GameObject.Find("TalkUI(Clone)"));
         Assert.Contains("AreaStartAni_1_2", MSMgr.ins.scene.GetComponent<Animator>().triggers);
 
-        // The clip ends before its full length has passed.
-        AniEvent.Area1_StartAni_End();
-        Host.Step();
+        // The intro's second clip ends (its last event, before its full length has passed).
+        Host.Run(1.6f);
         Assert.True(MSMgr.ins.ui.gameObject.activeSelf);
         Assert.True(MSMgr.ins.scene.Find("Actors/A1").gameObject.activeSelf);
         Assert.True(UI("play").activeSelf);
