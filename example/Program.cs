@@ -92,16 +92,26 @@ public static class Program
         }
     }
 
-    /// <summary>What changed for the player: the hub's coins, level, title, buff and stamina, and
-    /// the tips shown since the last step.</summary>
+    /// <summary>What changed for the player: the hub's coins, level, title, buff and stamina, the
+    /// story map's (with what its UI shows and the open talk's line), the facility's, the
+    /// acupuncture's, and the tips shown since the last step.</summary>
     static void Print(string what)
     {
         string Text(string path) => GameObject.Find("Canvas")?.transform.Find(path)?.GetComponent<Text>()?.text ?? "-";
         Console.WriteLine($"{what}: coins {Text("Common/bg/money/moneyText")}, level {Text("StartGame/level/Text")}, " +
             $"title {Text("Common/bg/title/name")} {Text("Common/bg/title/level")}, buff {Text("Common/bg/buff/buffText")}, " +
             $"stamina {ES3.Load("tili", 60)}, scene {Host.ActiveScene}");
-        if (MSMgr.ins != null) Console.WriteLine($"  story map: coins {Global.ins.data.GetCoins()}, level {Global.ins.data.GetLevel()}, " +
-            $"day {Global.ins.data.GetUseLevel()}, area {Global.ins.data.CurAreaIndex} event {Global.ins.data.CurEventIndex}");
+        if (MSMgr.ins != null)
+        {
+            Transform map = MSMgr.ins.ui.transform;
+            string shown = !map.gameObject.activeSelf ? "map hidden (an area's start plays)"
+                : "shows " + string.Join(" ", new[] { "play", "event", "buy", "ev" }.Where(p => map.Find(p).gameObject.activeSelf))
+                + (map.Find("talk").gameObject.activeSelf ? ", line " + map.Find("talk/t").GetComponent<Text>().text : "");
+            Console.WriteLine($"  story map: coins {Global.ins.data.GetCoins()}, level {Global.ins.data.GetLevel()}, " +
+                $"day {Global.ins.data.GetUseLevel()}, area {Global.ins.data.CurAreaIndex} event {Global.ins.data.CurEventIndex}; {shown}");
+            Text talk = GameObject.Find("TalkUI(Clone)/text")?.GetComponent<Text>();
+            if (talk != null) Console.WriteLine("  talk: " + talk.text);
+        }
         if (MoneyManager.Instance != null) Console.WriteLine($"  facility: money {ES3.Load<double>("money", 0):0.##}, open panel " +
             (new[] { "Board", "Equipment", "Reception", "Parking", "Dressing", "Remodel" }.FirstOrDefault(p => GameObject.Find("Canvas/" + p) != null) ?? "none"));
         New_AcuCircle[] points = UnityEngine.Object.FindObjectsOfType<New_AcuCircle>();
