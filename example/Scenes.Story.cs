@@ -151,6 +151,8 @@ CompleteUI/skins
         SceneBuilder talk = SceneBuilder.Build("TalkUI: RectTransform, TalkControl\nTalkUI/text: Text\nTalkUI/hand: Image");
         Inspect(talk.Get<TalkControl>("TalkUI"), talk, "text=TalkUI/text; hand=TalkUI/hand");
         Host.Resources["TalkUI"] = talk["TalkUI"];
+        // The toast New_Toast shows (past the story's last event).
+        Host.Resources["Toast"] = SceneBuilder.Build("Toast: Canvas\nToast/bg\nToast/bg/text: Text")["Toast"];
 
         SceneBuilder done = SceneBuilder.Build(CompleteUI);
         Inspect(done.Get<New_CompleteUI>("CompleteUI"), done, @"coinText=CompleteUI/coin; dayText=CompleteUI/day;
