@@ -40,15 +40,15 @@ AudioManager: AudioManager
 
     /// <summary>Where the hub's objects stand. The main camera looks along +z at the objects a
     /// player taps, on the plane z = 0 (the areas, the ticket truck, the women's bath's board and
-    /// cart, which the bath camera sees too); the visitors' floor lies behind them, from z = 20.</summary>
+    /// cart, which the bath camera sees too); an area's unlock brings the camera to this same view.
+    /// The visitors' floor lies behind them, from z = 20.</summary>
     const float Floor = 20;
-    static readonly (string path, Vector3 at)[] Positions =
+    static readonly Vector3 View = new Vector3(0, 0, -30);
+    static readonly (string path, Vector3 at)[] Positions = new (string, Vector3)[]
     {
-        ("Main Camera", new Vector3(0, 0, -30)), ("Cameras/female", new Vector3(12, -8, -30)),
+        ("Main Camera", View), ("Cameras/female", new Vector3(12, -8, -30)),
         ("Areas/nicun", new Vector3(-6, 10, 0)), ("Areas/linyu", new Vector3(-3, 10, 0)), ("Areas/paozao", new Vector3(0, 10, 0)),
         ("Areas/zuoyu", new Vector3(3, 10, 0)), ("Areas/sangna", new Vector3(6, 10, 0)), ("Areas/cuozao", new Vector3(0, 6, 0)),
-        ("Areas/cameraPos0", new Vector3(0, 0, -30)), ("Areas/cameraPos1", new Vector3(0, 0, -30)), ("Areas/cameraPos2", new Vector3(0, 0, -30)),
-        ("Areas/cameraPos3", new Vector3(0, 0, -30)), ("Areas/cameraPos4", new Vector3(0, 0, -30)),
         ("maipiaoche", new Vector3(-6, -6, 0)), ("女澡堂/board", new Vector3(6, -6, 0)), ("女澡堂/car", new Vector3(6, -10, 0)),
         ("女澡堂/worker/birthPos", new Vector3(5, 0, 0)), ("女澡堂/worker/initPos", new Vector3(10, 0, 0)),
         ("女澡堂/worker/targetPos", new Vector3(20, 0, 0)), ("女澡堂/worker/carPos", new Vector3(30, 0, 0)),
@@ -60,7 +60,7 @@ AudioManager: AudioManager
         ("RobotArea/1/p", new Vector3(9, 0, Floor)), ("RobotArea/1/q", new Vector3(9, 0, Floor + 4)),
         ("RobotArea/2/p", new Vector3(10, 0, Floor)), ("RobotArea/2/q", new Vector3(10, 0, Floor + 4)),
         ("Canvas", new Vector3(540, 960, 0)),
-    };
+    }.Concat(Enumerable.Range(0, 5).Select(k => ("Areas/cameraPos" + k, View))).ToArray();
 
     /// <summary>A scratch card's size on screen, in pixels.</summary>
     static readonly Vector2 CardSize = new Vector2(600, 400);

@@ -273,9 +273,12 @@ public class MudFemaleBathTests : EngineTest
         Open();
         Assert.Equal(built, BuiltBricks());
 
-        FemaleBathRemainTime.Instance.StartTime(); // as the hub's start button does before a shift
-        SceneManager.LoadScene("RubBack");
-        Host.Run(200f, 1f);
+        Assert.True(Host.Click("Canvas/Main/Start")); // a shift: the hub's start button counts the bath's time
+        Host.Run(0.8f);
+        Assert.True(Host.Click("Canvas/StartGame/Start"));
+        Host.Run(1f);
+        Assert.Equal("RubBack", Host.ActiveScene);
+        Host.Run(199f, 1f);
         SceneManager.LoadScene("Develop");
         Host.Run(1f);
         Assert.Equal("Develop", Host.ActiveScene);
