@@ -9,8 +9,8 @@ using Xunit;
 /// and inspiration stars (J16); the hub from Scenes.Develop as the example builds it.</summary>
 public class ScratchVipTests : EngineTest
 {
-    /// <summary>Saves the keys (past the opening story, the VIP guest's spots apart), loads the
-    /// persistent objects and the hub on its main view, and plays its first second.</summary>
+    /// <summary>Saves the keys (past the opening story), loads the persistent objects and the hub
+    /// on its main view, and plays its first second.</summary>
     static SceneBuilder built;
     static GameObject Car => built["maipiaoche"];
 
@@ -25,13 +25,7 @@ public class ScratchVipTests : EngineTest
         LevelData.Instance.returnMain = true;
         before?.Invoke();
         Host.Scenes["GuideScene"] = () => { };
-        Host.Scenes["Develop"] = () =>
-        {
-            SceneBuilder b = built = Scenes.BuildDevelop();
-            b["Vip/target"].transform.position = new Vector3(3, 0, 0);
-            b["Vip/leave"].transform.position = new Vector3(6, 0, 0);
-            b.Load();
-        };
+        Host.Scenes["Develop"] = () => built = Scenes.BuildDevelop().Load();
         Host.LoadScene("Develop");
         Host.Run(1f);
     }
@@ -54,8 +48,13 @@ public class ScratchVipTests : EngineTest
     static int Money => ES3.Load("money", 0);
     static string[] Tips() => Canvas.Cast<Transform>().Where(t => t.name.StartsWith("tip")).Select(t => t.GetComponentInChildren<Text>().text).ToArray();
     static Transform NewCard() => Pop.Find("ticket").Cast<Transform>().Last();
-    static void TapCar() => Host.MouseUp(Car);
-    static void Scratch(Transform card, float share) { card.GetComponentInChildren<EraseProgress>().Progress = share; Host.Step(); }
+    static void TapCar() => Player.Tap(Car);
+    /// <summary>Scratches the whole card once it has popped in: the pointer sweeps over it for two seconds.</summary>
+    static void Scratch(Transform card)
+    {
+        Host.Run(0.6f);
+        Player.Drag(card.GetComponentInChildren<EraseProgress>().gameObject, 2f);
+    }
 
     /// <summary>Only the prize of this slot of the scratch table can be drawn.</summary>
     static void OnlyPrize(int slot)
@@ -86,7 +85,7 @@ public class ScratchVipTests : EngineTest
         Transform guide = Pop.Find("ScratchGuide/content/one");
         Assert.True(Active(Pop, "ScratchGuide"));
         Assert.Equal("接待5位客人后免费抽一次", Text(Pop, "scratch/personCount"));
-        Scratch(guide, 0.9f);
+        Scratch(guide);
         Assert.True(Click(guide, "back"));
         Assert.Equal(7000, Money);
 
@@ -99,9 +98,13 @@ public class ScratchVipTests : EngineTest
         Assert.Equal("one(Clone)", card.name);
         int prize = l.scratchRewardBase[0] * 2;
         Assert.Equal(Conversion.StringUnit(prize), Text(card, "ScratchCard/result/money/count"));
-        Scratch(card, 0.8f);
+        GameObject face = card.GetComponentInChildren<EraseProgress>().gameObject;
+        Host.Run(0.6f);
+        var (min, size) = Player.ScreenRect(face);
+        Player.Stroke(new Vector3(min.x, min.y + size.y / 2), new Vector3(min.x + size.x, min.y + size.y / 2), 0.5f);   // one stroke across the middle
+        Assert.InRange(face.GetComponent<EraseProgress>().GetProgress(), 0.2f, 0.8f);
         Assert.False(Active(card, "back"));
-        Scratch(card, 0.85f);
+        Scratch(card);
         Assert.True(Click(card, "back"));
         Assert.Equal(7000 - l.scratchPrice[2] + prize, Money);
         Assert.False(Active(Pop, "ticket"));
@@ -154,7 +157,7 @@ public class ScratchVipTests : EngineTest
         Assert.Equal("接待5位客人后免费抽一次", Text(Pop, "scratch/personCount"));
         Transform card = NewCard();
         Assert.Equal("6", Text(card, "ScratchCard/result/title/count"));   // 3 x (title 3 - 1)
-        Scratch(card, 1f);
+        Scratch(card);
         Assert.True(Click(card, "back"));
         Assert.Equal(7, ES3.Load("titleExp", 0));
         Assert.Equal(100, Money);
@@ -172,14 +175,14 @@ public class ScratchVipTests : EngineTest
         Assert.True(Click(Pop, "scratch/BuyOne"));
         card = NewCard();
         Assert.Equal("20", Text(card, "ScratchCard/result/tili/count"));
-        Scratch(card, 1f);
+        Scratch(card);
         Assert.True(Click(card, "back"));
         Assert.Equal(60, ES3.Load("tili", 0));
         OnlyPrize(9);
         Host.Step();
         Assert.True(Click(Pop, "scratch/BuyOne"));
         card = NewCard();
-        Scratch(card, 1f);
+        Scratch(card);
         Assert.True(Click(card, "back"));
         Assert.Equal(2 + l.scratchRewardBase[9], ES3.Load("peixunCount", 0));
         Assert.Equal(10000 - 2 * l.scratchPrice[2], Money);
@@ -208,7 +211,7 @@ public class ScratchVipTests : EngineTest
         {
             Transform card = five.Find("five/" + k + "/card");
             Assert.True(card.gameObject.activeSelf);
-            Scratch(card, 0.9f);
+            Scratch(card);
             Host.Run(1.2f);   // its back is pressed, it flies to its reward slot, the next shows
             Assert.Equal("+30", Text(five, "bg/reward/" + (4 - k) + "/content/reward"));
             Assert.True(Active(five, "bg/reward/" + (4 - k) + "/content/tili"));
@@ -429,10 +432,8 @@ public class ScratchVipTests : EngineTest
     {
         Hub(("totalLevel", 8), ("titleLevel", 3), ("star", 10));
         int stars = LevelData.Instance.titleLingganStar[2];
-        Assert.True(Host.Click("Canvas/Main/skill"));
+        Assert.True(Host.Click("Canvas/Main/skill"));   // the skill page brings the stars' pop
         Transform panel = Canvas.Find("Skill/bg/linggan");
-        Assert.False(panel.gameObject.activeSelf);
-        LingganManager.Instance.ShowLinggan();   // nothing in the game calls it (see the report)
         Host.Run(0.6f);
         Assert.True(panel.gameObject.activeSelf);
         Assert.Equal("+" + stars, Text(panel, "count"));
@@ -454,11 +455,13 @@ public class ScratchVipTests : EngineTest
         Assert.False(panel.gameObject.activeSelf);
         Assert.False(LingganManager.Instance.isOpen);
 
-        // five minutes of cooldown
-        LingganManager.Instance.ShowLinggan();
+        // five minutes of cooldown before the skill page brings it again
+        Assert.True(Host.Click("Canvas/Skill/bg/back"));
+        Assert.True(Host.Click("Canvas/Main/skill"));
         Assert.False(panel.gameObject.activeSelf);
+        Assert.True(Host.Click("Canvas/Skill/bg/back"));
         Host.Run(300f, 1f);
-        LingganManager.Instance.ShowLinggan();
+        Assert.True(Host.Click("Canvas/Main/skill"));
         Assert.True(panel.gameObject.activeSelf);
         Assert.Empty(Host.Errors);
     }
