@@ -102,8 +102,9 @@ public static class Program
             $"title {Text("Common/bg/title/name")} {Text("Common/bg/title/level")}, buff {Text("Common/bg/buff/buffText")}, " +
             $"stamina {ES3.Load("tili", 60)}, scene {Host.ActiveScene}");
         if (GameObject.Find("Canvas/Settle") != null) Console.WriteLine($"  bill: coins {Text("Settle/bg/Mask/CheckList/down/Normal/Reward")}");
-        else if (MainManager.Instance != null && NewCellManager.Instance != null)
-            Console.WriteLine($"  playing: {LevelData.toolQueue[MainManager.Instance.GetPlayIndex(NewCellManager.Instance.sellCount) - 1]} on {MainManager.Instance.bodyScene[MainManager.Instance.bodyType - 1].name}");
+        else if (GameObject.Find("Canvas/NewSell") != null) Console.WriteLine($"  upsell bar: {Text("NewSell/sellBtn/count")}");
+        else if (MainManager.Instance != null && NewCellManager.Instance != null && LevelData.toolQueue[MainManager.Instance.GetPlayIndex(NewCellManager.Instance.sellCount) - 1] is string play)
+            Console.WriteLine($"  playing: {play} (Body/{MainManager.Instance.bodyScene[MainManager.Instance.bodyType - 1].name}/{Scenes.NodeOf[play]})");
         if (MSMgr.ins != null)
         {
             Transform map = MSMgr.ins.ui.transform;

@@ -11,7 +11,8 @@ using UnityEngine.UI;
 /// the nine treatment nodes in MainManager's order (brush, pox, cupping, guasha, milk, wine,
 /// pluck, ear, pin); the milk and the wine bath are one node (one MilkBathManager a body plays
 /// both), the ear node of these bodies is empty (the ear is played on the ear body). Each node
-/// holds its mini-game's objects. "GuideScene" is the same list played without MainManager:
+/// holds its mini-game's objects. The bill's coins fly in on the hub's FlyGold (on its start after
+/// the claim), which the level does not hold. "GuideScene" is the same list played without MainManager:
 /// GuideScenePlayCheck shows the tutorial's or the VIP guest's body and starts its scrub or bath.
 /// </summary>
 public static partial class Scenes
@@ -20,6 +21,13 @@ public static partial class Scenes
 
     /// <summary>The nodes in MainManager's order (backPlays, armPlays, legPlays).</summary>
     public static readonly string[] Nodes = { "Brush", "Pox", "Cupping", "Guasha", "MilkBath", "MilkBath", "Pluck", "Ear", "Pin" };
+
+    /// <summary>The node of each treatment (LevelData.toolQueue's names), as MainManager sorts them.</summary>
+    public static readonly System.Collections.Generic.Dictionary<string, string> NodeOf = new System.Collections.Generic.Dictionary<string, string>
+    {
+        { "搓背", "Brush" }, { "挤痘", "Pox" }, { "奶浴", "MilkBath" }, { "脱毛", "Pluck" }, { "拔火罐", "Cupping" },
+        { "采耳", "Ear" }, { "针灸", "Pin" }, { "刮痧", "Guasha" }, { "红酒浴", "MilkBath" },
+    };
 
     /// <summary>Each node's height under its body: the pin node lies on top (PinManager casts its
     /// rays on every layer), the others under it, apart, so that a tool of one never touches the

@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
@@ -16,6 +15,7 @@ public static class Shift
     /// its Start lead into the level, whose first treatment has begun.</summary>
     public static void Start(int title, int level, System.Action<LevelData> row = null, params (string key, object value)[] saves) => Start(0, title, level, row, saves);
 
+    /// <summary>The same, the level's random draws (pits, offers, tips) starting from the seed.</summary>
     public static void Start(int seed, int title, int level, System.Action<LevelData> row, params (string key, object value)[] saves)
     {
         ES3.Save("guideStep", 5);
@@ -41,7 +41,7 @@ public static class Shift
         Assert.True(Host.Click("Canvas/StartGame/Start"));
         for (int i = 0; i < 20 && Host.ActiveScene != "RubBack"; i++) Host.Step(0.1f);
         Assert.Equal("RubBack", Host.ActiveScene);
-        Random.InitState(seed); // the level's draws (pits, offers, tips) repeat from here
+        Random.InitState(seed);
         Host.Run(0.5f);
     }
 
@@ -420,7 +420,7 @@ public class LevelTests : EngineTest
     }
 
     [Fact]
-    public void Feedback_pops_rise_and_go_and_a_toast_too_soon_after_another_is_dropped()
+    public void Feedback_a_burst_pit_pops_a_praise_that_rises_and_goes()
     {
         Shift.Start(2, 1);
         Transform canvas = GameObject.Find("Canvas").transform;
