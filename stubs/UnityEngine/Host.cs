@@ -41,7 +41,7 @@ namespace UnityEngine
         /// <summary>Runs an action at the start of the next frame.</summary>
         public static void Later(Action action) => later.Add(action);
 
-        /// <summary>Empties the world: every object, time, input and pending work.</summary>
+        /// <summary>Empties the world: every object, time, input, pending work and the gravity set.</summary>
         public static void Reset()
         {
             foreach (GameObject go in roots.ToList()) MarkDestroyed(go);
@@ -50,6 +50,7 @@ namespace UnityEngine
             pendingScene = null; ActiveScene = ""; fixedAccumulator = 0; pressed = null; touching.Clear();
             Time.ResetClock();
             Input.Clear();
+            Physics.gravity = new Vector3(0, -9.81f, 0);
             Resetting?.Invoke();
         }
 

@@ -24,7 +24,6 @@ public abstract class EngineTest : IDisposable
         Utils.prefabsDic.Clear();
         Utils.spriteDic.Clear();
         InstanceCreator.IsHaveUsed = false;
-        Physics.gravity = new Vector3(0, -9.81f, 0);   // the project's setting, which the acupuncture scene changes
     }
 
     public virtual void Dispose()
