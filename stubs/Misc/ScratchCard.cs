@@ -14,8 +14,7 @@ public class EraseProgress : MonoBehaviour
     Vector3? last;
 
     /// <summary>Share of the card scratched off (0..1).</summary>
-    public float GetProgress() => Math.Max(Progress, erased.Count(e => e) / (float)erased.Length);
-    public float Progress; // until the tests go through the strokes: a share set by hand
+    public float GetProgress() => erased.Count(e => e) / (float)erased.Length;
 
     /// <summary>Erases along the pointer's path since the last frame; the card's rect is its
     /// RectTransform on screen (position its centre, sizeDelta by its scale), the brush a quarter

@@ -45,8 +45,7 @@ namespace PaintIn3D.Examples
         public float StartA;
 
         /// <summary>Share of the texture painted (0..1) in channel A: the mean of the grid.</summary>
-        public float RatioA { get => set ?? Grid().Average(); set => set = value; }
-        float? set; // until the tests go through the strokes: a share set by hand
+        public float RatioA => Grid().Average();
 
         float[] Grid() => grid ??= Enumerable.Repeat(StartA, Cells * Cells).ToArray();
 

@@ -440,10 +440,7 @@ namespace UnityEngine
             return true;
         }
 
-        // Until every test goes through the pointer and the physics: the driver's own messages.
-        public static void MouseDown(GameObject go) => SendToObject(go, "OnMouseDown");
-        public static void MouseUp(GameObject go) => SendToObject(go, "OnMouseUp");
-        public static void Trigger(string phase, Collider a, Collider b)
+        static void Trigger(string phase, Collider a, Collider b)
         {
             SendToObject(a.gameObject, "OnTrigger" + phase, b);
             SendToObject(b.gameObject, "OnTrigger" + phase, a);
