@@ -93,7 +93,8 @@ public static class Program
     }
 
     /// <summary>What changed for the player: the hub's coins, level, title, buff and stamina, the
-    /// story map's (with what its UI shows and the open talk's line), the facility's, the
+    /// story map's (with what its UI shows and the open talk's line), a level's (the treatment, the
+    /// upsell bar, the bill or the level-complete screen), the facility's, the
     /// acupuncture's, the tips shown since the last step and the hub's story lines shown now.</summary>
     static void Print(string what)
     {
@@ -101,7 +102,9 @@ public static class Program
         Console.WriteLine($"{what}: coins {Text("Common/bg/money/moneyText")}, level {Text("StartGame/level/Text")}, " +
             $"title {Text("Common/bg/title/name")} {Text("Common/bg/title/level")}, buff {Text("Common/bg/buff/buffText")}, " +
             $"stamina {ES3.Load("tili", 60)}, scene {Host.ActiveScene}");
-        if (GameObject.Find("Canvas/Settle") != null) Console.WriteLine($"  bill: coins {Text("Settle/bg/Mask/CheckList/down/Normal/Reward")}");
+        if (GameObject.Find("CompleteUI(Clone)")?.transform is Transform done) Console.WriteLine($"  level complete: {done.Find("day").GetComponent<Text>().text}, " +
+            $"reward {done.Find("info/t").GetComponent<Text>().text}, skin bar {done.Find("ratio").GetComponent<Text>().text}; coins {Global.ins.data.GetCoins()}, level {Global.ins.data.GetLevel()}");
+        else if (GameObject.Find("Canvas/Settle") != null) Console.WriteLine($"  bill: coins {Text("Settle/bg/Mask/CheckList/down/Normal/Reward")}");
         else if (GameObject.Find("Canvas/NewSell") != null) Console.WriteLine($"  upsell bar: {Text("NewSell/sellBtn/count")}");
         else if (MainManager.Instance != null && NewCellManager.Instance != null && LevelData.toolQueue[MainManager.Instance.GetPlayIndex(NewCellManager.Instance.sellCount) - 1] is string play)
             Console.WriteLine($"  playing: {play} (Body/{MainManager.Instance.bodyScene[MainManager.Instance.bodyType - 1].name}/{Scenes.NodeOf[play]})");

@@ -230,21 +230,31 @@ public class StoryTests : EngineTest
 
     // ---- J40 ----
 
-    static New_CompleteUI Complete()
+    /// <summary>The story map's play pressed, then day 1's scrub in "RubBack" played by the finger
+    /// as the player does (the brush over the back, the ball over its mud, row after row) until
+    /// the level's end opens the level-complete screen in place of the bill.</summary>
+    static Transform PlayDay1()
     {
-        // As MainManager does once the level's last body is done.
-        New_CompleteUI ui = Utils.LoadPrefabs("CompleteUI").GetComponent<New_CompleteUI>();
-        ui.Init();
-        return ui;
+        Open("MainScene");
+        Host.Run(1.5f);
+        Assert.True(Host.Click("MainUI(Clone)/play"));
+        Host.Run(1.2f);
+        Assert.Equal("RubBack", Host.ActiveScene);
+        Assert.Equal(1, LevelData.Instance.playLevel);
+        Host.Run(1f);
+        Shift.Rows(9, 5f);
+        Host.Run(1.2f);
+        Shift.Rows(9, 5f);
+        for (int i = 0; i < 30 && GameObject.Find("CompleteUI(Clone)") == null; i++) Host.Step(0.1f);
+        Assert.False(Shift.Shown("Canvas/Settle"));
+        return GameObject.Find("CompleteUI(Clone)").transform;
     }
 
     [Fact]
     public void J40_level_complete_pays_raises_the_level_fills_the_bar_and_returns_to_the_map()
     {
         SaveGame(1, 0);
-        Open("RubBack");
-        New_CompleteUI done = Complete();
-        Transform t = done.transform;
+        Transform t = PlayDay1();
         Assert.Equal(100, Data.GetCoins());
         Assert.Equal(2, Data.GetLevel());
         Assert.Equal("第1天", t.Find("day").GetComponent<Text>().text);
@@ -270,10 +280,10 @@ public class StoryTests : EngineTest
     [Fact]
     public void J40_a_full_skin_bar_grants_the_next_skin_and_all_skins_keep_it_full()
     {
-        SaveGame(6, 0, d => { for (int i = 0; i < 4; i++) d.AddSkinPro(); });
-        Open("RubBack");
-        Transform t = Complete().transform;
-        Assert.Equal(125, Data.GetCoins());
+        // Level 31 plays day 1 again (the days repeat every 30 levels) and pays 100 + 5 a level.
+        SaveGame(31, 0, d => { for (int i = 0; i < 4; i++) d.AddSkinPro(); });
+        Transform t = PlayDay1();
+        Assert.Equal(250, Data.GetCoins());
         Assert.Equal(0, Data.SkinPro);
         Assert.Equal(2, Data.GetSkinStatus(0));
         Host.Run(2f);
@@ -283,16 +293,18 @@ public class StoryTests : EngineTest
         Assert.True(Host.Click("CompleteUI(Clone)/GetSkin/skip"));
         Assert.True(t.Find("GetCoin/no").gameObject.activeSelf);
         Assert.Equal(2, GameData.Load().GetSkinStatus(0));
+        Assert.True(Host.Click("CompleteUI(Clone)/GetCoin/no"));
+        Host.Run(1.7f);
+        Assert.Equal("MainScene", Host.ActiveScene);
 
         // Every skin owned: the bar stays full and the level's coins are paid as before.
         Host.Reset();
-        SaveGame(7, 0, d => { for (int i = 0; i < 8; i++) d.SetSkinStatus(i, 3); });
-        Open("RubBack");
-        t = Complete().transform;
+        SaveGame(31, 0, d => { for (int i = 0; i < 8; i++) d.SetSkinStatus(i, 3); });
+        t = PlayDay1();
         Assert.Equal("100%", t.Find("ratio").GetComponent<Text>().text);
         Assert.Equal(0, Data.SkinPro);
-        Assert.Equal(130, Data.GetCoins());
-        Assert.Equal(8, Data.GetLevel());
+        Assert.Equal(250, Data.GetCoins());
+        Assert.Equal(32, Data.GetLevel());
         Assert.Empty(Host.Errors);
     }
 }
