@@ -34,8 +34,7 @@ namespace UnityEngine
 
         public Coroutine StartCoroutine(IEnumerator routine)
         {
-            if (!gameObject.activeInHierarchy)
-                throw new InvalidOperationException("Coroutine couldn't be started because the game object '" + name + "' is inactive!");
+            if (!gameObject.activeInHierarchy) return Inactive();
             return Host.StartCoroutine(this, routine, null);
         }
 
@@ -43,9 +42,15 @@ namespace UnityEngine
         {
             MethodInfo m = Host.FindMethod(GetType(), methodName);
             if (m == null) throw new MissingMethodException(GetType().Name, methodName);
-            if (!gameObject.activeInHierarchy)
-                throw new InvalidOperationException("Coroutine couldn't be started because the game object '" + name + "' is inactive!");
+            if (!gameObject.activeInHierarchy) return Inactive();
             return Host.StartCoroutine(this, (IEnumerator)m.Invoke(this, null), methodName);
+        }
+
+        /// <summary>The engine logs an error and starts nothing on an inactive object; the caller goes on.</summary>
+        Coroutine Inactive()
+        {
+            Debug.LogError("Coroutine couldn't be started because the game object '" + name + "' is inactive!");
+            return null;
         }
 
         public void StopCoroutine(Coroutine routine) { if (routine != null) routine.stopped = true; }
