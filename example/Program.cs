@@ -99,7 +99,8 @@ public static class Program
     static void Print(string what)
     {
         string Text(string path) => GameObject.Find("Canvas")?.transform.Find(path)?.GetComponent<Text>()?.text ?? "-";
-        Console.WriteLine($"{what}: coins {Text("Common/bg/money/moneyText")}, level {Text("StartGame/level/Text")}, " +
+        Console.WriteLine(Text("Common/bg/money/moneyText") == "-" ? $"{what}: scene {Host.ActiveScene}"
+            : $"{what}: coins {Text("Common/bg/money/moneyText")}, level {Text("StartGame/level/Text")}, " +
             $"title {Text("Common/bg/title/name")} {Text("Common/bg/title/level")}, buff {Text("Common/bg/buff/buffText")}, " +
             $"stamina {ES3.Load("tili", 60)}, scene {Host.ActiveScene}");
         if (GameObject.Find("CompleteUI(Clone)")?.transform is Transform done) Console.WriteLine($"  level complete: {done.Find("day").GetComponent<Text>().text}, " +
