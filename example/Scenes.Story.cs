@@ -162,7 +162,7 @@ CompleteUI/skins
             infoGrop=CompleteUI/info; coin_adsbtn=CompleteUI/GetCoin/ads; coin_noadsbtn=CompleteUI/GetCoin/no; gift_adsbtn=CompleteUI/GetSkin/gift;
             gift_noadsbtn=CompleteUI/GetSkin/skip; coin_noADS_Btn=CompleteUI/noAds; skinPos=CompleteUI/skinPos; giftBox=CompleteUI/giftBox;
             skinGroup=CompleteUI/skins; coinAniGroup=CompleteUI/coinAni; partiList=CompleteUI/p0|CompleteUI/p1");
-        typeof(New_Text).GetField("TID", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(done.Get<New_Text>("CompleteUI/title"), "TID_11");
+        Serialized(done.Get<New_Text>("CompleteUI/title"), "TID", "TID_11");
         Clips(done.Get<Animator>("CompleteUI/coinAni"), ("Complete_CoinAni", 1f, ""));
         Host.Resources["CompleteUI"] = done.Prefab("CompleteUI");
     }

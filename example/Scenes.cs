@@ -606,7 +606,7 @@ guest/steam: ParticleSystem");
 
         var street = b.Get<CreateNPC>("Street");
         foreach (string corner in new[] { "leftDown", "rightUp" })
-            typeof(CreateNPC).GetField(corner, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(street, b["Street/" + corner].transform);
+            Serialized(street, corner, b["Street/" + corner].transform);
         b.Get<QiantaiAnima>("Scene/qiantai/clerk").animaCount = 3;
         b.Get<RobotMove>("Robot").moveArea = b["RobotArea"].transform;
     }
