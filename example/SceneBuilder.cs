@@ -14,7 +14,6 @@ public class SceneBuilder
 {
     readonly Dictionary<string, GameObject> made = new Dictionary<string, GameObject>();
     readonly List<GameObject> roots = new List<GameObject>();
-    readonly List<GameObject> inactive = new List<GameObject>();
 
     public static SceneBuilder Build(string spec)
     {
@@ -29,7 +28,7 @@ public class SceneBuilder
             if (path.Contains("#")) { tag = path.Substring(path.IndexOf('#') + 1); path = path.Substring(0, path.IndexOf('#')); }
             GameObject go = b.Make(path);
             if (tag != null) go.tag = tag;
-            if (off) b.inactive.Add(go);
+            if (off) go.SetActive(false);
             if (parts.Length > 1)
                 foreach (string c in parts[1].Split(',').Select(x => x.Trim()).Where(x => x.Length > 0))
                     if (go.GetComponent(FindType(c)) == null) go.AddComponent(FindType(c));
@@ -62,18 +61,9 @@ public class SceneBuilder
     public IEnumerable<GameObject> Roots => roots;
     public T Get<T>(string path) => made[path].GetComponent<T>();
 
-    /// <summary>The built objects as a prefab (an asset outside the scene): those marked "-" are
-    /// left inactive; returns the object at the root path.</summary>
-    public GameObject Prefab(string root)
-    {
-        foreach (GameObject go in inactive) go.SetActive(false);
-        return made[root];
-    }
-
     /// <summary>Puts the objects into the scene: Awake and OnEnable run, Start on the next frame.</summary>
     public SceneBuilder Load()
     {
-        foreach (GameObject go in inactive) go.SetActive(false);
         Host.Load(roots.ToArray());
         return this;
     }

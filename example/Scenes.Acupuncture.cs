@@ -44,7 +44,7 @@ PinScene_Body/back#PinCollider: BoxCollider
         var back = body.Get<BoxCollider>("PinScene_Body/back");
         back.size = new Vector3(0.4f, 0.1f, 0.3f);
         back.isTrigger = true;
-        Host.Resources["PinMode/PinScene_Body"] = body.Prefab("PinScene_Body");
+        Host.Resources["PinMode/PinScene_Body"] = body["PinScene_Body"];
         Host.Resources["PinMode/PinUI"] = SceneBuilder.Build("PinUI: Canvas\nPinUI/bar/fill: Image\nPinUI/hint")["PinUI"];
 
         // The pin: 3 cm long from its tip (its first child, the centre of mass) up; it rests

@@ -132,7 +132,7 @@ CompleteUI/skins
             Area1_Slot7_2=New_MainScene/Area1/S7/V2/C0/G0; landlord=New_MainScene/Area2/S4/V2/C0/G0; robber=New_MainScene/Area2/S8/V2/C0/G0;
             Area3_Slot2_1=New_MainScene/Area3/S2/V1/C0/G0; Area3_Slot4_2=New_MainScene/Area3/S4/V2/C0/G0;
             Area3_Slot6_1=New_MainScene/Area3/S6/V1/C0; Area3_Slot6_2=New_MainScene/Area3/S6/V2/C0/G0");
-        Host.Resources["New_MainScene"] = map.Prefab("New_MainScene");
+        Host.Resources["New_MainScene"] = map["New_MainScene"];
 
         SceneBuilder ui = SceneBuilder.Build(MainUI);
         string Each(string format) => string.Join("|", Enumerable.Range(0, 3).Select(i => string.Format(format, i)));
@@ -146,7 +146,7 @@ CompleteUI/skins
         ui.Get<Hand>("MainUI/playHand").trans = ui.Get<RectTransform>("MainUI/play");
         ui.Get<Hand>("MainUI/eventHand").trans = ui.Get<RectTransform>("MainUI/event");
         ui.Get<Hand>("MainUI/eventHand").isEvent = true;
-        Host.Resources["MainUI"] = ui.Prefab("MainUI");
+        Host.Resources["MainUI"] = ui["MainUI"];
 
         SceneBuilder talk = SceneBuilder.Build("TalkUI: RectTransform, TalkControl\nTalkUI/text: Text\nTalkUI/hand: Image");
         Inspect(talk.Get<TalkControl>("TalkUI"), talk, "text=TalkUI/text; hand=TalkUI/hand");
@@ -164,7 +164,7 @@ CompleteUI/skins
             skinGroup=CompleteUI/skins; coinAniGroup=CompleteUI/coinAni; partiList=CompleteUI/p0|CompleteUI/p1");
         Serialized(done.Get<New_Text>("CompleteUI/title"), "TID", "TID_11");
         Clips(done.Get<Animator>("CompleteUI/coinAni"), ("Complete_CoinAni", 1f, ""));
-        Host.Resources["CompleteUI"] = done.Prefab("CompleteUI");
+        Host.Resources["CompleteUI"] = done["CompleteUI"];
     }
 
     /// <summary>Builds the story map; Load() puts it in the scene.</summary>
