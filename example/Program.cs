@@ -59,7 +59,7 @@ public static class Program
 
         foreach (string step in list)
         {
-            string how = step.Contains(':') && !step.StartsWith("Canvas") ? step.Substring(0, step.IndexOf(':')) : "";
+            string how = new[] { "tap", "hold", "drag" }.FirstOrDefault(h => step.StartsWith(h + ":")) ?? "";
             string path = how.Length > 0 ? step.Substring(how.Length + 1) : step;
             GameObject go = GameObject.Find(path);
             bool done = true;

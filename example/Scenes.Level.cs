@@ -524,7 +524,8 @@ View: PlayViewChange
         SceneBuilder c = SceneBuilder.Build($@"
 {name}: CuppingController, BoxCollider, Rigidbody
 -{name}/Paint
--{name}/knife/knife
+-{name}/knife
+{name}/knife/knife
 {name}/knife/target
 {name}/knifePath/a
 {name}/knifePath/b

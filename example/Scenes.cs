@@ -6,8 +6,7 @@ using UnityEngine.UI;
 /// <summary>
 /// The scenes' objects that the engine would load from the game's scene files, as SceneBuilder
 /// lists: only the objects the scripts look up (GameObject.Find, transform.Find, GetChild,
-/// GetComponent, tags) and the inspector fields they read. Tests and the example share them; a
-/// test of another job may append its own lines to a list.
+/// GetComponent, tags) and the inspector fields they read. Tests and the example share them.
 /// </summary>
 public static partial class Scenes
 {

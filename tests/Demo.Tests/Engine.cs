@@ -20,6 +20,7 @@ public abstract class EngineTest : IDisposable
         Application.persistentDataPath = saveDir;
         Application.systemLanguage = SystemLanguage.Chinese;
         Host.Reset();
+        UnityEngine.Random.InitState(0);   // each test draws the same numbers on every run
         // A new start of the program: the game's own caches are empty again.
         Utils.prefabsDic.Clear();
         Utils.spriteDic.Clear();

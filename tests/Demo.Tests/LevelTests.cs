@@ -81,6 +81,9 @@ public static class Shift
         data.parameter2Array[level - 1] = plays.Select(p => p.Select(_ => -1).ToArray()).ToArray();
     };
 
+    /// <summary>How many treatments have ended: each end starts a round of the upsell bar, counted in sellCount.</summary>
+    public static int Ends => NewCellManager.Instance.sellCount;
+
     /// <summary>An object of the scene by its path, shown or hidden.</summary>
     public static GameObject Find(string path)
     {

@@ -12,7 +12,6 @@ using Xunit;
 public class MiniGameTests : EngineTest
 {
     /// <summary>Treatments ended so far: each end opens the upsell bar or the bill once.</summary>
-    static int Ends => NewCellManager.Instance.sellCount;
     static float Fill => Shift.Find("Canvas/Progress/fill").GetComponent<Image>().fillAmount;
     static float Top(string path) => Shift.Find(path).GetComponent<Collider>().bounds.center.y + Shift.Find(path).GetComponent<Collider>().bounds.size.y / 2;
     static float Ratio(string path) => Shift.Find(path).GetComponent<P3dChannelCounter>().RatioA;
@@ -59,14 +58,14 @@ public class MiniGameTests : EngineTest
         int rolled = total - Mud.childCount;
         Assert.InRange(rolled, 1, total - 5);
         Assert.Equal((float)rolled / total, Fill, 2);
-        Assert.Equal(0, Ends);
+        Assert.Equal(0, Shift.Ends);
         Shift.Rows(9, 5f);
         Host.Run(1.2f);
         Assert.False(Mud.gameObject.activeSelf);
-        Assert.Equal(1, Ends);
+        Assert.Equal(1, Shift.Ends);
         Assert.True(Shift.Shown("Canvas/Settle")); // the level's one treatment: the bill
         Host.Run(20f);
-        Assert.Equal(1, Ends);
+        Assert.Equal(1, Shift.Ends);
         Assert.Empty(Host.Errors);
     }
 
@@ -90,7 +89,7 @@ public class MiniGameTests : EngineTest
         Host.Run(1.2f);
         Shift.Rows(9, 5f);
         Host.Run(20f);
-        Assert.Equal(1, Ends);
+        Assert.Equal(1, Shift.Ends);
         Assert.True(Shift.Shown("Canvas/NewSell"));
         Assert.Empty(Host.Errors);
     }
@@ -129,9 +128,9 @@ public class MiniGameTests : EngineTest
             Assert.Equal(i, Burst());
         }
         Assert.Equal(1f, Fill, 3);
-        Assert.Equal(0, Ends);
+        Assert.Equal(0, Shift.Ends);
         Host.Run(2.5f);
-        Assert.Equal(1, Ends);
+        Assert.Equal(1, Shift.Ends);
         Assert.False(Shift.Shown("Canvas/Progress"));
         Assert.Empty(Host.Errors);
     }
@@ -152,7 +151,7 @@ public class MiniGameTests : EngineTest
             Host.Run(1.8f);
         }
         Host.Run(1f);
-        Assert.Equal(1, Ends);
+        Assert.Equal(1, Shift.Ends);
         Assert.Empty(Host.Errors);
     }
 
@@ -200,11 +199,11 @@ public class MiniGameTests : EngineTest
         Shift.Rows(9, 5f, 1, t =>
         {
             if (clean < 0 && Ratio(Bath + "person") <= 0.005f) clean = t;
-            if (ended < 0 && Ends == 1) ended = t;
+            if (ended < 0 && Shift.Ends == 1) ended = t;
         });
         Assert.InRange(ended - clean, 0.9f, 1.2f); // the body counted clean, the job ends a second later
         Host.Run(12f);
-        Assert.Equal(1, Ends);
+        Assert.Equal(1, Shift.Ends);
         Assert.Empty(Host.Errors);
     }
 
@@ -225,7 +224,7 @@ public class MiniGameTests : EngineTest
         Host.Run(1.1f);
         Shift.Rows(9, 5f);
         Host.Run(10f);
-        Assert.Equal(1, Ends);
+        Assert.Equal(1, Shift.Ends);
         Assert.Empty(Host.Errors);
     }
 
@@ -270,7 +269,7 @@ public class MiniGameTests : EngineTest
         Assert.Equal("jiaoshui", back.state);
         Assert.Contains("tongku", pluck.animator.triggers);
         Host.Run(1.2f);
-        Assert.Equal(1, Ends);
+        Assert.Equal(1, Shift.Ends);
         Assert.Same(back.transform, hairs.parent);
         Assert.Empty(Host.Errors);
     }

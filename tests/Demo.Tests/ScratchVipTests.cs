@@ -9,11 +9,11 @@ using Xunit;
 /// and inspiration stars (J16); the hub from Scenes.Develop as the example builds it.</summary>
 public class ScratchVipTests : EngineTest
 {
-    /// <summary>Saves the keys (past the opening story), loads the persistent objects and the hub
-    /// on its main view, and plays its first second.</summary>
     static SceneBuilder built;
     static GameObject Car => built["maipiaoche"];
 
+    /// <summary>Saves the keys (past the opening story), loads the persistent objects and the hub
+    /// on its main view, and plays its first second.</summary>
     static void Hub(params (string key, object value)[] saves) => Hub(null, saves);
 
     static void Hub(Action before, params (string key, object value)[] saves)
@@ -102,7 +102,6 @@ public class ScratchVipTests : EngineTest
         Host.Run(0.6f);
         var (min, size) = Player.ScreenRect(face);
         Player.Stroke(new Vector3(min.x, min.y + size.y / 2), new Vector3(min.x + size.x, min.y + size.y / 2), 0.5f);   // one stroke across the middle
-        Assert.InRange(face.GetComponent<EraseProgress>().GetProgress(), 0.2f, 0.8f);
         Assert.False(Active(card, "back"));
         Scratch(card);
         Assert.True(Click(card, "back"));

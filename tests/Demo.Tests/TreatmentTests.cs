@@ -15,7 +15,6 @@ using static MiniGameLevel;
 public class TreatmentTests : EngineTest
 {
     /// <summary>Treatments ended so far: each end opens the upsell bar or the bill once.</summary>
-    static int Ends => NewCellManager.Instance.sellCount;
     static Image Fill => GameObject.Find("Canvas").transform.Find("Progress/fill").GetComponent<Image>();
 
     /// <summary>The finger pressed at one point, moved to another in most of the time given and
@@ -86,14 +85,14 @@ public class TreatmentTests : EngineTest
         }
         Assert.Equal(0, mgr.finishCount);
         Host.Run(2.4f);
-        Assert.Equal(0, Ends);
+        Assert.Equal(0, Shift.Ends);
         Host.Run(0.5f);
-        Assert.Equal(1, Ends); // one completion, into the upsell bar
+        Assert.Equal(1, Shift.Ends); // one completion, into the upsell bar
         Assert.True(Shift.Shown("Canvas/NewSell"));
         Host.Run(3f);
         Assert.All(Cups(mgr), c => Assert.False(c.gameObject.activeSelf));
         Assert.True(mgr.animators[0].GetComponentInChildren<P3dGraduallyFade>().enabled);
-        Assert.Equal(1, Ends);
+        Assert.Equal(1, Shift.Ends);
         Assert.Empty(Host.Errors);
     }
 
@@ -127,7 +126,7 @@ public class TreatmentTests : EngineTest
         Host.Run(1f);
         Assert.Equal(0f, bulge.localPosition.y, 3);
         Host.Run(5f);
-        Assert.Equal(1, Ends);
+        Assert.Equal(1, Shift.Ends);
         Assert.Empty(Host.Errors);
     }
 
@@ -172,12 +171,12 @@ public class TreatmentTests : EngineTest
         Stroke(-300);
         Assert.False(Fill.transform.parent.gameObject.activeSelf);
         Assert.True(Shift.Find(Guasha + "finishFx").GetComponent<ParticleSystem>().isPlaying);
-        Assert.Equal(0, Ends);
+        Assert.Equal(0, Shift.Ends);
         Host.Run(2.1f);
-        Assert.Equal(1, Ends);
+        Assert.Equal(1, Shift.Ends);
         Host.Run(2f);
         Assert.Equal(Vector3.zero, board.localScale);
-        Assert.Equal(1, Ends);
+        Assert.Equal(1, Shift.Ends);
         Assert.Empty(Host.Errors);
     }
 
@@ -194,7 +193,7 @@ public class TreatmentTests : EngineTest
         Assert.False(Shift.Find(Guasha + "guashaban/Paint1").activeSelf);
         Assert.True(GameObject.Find("shiqi(Clone)").GetComponent<ParticleSystem>().main.loop);
         Host.Run(3f);
-        Assert.Equal(0, Ends);
+        Assert.Equal(0, Shift.Ends);
         Assert.Empty(Host.Errors);
     }
 
@@ -241,9 +240,9 @@ public class TreatmentTests : EngineTest
             if (hits < total) Assert.Equal((float)hits / total, Fill.fillAmount, 3);
         }
         Assert.Equal(total, mgr.animator.triggers.Count(t => t == "tongku"));
-        Assert.Equal(0, Ends);
+        Assert.Equal(0, Shift.Ends);
         Host.Run(1.1f);
-        Assert.Equal(1, Ends);
+        Assert.Equal(1, Shift.Ends);
         Assert.False(Fill.transform.parent.gameObject.activeSelf);
         Assert.True(Shift.Find(Pins + "step1fx").GetComponent<ParticleSystem>().isPlaying);
         Assert.Empty(Host.Errors);
@@ -282,7 +281,7 @@ public class TreatmentTests : EngineTest
         Host.Run(0.2f);
         Fire(last); // a second pin already on its way when the last stone goes
         Host.Run(3f);
-        Assert.Equal(1, Ends);
+        Assert.Equal(1, Shift.Ends);
         Assert.Empty(Host.Errors);
     }
 
@@ -325,14 +324,14 @@ public class TreatmentTests : EngineTest
         Transform lump = Part("lump").transform;
         Slide(new Vector3(540, 500), new Vector3(540, 610), 0.3f); // the laser down onto the growth
         StepUntil(() => lump.localScale == Vector3.zero, 4f);
-        Assert.Equal(0, Ends);
+        Assert.Equal(0, Shift.Ends);
         Host.Run(1.6f);
-        Assert.Equal(1, Ends);
+        Assert.Equal(1, Shift.Ends);
         Host.Run(0.5f);
         Assert.True(mainCamera.activeSelf);
         Assert.Equal(60f, cam.GetComponent<Camera>().fieldOfView, 2);
         Host.Run(2f);
-        Assert.Equal(1, Ends);
+        Assert.Equal(1, Shift.Ends);
         Assert.Empty(Host.Errors);
     }
 }
