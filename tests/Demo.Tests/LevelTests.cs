@@ -324,13 +324,14 @@ public class LevelTests : EngineTest
     [Fact]
     public void Bill_pays_by_tool_level_and_exp_then_doubles_by_ad()
     {
-        // title 2 level 1: one pimple treatment of three pits
-        Shift.Start(2, 1, null, ("toolLevel1", 3), ("toolExp1", 5));
+        // title 2 level 1: one pimple treatment of three pits; the hub's first item built
+        Shift.Start(2, 1, null, ("toolLevel1", 3), ("toolExp1", 5), ("equip0_0", true));
         PlayPox();
         // 100 x (1.4 for level 3 + 0.02 x 5 exp)
-        Assert.Equal("150", Shift.Bill("down/Normal/Reward"));
+        Assert.Equal("150", Shift.Bill("down/Buff/Reward"));
+        Assert.Equal("153", Shift.Bill("down/Normal/Reward")); // by the hub's build buff, x 1.02
         Assert.Equal("+3", Shift.Bill("down/Normal/star"));
-        Assert.Equal(150 + 150, ES3.Load("money", 0));
+        Assert.Equal(150 + 153, ES3.Load("money", 0));
         Assert.Equal(3, ES3.Load("titleExp", 0));
         Assert.Equal(6, ES3.Load("toolExp1", 0));
         Assert.Equal(-1, ES3.Load("ticketRemainPerson", 0));
@@ -338,11 +339,11 @@ public class LevelTests : EngineTest
         const string twice = "Canvas/Settle/bg/Mask/CheckList/down/DoubleClaim";
         Host.Click(twice); // no ad ready
         Host.Run(0.5f);
-        Assert.Equal(300, ES3.Load("money", 0));
+        Assert.Equal(303, ES3.Load("money", 0));
         Together.TGSDK.SetAdReady(true);
         Host.Click(twice);
         Host.Run(0.6f);
-        Assert.Equal(450, ES3.Load("money", 0));
+        Assert.Equal(456, ES3.Load("money", 0));
         Assert.Equal(6, ES3.Load("titleExp", 0));
         Assert.Equal(2, ES3.Load("star", 0));
         Assert.Equal("Develop", Host.ActiveScene);
