@@ -12,11 +12,12 @@ using UnityEngine;
 /// </summary>
 public static partial class Scenes
 {
-    /// <summary>The scene: the camera, whose clips fly over area 1 on the first launch, and MSMgr,
-    /// which loads the map and its UI.</summary>
+    /// <summary>The scene: the camera, whose clips fly over area 1 on the first launch, MSMgr,
+    /// which loads the map and its UI, and the canvas the tips show on.</summary>
     public const string MainScene = @"
 Main Camera#MainCamera: Camera, MobileTouchCamera, Animator, New_CameraAni
 MSMgr: MSMgr
+Canvas: Canvas
 ";
 
     /// <summary>The map: child 0 holds the areas' actors, children 1-3 the areas' ten slots, each

@@ -64,13 +64,13 @@ public class New_CompleteUI : MonoBehaviour
         {
             newPro = Global.ins.data.SkinPro;
             getNewSkin = Global.ins.data.AddSkinPro();
-            if (getNewSkin) Global.ins.data.CheckGetSkin(out int skinType);
             StartCoroutine(Ani(newPro, getNewSkin));
         }
         else
         {
             GiftBoxRatio.text = "100%";
             proMask.fillAmount = 1;
+            StartCoroutine(Ani(newPro, getNewSkin));
         }
 
         // The day label uses the level before AddLevel below, while the coroutine reads the level
@@ -81,6 +81,12 @@ public class New_CompleteUI : MonoBehaviour
         Global.ins.data.Save();
 
         Coin_ADSBtn.onClick.AddListener(() => {
+            TGManager.Instance.ShowAd(() => { }, () =>
+            {
+                Global.ins.data.AddCoins(getCoin * 2);
+                Global.ins.data.Save();
+                NoAdsBtnFunc(getCoin * 3);
+            });
         });
 
         Coin_NOADSBtn.onClick.AddListener(() => {
@@ -89,6 +95,12 @@ public class New_CompleteUI : MonoBehaviour
 
         Gift_ADSBtn.onClick.AddListener(() =>
         {
+            TGManager.Instance.ShowAd(() => { }, () =>
+            {
+                Global.ins.data.CheckGetSkin(out int skinType);
+                Global.ins.data.Save();
+                SkipGiftBtn.onClick.Invoke();
+            });
         });
 
         SkipGiftBtn.onClick.AddListener(() =>
@@ -127,7 +139,7 @@ public class New_CompleteUI : MonoBehaviour
         float ratio = lastSkillPro / 5f * 100;
         GiftBoxRatio.text = ((int)ratio) + "%";
         proMask.fillAmount = ratio / 100;
-        float curValue = getNewSkin ? 100 : Global.ins.data.SkinPro / 5f * 100;
+        float curValue = getNewSkin || lastSkillPro == 5 ? 100 : Global.ins.data.SkinPro / 5f * 100;
         float temp = ratio;
         float time = 0;
 

@@ -34,6 +34,7 @@ public class New_MainUI : MonoBehaviour
     [SerializeField] private Text AddCoinADS_Btn_Text;
     [SerializeField] private List<GameObject> buyGroupList;
     [SerializeField] private List<GameObject> freeGroupList;
+    private int adCoins;
 
     public void Init()
     {
@@ -66,6 +67,7 @@ public class New_MainUI : MonoBehaviour
         });
 
         AddCoinADS_Btn.onClick.AddListener(() => {
+            TGManager.Instance.ShowAd(() => { }, AddAdCoins);
         });
 
         eventBtn.onClick.AddListener(() => {
@@ -99,7 +101,7 @@ public class New_MainUI : MonoBehaviour
                         buyBtnText[i].text = selectData.cost[i].ToString();
                     }
                     AddCoinADS_Btn.gameObject.SetActive(min != 0);
-                    AddCoinADS_Btn_Text.text = "+" + Utils.CountCoins(min - Global.ins.data.GetCoins());
+                    AddCoinADS_Btn_Text.text = "+" + (adCoins = Utils.CountCoins(min - Global.ins.data.GetCoins()));
                 }
                 else
                 {
@@ -113,7 +115,7 @@ public class New_MainUI : MonoBehaviour
                     if (Global.ins.data.GetCoins() < selectData.cost[0])
                     {
                         eventRigthBtn.gameObject.SetActive(true);
-                        eventRightBtn_Text.text = "+" + Utils.CountCoins(selectData.cost[0] - Global.ins.data.GetCoins());
+                        eventRightBtn_Text.text = "+" + (adCoins = Utils.CountCoins(selectData.cost[0] - Global.ins.data.GetCoins()));
                     }
                 }
             });
@@ -149,7 +151,7 @@ public class New_MainUI : MonoBehaviour
 
         eventRigthBtn.onClick.AddListener(() =>
         {
-            Utils.CountCoins(Utils.devForm[Global.ins.data.CurAreaIndex][Global.ins.data.CurEventIndex - 1].cost[0] - Global.ins.data.GetCoins());
+            TGManager.Instance.ShowAd(() => { }, AddAdCoins);
         });
         
         FreshUI();
@@ -276,6 +278,18 @@ public class New_MainUI : MonoBehaviour
             Global.ins.data.AddCoins(-selectData.cost[selectIndex]);
             ClickEventBtn(selectIndex, selectData.type == 0);
         }
+    }
+
+    /// <summary>
+    /// The ad's coins, as the add-coin button shows them; the purchase buttons are set again for the
+    /// new balance.
+    /// </summary>
+    private void AddAdCoins()
+    {
+        Global.ins.data.AddCoins(adCoins);
+        Global.ins.data.Save();
+        FreshUI();
+        eventBtn.onClick.Invoke();
     }
 
     private void ClickEventBtn(int selectIndex, bool isBuy)

@@ -82,7 +82,7 @@ public class StoryTests : EngineTest
     }
 
     [Fact]
-    public void J39_too_few_coins_disables_an_option_until_the_coins_are_there()
+    public void J39_too_few_coins_disables_an_option_until_the_ads_coins_are_there()
     {
         SaveGame(3, 120, d => { d.NextEvent(); d.NextEvent(); }); // area 1 slot 3: a single event for 200
         Open("MainScene");
@@ -98,28 +98,33 @@ public class StoryTests : EngineTest
         Assert.True(UI("ev/right").activeSelf);
         Assert.Equal("+200", Txt("ev/right/t"));
         Assert.False(Host.Click("MainUI(Clone)/ev/left"));
-        Assert.True(Host.Click("MainUI(Clone)/ev/close"));
 
-        // With the coins there (a save of 450), the event is bought.
-        Host.Reset();
-        SaveGame(3, 450, d => { d.NextEvent(); d.NextEvent(); });
-        Open("MainScene");
-        Host.Run(1.5f);
-        Host.Click("MainUI(Clone)/event");
-        Host.Run(0.3f);
+        // No ad ready: the tip, the coins unchanged; an ad gives the 200 its button shows.
+        Assert.True(Host.Click("MainUI(Clone)/ev/right"));
+        Assert.Contains(GameObject.Find("Canvas").GetComponentsInChildren<Text>(), x => x.text == "广告未准备好");
+        Assert.Equal(120, Data.GetCoins());
+        Together.TGSDK.SetAdReady(true);
+        Assert.True(Host.Click("MainUI(Clone)/ev/right"));
+        Host.Run(0.5f);
+        Assert.Equal(320, GameData.Load().GetCoins());
+        Assert.Equal("320", Txt("coin"));
         Assert.False(UI("ev/right").activeSelf);
         Assert.True(Host.Click("MainUI(Clone)/ev/left"));
         Host.Run(2f);
-        Assert.Equal(250, Data.GetCoins());
+        Assert.Equal(120, Data.GetCoins());
         Assert.Equal(1, Data.GetEventStatus(1, 3));
         Assert.True(Slot(1, 3, 2).activeSelf);
         Assert.Equal(4, Data.CurEventIndex);
 
-        // A three-option purchase (250, 300, 350): the dear ones stay off until the coins come.
+        // A three-option purchase (250, 300, 350): the dear ones stay off until the ad's coins come.
         Host.Click("MainUI(Clone)/event");
         Host.Run(0.3f);
-        Assert.Equal(new[] { true, false, false }, new[] { "b0", "b1", "b2" }.Select(b => UI("buy/" + b).GetComponent<Button>().interactable));
+        Assert.Equal("+200", Txt("buy/ad/t"));
+        Assert.True(Host.Click("MainUI(Clone)/buy/ad"));
+        Host.Run(0.5f);
+        Assert.Equal(new[] { true, true, false }, new[] { "b0", "b1", "b2" }.Select(b => UI("buy/" + b).GetComponent<Button>().interactable));
         Assert.True(UI("buy/ad").activeSelf);
+        Assert.Equal("+200", Txt("buy/ad/t"));
         Assert.Empty(Host.Errors);
     }
 
@@ -278,33 +283,54 @@ public class StoryTests : EngineTest
     }
 
     [Fact]
-    public void J40_a_full_skin_bar_grants_the_next_skin_and_all_skins_keep_it_full()
+    public void J40_a_full_skin_bar_gives_the_skin_by_its_ad_not_by_skip_and_the_coin_ad_pays_three_times()
     {
         // Level 31 plays day 1 again (the days repeat every 30 levels) and pays 100 + 5 a level.
         SaveGame(31, 0, d => { for (int i = 0; i < 4; i++) d.AddSkinPro(); });
         Transform t = PlayDay1();
         Assert.Equal(250, Data.GetCoins());
         Assert.Equal(0, Data.SkinPro);
-        Assert.Equal(2, Data.GetSkinStatus(0));
         Host.Run(2f);
         Assert.Equal("100%", t.Find("ratio").GetComponent<Text>().text);
         Assert.True(t.Find("GetSkin").gameObject.activeSelf);
         Host.Run(2f);
         Assert.True(Host.Click("CompleteUI(Clone)/GetSkin/skip"));
         Assert.True(t.Find("GetCoin/no").gameObject.activeSelf);
-        Assert.Equal(2, GameData.Load().GetSkinStatus(0));
-        Assert.True(Host.Click("CompleteUI(Clone)/GetCoin/no"));
+        Assert.Equal(1, GameData.Load().GetSkinStatus(0));
+
+        // The coin ad: none ready gives the tip; a ready one pays three times the level's coins.
+        Assert.True(Host.Click("CompleteUI(Clone)/GetCoin/ads"));
+        Assert.Contains(GameObject.Find("Canvas").GetComponentsInChildren<Text>(), x => x.text == "广告未准备好");
+        Assert.Equal(250, Data.GetCoins());
+        Assert.Equal("750", t.Find("GetCoin/ads/t").GetComponent<Text>().text);
+        Together.TGSDK.SetAdReady(true);
+        Assert.True(Host.Click("CompleteUI(Clone)/GetCoin/ads"));
         Host.Run(1.7f);
         Assert.Equal("MainScene", Host.ActiveScene);
+        Assert.Equal(750, GameData.Load().GetCoins());
 
-        // Every skin owned: the bar stays full and the level's coins are paid as before.
+        // The gift by ad gives the skin, then the coin buttons.
+        Host.Reset();
+        SaveGame(31, 0, d => { for (int i = 0; i < 4; i++) d.AddSkinPro(); });
+        t = PlayDay1();
+        Host.Run(4f);
+        Together.TGSDK.SetAdReady(true);
+        Assert.True(Host.Click("CompleteUI(Clone)/GetSkin/gift"));
+        Host.Step();
+        Assert.Equal(2, GameData.Load().GetSkinStatus(0));
+        Assert.True(t.Find("GetCoin/no").gameObject.activeSelf);
+
+        // Every skin owned: the bar stays full, the level's coins are paid and the coin buttons lead back.
         Host.Reset();
         SaveGame(31, 0, d => { for (int i = 0; i < 8; i++) d.SetSkinStatus(i, 3); });
         t = PlayDay1();
-        Assert.Equal("100%", t.Find("ratio").GetComponent<Text>().text);
-        Assert.Equal(0, Data.SkinPro);
         Assert.Equal(250, Data.GetCoins());
         Assert.Equal(32, Data.GetLevel());
+        Host.Run(4f);
+        Assert.Equal("100%", t.Find("ratio").GetComponent<Text>().text);
+        Assert.True(Host.Click("CompleteUI(Clone)/GetCoin/no"));
+        Host.Run(1.7f);
+        Assert.Equal("MainScene", Host.ActiveScene);
         Assert.Empty(Host.Errors);
     }
 }
