@@ -24,6 +24,7 @@ Data: DataReader
 Managers: MoneyManager, EnvironmentManager, BrandManager, EquipmentManager, ReceptionManager, ParkingManager, DressingManager, RemodelManager, MainUIManager, MouseDownManager, UIPenetrate
 Guests: CustomerManager
 Main Camera#MainCamera: Camera
+EventSystem: EventSystem
 Canvas: Canvas
 Canvas/Main/money#money: Text
 Canvas/Main/top/renwu: Button
@@ -38,7 +39,7 @@ Canvas/Main/down/offline: Button
 Canvas/Main/down/doubleBuff: Button
 Canvas/Main/down/vip: Button
 Canvas/Main/down/setting: Button
--Canvas/Board
+-Canvas/Board: Image
 Canvas/Board/bg/build: Button
 Canvas/Board/bg/marketing: Button
 Canvas/Board/bg/data: Button
@@ -75,7 +76,7 @@ Canvas/Equipment/content/upgradeValue/targetMultiple/Text: Text
 Canvas/Equipment/content/upgradeValue/progress/level: Text
 Canvas/Equipment/content/upgradeValue/progress/multiple/Text: Text
 Canvas/Equipment/content/upgradeValue/progress/fill: Image
-Canvas/Equipment/content/upgradeValue/upgrade: Button, EventTrigger
+Canvas/Equipment/content/upgradeValue/upgrade: Button, EventTrigger, Image
 Canvas/Equipment/content/upgradeValue/upgrade/price: Text
 Canvas/Equipment/content/upgradeCount/number: Text
 Canvas/Equipment/content/upgradeCount/progress/u0/on
@@ -207,6 +208,10 @@ car: Car, AIPath, AIDestinationSetter
         // Seen from above, the town's north up the screen.
         b["Main Camera"].transform.position = new Vector3(0, 80, 10);
         b["Main Camera"].transform.rotation = Quaternion.Euler(90, 0, 0);
+        // The UI over the whole screen: the board's backdrop covers the town; the income button.
+        b["Canvas"].transform.position = new Vector3(540, 960, 0);
+        ((RectTransform)b["Canvas"].transform).sizeDelta = ((RectTransform)b["Canvas/Board"].transform).sizeDelta = new Vector2(Screen.width, Screen.height);
+        ((RectTransform)b["Canvas/Equipment/content/upgradeValue/upgrade"].transform).sizeDelta = new Vector2(300, 120);
         // The street: guests walk in from the south, cars park to the west, the rooms lie north.
         b["Environment/walkArea/walkBirth/w0"].transform.position = new Vector3(0, 0, -30);
         b["Environment/walkArea/walkLeave/w0"].transform.position = new Vector3(0, 0, -40);

@@ -270,7 +270,7 @@ Canvas/OnlinePop/content/{c}") + @"
 -Canvas/OfflinePop
 " + Lines(new[] { "back: Button", "moneyRate: Text", "expRate: Text", "time: Text", "moneyReward: Text", "expReward: Text", "DoubleClaim: Button", "DoubleClaim/moneyReward: Text", "DoubleClaim/expReward: Text", "Claim: Button", "full" }, c => $@"
 Canvas/OfflinePop/content/{c}") + @"
--Canvas/ScratchPop
+-Canvas/ScratchPop: Image
 Canvas/ScratchPop/content/backBtn: Button
 Canvas/ScratchPop/content/scratch/scratchReward: Text
 Canvas/ScratchPop/content/scratch/personCount: Text
@@ -459,7 +459,7 @@ Canvas/Skill/bg/downBg/timeBtnMask
         SceneBuilder b = World.Build(Develop);
         foreach (var (path, at) in Positions) b[path].transform.position = at;
         foreach (var (name, x, z) in VisitorPlaces) b["Visitors/" + name].transform.position = new Vector3(x, 0, z + Floor);
-        ((RectTransform)b["Canvas"].transform).sizeDelta = new Vector2(Screen.width, Screen.height);
+        ((RectTransform)b["Canvas"].transform).sizeDelta = ((RectTransform)b["Canvas/ScratchPop"].transform).sizeDelta = new Vector2(Screen.width, Screen.height);
         ((RectTransform)b["Canvas/ScratchPop/content/ScratchGuide/content/one/card"].transform).sizeDelta = CardSize;
         var dm = b.Get<DevelopManager>("Managers");
         dm.mask = b.Get<Image>("Canvas/mask");

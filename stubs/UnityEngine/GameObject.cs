@@ -264,6 +264,6 @@ namespace UnityEngine
             get => new Vector2(localPosition.x, localPosition.y);
             set => localPosition = new Vector3(value.x, value.y, localPosition.z);
         }
-        public Vector2 sizeDelta = new Vector2(100, 100);
+        public Vector2 sizeDelta;
     }
 }

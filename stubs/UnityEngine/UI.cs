@@ -1,8 +1,10 @@
 // Stand-in for Unity's UI, events and event system, written for this build: buttons with their
-// click events, texts, images, the event trigger's pointer entries and the pointer-over-UI query.
-// Nothing is drawn; the driver (Host) presses buttons and sets what the pointer is over.
+// click events, texts, images, the event trigger's pointer entries and the event system: the UI
+// objects under the pointer, and PointerDown and PointerUp to the event trigger pressed. Nothing
+// is drawn; the driver (Host) presses buttons and moves the pointer.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine.Events
 {
@@ -57,7 +59,8 @@ namespace UnityEngine.EventSystems
     public class EventSystem : UIBehaviour
     {
         static EventSystem shared;
-        /// <summary>The scene's event system (one is made when the scene has none).</summary>
+        EventTrigger pressed;
+        /// <summary>The scene's event system (the last one enabled; one is made when the scene has none).</summary>
         public static EventSystem current
         {
             get
@@ -66,14 +69,41 @@ namespace UnityEngine.EventSystems
                 return shared;
             }
         }
-        /// <summary>The UI objects under the pointer, as the driver sets them.</summary>
-        public static readonly List<GameObject> pointerOver = new List<GameObject>();
+        void OnEnable() => shared = this;
 
-        public bool IsPointerOverGameObject(int pointerId) => pointerOver.Exists(g => g != null && g.activeInHierarchy);
-        public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults)
+        /// <summary>The active UI objects under a screen point, the last drawn first: each with an
+        /// enabled Graphic (Image, Text) on a RectTransform under a Canvas whose rectangle on screen
+        /// (its position the centre in pixels, sizeDelta by its scale) holds the point.</summary>
+        static List<GameObject> Under(Vector2 p)
         {
-            foreach (GameObject g in pointerOver)
-                if (g != null && g.activeInHierarchy) raycastResults.Add(new RaycastResult { gameObject = g });
+            bool OnCanvas(Transform t) => t != null && (t.GetComponent<Canvas>() != null || OnCanvas(t.parent));
+            return Host.AllSceneObjects().Where(g => g.activeInHierarchy && g.transform is RectTransform r
+                && g.GetComponent<UI.Graphic>() is UI.Graphic graphic && graphic.enabled && OnCanvas(r)
+                && Math.Abs(p.x - r.position.x) * 2 < r.sizeDelta.x * Math.Abs(r.lossyScale.x)
+                && Math.Abs(p.y - r.position.y) * 2 < r.sizeDelta.y * Math.Abs(r.lossyScale.y)).Reverse().ToList();
+        }
+
+        public bool IsPointerOverGameObject(int pointerId) => Under(Input.mousePosition).Count > 0;
+        public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults) =>
+            raycastResults.AddRange(Under(eventData.position).Select(g => new RaycastResult { gameObject = g }));
+
+        /// <summary>The input module's work: a press over UI sends PointerDown to the nearest
+        /// EventTrigger on the object under it or its parents, its release PointerUp to the same.</summary>
+        void Update()
+        {
+            if (Input.GetMouseButtonDown(0))
+            {
+                pressed = null;
+                for (Transform t = Under(Input.mousePosition).FirstOrDefault()?.transform; t != null && pressed == null; t = t.parent)
+                    pressed = t.GetComponent<EventTrigger>();
+                pressed?.Execute(EventTriggerType.PointerDown);
+            }
+            if (Input.GetMouseButtonUp(0) && pressed != null)
+            {
+                EventTrigger up = pressed;
+                pressed = null;
+                up.Execute(EventTriggerType.PointerUp);
+            }
         }
     }
 
@@ -89,8 +119,7 @@ namespace UnityEngine.EventSystems
         }
         public List<Entry> triggers = new List<Entry>();
 
-        /// <summary>The driver's press or release on this object.</summary>
-        public void Send(EventTriggerType type)
+        internal void Execute(EventTriggerType type)
         {
             foreach (Entry e in triggers.ToArray())
                 if (e.eventID == type) e.callback.Invoke(new PointerEventData(EventSystem.current));

@@ -1,6 +1,5 @@
 using System.Linq;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
@@ -106,10 +105,10 @@ public class FacilityTests : EngineTest
         }
         Tap(shower, shower + new Vector3(10, 0, 0));
         Assert.False(equipment.activeSelf);
-        EventSystem.pointerOver.Add(GameObject.Find("Canvas/Main/top/renwu"));
+        Host.Click("Canvas/Main/top/shuju");   // the board's backdrop over the town takes the tap
         Tap(shower, shower);
         Assert.False(equipment.activeSelf);
-        EventSystem.pointerOver.Clear();
+        Host.Click("Canvas/Board/bg/back");
         Tap(shower, shower + new Vector3(2, 0, 0));
         Assert.True(equipment.activeSelf);
         Assert.Equal("男淋浴头1", TextAt("Canvas/Equipment/content/name/name"));
@@ -128,10 +127,7 @@ public class FacilityTests : EngineTest
         double before = EquipmentManager.Instance.GetIncome(0);
         Assert.Equal("1", TextAt("Canvas/Equipment/content/upgradeValue/progress/level"));
         Assert.Equal("等级 25", TextAt("Canvas/Equipment/content/upgradeValue/targetLevel"));
-        var hold = GameObject.Find("Canvas/Equipment/content/upgradeValue/upgrade").GetComponent<EventTrigger>();
-        hold.Send(EventTriggerType.PointerDown);
-        Host.Run(0.4f);
-        hold.Send(EventTriggerType.PointerUp);
+        Player.Hold(GameObject.Find("Canvas/Equipment/content/upgradeValue/upgrade"), 0.4f);
         int level = ES3.Load("equipmentLevel0", 1);
         Assert.Equal(4, level);   // a purchase at 0, 0.15 s and 0.3 s
         Host.Run(1f);
@@ -163,10 +159,7 @@ public class FacilityTests : EngineTest
 
         // Nothing left: the next unit and a held income button only show tips.
         Host.Click("Canvas/Equipment/content/upgradeCount/upgrade");
-        var hold = GameObject.Find("Canvas/Equipment/content/upgradeValue/upgrade").GetComponent<EventTrigger>();
-        hold.Send(EventTriggerType.PointerDown);
-        Host.Run(0.2f);
-        hold.Send(EventTriggerType.PointerUp);
+        Player.Hold(GameObject.Find("Canvas/Equipment/content/upgradeValue/upgrade"), 0.2f);
         Assert.Equal(2, EquipmentManager.Instance.GetEquipmentCount(0));
         Assert.Equal(1, ES3.Load("equipmentLevel0", 1));
         Assert.Equal(3, Tips);

@@ -234,7 +234,7 @@ public class MudFemaleBathTests : EngineTest
         Host.Run(3f);
         Assert.False(car.activeSelf);
 
-        GameObject.Find("Main Camera").transform.position = b["Cameras/female"].transform.position;   // the player's pan to the bath
+        Player.Stroke(Camera.main.WorldToScreenPoint(new Vector3(8, -4, 0)), new Vector3(540, 960), 0.5f);   // the view dragged to the bath
         Host.Run(2.5f);
         Assert.True(ES3.Load("BrickCarGuide", false));
         Assert.True(car.activeSelf);

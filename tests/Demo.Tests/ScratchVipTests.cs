@@ -72,12 +72,9 @@ public class ScratchVipTests : EngineTest
         Hub(("scratchCar", true), ("titleLevel", 3), ("money", 5000), ("totalLevel", 10));
         var l = LevelData.Instance;
         Assert.True(Car.activeSelf);
-        UnityEngine.EventSystems.EventSystem.pointerOver.Add(Canvas.Find("Main").gameObject);
-        TapCar();   // the tap lands on the UI over the car
-        UnityEngine.EventSystems.EventSystem.pointerOver.Clear();
-        Assert.False(Pop.gameObject.activeInHierarchy);
         TapCar();
         Assert.True(Pop.gameObject.activeInHierarchy);
+        TapCar();   // the tap lands on the open pop over the car
         Assert.Equal(1, l.inPopCount);
         Assert.Equal("最高中奖" + Conversion.StringUnit(l.scratchRewardBase[3] * 2), Text(Pop, "scratch/scratchReward"));
 
