@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Text.RegularExpressions;
 using UnityEngine;
 
 /// <summary>
@@ -11,9 +12,30 @@ public static class Player
 {
     public const float Frame = 1f / 30f;
 
+    /// <summary>The camera that shows: the main one, else the enabled one.</summary>
+    public static Camera Shown => Camera.main ?? UnityEngine.Object.FindObjectsOfType<Camera>().FirstOrDefault(c => c.enabled);
+
+    /// <summary>The object at a hierarchy path as GameObject.Find takes it, where a name may end
+    /// in [n]: the n-th (from 0) of the active objects of that name that the path reaches.</summary>
+    public static GameObject Find(string path)
+    {
+        if (!path.Contains('[')) return GameObject.Find(path);
+        System.Collections.Generic.IEnumerable<Transform> reached = null;
+        foreach (string part in path.TrimStart('/').Split('/'))
+        {
+            Match m = Regex.Match(part, @"^(.*)\[(\d+)\]$");
+            string name = m.Success ? m.Groups[1].Value : part;
+            reached = (reached == null ? UnityEngine.Object.FindObjectsOfType<Transform>().Where(t => !path.StartsWith("/") || t.parent == null)
+                : reached.SelectMany(t => Enumerable.Range(0, t.childCount).Select(t.GetChild)))
+                .Where(t => t.name == name && t.gameObject.activeInHierarchy).ToList();
+            if (m.Success) reached = reached.Skip(int.Parse(m.Groups[2].Value)).Take(1).ToList();
+        }
+        return reached.FirstOrDefault()?.gameObject;
+    }
+
     /// <summary>An object's rectangle on screen (its lower left corner and its size): a UI
     /// object's RectTransform (its position is its centre in screen pixels, its size sizeDelta by
-    /// its scale), else its collider's box (or its position) as Camera.main sees it.</summary>
+    /// its scale), else its collider's box (or its position) as the camera that shows sees it.</summary>
     public static (Vector2 min, Vector2 size) ScreenRect(GameObject go)
     {
         if (go.transform is RectTransform r)
@@ -24,7 +46,7 @@ public static class Player
         }
         Collider c = go.GetComponent<Collider>();
         Bounds b = c != null ? c.bounds : new Bounds(go.transform.position, Vector3.zero);
-        var corners = Enumerable.Range(0, 8).Select(i => Camera.main.WorldToScreenPoint(
+        var corners = Enumerable.Range(0, 8).Select(i => Shown.WorldToScreenPoint(
             b.center + Vector3.Scale(b.size / 2, new Vector3(i % 2 * 2 - 1, i / 2 % 2 * 2 - 1, i / 4 * 2 - 1)))).ToList();
         float x0 = corners.Min(p => p.x), y0 = corners.Min(p => p.y);
         return (new Vector2(x0, y0), new Vector2(corners.Max(p => p.x) - x0, corners.Max(p => p.y) - y0));

@@ -12,7 +12,11 @@ using UnityEngine.UI;
 ///   dotnet run --project example -- [--data DIR] [--seconds N] [--scene NAME] [--ads] [--set key=value ...] [--prefs key=text ...] [STEP ...]
 /// A step is a button's hierarchy path ("Canvas/Main/Build"), pressed as a tap on it, or
 /// tap:PATH, hold:PATH or drag:PATH: the pointer over that object on screen, pressed one frame,
-/// pressed for --seconds, or sweeping back and forth across it for --seconds, then released.
+/// pressed for --seconds, or sweeping back and forth across it for --seconds, then released;
+/// move:A>B, the pointer pressed over A, moved in a straight line to B over --seconds, released
+/// (A and B each a path, its centre on screen, or "x,y" in screen pixels); pause:SECONDS, the app
+/// left (OnApplicationPause(true)), the clock moved on by SECONDS, and the app back. A name in a
+/// path may end in [n]: the n-th (from 0) of the active objects of that name the path reaches.
 /// --set saves a value under an ES3 key before the start: true or false as a yes/no value, a whole
 /// number as a number, anything else as text (money=5000, guideStep=5, ShopAB=B). --ads makes an
 /// ad ready each time one is asked for, played to its end with its reward. --prefs key=text saves a
@@ -59,19 +63,38 @@ public static class Program
 
         foreach (string step in list)
         {
-            string how = new[] { "tap", "hold", "drag" }.FirstOrDefault(h => step.StartsWith(h + ":")) ?? "";
+            string how = new[] { "tap", "hold", "drag", "move", "pause" }.FirstOrDefault(h => step.StartsWith(h + ":")) ?? "";
             string path = how.Length > 0 ? step.Substring(how.Length + 1) : step;
-            GameObject go = GameObject.Find(path);
+            Vector3?[] at = how == "move" ? path.Split('>').Select(Point).ToArray() : new Vector3?[0];
+            GameObject go = Player.Find(path);
             bool done = true;
             if (how == "tap" && go != null) Player.Tap(go);
             else if (how == "hold" && go != null) Player.Hold(go, seconds);
             else if (how == "drag" && go != null) Player.Drag(go, seconds);
-            else done = how.Length == 0 && Host.Click(path);
+            else if (how == "move" && at.Length == 2 && at.All(p => p != null)) Player.Stroke(at[0].Value, at[1].Value, seconds);
+            else if (how == "pause")
+            {
+                Host.ApplicationPause(true);
+                UnbiasedTime.Offset += TimeSpan.FromSeconds(double.Parse(path, System.Globalization.CultureInfo.InvariantCulture));
+                Host.ApplicationPause(false);
+            }
+            else done = how.Length == 0 && Host.Click(go?.GetComponent<Button>());
             Run(seconds);
-            Print(done ? (how.Length > 0 ? how : "pressed") + " " + path : (go == null ? "not found or hidden " : "not pressable ") + step);
+            Print(done ? (how.Length > 0 ? how : "pressed") + " " + path : ((how == "move" ? at.Contains(null) : go == null) ? "not found or hidden " : "not pressable ") + step);
         }
         Host.ApplicationQuit();
         return Host.Errors.Count == 0 ? 0 : 1;
+    }
+
+    /// <summary>A step's point on screen: "x,y" in pixels, else the centre of the object at the path.</summary>
+    static Vector3? Point(string where)
+    {
+        string[] xy = where.Split(',');
+        var inv = System.Globalization.CultureInfo.InvariantCulture;
+        if (xy.Length == 2 && float.TryParse(xy[0], System.Globalization.NumberStyles.Float, inv, out float x)
+            && float.TryParse(xy[1], System.Globalization.NumberStyles.Float, inv, out float y)) return new Vector3(x, y, 0);
+        GameObject go = Player.Find(where);
+        return go != null ? Player.ScreenPoint(go) : (Vector3?)null;
     }
 
     static readonly HashSet<GameObject> tipsSeen = new HashSet<GameObject>();
