@@ -83,7 +83,7 @@ public static class Program
             Print(done ? (how.Length > 0 ? how : "pressed") + " " + path : ((how == "move" ? at.Contains(null) : go == null) ? "not found or hidden " : "not pressable ") + step);
         }
         Host.ApplicationQuit();
-        return Host.Errors.Count == 0 ? 0 : 1;
+        return errors + Host.Errors.Count == 0 ? 0 : 1;
     }
 
     /// <summary>A step's point on screen: "x,y" in pixels, else the centre of the object at the path.</summary>
@@ -100,7 +100,8 @@ public static class Program
     static readonly HashSet<GameObject> tipsSeen = new HashSet<GameObject>();
     static readonly List<string> tips = new List<string>();
 
-    /// <summary>Plays frames, telling each scene switch and keeping each tip that shows.</summary>
+    /// <summary>Plays frames, telling each scene switch and keeping each tip and comfort pop
+    /// (ComfortManager's praise, doubt or fail) that shows.</summary>
     static void Run(float seconds)
     {
         for (float t = 0; t < seconds - 1e-4f; t += 0.1f)
@@ -111,14 +112,16 @@ public static class Program
             Transform canvas = GameObject.Find("Canvas")?.transform;
             for (int i = 0; canvas != null && i < canvas.childCount; i++)
                 if (canvas.GetChild(i).name == "tip(Clone)" && tipsSeen.Add(canvas.GetChild(i).gameObject))
-                    tips.Add(canvas.GetChild(i).GetComponentInChildren<Text>().text);
+                    tips.Add("tip: " + canvas.GetChild(i).GetComponentInChildren<Text>().text);
+                else if (canvas.GetChild(i).name.StartsWith("comfort_") && tipsSeen.Add(canvas.GetChild(i).gameObject))
+                    tips.Add("comfort pop: " + canvas.GetChild(i).name.Replace("(Clone)", ""));
         }
     }
 
     /// <summary>What changed for the player: the hub's coins, level, title, buff and stamina, the
     /// story map's (with what its UI shows and the open talk's line), a level's (the treatment, the
     /// upsell bar, the bill or the level-complete screen), the facility's, the
-    /// acupuncture's, the tips shown since the last step and the hub's story lines shown now.</summary>
+    /// acupuncture's, the tips and comfort pops shown since the last step and the hub's story lines shown now.</summary>
     static void Print(string what)
     {
         string Text(string path) => GameObject.Find("Canvas")?.transform.Find(path)?.GetComponent<Text>()?.text ?? "-";
@@ -130,8 +133,9 @@ public static class Program
             $"reward {done.Find("info/t").GetComponent<Text>().text}, skin bar {done.Find("ratio").GetComponent<Text>().text}; coins {Global.ins.data.GetCoins()}, level {Global.ins.data.GetLevel()}");
         else if (GameObject.Find("Canvas/Settle") != null) Console.WriteLine($"  bill: coins {Text("Settle/bg/Mask/CheckList/down/Normal/Reward")}");
         else if (GameObject.Find("Canvas/NewSell") != null) Console.WriteLine($"  upsell bar: {Text("NewSell/sellBtn/count")}");
-        else if (MainManager.Instance != null && NewCellManager.Instance != null && LevelData.toolQueue[MainManager.Instance.GetPlayIndex(NewCellManager.Instance.sellCount) - 1] is string play)
-            Console.WriteLine($"  playing: {play} (Body/{MainManager.Instance.bodyScene[MainManager.Instance.bodyType - 1].name}/{Scenes.NodeOf[play]})");
+        else if (MainManager.Instance != null && MainManager.Instance is MainManager main && Field(main, "curPlayTypeList") is List<int> plays
+            && LevelData.toolQueue.ElementAtOrDefault(((bool)Field(main, "finishVip") ? main.vipIndex : plays.ElementAtOrDefault((int)Field(main, "totalPlayIndex"))) - 1) is string play)
+            Console.WriteLine($"  playing: {play} (Body/{main.bodyScene.ElementAtOrDefault(main.bodyType - 1)?.name}/{Scenes.NodeOf[play]})");
         if (MSMgr.ins != null)
         {
             Transform map = MSMgr.ins.ui.transform;
@@ -147,11 +151,18 @@ public static class Program
             (new[] { "Board", "Equipment", "Reception", "Parking", "Dressing", "Remodel" }.FirstOrDefault(p => GameObject.Find("Canvas/" + p) != null) ?? "none"));
         New_AcuCircle[] points = UnityEngine.Object.FindObjectsOfType<New_AcuCircle>();
         if (points.Length > 0) Console.WriteLine($"  acupuncture: points done {points.Count(p => p.isDone)}/{points.Length}");
-        foreach (string tip in tips) Console.WriteLine("  tip: " + tip);
+        foreach (string tip in tips) Console.WriteLine("  " + tip);
         tips.Clear();
         foreach (string shown in new[] { "Canvas/MainLine", "Plot/lihuiPop" })
             foreach (Text line in GameObject.Find(shown)?.GetComponentsInChildren<Text>() ?? new Text[0]) Console.WriteLine("  story: " + line.text);
         foreach (Exception e in Host.Errors) Console.WriteLine("  error: " + e);
+        errors += Host.Errors.Count;
         Host.Errors.Clear();
     }
+
+    static int errors;
+
+    /// <summary>A private field of MainManager: the treatment it plays is its own to tell.</summary>
+    static object Field(MainManager main, string name) =>
+        typeof(MainManager).GetField(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(main);
 }
