@@ -12,7 +12,11 @@ using UnityEngine.UI;
 ///   dotnet run --project example -- [--data DIR] [--seconds N] [--scene NAME] [--ads] [--set key=value ...] [--prefs key=text ...] [STEP ...]
 /// A step is a button's hierarchy path ("Canvas/Main/Build"), pressed as a tap on it, or
 /// tap:PATH, hold:PATH or drag:PATH: the pointer over that object on screen, pressed one frame,
-/// pressed for --seconds, or sweeping back and forth across it for --seconds, then released.
+/// pressed for --seconds, or sweeping back and forth across it for --seconds, then released;
+/// move:A>B, the pointer pressed over A, moved in a straight line to B over --seconds, released
+/// (A and B each a path, its centre on screen, or "x,y" in screen pixels); pause:SECONDS, the app
+/// left (OnApplicationPause(true)), the clock moved on by SECONDS, and the app back. A name in a
+/// path may end in [n]: the n-th (from 0) of the active objects of that name the path reaches.
 /// --set saves a value under an ES3 key before the start: true or false as a yes/no value, a whole
 /// number as a number, anything else as text (money=5000, guideStep=5, ShopAB=B). --ads makes an
 /// ad ready each time one is asked for, played to its end with its reward. --prefs key=text saves a
@@ -59,25 +63,45 @@ public static class Program
 
         foreach (string step in list)
         {
-            string how = new[] { "tap", "hold", "drag" }.FirstOrDefault(h => step.StartsWith(h + ":")) ?? "";
+            string how = new[] { "tap", "hold", "drag", "move", "pause" }.FirstOrDefault(h => step.StartsWith(h + ":")) ?? "";
             string path = how.Length > 0 ? step.Substring(how.Length + 1) : step;
-            GameObject go = GameObject.Find(path);
+            Vector3?[] at = how == "move" ? path.Split('>').Select(Point).ToArray() : new Vector3?[0];
+            GameObject go = Player.Find(path);
             bool done = true;
             if (how == "tap" && go != null) Player.Tap(go);
             else if (how == "hold" && go != null) Player.Hold(go, seconds);
             else if (how == "drag" && go != null) Player.Drag(go, seconds);
-            else done = how.Length == 0 && Host.Click(path);
+            else if (how == "move" && at.Length == 2 && at.All(p => p != null)) Player.Stroke(at[0].Value, at[1].Value, seconds);
+            else if (how == "pause")
+            {
+                Host.ApplicationPause(true);
+                UnbiasedTime.Offset += TimeSpan.FromSeconds(double.Parse(path, System.Globalization.CultureInfo.InvariantCulture));
+                Host.ApplicationPause(false);
+            }
+            else done = how.Length == 0 && Host.Click(go?.GetComponent<Button>());
             Run(seconds);
-            Print(done ? (how.Length > 0 ? how : "pressed") + " " + path : (go == null ? "not found or hidden " : "not pressable ") + step);
+            Print(done ? (how.Length > 0 ? how : "pressed") + " " + path : ((how == "move" ? at.Contains(null) : go == null) ? "not found or hidden " : "not pressable ") + step);
         }
         Host.ApplicationQuit();
-        return Host.Errors.Count == 0 ? 0 : 1;
+        return errors + Host.Errors.Count == 0 ? 0 : 1;
+    }
+
+    /// <summary>A step's point on screen: "x,y" in pixels, else the centre of the object at the path.</summary>
+    static Vector3? Point(string where)
+    {
+        string[] xy = where.Split(',');
+        var inv = System.Globalization.CultureInfo.InvariantCulture;
+        if (xy.Length == 2 && float.TryParse(xy[0], System.Globalization.NumberStyles.Float, inv, out float x)
+            && float.TryParse(xy[1], System.Globalization.NumberStyles.Float, inv, out float y)) return new Vector3(x, y, 0);
+        GameObject go = Player.Find(where);
+        return go != null ? Player.ScreenPoint(go) : (Vector3?)null;
     }
 
     static readonly HashSet<GameObject> tipsSeen = new HashSet<GameObject>();
     static readonly List<string> tips = new List<string>();
 
-    /// <summary>Plays frames, telling each scene switch and keeping each tip that shows.</summary>
+    /// <summary>Plays frames, telling each scene switch and keeping each tip and comfort pop
+    /// (ComfortManager's praise, doubt or fail) that shows.</summary>
     static void Run(float seconds)
     {
         for (float t = 0; t < seconds - 1e-4f; t += 0.1f)
@@ -88,14 +112,16 @@ public static class Program
             Transform canvas = GameObject.Find("Canvas")?.transform;
             for (int i = 0; canvas != null && i < canvas.childCount; i++)
                 if (canvas.GetChild(i).name == "tip(Clone)" && tipsSeen.Add(canvas.GetChild(i).gameObject))
-                    tips.Add(canvas.GetChild(i).GetComponentInChildren<Text>().text);
+                    tips.Add("tip: " + canvas.GetChild(i).GetComponentInChildren<Text>().text);
+                else if (canvas.GetChild(i).name.StartsWith("comfort_") && tipsSeen.Add(canvas.GetChild(i).gameObject))
+                    tips.Add("comfort pop: " + canvas.GetChild(i).name.Replace("(Clone)", ""));
         }
     }
 
     /// <summary>What changed for the player: the hub's coins, level, title, buff and stamina, the
     /// story map's (with what its UI shows and the open talk's line), a level's (the treatment, the
     /// upsell bar, the bill or the level-complete screen), the facility's, the
-    /// acupuncture's, the tips shown since the last step and the hub's story lines shown now.</summary>
+    /// acupuncture's, the tips and comfort pops shown since the last step and the hub's story lines shown now.</summary>
     static void Print(string what)
     {
         string Text(string path) => GameObject.Find("Canvas")?.transform.Find(path)?.GetComponent<Text>()?.text ?? "-";
@@ -107,8 +133,9 @@ public static class Program
             $"reward {done.Find("info/t").GetComponent<Text>().text}, skin bar {done.Find("ratio").GetComponent<Text>().text}; coins {Global.ins.data.GetCoins()}, level {Global.ins.data.GetLevel()}");
         else if (GameObject.Find("Canvas/Settle") != null) Console.WriteLine($"  bill: coins {Text("Settle/bg/Mask/CheckList/down/Normal/Reward")}");
         else if (GameObject.Find("Canvas/NewSell") != null) Console.WriteLine($"  upsell bar: {Text("NewSell/sellBtn/count")}");
-        else if (MainManager.Instance != null && NewCellManager.Instance != null && LevelData.toolQueue[MainManager.Instance.GetPlayIndex(NewCellManager.Instance.sellCount) - 1] is string play)
-            Console.WriteLine($"  playing: {play} (Body/{MainManager.Instance.bodyScene[MainManager.Instance.bodyType - 1].name}/{Scenes.NodeOf[play]})");
+        else if (MainManager.Instance != null && MainManager.Instance is MainManager main && Field(main, "curPlayTypeList") is List<int> plays
+            && LevelData.toolQueue.ElementAtOrDefault(((bool)Field(main, "finishVip") ? main.vipIndex : plays.ElementAtOrDefault((int)Field(main, "totalPlayIndex"))) - 1) is string play)
+            Console.WriteLine($"  playing: {play} (Body/{main.bodyScene.ElementAtOrDefault(main.bodyType - 1)?.name}/{Scenes.NodeOf[play]})");
         if (MSMgr.ins != null)
         {
             Transform map = MSMgr.ins.ui.transform;
@@ -124,11 +151,18 @@ public static class Program
             (new[] { "Board", "Equipment", "Reception", "Parking", "Dressing", "Remodel" }.FirstOrDefault(p => GameObject.Find("Canvas/" + p) != null) ?? "none"));
         New_AcuCircle[] points = UnityEngine.Object.FindObjectsOfType<New_AcuCircle>();
         if (points.Length > 0) Console.WriteLine($"  acupuncture: points done {points.Count(p => p.isDone)}/{points.Length}");
-        foreach (string tip in tips) Console.WriteLine("  tip: " + tip);
+        foreach (string tip in tips) Console.WriteLine("  " + tip);
         tips.Clear();
         foreach (string shown in new[] { "Canvas/MainLine", "Plot/lihuiPop" })
             foreach (Text line in GameObject.Find(shown)?.GetComponentsInChildren<Text>() ?? new Text[0]) Console.WriteLine("  story: " + line.text);
         foreach (Exception e in Host.Errors) Console.WriteLine("  error: " + e);
+        errors += Host.Errors.Count;
         Host.Errors.Clear();
     }
+
+    static int errors;
+
+    /// <summary>A private field of MainManager: the treatment it plays is its own to tell.</summary>
+    static object Field(MainManager main, string name) =>
+        typeof(MainManager).GetField(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(main);
 }
