@@ -120,8 +120,8 @@ public static class Program
 
     /// <summary>What changed for the player: the hub's coins, level, title, buff and stamina, the
     /// story map's (with what its UI shows and the open talk's line), a level's (the treatment, the
-    /// upsell bar, the bill or the level-complete screen), the facility's, the
-    /// acupuncture's, the tips and comfort pops shown since the last step and the hub's story lines shown now.</summary>
+    /// upsell bar, the bill or the level-complete screen), the facility's (the open facilities'
+    /// income levels), the women's bath's at work (its bricks and cart), the acupuncture's, the tips and comfort pops shown since the last step and the hub's story lines shown now.</summary>
     static void Print(string what)
     {
         string Text(string path) => GameObject.Find("Canvas")?.transform.Find(path)?.GetComponent<Text>()?.text ?? "-";
@@ -147,8 +147,11 @@ public static class Program
             Text talk = GameObject.Find("TalkUI(Clone)/text")?.GetComponent<Text>();
             if (talk != null) Console.WriteLine("  talk: " + talk.text);
         }
-        if (MoneyManager.Instance != null) Console.WriteLine($"  facility: money {ES3.Load<double>("money", 0):0.##}, open panel " +
+        if (MoneyManager.Instance != null) Console.WriteLine($"  facility: money {ES3.Load<double>("money", 0):0.##}, income levels saved " +
+            string.Join(" ", Enumerable.Range(0, Scenes.FacilityAreas.Length).Where(i => ES3.Load("equipmentUnlock" + i, false)).Select(i => ES3.Load("equipmentLevel" + i, 1))) + ", open panel " +
             (new[] { "Board", "Equipment", "Reception", "Parking", "Dressing", "Remodel" }.FirstOrDefault(p => GameObject.Find("Canvas/" + p) != null) ?? "none"));
+        if (UnityEngine.Object.FindObjectOfType<FemaleBath>() != null && ES3.Load("FemaleWork", false))
+            Console.WriteLine($"  women's bath: bricks {ES3.Load("brickCount", 0)}, cart {(GameObject.Find("女澡堂/car") != null ? "shown" : "hidden")}");
         New_AcuCircle[] points = UnityEngine.Object.FindObjectsOfType<New_AcuCircle>();
         if (points.Length > 0) Console.WriteLine($"  acupuncture: points done {points.Count(p => p.isDone)}/{points.Length}");
         foreach (string tip in tips) Console.WriteLine("  " + tip);
