@@ -459,6 +459,7 @@ Canvas/Skill/bg/downBg/timeBtnMask
         SceneBuilder b = World.Build(Develop);
         foreach (var (path, at) in Positions) b[path].transform.position = at;
         foreach (var (name, x, z) in VisitorPlaces) b["Visitors/" + name].transform.position = new Vector3(x, 0, z + Floor);
+        // The UI over the whole screen: the scratch pop's backdrop covers the street while it is open.
         ((RectTransform)b["Canvas"].transform).sizeDelta = ((RectTransform)b["Canvas/ScratchPop"].transform).sizeDelta = new Vector2(Screen.width, Screen.height);
         ((RectTransform)b["Canvas/ScratchPop/content/ScratchGuide/content/one/card"].transform).sizeDelta = CardSize;
         var dm = b.Get<DevelopManager>("Managers");

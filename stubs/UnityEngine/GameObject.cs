@@ -264,6 +264,7 @@ namespace UnityEngine
             get => new Vector2(localPosition.x, localPosition.y);
             set => localPosition = new Vector3(value.x, value.y, localPosition.z);
         }
+        /// <summary>The size the scene gives (none unless it gives one).</summary>
         public Vector2 sizeDelta;
     }
 }
