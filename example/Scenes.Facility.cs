@@ -118,8 +118,10 @@ Canvas/Remodel/bg/Scroll View/Viewport/Content
 Astar: AstarPath
 ";
 
-    /// <summary>The town: the street (walk-ins from the south, cars from the west), the door, the
-    /// parking, the desks, the changing rooms and the thirteen areas (three units and a two-place
+    /// <summary>The town: the street (walk-ins from the south, cars from the west), the door, a
+    /// layout for each level the game reaches (the desks, 1 to 6 with a two-place queue each; the
+    /// parking, levels 1 to 6 with six spots a level; the changing rooms, levels 1 to 21 with two
+    /// cabins and four more a level), the thirteen areas (three units and a two-place
     /// queue each; one unit on, the others come with purchases), and the tap targets on layer 10
     /// that MouseDownManager opens a facility's panel by (one over each area, the desk, the
     /// parking and the two changing rooms).</summary>
@@ -141,11 +143,11 @@ Environment/dressingFemaleArea/remainCount: TextMesh
 Environment/EquipmentTrigger/equipment/equipment_{i}: BoxCollider") + Lines(FacilityAreas, a => $@"
 Environment/{a}/Wall
 Environment/{a}/queue/q0
-Environment/{a}/queue/q1" + Lines(Enumerable.Range(0, 3), u => Spot($"Environment/{a}/equipment/u{u}", u > 0))) + Lines(Enumerable.Range(0, 2), l => Lines(Enumerable.Range(0, l + 1), d =>
+Environment/{a}/queue/q1" + Lines(Enumerable.Range(0, 3), u => Spot($"Environment/{a}/equipment/u{u}", u > 0))) + Lines(Enumerable.Range(0, 6), l => Lines(Enumerable.Range(0, l + 1), d =>
     Spot($"Environment/receptionArea/r{l}/desk{d}") + $@"
 Environment/receptionArea/r{l}/desk{d}/queue/q0
-Environment/receptionArea/r{l}/desk{d}/queue/q1")) + Lines(new[] { "dressingArea", "dressingFemaleArea" }, a => Lines(Enumerable.Range(0, 2), l => Lines(Enumerable.Range(0, 2 + 4 * l), c =>
-    Spot($"Environment/{a}/equipment/lv{l}/cabin{c}")))) + Lines(Enumerable.Range(0, 2), l => Lines(Enumerable.Range(0, 2), p => $@"
+Environment/receptionArea/r{l}/desk{d}/queue/q1")) + Lines(new[] { "dressingArea", "dressingFemaleArea" }, a => Lines(Enumerable.Range(0, 21), l => Lines(Enumerable.Range(0, 2 + 4 * l), c =>
+    Spot($"Environment/{a}/equipment/lv{l}/cabin{c}")))) + Lines(Enumerable.Range(0, 6), l => Lines(Enumerable.Range(0, 6 * (l + 1)), p => $@"
 Environment/parkingArea/lv{l}/parkingArea/p{p}/pos")) + "\n";
 
     /// <summary>A unit, desk or cabin (off: inactive until bought): where a guest stands and its
@@ -202,6 +204,7 @@ car: Car, AIPath, AIDestinationSetter
         var guests = b.Get<CustomerManager>("Guests");
         guests.customer = assets["customer"];
         guests.customerFemale = assets["customerFemale"];
+        assets.Get<Customer>("customerFemale").isMan = false;
         guests.car = assets["car"];
 
         // Seen from above, the town's north up the screen.

@@ -122,7 +122,9 @@ Canvas/Settle/bg/Mask/shadow: Image
 -Canvas/Settle/bg/x5Mask
 Canvas/Settle/bg/Mask/CheckList/grid/vip/cell
 " + Lines(new[] { "Buff/Reward: Text", "Buff/Buff: Text", "Normal/Reward: Text", "Normal/star: Text", "Mud/mud: Text", "DoubleClaim: Button", "DoubleClaim/Reward: Text", "DoubleClaim/star: Text", "Claim: Button" }, c => $@"
-Canvas/Settle/bg/Mask/CheckList/down/{c}") + Lines(new[] { "normal/r0" }.Concat(Enumerable.Range(0, 4).Select(i => "vip/normal/v" + i)), row => Lines(new[] { "name", "price", "exp" }, t => $@"
+Canvas/Settle/bg/Mask/CheckList/down/{c}") + @"
+Canvas/Settle/bg/Mask/CheckList/down/Buff: Button, SettleBuffTip
+-Canvas/Settle/bg/Mask/CheckList/down/Buff/tip" + Lines(new[] { "normal/r0" }.Concat(Enumerable.Range(0, 4).Select(i => "vip/normal/v" + i)), row => Lines(new[] { "name", "price", "exp" }, t => $@"
 Canvas/Settle/bg/Mask/CheckList/grid/{row}/{t}: Text")) + Lines(Enumerable.Range(0, 4), i => $@"
 Canvas/Settle/bg/Mask/CheckList/grid/vip/normal/v{i}/rate/rate: Text") + Lines(Bodies, BodyLines) + @"
 -Body/ear

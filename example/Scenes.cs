@@ -263,7 +263,8 @@ Canvas/VipPop/contentMan/Claim: Button
 Canvas/VipPop/contentMan/back: Button
 Canvas/VipPop/contentWoman/Claim: Button
 Canvas/VipPop/contentWoman/back: Button
--Canvas/TitleExpPop/content/enter: Button
+-Canvas/TitleExpPop
+Canvas/TitleExpPop/content/enter: Button
 -Canvas/OnlinePop
 " + Lines(new[] { "title: Text", "back: Button", "moneyRate: Text", "expRate: Text", "time: Text", "moneyReward: Text", "expReward: Text", "tip: Text", "DoubleClaim: Button", "DoubleClaim/moneyReward: Text", "DoubleClaim/expReward: Text", "Claim: Button", "full" }, c => $@"
 Canvas/OnlinePop/content/{c}") + @"
@@ -516,7 +517,7 @@ Canvas/Skill/bg/downBg/timeBtnMask
         areas.titleUnlockImage = Sprites(5);
         var money = b.Get<MoneyUpManager>("Money");
         money.posParent = b["Money/pos"].transform;
-        money.moneyUp = Host.Prefab("moneyUp");
+        money.moneyUp = SceneBuilder.Build("moneyUp: MoneyUpAnima\nmoneyUp/sprite: SpriteRenderer")["moneyUp"];
         var scratch = b.Get<ScratchManager>("Managers");
         scratch.scratchCamera = b["Cameras/scratch"];
         scratch.oneTicket = Ticket(false);

@@ -97,7 +97,7 @@ namespace UnityEngine
                 if (inv.owner != null) Send(inv.owner, inv.method);
             }
             Guard(() => Ticked?.Invoke());
-            foreach (Animator a in AllSceneObjects().Where(g => g.activeInHierarchy).SelectMany(g => g.components.OfType<Animator>()).ToList())
+            foreach (Animator a in ActiveSceneObjects().SelectMany(g => g.components.OfType<Animator>()).ToList())
                 if (a.enabled) a.Advance(Time.deltaTime);
             foreach (MonoBehaviour m in Running()) Send(m, "LateUpdate");
             ResumeCoroutines(true);
@@ -128,7 +128,7 @@ namespace UnityEngine
             }
         }
 
-        static List<MonoBehaviour> Running() => AllSceneObjects().Where(g => g.activeInHierarchy)
+        static List<MonoBehaviour> Running() => ActiveSceneObjects()
             .SelectMany(g => g.components.OfType<MonoBehaviour>()).Where(m => m.enabled && m.started).ToList();
 
         // ---- objects ----
@@ -142,10 +142,18 @@ namespace UnityEngine
             foreach (GameObject r in roots) Walk(r, list);
             return list;
         }
-        static void Walk(GameObject go, List<GameObject> list)
+        /// <summary>The active ones (activeInHierarchy), found without entering inactive branches.</summary>
+        internal static IEnumerable<GameObject> ActiveSceneObjects()
         {
+            var list = new List<GameObject>();
+            foreach (GameObject r in roots) if (!r.isAsset) Walk(r, list, true);
+            return list;
+        }
+        static void Walk(GameObject go, List<GameObject> list, bool activeOnly = false)
+        {
+            if (activeOnly && (go.destroyed || !go.activeSelfField)) return;
             list.Add(go);
-            foreach (Transform c in go.transform.children) Walk(c.gameObject, list);
+            foreach (Transform c in go.transform.children) Walk(c.gameObject, list, activeOnly);
         }
         static List<GameObject> Subtree(GameObject go, bool activeOnly)
         {
@@ -400,7 +408,7 @@ namespace UnityEngine
         /// <summary>Moves each rigidbody that is not kinematic by its velocity, gravity added.</summary>
         static void MoveBodies()
         {
-            foreach (Rigidbody r in AllSceneObjects().Where(g => g.activeInHierarchy).SelectMany(g => g.components.OfType<Rigidbody>()).ToList())
+            foreach (Rigidbody r in ActiveSceneObjects().SelectMany(g => g.components.OfType<Rigidbody>()).ToList())
             {
                 if (r.isKinematic) continue;
                 if (r.useGravity) r.velocity += Physics.gravity * Time.deltaTime;
@@ -415,7 +423,7 @@ namespace UnityEngine
         static void SendTriggers()
         {
             Rigidbody Body(Transform t) => t == null ? null : t.GetComponent<Rigidbody>() ?? Body(t.parent);
-            var all = AllSceneObjects().Where(g => g.activeInHierarchy).SelectMany(g => g.components.OfType<Collider>())
+            var all = ActiveSceneObjects().SelectMany(g => g.components.OfType<Collider>())
                 .Where(c => c.enabled).Select(c => (c, body: Body(c.transform), box: c.bounds)).ToList();
             var now = new List<(Collider a, Collider b)>();
             for (int i = 0; i < all.Count; i++)

@@ -322,12 +322,12 @@ public class FacilityTests : EngineTest
         var guests = CustomerManager.Instance.inReceptionCustomer;
         Host.Run(17f);
         // One at the desk and two in its queue; the second car's guest found no place, walked back
-        // and the car left, freeing its spot.
+        // and the car drives off, its spot freed (the first and the third car are parked).
         Assert.Equal(2, EnvironmentManager.Instance.GetInWaitCount());
         Assert.Equal(3, guests.Count);
         Assert.All(guests, g => Assert.True(g != null));
-        Assert.Equal(1, EnvironmentManager.Instance.GetUsedParking());
-        Assert.Equal(2, Cars.Length);
+        Assert.Equal(2, EnvironmentManager.Instance.GetUsedParking());
+        Assert.Equal(3, Cars.Length);
         // The desk frees: the first in the queue takes it, the other keeps a queue place.
         Host.Run(1.5f);
         Assert.Equal(2, guests.Count);
