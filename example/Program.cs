@@ -121,7 +121,8 @@ public static class Program
             if (talk != null) Console.WriteLine("  talk: " + talk.text);
         }
         if (MoneyManager.Instance != null) Console.WriteLine($"  facility: money {ES3.Load<double>("money", 0):0.##}, open panel " +
-            (new[] { "Board", "Equipment", "Reception", "Parking", "Dressing", "Remodel" }.FirstOrDefault(p => GameObject.Find("Canvas/" + p) != null) ?? "none"));
+            (new[] { "Board", "Equipment", "Reception", "Parking", "Dressing", "Remodel" }.FirstOrDefault(p => GameObject.Find("Canvas/" + p) != null) ?? "none") +
+            $", guests {UnityEngine.Object.FindObjectsOfType<Customer>().Count(c => c.isMan)} men {UnityEngine.Object.FindObjectsOfType<Customer>().Count(c => !c.isMan)} women, cars parked {EnvironmentManager.Instance.GetUsedParking()}");
         New_AcuCircle[] points = UnityEngine.Object.FindObjectsOfType<New_AcuCircle>();
         if (points.Length > 0) Console.WriteLine($"  acupuncture: points done {points.Count(p => p.isDone)}/{points.Length}");
         foreach (string tip in tips) Console.WriteLine("  tip: " + tip);

@@ -209,10 +209,16 @@ public class FacilityTests : EngineTest
         Assert.Equal(2, ES3.Load("receptionLevel0", 1));
         Assert.False(ES3.Load("receptionUnlock2", false));
         Assert.Equal(2, Tips);
-        // Closing switches the town to the two-desk layout.
+        // Closing switches the town to the two-desk layout, and after the third desk to the three-desk one.
         Host.Click("Canvas/Reception/bg/back");
         Assert.True(GameObject.Find("Environment/receptionArea/r1/desk1") != null);
         Assert.True(GameObject.Find("Environment/receptionArea/r0") == null);
+        SetMoney(10000000);
+        TapOn("reception_0");
+        Host.Click(Cell(ReceptionLayout, 2).Find("lockBtn").GetComponent<Button>());
+        Host.Click("Canvas/Reception/bg/back");
+        Assert.True(GameObject.Find("Environment/receptionArea/r2/desk2/queue/q1") != null);
+        Assert.True(GameObject.Find("Environment/receptionArea/r1") == null);
         Assert.Empty(Host.Errors);
     }
 
@@ -220,7 +226,7 @@ public class FacilityTests : EngineTest
     public void J36_parking_and_changing_rooms_grow_for_coins()
     {
         for (int i = 1; i < 5; i++) ES3.Save("equipmentUnlock" + i, true); // the women's changing room opens with the fifth area
-        SetMoney(1000 + 1600 + 1000);
+        SetMoney(1000 + 10000 + 1600 + 1000);
         Open();
         TapOn("parkingTrigger");
         Assert.EndsWith("/6", TextAt("Canvas/Parking/bg/upgrade/tag/percent")); // cars parked of the places
@@ -228,8 +234,14 @@ public class FacilityTests : EngineTest
         Assert.Equal(2, ParkingManager.Instance.GetParkingLevel());
         Assert.EndsWith("/12", TextAt("Canvas/Parking/bg/upgrade/tag/percent"));
         Assert.Equal("等级 2/6", TextAt("Canvas/Parking/bg/upgrade/bg/percent"));
+        Host.Click("Canvas/Parking/bg/upgrade/upgrade");
+        Assert.EndsWith("/18", TextAt("Canvas/Parking/bg/upgrade/tag/percent"));
         Host.Click("Canvas/Parking/bg/back");
-        Assert.True(GameObject.Find("Environment/parkingArea/lv1/parkingArea/p0") != null);
+        // The town's third parking layout: 18 spots, the cars' there included.
+        Transform spot = null; int index = 0;
+        for (int i = EnvironmentManager.Instance.GetUsedParking(); i < 18; i++) Assert.True(EnvironmentManager.Instance.UseParking(ref spot, ref index));
+        Assert.False(EnvironmentManager.Instance.UseParking(ref spot, ref index));
+        Assert.Equal("lv2", spot.parent.parent.name);
 
         TapOn("dressingTrigger");
         Assert.Equal("男更衣室", TextAt("Canvas/Dressing/bg/title"));
@@ -333,6 +345,20 @@ public class FacilityTests : EngineTest
         Assert.Equal(2, guests.Count);
         Assert.Equal(1, guests.Count(g => g.inWait));
         Assert.Equal(0, Money);   // the desk itself is not paid
+        Assert.Empty(Host.Errors);
+    }
+
+    [Fact]
+    public void J38_women_change_in_the_women_s_room_and_pay_at_the_women_s_shower()
+    {
+        for (int i = 1; i < 5; i++) ES3.Save("equipmentUnlock" + i, true); // with the fifth area half the walk-ins are women
+        Open();
+        Host.Run(18f);
+        Assert.Equal(1, EnvironmentManager.Instance.GetUsedDressingFemale()); // the first woman, from the desk
+        Assert.Equal("1", GameObject.Find("Environment/dressingFemaleArea/remainCount").GetComponent<TextMesh>().text);
+        Assert.Equal(0, Money);
+        Host.Run(5f);
+        Assert.Equal(EquipmentManager.Instance.GetIncomePerCustomer(4), Money, 3); // 3400, paid at the women's shower
         Assert.Empty(Host.Errors);
     }
 

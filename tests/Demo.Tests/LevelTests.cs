@@ -335,6 +335,10 @@ public class LevelTests : EngineTest
         Assert.Equal(3, ES3.Load("titleExp", 0));
         Assert.Equal(6, ES3.Load("toolExp1", 0));
         Assert.Equal(-1, ES3.Load("ticketRemainPerson", 0));
+        Assert.True(Host.Click("Canvas/Settle/bg/Mask/CheckList/down/Buff")); // the buff's tip, for 3 s
+        Assert.True(Shift.Shown("Canvas/Settle/bg/Mask/CheckList/down/Buff/tip"));
+        Host.Run(3.1f);
+        Assert.False(Shift.Shown("Canvas/Settle/bg/Mask/CheckList/down/Buff/tip"));
 
         const string twice = "Canvas/Settle/bg/Mask/CheckList/down/DoubleClaim";
         Host.Click(twice); // no ad ready

@@ -72,12 +72,17 @@ public class TitleSkillTests : EngineTest
 
         Assert.Empty(Host.Errors);
         Host.Reset();
+        ES3.Save("titleExp", 25); // title 2's exp full: its pop shows, and its enter opens the title panel
         Hub();
-        Host.Run(1f);
+        Host.Run(1.2f);
         Assert.True(AreaUnlockManager.Instance.CheckUnlock("淋浴区"));
         Assert.True(Active("Areas/new0") && Active("Areas/linyuPs") && !Active("Areas/unlock0"));
         Assert.False(AreaUnlockManager.Instance.CheckUnlock("泡澡区"));
         Assert.Equal("Lv.2", Get<Text>("Canvas/Common/bg/title/level").text);
+        Assert.False(Active("Canvas/Title"));
+        Assert.True(Host.Click("Canvas/TitleExpPop/content/enter"));
+        Assert.False(Active("Canvas/TitleExpPop"));
+        Assert.Equal("搓澡工", Get<Text>("Canvas/Title/bg/curTitle").text);
         Assert.Empty(Host.Errors);
     }
 
@@ -162,6 +167,9 @@ public class TitleSkillTests : EngineTest
         Host.Run(7.5f); // the first pop comes 4 to 7 s after the start
         Assert.Equal(1, pos.GetChild(0).childCount);
         Assert.Equal(0, pos.GetChild(1).childCount);
+        GameObject pop = pos.GetChild(0).GetChild(0).gameObject;
+        Host.Run(2f); // it rises and fades for 2 s, then is gone
+        Assert.True(pop == null);
         Assert.Empty(Host.Errors);
     }
 
