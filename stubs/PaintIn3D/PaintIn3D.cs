@@ -27,7 +27,7 @@ namespace PaintIn3D
 
         void Update()
         {
-            foreach (GameObject go in Host.ActiveSceneObjects().ToList())
+            foreach (GameObject go in Host.AllSceneObjects().Where(g => g.activeInHierarchy).ToList())
                 foreach (Examples.P3dChannelCounter counter in go.components.OfType<Examples.P3dChannelCounter>())
                     counter.Paint(transform.position, Radius, Color.a);
         }

@@ -191,7 +191,7 @@ namespace UnityEngine
     {
         public float fieldOfView = 60f;
         /// <summary>The first enabled camera tagged MainCamera.</summary>
-        public static Camera main => Host.ActiveSceneObjects().Where(g => g.tag == "MainCamera")
+        public static Camera main => Host.AllSceneObjects().Where(g => g.activeInHierarchy && g.tag == "MainCamera")
             .Select(g => g.GetComponent<Camera>()).FirstOrDefault(c => c != null && c.enabled);
 
         float Focal => Screen.height / 2f / (float)Math.Tan(fieldOfView * Math.PI / 360.0);

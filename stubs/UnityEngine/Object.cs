@@ -59,7 +59,7 @@ namespace UnityEngine
         /// <summary>Every active object's component of the type (the example prints the points
         /// done; the tests count guests and cars).</summary>
         public static T[] FindObjectsOfType<T>() where T : Object =>
-            Host.ActiveSceneObjects().SelectMany(g => g.components.OfType<T>()).ToArray();
+            Host.AllSceneObjects().Where(g => g.activeInHierarchy).SelectMany(g => g.components.OfType<T>()).ToArray();
 
         public static T Instantiate<T>(T original) where T : Object => Instantiate(original, null, false);
         public static T Instantiate<T>(T original, Transform parent) where T : Object => Instantiate(original, parent, false);
