@@ -237,7 +237,7 @@ public class FacilityTests : EngineTest
         Host.Click("Canvas/Parking/bg/upgrade/upgrade");
         Assert.EndsWith("/18", TextAt("Canvas/Parking/bg/upgrade/tag/percent"));
         Host.Click("Canvas/Parking/bg/back");
-        // The town's third parking layout: 18 spots, the cars' there included.
+        // The town's third parking layout holds 18 spots (those the cars hold included), no more.
         Transform spot = null; int index = 0;
         for (int i = EnvironmentManager.Instance.GetUsedParking(); i < 18; i++) Assert.True(EnvironmentManager.Instance.UseParking(ref spot, ref index));
         Assert.False(EnvironmentManager.Instance.UseParking(ref spot, ref index));
