@@ -149,7 +149,8 @@ public static class Program
         }
         if (MoneyManager.Instance != null) Console.WriteLine($"  facility: money {ES3.Load<double>("money", 0):0.##}, income levels saved " +
             string.Join(" ", Enumerable.Range(0, Scenes.FacilityAreas.Length).Where(i => ES3.Load("equipmentUnlock" + i, false)).Select(i => ES3.Load("equipmentLevel" + i, 1))) + ", open panel " +
-            (new[] { "Board", "Equipment", "Reception", "Parking", "Dressing", "Remodel" }.FirstOrDefault(p => GameObject.Find("Canvas/" + p) != null) ?? "none"));
+            (new[] { "Board", "Equipment", "Reception", "Parking", "Dressing", "Remodel" }.FirstOrDefault(p => GameObject.Find("Canvas/" + p) != null) ?? "none") +
+            $", guests {UnityEngine.Object.FindObjectsOfType<Customer>().Count(c => c.isMan)} men {UnityEngine.Object.FindObjectsOfType<Customer>().Count(c => !c.isMan)} women, cars parked {EnvironmentManager.Instance.GetUsedParking()}");
         if (UnityEngine.Object.FindObjectOfType<FemaleBath>() != null && ES3.Load("FemaleWork", false))
             Console.WriteLine($"  women's bath: bricks {ES3.Load("brickCount", 0)}, cart {(GameObject.Find("女澡堂/car") != null ? "shown" : "hidden")}");
         New_AcuCircle[] points = UnityEngine.Object.FindObjectsOfType<New_AcuCircle>();
