@@ -9,7 +9,7 @@ using UnityEngine.UI;
 /// The host's part of the game's start, on the engine stand-in: the data folder, the Config asset,
 /// the persistent managers and the first scene (the hub, "Develop", unless --scene names another
 /// of example/Scenes.cs), then the frame loop and the player's steps:
-///   dotnet run --project example -- [--data DIR] [--seconds N] [--scene NAME] [--ads] [--set key=value ...] [--prefs key=text ...] [STEP ...]
+///   dotnet run --project example -- [--data DIR] [--seconds N] [--scene NAME] [--ads] [--seed N] [--set key=value ...] [--prefs key=text ...] [STEP ...]
 /// A step is a button's hierarchy path ("Canvas/Main/Build"), pressed as a tap on it, or
 /// tap:PATH, hold:PATH or drag:PATH: the pointer over that object on screen, pressed one frame,
 /// pressed for --seconds, or sweeping back and forth across it for --seconds, then released;
@@ -19,7 +19,8 @@ using UnityEngine.UI;
 /// path may end in [n]: the n-th (from 0) of the active objects of that name the path reaches.
 /// --set saves a value under an ES3 key before the start: true or false as a yes/no value, a whole
 /// number as a number, anything else as text (money=5000, guideStep=5, ShopAB=B). --ads makes an
-/// ad ready each time one is asked for, played to its end with its reward. --prefs key=text saves a
+/// ad ready each time one is asked for, played to its end with its reward. --seed N seeds the
+/// random numbers the game draws, so a run repeats. --prefs key=text saves a
 /// PlayerPrefs text first (the story map's save, New_Save, as GameData's JSON).
 /// </summary>
 public static class Program
@@ -39,6 +40,7 @@ public static class Program
         float seconds = float.Parse(Option("--seconds", "3"), System.Globalization.CultureInfo.InvariantCulture);
         string first = Option("--scene", "Develop");
         bool ads = list.Remove("--ads");
+        string seed = Option("--seed", null);
         Directory.CreateDirectory(Application.persistentDataPath);
         Application.systemLanguage = SystemLanguage.Chinese;
 
@@ -53,7 +55,9 @@ public static class Program
             PlayerPrefs.SetString(set.Substring(0, set.IndexOf('=')), set.Substring(set.IndexOf('=') + 1));
 
         Host.Reset();
+        Host.Ticked += Collect;
         if (ads) Together.TGSDK.SetAdReady(true);
+        if (seed != null) UnityEngine.Random.InitState(int.Parse(seed));
         Scenes.Register();
         Scenes.LoadPersistent();
         Host.LoadScene(first);
@@ -100,8 +104,7 @@ public static class Program
     static readonly HashSet<GameObject> tipsSeen = new HashSet<GameObject>();
     static readonly List<string> tips = new List<string>();
 
-    /// <summary>Plays frames, telling each scene switch and keeping each tip and comfort pop
-    /// (ComfortManager's praise, doubt or fail) that shows.</summary>
+    /// <summary>Plays frames, telling each scene switch.</summary>
     static void Run(float seconds)
     {
         for (float t = 0; t < seconds - 1e-4f; t += 0.1f)
@@ -109,13 +112,19 @@ public static class Program
             string scene = Host.ActiveScene;
             Host.Step(0.1f);
             if (Host.ActiveScene != scene) Console.WriteLine($"scene switch: {scene} -> {Host.ActiveScene}");
-            Transform canvas = GameObject.Find("Canvas")?.transform;
-            for (int i = 0; canvas != null && i < canvas.childCount; i++)
-                if (canvas.GetChild(i).name == "tip(Clone)" && tipsSeen.Add(canvas.GetChild(i).gameObject))
-                    tips.Add("tip: " + canvas.GetChild(i).GetComponentInChildren<Text>().text);
-                else if (canvas.GetChild(i).name.StartsWith("comfort_") && tipsSeen.Add(canvas.GetChild(i).gameObject))
-                    tips.Add("comfort pop: " + canvas.GetChild(i).name.Replace("(Clone)", ""));
         }
+    }
+
+    /// <summary>Keeps each tip and comfort pop (ComfortManager's praise, doubt or fail) that
+    /// shows, frame by frame (a step's own frames too).</summary>
+    static void Collect()
+    {
+        Transform canvas = GameObject.Find("Canvas")?.transform;
+        for (int i = 0; canvas != null && i < canvas.childCount; i++)
+            if (canvas.GetChild(i).name == "tip(Clone)" && tipsSeen.Add(canvas.GetChild(i).gameObject))
+                tips.Add("tip: " + canvas.GetChild(i).GetComponentInChildren<Text>().text);
+            else if (canvas.GetChild(i).name.StartsWith("comfort_") && tipsSeen.Add(canvas.GetChild(i).gameObject))
+                tips.Add("comfort pop: " + canvas.GetChild(i).name.Replace("(Clone)", ""));
     }
 
     /// <summary>What changed for the player: the hub's coins, level, title, buff and stamina, the
