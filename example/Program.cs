@@ -129,7 +129,7 @@ public static class Program
 
     /// <summary>What changed for the player: the hub's coins, level, title, buff and stamina, the
     /// story map's (with what its UI shows and the open talk's line), a level's (the treatment, the
-    /// upsell bar, the bill or the level-complete screen), the facility's, the
+    /// upsell bar, the bill or the level-complete screen), the hub's offline pop, the facility's, the
     /// acupuncture's, the tips and comfort pops shown since the last step and the hub's story lines shown now.</summary>
     static void Print(string what)
     {
@@ -145,6 +145,7 @@ public static class Program
         else if (MainManager.Instance != null && MainManager.Instance is MainManager main && Field(main, "curPlayTypeList") is List<int> plays
             && LevelData.toolQueue.ElementAtOrDefault(((bool)Field(main, "finishVip") ? main.vipIndex : plays.ElementAtOrDefault((int)Field(main, "totalPlayIndex"))) - 1) is string play)
             Console.WriteLine($"  playing: {play} (Body/{main.bodyScene.ElementAtOrDefault(main.bodyType - 1)?.name}/{Scenes.NodeOf[play]})");
+        if (GameObject.Find("Canvas/OfflinePop") != null) Console.WriteLine($"  offline pop: away {Text("OfflinePop/content/time")}, coins {Text("OfflinePop/content/moneyReward")}");
         if (MSMgr.ins != null)
         {
             Transform map = MSMgr.ins.ui.transform;
