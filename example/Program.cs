@@ -143,7 +143,7 @@ public static class Program
             $"reward {done.Find("info/t").GetComponent<Text>().text}, skin bar {done.Find("ratio").GetComponent<Text>().text}; coins {Global.ins.data.GetCoins()}, level {Global.ins.data.GetLevel()}");
         else if (GameObject.Find("Canvas/Settle") != null) Console.WriteLine($"  bill: coins {Text("Settle/bg/Mask/CheckList/down/Normal/Reward")}");
         else if (GameObject.Find("Canvas/NewSell") != null) Console.WriteLine($"  upsell bar: {Text("NewSell/sellBtn/count")}");
-        else if (MainManager.Instance is MainManager main && Field(main, "curPlayTypeList") is List<int> plays
+        else if (MainManager.Instance != null && MainManager.Instance is MainManager main && Field(main, "curPlayTypeList") is List<int> plays
             && LevelData.toolQueue.ElementAtOrDefault(((bool)Field(main, "finishVip") ? main.vipIndex : plays.ElementAtOrDefault((int)Field(main, "totalPlayIndex"))) - 1) is string play)
             Console.WriteLine($"  playing: {play} (Body/{main.bodyScene.ElementAtOrDefault(main.bodyType - 1)?.name}/{Scenes.NodeOf[play]})");
         if (GameObject.Find("Canvas/OfflinePop") != null) Console.WriteLine($"  offline pop: away {Text("OfflinePop/content/time")}, coins {Text("OfflinePop/content/moneyReward")}");

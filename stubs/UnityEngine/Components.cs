@@ -267,10 +267,23 @@ namespace UnityEngine
         public static Vector3 gravity = new Vector3(0, -9.81f, 0);
         const int DefaultRaycastLayers = ~(1 << 2);
 
+        // The colliders on each queried set of layers, kept while the frame and the colliders made
+        // stay the same (the game sets no layer at run time): a hair's many casts a frame.
+        static (int frame, int made) kept = (-1, -1);
+        static readonly Dictionary<int, List<Collider>> onLayers = new Dictionary<int, List<Collider>>();
+        static Physics() { Host.Resetting += () => kept = (-1, -1); }
+
         static IEnumerable<Collider> Colliders(int mask)
         {
-            Collider.made.RemoveAll(c => c.destroyed);
-            return Collider.made.Where(c => c.enabled && (mask & (1 << c.gameObject.layer)) != 0 && c.gameObject.activeInHierarchy).ToList();
+            if (kept != (Time.frameCount, Collider.made.Count))
+            {
+                Collider.made.RemoveAll(c => c.destroyed);
+                onLayers.Clear();
+                kept = (Time.frameCount, Collider.made.Count);
+            }
+            if (!onLayers.TryGetValue(mask, out List<Collider> list))
+                onLayers[mask] = list = Collider.made.Where(c => (mask & (1 << c.gameObject.layer)) != 0).ToList();
+            return list.Where(c => !c.destroyed && c.enabled && c.gameObject.activeInHierarchy).ToList();
         }
 
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance, int layerMask) =>
