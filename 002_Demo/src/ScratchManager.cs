@@ -574,7 +574,8 @@ public class ScratchManager : MonoBehaviour
                 StartCoroutine(Delay(0.5f, () =>
                 {
                     //按下对应按钮
-                    backBtn.onClick.Invoke();
+                    // Skipped when the player pressed it first (the press hides it).
+                    if (backBtn.gameObject.activeSelf) backBtn.onClick.Invoke();
                 }));
                 Camera.main.transform.Find("coin").gameObject.SetActive(true);
                 StartCoroutine(Delay(2f, () =>
@@ -918,13 +919,14 @@ public class ScratchManager : MonoBehaviour
                     DevelopManager.Instance.ButtonHaptic();
                     Destroy(AudioManager.Instance.PlayAudio("normalClick"), 5);
 
-                    // A raise charges the current price and locks both the price flag and the
-                    // title level. Later price reads then stay at the level the stake started
-                    // from.
+                    // A raise charges the current price and locks the price flag; the first raise
+                    // also locks the title level. Later price reads then stay at the level the
+                    // stake started from.
                     if (MoneyManager2.Instance.UseMoney(price))
                     {
+                        if (!ES3.Load<bool>("lottery_lockPrice", false))
+                            ES3.Save("lottery_lockLevel", ES3.Load<int>("titleLevel", 1));
                         ES3.Save("lottery_lockPrice", true);
-                        ES3.Save("lottery_lockLevel", ES3.Load<int>("titleLevel", 1));
                         numberLevel += 1;
                         ES3.Save("lottery_numberLevel", numberLevel);
                         updateRate();
@@ -946,8 +948,8 @@ public class ScratchManager : MonoBehaviour
                 bool guoqi = ES3.Load<bool>("setGuoqi", false);
                 // The one-time change for the expired type runs at most once per save, because
                 // setGuoqi is never cleared here. It replaces one of the player's digits with a
-                // digit not among them and stores the result as the last draw. The comparison
-                // below still uses targetNumber, copied before this change.
+                // digit not among them and stores the result as the last draw, which the
+                // comparison below and the shown draw then use.
                 if(numberType == "过期号" && !guoqi)
                 {
                     //随机更新一个号码
@@ -978,6 +980,8 @@ public class ScratchManager : MonoBehaviour
                     }
 
                     ES3.Save("lottery_lastNumber", oldList.ToArray());
+                    targetNumber = oldList;
+                    lottery_lastNumber.text = string.Join(" ", oldList);
                 }
 
                 //设置开奖数字

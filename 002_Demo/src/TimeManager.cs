@@ -64,13 +64,14 @@ public class TimeManager : MonoBehaviour
     public bool CheckNewDay()
     {
         // Compares only day of year, so the year is never stored; a gap of a whole year or more
-        // looks like the same day or an earlier one.
+        // counts only its days past whole years.
         int curDay = UnbiasedTime.Instance.Now().DayOfYear;
         int oldDay = ES3.Load("curDay", 0);
+        // A saved day later than today is from last year: counted back from this year's start.
+        if (oldDay > curDay) oldDay -= DateTime.IsLeapYear(UnbiasedTime.Instance.Now().Year - 1) ? 366 : 365;
 
-        // Reset when nothing is saved, the day moved forward, or the year wrapped (now day 1,
-        // saved day later). Any other backward move is ignored.
-        if (oldDay == 0 || (curDay > oldDay) || ((curDay == 1) && (oldDay > curDay)))
+        // Reset when nothing is saved or the day moved forward (across the year's end too).
+        if (oldDay == 0 || (curDay > oldDay))
         {
             ES3.Save("curDay", curDay);
             ES3.Save("tiliAdCount", 5);
@@ -79,7 +80,7 @@ public class TimeManager : MonoBehaviour
             {
                 ES3.Save("lottery_numberType", "过期号");
             }
-            else if (curDay - oldDay == 1 || ((curDay == 1) && (oldDay > curDay)))
+            else if (curDay - oldDay == 1)
             {
                 ES3.Save("lottery_numberType", "昨日号");
             }

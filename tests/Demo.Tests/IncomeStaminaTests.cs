@@ -173,6 +173,13 @@ public class IncomeStaminaTests : EngineTest
         Assert.Equal(0, ES3.Load("todayRewardCount", -1));
         Assert.Equal(UnbiasedTime.Instance.Now().DayOfYear, ES3.Load("curDay", 0));
         Assert.Equal(5, ES3.Load<int[]>("lottery_lastNumber", null).Distinct().Count());
+
+        // last played on December 28th, back on January 2nd: a new day, yesterday's ticket expired
+        int year = DateTime.Now.Year;
+        Restart(new DateTime(year + 1, 1, 2, 12, 0, 0) - DateTime.Now, ("curDay", new DateTime(year, 12, 28).DayOfYear), ("tiliAdCount", 1));
+        Assert.Equal(5, ES3.Load("tiliAdCount", 0));
+        Assert.Equal(2, ES3.Load("curDay", 0));
+        Assert.Equal("过期号", ES3.Load("lottery_numberType", ""));
         Assert.Empty(Host.Errors);
     }
 

@@ -207,7 +207,15 @@ public class ScratchVipTests : EngineTest
         {
             Transform card = five.Find("five/" + k + "/card");
             Assert.True(card.gameObject.activeSelf);
-            Scratch(card);
+            if (k == 4)
+            {   // the player presses the first card's back as soon as it shows, before the automatic press
+                Host.Run(0.6f);
+                var (min, size) = Player.ScreenRect(card.GetComponentInChildren<EraseProgress>().gameObject);
+                for (float y = min.y; y < min.y + size.y && !Active(card.parent, "back"); y += size.y / 10)   // strokes across, row by row
+                    Player.Stroke(new Vector3(min.x, y), new Vector3(min.x + size.x, y), 0.2f);
+                Assert.True(Click(card.parent, "back"));
+            }
+            else Scratch(card);
             Host.Run(1.2f);   // its back is pressed, it flies to its reward slot, the next shows
             Assert.Equal("+30", Text(five, "bg/reward/" + (4 - k) + "/content/reward"));
             Assert.True(Active(five, "bg/reward/" + (4 - k) + "/content/tili"));
@@ -250,10 +258,18 @@ public class ScratchVipTests : EngineTest
         Assert.False(Active(Lottery, "selectBtn"));
         Assert.Equal("本期大奖" + Conversion.StringUnit(price * LevelData.Instance.lotteryRate5[2]), Text(Lottery, "normalContent/lotteryReward"));
 
-        // raise the stake: the price again, x2
+        // raise the stake: the price again, x2; after a title rise a raise keeps the price of title 3
         Assert.True(Click(Lottery, "addBtn"));
         Assert.Equal(2000 - 2 * price, Money);
         Assert.Equal("x2", Text(Lottery, "rate/Text"));
+        ES3.Save("titleLevel", 4);
+        Assert.True(Click(Pop, "backBtn"));
+        TapCar();
+        Assert.True(Click(Lottery, "addBtn"));
+        Assert.Equal(2000 - 3 * price, Money);
+        Assert.True(Click(Pop, "backBtn"));
+        TapCar();
+        Assert.Equal(Conversion.StringUnit(price), Text(Lottery, "addBtn/price"));
 
         // the next day the draw is made at start and the ticket is judged against it
         Restart(TimeSpan.FromDays(1), LotterySave);
@@ -267,7 +283,7 @@ public class ScratchVipTests : EngineTest
         int[] rate = { 0, 0, 0, 0, 0, 0 };
         if (matches >= 3) rate[matches] = new[] { l.lotteryRate3, l.lotteryRate4, l.lotteryRate5 }[matches - 3][2];
         Assert.True(Click(Lottery, matches >= 3 ? "winBtn/ClaimBtn" : "failBtn/ClaimBtn"));
-        Assert.Equal(2000 - 2 * price + price * rate[matches] * 2, Money);
+        Assert.Equal(2000 - 3 * price + price * rate[matches] * 3, Money);
         Assert.False(ES3.Load("lottery_hasNumber", true));
         Assert.Equal(1, ES3.Load("lottery_numberLevel", 0));
         Assert.True(Active(Lottery, "selectBtn"));
@@ -345,12 +361,17 @@ public class ScratchVipTests : EngineTest
         Assert.True(Active(Lottery, "winContent"));
         Assert.True(Click(Pop, "backBtn"));
 
-        // two days away: the ticket has expired; a win is paid only after an ad
+        // two days away: the ticket has expired; its first view changes the draw to four of its
+        // digits, shows and judges it so; a win is paid only after an ad
         int[] mine = draw.Take(3).Concat(misses.Take(2)).ToArray();
         Restart(TimeSpan.FromDays(2), With(("lottery_hasNumber", true), ("lottery_numberLevel", 1), ("lottery_curNumber", mine)));
         Assert.Equal("过期号", ES3.Load("lottery_numberType", ""));
-        ES3.Save("lottery_lastNumber", draw);   // the ticket against yesterday's draw
+        ES3.Save("lottery_lastNumber", draw);   // three of the ticket's digits in yesterday's draw
         TapCar();
+        int[] changed = ES3.Load<int[]>("lottery_lastNumber");
+        Assert.Equal(4, mine.Count(changed.Contains));
+        Assert.Equal(string.Join(" ", changed), Text(Lottery, "lastNumber"));
+        Assert.Equal("二等奖", Text(Lottery, "winContent/level"));
         Assert.True(Active(Lottery, "winContent/expired"));
         Assert.False(Active(Lottery, "winBtn"));
         Assert.True(Click(Lottery, "expiredWinBtn/ClaimBtn"));
@@ -359,7 +380,7 @@ public class ScratchVipTests : EngineTest
         TGSDK.SetAdReady(true);
         Assert.True(Click(Lottery, "expiredWinBtn/ClaimBtn"));
         Host.Step();
-        Assert.Equal(paid + price * l.lotteryRate3[2], Money);
+        Assert.Equal(paid + price * l.lotteryRate4[2], Money);
         Assert.False(ES3.Load("lottery_hasNumber", true));
         Assert.Empty(Host.Errors);
     }
