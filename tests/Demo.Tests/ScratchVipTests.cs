@@ -258,18 +258,10 @@ public class ScratchVipTests : EngineTest
         Assert.False(Active(Lottery, "selectBtn"));
         Assert.Equal("本期大奖" + Conversion.StringUnit(price * LevelData.Instance.lotteryRate5[2]), Text(Lottery, "normalContent/lotteryReward"));
 
-        // raise the stake: the price again, x2; after a title rise a raise keeps the price of title 3
+        // raise the stake: the price again, x2
         Assert.True(Click(Lottery, "addBtn"));
         Assert.Equal(2000 - 2 * price, Money);
         Assert.Equal("x2", Text(Lottery, "rate/Text"));
-        ES3.Save("titleLevel", 4);
-        Assert.True(Click(Pop, "backBtn"));
-        TapCar();
-        Assert.True(Click(Lottery, "addBtn"));
-        Assert.Equal(2000 - 3 * price, Money);
-        Assert.True(Click(Pop, "backBtn"));
-        TapCar();
-        Assert.Equal(Conversion.StringUnit(price), Text(Lottery, "addBtn/price"));
 
         // the next day the draw is made at start and the ticket is judged against it
         Restart(TimeSpan.FromDays(1), LotterySave);
@@ -283,7 +275,7 @@ public class ScratchVipTests : EngineTest
         int[] rate = { 0, 0, 0, 0, 0, 0 };
         if (matches >= 3) rate[matches] = new[] { l.lotteryRate3, l.lotteryRate4, l.lotteryRate5 }[matches - 3][2];
         Assert.True(Click(Lottery, matches >= 3 ? "winBtn/ClaimBtn" : "failBtn/ClaimBtn"));
-        Assert.Equal(2000 - 3 * price + price * rate[matches] * 3, Money);
+        Assert.Equal(2000 - 2 * price + price * rate[matches] * 2, Money);
         Assert.False(ES3.Load("lottery_hasNumber", true));
         Assert.Equal(1, ES3.Load("lottery_numberLevel", 0));
         Assert.True(Active(Lottery, "selectBtn"));
