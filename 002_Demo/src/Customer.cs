@@ -296,10 +296,21 @@ public class Customer : MonoBehaviour
         }
         else
         {
-            // No changing room is free, so the customer leaves on foot even if it arrived by car.
+            // No changing room is free, so the customer goes home or to its car, which drives off.
             // There is no queue for changing rooms.
-            aIDestinationSetter.target = environmentManager.GetLeaveTarget(1);
-            StartCoroutine("ExcuteLeave");
+            if (car != null)
+            {
+                aIDestinationSetter.target = car;
+                StartCoroutine(ExcuteCar(() => {
+                    car.GetComponent<Car>().RunToLeave();
+                    Destroy(gameObject);
+                }, 0.2f));
+            }
+            else
+            {
+                aIDestinationSetter.target = environmentManager.GetLeaveTarget(1);
+                StartCoroutine("ExcuteLeave");
+            }
         }
 
     }
@@ -329,8 +340,19 @@ public class Customer : MonoBehaviour
         }
         else
         {
-            aIDestinationSetter.target = environmentManager.GetLeaveTarget(1);
-            StartCoroutine("ExcuteLeave");
+            if (car != null)
+            {
+                aIDestinationSetter.target = car;
+                StartCoroutine(ExcuteCar(() => {
+                    car.GetComponent<Car>().RunToLeave();
+                    Destroy(gameObject);
+                }, 0.2f));
+            }
+            else
+            {
+                aIDestinationSetter.target = environmentManager.GetLeaveTarget(1);
+                StartCoroutine("ExcuteLeave");
+            }
         }
 
     }

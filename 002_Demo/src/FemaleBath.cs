@@ -41,6 +41,9 @@ public class FemaleBath : MonoBehaviour
     private int totalCount;
     private int curCount;
 
+    // The brick the worker carries or throws on this trip.
+    private Transform workerBrick;
+
     private void Awake()
     {
         instance = this;
@@ -321,6 +324,7 @@ public class FemaleBath : MonoBehaviour
             Transform tempBrick = Instantiate(targetBrick, Vector3.zero, Quaternion.identity, worker.Find("mixamorig:Hips").Find("brickPos")).transform;
             tempBrick.gameObject.SetActive(true);
             tempBrick.localPosition = Vector3.zero;
+            workerBrick = tempBrick;
 
             worker.position = workerInitPos;
             worker.localEulerAngles = new Vector3(0f, -180f, 0f);
@@ -461,9 +465,18 @@ public class FemaleBath : MonoBehaviour
     {
         int buildCount = 50;
 
+        // The worker's brick is dropped, unsaved, so that it neither stays on the worker nor lands
+        // and saves its count over the cartload.
+        if (workerBrick != null)
+        {
+            workerBrick.DOKill();
+            Destroy(workerBrick.gameObject);
+        }
+
         // The save is raised at once, before the animation, so quitting mid-animation still keeps
-        // the 50 bricks.
-        ES3.Save<int>("brickCount", ES3.Load<int>("brickCount", 0) + buildCount);
+        // the bricks, no more than the building still lacks.
+        curCount = Mathf.Min(ES3.Load<int>("brickCount", 0), totalCount);
+        ES3.Save<int>("brickCount", Mathf.Min(curCount + buildCount, totalCount));
 
         StopCoroutine("StartWork");
         StartCoroutine("AddBrickAnima");
@@ -495,11 +508,11 @@ public class FemaleBath : MonoBehaviour
         tuiche.localEulerAngles = new Vector3(0f, -180f, 0f);
         tuiche.DOMove(workerTargetPos, 3f).SetEase(Ease.Linear);
 
-        // curCount still holds the count from before the cartload here, so children curCount to
-        // curCount + 49 are the ones delivered. This assumes at least 50 unbuilt children remain.
-        Transform[] tempArr = new Transform[50];
+        // curCount still holds the saved count from before the cartload here, so the children from
+        // curCount on are the ones delivered: 50, or as many as remain unbuilt.
+        Transform[] tempArr = new Transform[Mathf.Min(50, totalCount - curCount)];
 
-        for (int i = 0; i < 50; i++)
+        for (int i = 0; i < tempArr.Length; i++)
         {
             Transform tempBrick = Instantiate(building.GetChild(curCount + i), Vector3.zero, Quaternion.identity, tuiche.Find("mixamorig:Hips").Find("parent")).transform;
             tempBrick.gameObject.SetActive(true);

@@ -141,5 +141,6 @@ public class ParkingManager : MonoBehaviour
     public void OpenParking()
     {
         parking.gameObject.SetActive(true);
+        UpdateUi();
     }
 }

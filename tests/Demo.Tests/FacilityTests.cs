@@ -257,6 +257,18 @@ public class FacilityTests : EngineTest
     }
 
     [Fact]
+    public void J36_the_parking_panel_counts_the_cars_parked_when_it_opens()
+    {
+        Open();
+        Host.Run(17f);
+        int used = EnvironmentManager.Instance.GetUsedParking();
+        Assert.Equal(2, used);
+        TapOn("parkingTrigger");
+        Assert.Equal(used + "/6", TextAt("Canvas/Parking/bg/upgrade/tag/percent"));
+        Assert.Empty(Host.Errors);
+    }
+
+    [Fact]
     public void J36_parking_stops_at_its_top_level()
     {
         SetMoney(3000 * 10000);

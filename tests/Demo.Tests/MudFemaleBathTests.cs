@@ -263,6 +263,28 @@ public class MudFemaleBathTests : EngineTest
     }
 
     [Theory]
+    [InlineData(200, 41.5f, Bricks)]  // the worker's brick has landed (201): the cart brings only the 49 left
+    [InlineData(100, 20f, 150)]       // the worker carries brick 100
+    [InlineData(100, 40.25f, 150)]    // the worker's brick 100 is in the air
+    public void Bath_cart_claimed_during_a_trip_builds_the_saved_bricks_in_order(int bricks, float at, int saved)
+    {
+        ES3.Save("FemaleWork", true);
+        ES3.Save("BrickCarGuide", true);
+        ES3.Save("brickCount", bricks);
+        SceneBuilder b = Open();
+        Host.Run(at);
+        Player.Tap(b["女澡堂/car"]);
+        TGSDK.SetAdReady(true);
+        Host.Click("Canvas/FemaleBathCarPop/bg/claim");
+        Host.Run(16f);
+        Assert.Equal(saved, ES3.Load("brickCount", 0));
+        Assert.Equal(saved, BuiltBricks());
+        Assert.All(Enumerable.Range(0, saved), i => Assert.True(b["女澡堂/nvzaotang/b" + i].activeSelf)); // no gap
+        Assert.Equal(0, b["女澡堂/worker/person/mixamorig:Hips/brickPos"].transform.childCount);
+        Assert.Empty(Host.Errors);
+    }
+
+    [Theory]
     [InlineData(3, 4020, 16, 17)]    // 13 bricks of 5 min, 2 min kept toward the next
     [InlineData(3, 18000, 27, 27)]   // at most 2 h count
     [InlineData(245, 18000, Bricks, Bricks)]  // never more than the building holds
