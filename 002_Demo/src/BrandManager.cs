@@ -218,6 +218,8 @@ public class BrandManager : MonoBehaviour
         // Level over 20: level 1 fills 0.05, level 20 fills 1.
         marketProgress.fillAmount = marketLevel * 1f / marketMaxLevel;
         marketingPop.Find("grand").Find("progress").Find("text").GetComponent<Text>().text = "等级" + marketLevel + "/" + marketMaxLevel;
+        // At the top level the button takes no press, so no coins are spent past level 20.
+        upgrade.interactable = marketLevel < marketMaxLevel;
         upgrade.onClick.RemoveAllListeners();
         upgrade.onClick.AddListener(() => {
             var res = MoneyManager.Instance.UseMoney(GetMarketUpgradePrice());

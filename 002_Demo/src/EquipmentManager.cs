@@ -348,12 +348,12 @@ public class EquipmentManager : MonoBehaviour
 
     /// <summary>
     /// Cost of the next income level grows geometrically with the level. Example for index 0 at
-    /// level 1: 2 * 1.06 = 2.12. Mathf.Pow works in float, so the power is computed at float
-    /// precision before the multiply in double.
+    /// level 1: 2 * 1.06 = 2.12. The power is taken in double, as a float one overflows to
+    /// infinity from about level 1500, below the last milestones.
     /// </summary>
     double GetEquipmentUpgradePrice(int index)
     {
-        return basePrice[index] * Mathf.Pow(upgradeCoe[index], GetEquipmentLevel(index));
+        return basePrice[index] * System.Math.Pow(upgradeCoe[index], GetEquipmentLevel(index));
     }
 
     public int GetEquipmentCount(int index)
@@ -1308,8 +1308,8 @@ public class EquipmentManager : MonoBehaviour
 
     /// <summary>
     /// Returns the single milestone multiplier shown in the UI: the one in effect now, or the next
-    /// one when target is true. The step count matches GetPriceChangeTotalMulti, so the displayed
-    /// buff and the applied product stay in line.
+    /// one when target is true (past the last milestone, the last). The step count matches
+    /// GetPriceChangeTotalMulti, so the displayed buff and the applied product stay in line.
     /// </summary>
     int GetPriceChangeMulti(int index, bool target)
     {
@@ -1329,7 +1329,7 @@ public class EquipmentManager : MonoBehaviour
         }
         if (target)
         {
-            return priceChangeMulti[index][step + 1];
+            return priceChangeMulti[index][Mathf.Min(step + 1, priceLevel.Length - 1)];
         }
         else
         {
@@ -1339,14 +1339,15 @@ public class EquipmentManager : MonoBehaviour
 
     /// <summary>
     /// Returns the level of the milestone last reached, or of the next one when target is true.
-    /// UpdateUi uses both to fill the progress bar between them.
+    /// UpdateUi uses both to fill the progress bar between them. The count stops short of the last
+    /// milestone, so from there on the bar runs from the one before to the last, and is full.
     /// </summary>
     int GetPriceChangeLevel(int index, bool target)
     {
         int level = GetEquipmentLevel(index);
         int[] priceLevel = priceChangeLevel[index];
         int step = 0;
-        for (int i = 1; i < priceLevel.Length; i++)
+        for (int i = 1; i < priceLevel.Length - 1; i++)
         {
             if (level >= priceLevel[i])
             {

@@ -512,11 +512,14 @@ public class SkillManager : MonoBehaviour
         int exp = ES3.Load("toolExp" + index, 0);
         UpdatePeixunUnlock();
         // At max level the panel shows the level-10 bonus with a fixed "+10" experience line and
-        // no progress bar math. Returning early skips reading toolExperience at an index past the
+        // no progress bar math, and hides breakthrough and unbinds training, which may still hold
+        // a skill shown before. Returning early skips reading toolExperience at an index past the
         // last level.
         if (level >= 10)
         {
             tupoAdBtn.gameObject.SetActive(false);
+            tupoBtn.gameObject.SetActive(false);
+            jinxiuBtn.onClick.RemoveAllListeners();
             manjiBtn.SetActive(true);
             curToolFillText.text = "max";
             curToolFillImage.fillAmount = 1;
@@ -787,7 +790,7 @@ public class SkillManager : MonoBehaviour
         // This is the only place shown that increases toolLevel, by exactly 1 per finished timer.
         ES3.Save("toolLevel" + index, ES3.Load<int>("toolLevel" + index, 1) + 1);
         UpdateUi();
-        UpdateDownInfo(index);
+        UpdateDownInfo(selectedIndex);
         UpdateUpgradeTagUi();
         TitleManager.Instance.CheckPoint();
         

@@ -84,9 +84,17 @@ public class SkillRemainTimeManager : MonoBehaviour
                 ES3.Save<int>("toolRemainTime" + i, 0);
                 CheckUnlockSkin(j);
                 // A running cooldown of a lower index has set skillManager to SkillManager.Instance,
-                // which is not yet this scene's during Awake.
+                // which is not yet this scene's during Awake; without one the level is raised here,
+                // as StartCd does.
                 skillManager = FindObjectOfType<SkillManager>();
-                skillManager.FinishRemainTime(j);
+                if (skillManager != null)
+                {
+                    skillManager.FinishRemainTime(j);
+                }
+                else
+                {
+                    ES3.Save<int>("toolLevel" + j, ES3.Load<int>("toolLevel" + j, 1) + 1);
+                }
             }
             if (offlineRemainTime > 0)
             {
@@ -104,7 +112,7 @@ public class SkillRemainTimeManager : MonoBehaviour
             {
                 toolRemainTime[i] = 0;
                 ES3.Save<int>("toolRemainTime" + i, 0);
-                if (!ES3.Load<bool>("firstUpgradeSkillFinish", false))
+                if (!ES3.Load<bool>("firstUpgradeSkillFinish", false) && ES3.Load<int>("toolLevel" + i, 1) > 1)
                 {
                     //第一次做完了就不再添加了,防止玩家滑动界面刷新知识点的
                     ES3.Save<bool>("firstUpgradeSkillFinish", true);

@@ -85,6 +85,11 @@ public class FacilityTests : EngineTest
         Assert.Equal(9999 - 4 - 8, Money);
         Assert.Equal("等级3/20", TextAt("Canvas/Board/bg/marketingPop/grand/progress/text"));
         Assert.Equal(9.6f, BrandManager.Instance.GetMarketCustomerSpeed(), 3);
+        ES3.Save("brandLevel", 20); // at the top a press neither pays nor raises the level
+        Host.Click("Canvas/Main/top/yingxiao");
+        Assert.False(Host.Click("Canvas/Board/bg/marketingPop/grand/upgrade"));
+        Assert.Equal(20, ES3.Load("brandLevel", 1));
+        Assert.Equal("等级20/20", TextAt("Canvas/Board/bg/marketingPop/grand/progress/text"));
         Host.Click("Canvas/Board/bg/marketingPop/ad/type/a2");
         Assert.True(GameObject.Find("Canvas/Board/bg/marketingPop/ad/type/a2/selected").activeSelf);
         Assert.False(GameObject.Find("Canvas/Board/bg/marketingPop/ad/type/a1").transform.Find("selected").gameObject.activeSelf);
@@ -136,6 +141,21 @@ public class FacilityTests : EngineTest
         Assert.Equal(100 - 2 * (1.06 + 1.1236 + 1.191016), Money, 3);
         Assert.Equal("4", TextAt("Canvas/Equipment/content/upgradeValue/progress/level"));
         Assert.Equal(before * (2 + 0.2 * 4) / 2.2, EquipmentManager.Instance.GetIncome(0), 3);
+        Assert.Empty(Host.Errors);
+    }
+
+    [Fact]
+    public void J34_income_levels_are_bought_past_level_1500_up_to_the_last_milestone()
+    {
+        SetMoney(1e300);
+        Open();
+        int top = DataReader.Instance.priceChangeLevel[0][^1]; // the shower's last milestone
+        ES3.Save("equipmentLevel0", top - 1);
+        TapOn("equipment/equipment_0");
+        Player.Hold(GameObject.Find("Canvas/Equipment/content/upgradeValue/upgrade"), 0.1f);
+        Assert.Equal(top, ES3.Load("equipmentLevel0", 1));
+        Assert.Equal("等级 " + top, TextAt("Canvas/Equipment/content/upgradeValue/targetLevel"));
+        Assert.Equal(1f, GameObject.Find("Canvas/Equipment/content/upgradeValue/progress/fill").GetComponent<Image>().fillAmount);
         Assert.Empty(Host.Errors);
     }
 

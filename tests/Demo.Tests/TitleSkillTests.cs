@@ -292,6 +292,8 @@ public class TitleSkillTests : EngineTest
         ES3.Save("toolExp0", 300);
         ES3.Save("toolSkinLevel0", 3);
         ES3.Save("toolUnlock1", true);
+        ES3.Save("peixunGuide", true); // training open
+        ES3.Save("money", 2000);
         ES3.Save("totalLevel", 8);
         Hub(b =>
         {
@@ -313,6 +315,11 @@ public class TitleSkillTests : EngineTest
         Assert.Equal("max", Get<Text>(Down + "fillBg/fillText").text);
         Assert.True(Active(Down + "manjiBtn"));
         Assert.False(Active("Canvas/Skill/bg/skillGrid/0/upgradeTag"));
+        Assert.True(Host.Click("Canvas/Skill/bg/skillGrid/1/selectedBtn")); // skill 1 shows training
+        Assert.True(Host.Click("Canvas/Skill/bg/skillGrid/0/selectedBtn")); // back on the maxed one
+        Host.Click(Down + "jinxiu");
+        Assert.Equal(0, ES3.Load("toolExp1", 0)); // skill 1 is not trained from here
+        Assert.Equal(2000, ES3.Load("money", 0));
         Assert.Empty(Host.Errors);
     }
 }
