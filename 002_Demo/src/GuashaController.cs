@@ -213,7 +213,8 @@ public class GuashaController : MonoBehaviour
                 guashaAudio.Stop();
             }
 
-            yield return null;
+            // A held stroke has already waited its frame above, so each frame is counted once.
+            if (!(Input.GetMouseButton(0) && firstDown)) yield return null;
         }
     }
 

@@ -685,12 +685,18 @@ public class MainManager : MonoBehaviour
                 curPlayTypeList.Add(type);
                 int parameter1 = parameter1Array[body][play];
                 int parameter2 = parameter2Array[body][play];
+                // Only the body now shown sets its managers' parameters; the others only keep
+                // their places in playList.
+                bool curBody = bodyTypeArray.Length - bodyTypeCount == body;
                 if (type == toolIndex["搓背"])
                 {
                     if (brushInstance != null)
                     {
-                        brushInstance.isYouqi = parameter1 == 2 ? true : false;
-                        brushInstance.typeIndex = parameter2 - 1;
+                        if (curBody)
+                        {
+                            brushInstance.isYouqi = parameter1 == 2 ? true : false;
+                            brushInstance.typeIndex = parameter2 - 1;
+                        }
                         playList.Add(brushInstance.Play);
                         brushInstance.InitMat();
                         if (firstSetParameter[toolIndex["搓背"] - 1])
@@ -704,7 +710,7 @@ public class MainManager : MonoBehaviour
                 {
                     if (poxInstance != null)
                     {
-                        poxInstance.SetPitCount(parameter1);
+                        if (curBody) poxInstance.SetPitCount(parameter1);
                         playList.Add(poxInstance.Play);
                         if (firstSetParameter[toolIndex["挤痘"] - 1])
                         {
@@ -717,7 +723,7 @@ public class MainManager : MonoBehaviour
                 {
                     if (cuppingInstance != null)
                     {
-                        cuppingInstance.cuppingCount = parameter1;
+                        if (curBody) cuppingInstance.cuppingCount = parameter1;
                         playList.Add(cuppingInstance.Play);
                         if (firstSetParameter[toolIndex["拔火罐"] - 1])
                         {
@@ -750,7 +756,7 @@ public class MainManager : MonoBehaviour
                 {
                     if (milkInstance != null)
                     {
-                        milkInstance.isMilk = false;
+                        if (curBody) milkInstance.isMilk = false;
                         playList.Add(milkInstance.Play);
                         if (firstSetParameter[toolIndex["红酒浴"] - 1])
                         {
@@ -767,7 +773,7 @@ public class MainManager : MonoBehaviour
                 {
                     if (milkInstance != null)
                     {
-                        milkInstance.isMilk = true;
+                        if (curBody) milkInstance.isMilk = true;
                         playList.Add(milkInstance.Play);
                         if (firstSetParameter[toolIndex["奶浴"] - 1])
                         {
@@ -784,7 +790,7 @@ public class MainManager : MonoBehaviour
                 {
                     if (pluckInstance != null)
                     {
-                        pluckInstance.hairType = parameter1;
+                        if (curBody) pluckInstance.hairType = parameter1;
                         playList.Add(pluckInstance.Play);
                         if (firstSetParameter[toolIndex["脱毛"] - 1])
                         {
@@ -795,7 +801,7 @@ public class MainManager : MonoBehaviour
                 }
                 else if (type == toolIndex["采耳"])
                 {
-                    earMgr.levelIndex = parameter1;
+                    if (curBody) earMgr.levelIndex = parameter1;
                     playList.Add(earMgr.Init);
                     if (firstSetParameter[toolIndex["采耳"] - 1])
                     {

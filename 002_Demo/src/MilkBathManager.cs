@@ -209,8 +209,8 @@ public class MilkBathManager : MonoBehaviour
 
             GenerateWineTool();
         }
-        // Records the starting paint ratio as the baseline for both progress bars, so it must run
-        // before any progress check.
+        // Records the starting paint ratio as step 1's baseline, so it must run before any
+        // progress check; the hands record step 2's as they come in.
         SetMaxRatioa();
         MainManager.Instance.ShowSlider("null");
         gameObject.SetActive(true);

@@ -345,8 +345,8 @@ public class PluckManager : MonoBehaviour
     {
         if (Physics.Raycast(new Ray(pos + Vector3.up * 10, Vector3.down), out var hit, 100, 1 << 17)) return hit.point;
 
-        // A miss returns the world origin, not a failure value; the same holds for the helpers
-        // below.
+        // A miss returns the world origin, not a failure value; the same holds for GetDownAngel
+        // below, while the hair helpers keep the hair's own position and up.
         return Vector3.zero;
     }
 
@@ -361,7 +361,7 @@ public class PluckManager : MonoBehaviour
     {
         if (Physics.Raycast(new Ray(hair.position + Vector3.up * 5, Vector3.down), out var hit, 100, 1 << 17))
             return hit.point;
-        return Vector3.zero;
+        return hair.position;
     }
 
     private bool IsGetDownPointType(Vector3 pos)
@@ -374,7 +374,7 @@ public class PluckManager : MonoBehaviour
     {
         if (Physics.Raycast(new Ray(hair.position + hair.up * 10, -hair.up), out var hit, 100, 1 << 17))
             return hit.normal;
-        return Vector3.zero;
+        return hair.up;
     }
 
     public void ShowGuide(int index)

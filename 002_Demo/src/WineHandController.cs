@@ -294,9 +294,10 @@ public class WineHandController : MonoBehaviour
 		leftHand.DOMove(manager.leftBirthPos.position, 1f).From();
 		rightHand.DOMove(manager.rightBirthPos.position, 1f).From().OnComplete(delegate
 		{
-			StartCoroutine("HandMove");
-
+			// The poured ratio is step 2's baseline before HandMove's first pass checks progress.
 			manager.SetMaxRatioa();
+
+			StartCoroutine("HandMove");
 
 			manager.ShowFillHand();
 		});

@@ -202,6 +202,20 @@ public class LevelTests : EngineTest
     }
 
     [Fact]
+    public void Each_body_plays_a_treatment_both_have_with_its_own_parameter()
+    {
+        // The back's pimples with one pit, the arm's with three.
+        Shift.Start(2, 1, d => { Shift.Row(1, 1, new[] { 1, 2 }, new[] { 2 }, new[] { 2 })(d); d.parameter1Array[0][1][0] = 3; }, ("NewSellGuide", true));
+        int Pits(string body) => Shift.Find($"Body/{body}/Pox/pits").transform.Cast<Transform>().Count(p => p.gameObject.activeSelf);
+        Assert.Equal(1, Pits("back"));
+        PlayPox();
+        Shift.WinRound();
+        Host.Run(1f);
+        Assert.Equal(3, Pits("arm"));
+        Assert.Empty(Host.Errors);
+    }
+
+    [Fact]
     public void Upsell_bar_tutorial_waits_on_the_target_and_is_kept_done()
     {
         Shift.Start(2, 1, Shift.Row(1, 1, new[] { 1 }, new[] { 2, 2 }));

@@ -228,6 +228,29 @@ public class MiniGameTests : EngineTest
         Assert.Empty(Host.Errors);
     }
 
+    [Fact]
+    public void J23_a_press_as_the_hands_land_counts_from_the_poured_body_and_arms_no_timed_finish()
+    {
+        Shift.Start(3, 1); // the back's milk bath
+        Host.Run(1.2f);
+        Host.Mouse(0, true); // poured row after row until the body is covered, then released
+        for (float t = 0; t < 30 && Shift.Find(Bath + "Step1").activeSelf; t += 0.05f)
+        {
+            Host.Pointer(new Vector3(1080 * Mathf.Repeat(t, 0.5f) * 2, 1920 - 200 * t, 0));
+            Host.Step(0.05f);
+        }
+        Host.Mouse(0, false);
+        Host.Run(0.9f);
+        Assert.False(Shift.Shown("Canvas/Progress"));
+        Host.Mouse(0, true); // pressed on the frame the hands land
+        Host.Step(0.2f);
+        Host.Mouse(0, false);
+        Assert.True(Shift.Shown("Canvas/Progress"));
+        Host.Run(6f);
+        Assert.Equal(0, Shift.Ends);
+        Assert.Empty(Host.Errors);
+    }
+
     // ---- J24 hair removal ----
 
     const string Pluck = "Body/arm/Pluck/";
