@@ -166,12 +166,12 @@ public class MudSphereController : MonoBehaviour
             rubBack.GetComponent<UpdateMeshCollider>().enabled = false;
         }
         yield return new WaitForSeconds(1);
-        StartCoroutine("ControllerMove");
         mudAudio = AudioManager.Instance.PlayAudio("mud").GetComponent<AudioSource>();
         // The returned clip is stopped and set to loop so that ControllerMove alone decides when
         // mud sound plays.
         mudAudio.Stop();
         mudAudio.loop = true;
+        StartCoroutine("ControllerMove");
         StartCoroutine("ControllerRotate");
         var mudParent = GameObject.Find("MudGenerate").GetComponent<MudGenerate>().mudParent;
         int totalMudCount = mudParent.childCount;
@@ -286,7 +286,7 @@ public class MudSphereController : MonoBehaviour
                 SettleManager.Instance.ShowSettleGuide();
             }
         }
-        else
+        else if (MainManager.Instance != null)
         {
             MainManager.Instance.CheckPlayEnd();
         }

@@ -59,7 +59,7 @@ public class New_EarMgr : MonoBehaviour
         cameraTrans.GetComponent<Camera>().DOFieldOfView(39.2f, 1f);
         cameraTrans.DOMove(transform.GetChild(2).position, 1f);
         // The UI and first controller are created only after the camera arrives, so ui is null
-        // until then, and Update would fail on a click during that time.
+        // until then, and Update ignores a click during that time.
         cameraTrans.DORotate(transform.GetChild(2).eulerAngles, 1f).OnComplete(() =>
         {
             ui = Utils.LoadPrefabs("EarMode/EarUI").transform;
@@ -82,7 +82,7 @@ public class New_EarMgr : MonoBehaviour
     private void Update()
     {
         ctr?.PlayerCtr();
-        if (Input.GetMouseButtonDown(0))
+        if (Input.GetMouseButtonDown(0) && ui != null)
         {
             ui.GetChild(1).gameObject.SetActive(false);
         }

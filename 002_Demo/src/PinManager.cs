@@ -175,10 +175,9 @@ public class PinManager : MonoBehaviour
         RaycastHit hit;
         if (Physics.Raycast(new Ray(trans.position + Vector3.up * 10, Vector3.down), out hit, 100, 2097152))
         {
-            return hit.normal;
+            return (Quaternion.FromToRotation(trans.up, hit.normal) * trans.rotation).eulerAngles;
         }
-        // With no hit this returns Euler angles rather than a normal, and callers use the value as
-        // Euler angles either way.
+        // Returns Euler angles that turn trans's up onto the surface normal; with no hit, its own.
         return trans.eulerAngles;
     }
 

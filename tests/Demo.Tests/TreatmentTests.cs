@@ -298,7 +298,9 @@ public class TreatmentTests : EngineTest
         GameObject mainCamera = (GameObject)Field(mgr, "lastCamera");
         Assert.Equal("Main Camera", mainCamera.name);
         Assert.False(mainCamera.activeSelf);
-        Host.Run(1.6f); // the camera flies in, the cutter slides in
+        Host.Run(0.5f);
+        Tap(); // a tap while the camera flies in, before the ear's UI
+        Host.Run(1.1f); // the camera flies in, the cutter slides in
         Transform cam = mgr.transform.GetChild(0);
         Assert.Equal(39.2f, cam.GetComponent<Camera>().fieldOfView, 2);
         Image fill = GameObject.Find("EarUI(Clone)").transform.GetChild(0).GetChild(0).GetComponent<Image>();
