@@ -382,11 +382,14 @@ public class LevelData : MonoBehaviour
 
     private void Update()
     {
-        // Pressing the S key advances the level progress exactly as SetLevelIndex does.
+        // In the editor, pressing the S key advances the level progress exactly as SetLevelIndex
+        // does.
+#if UNITY_EDITOR
         if (Input.GetKeyDown(KeyCode.S))
         {
             SetLevelIndex();
         }
+#endif
     }
 
     /// <summary>

@@ -309,6 +309,7 @@ public class NewCellManager : MonoBehaviour
         point.DOPause();
         rotate.gameObject.SetActive(true);
         rotate.DOKill();
+        rotate.transform.DOKill();
         rotate.DOFade(0, 0.5f).From();
         rotate.transform.localEulerAngles = new Vector3(0, 0, 0);
         rotate.transform.DOLocalRotate(new Vector3(0f, 0f, 45f), 0.3f).SetEase(Ease.Linear).SetLoops(-1, LoopType.Incremental);
@@ -371,7 +372,8 @@ public class NewCellManager : MonoBehaviour
         }
         guideBtn.onClick.RemoveAllListeners();
         guideBtn.onClick.AddListener(() => {
-            DevelopManager.Instance.ButtonHaptic();
+            if (DevelopManager.Instance != null)
+                DevelopManager.Instance.ButtonHaptic();
             Destroy(AudioManager.Instance.PlayAudio("normalClick"), 5);
             action();
             guideBtn.gameObject.SetActive(false);

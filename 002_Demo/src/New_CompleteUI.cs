@@ -206,6 +206,7 @@ public class New_CompleteUI : MonoBehaviour
     /// </summary>
     private void NoAdsBtnFunc(int getCoin)
     {
+        Coin_ADSBtn.interactable = Coin_NOADSBtn.interactable = Coin_NoADS_Btn.interactable = false;
         coinAniGroup.gameObject.SetActive(true);
         float coinAniTime = Utils.AniTime(coinAniGroup, "Complete_CoinAni");
         int lastCoin = Global.ins.data.GetCoins();
@@ -225,7 +226,7 @@ public class New_CompleteUI : MonoBehaviour
         TimeSpan ts = DateTime.Now - lastSeeAdsTime;
         if(Global.ins.data.GetLevel() > 2)
         {
-            if (PlayerPrefs.GetInt("SeeAds", 0) - Global.ins.data.GetLevel() >= 2 || ts.TotalSeconds >= 120)
+            if (Global.ins.data.GetLevel() - PlayerPrefs.GetInt("SeeAds", 0) >= 2 || ts.TotalSeconds >= 120)
             {
                 int temp = PlayerPrefs.GetInt("SeeAds", Global.ins.data.GetLevel());
                 UnityEngine.PlayerPrefs.SetString("New_LastRewardAds",

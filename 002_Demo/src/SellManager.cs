@@ -366,7 +366,7 @@ public class SellManager : MonoBehaviour
                 {
                     // tempSelectedIndex is read when the success button is pressed, not when the
                     // ad finishes.
-                    MainManager.Instance.SellPlay(bodyType[tempSelectedIndex], sellType[tempSelectedIndex], tempSelectedIndex + 1);
+                    MainManager.Instance.SellPlay(bodyType[tempSelectedIndex], sellType[tempSelectedIndex], rateInt[tempSelectedIndex]);
                     MainManager.Instance.hasVip = true;
                     MainManager.Instance.vipIndex = sellType[tempSelectedIndex];
                     MainManager.Instance.vipPrice = (int)(cellPrice[sellType[tempSelectedIndex] - 1] * rate[2]);

@@ -418,10 +418,11 @@ public class SettleManager : MonoBehaviour
 
 
         // All rewards here are multiplied by 5 and granted only inside this callback, which runs
-        // about 1 second later. A claim clicked before then loads the next scene with nothing
-        // granted.
+        // about 1 second later; the claim buttons stay off until then.
+        claimBtn.interactable = doubleClaimBtn.interactable = false;
         StartCoroutine(ShowX5Anima(() =>
         {
+            claimBtn.interactable = doubleClaimBtn.interactable = true;
             totalReward *= 5;
             totalMud *= 5;
             totalTitleExp *= 5;

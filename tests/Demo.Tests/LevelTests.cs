@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -246,6 +247,37 @@ public class LevelTests : EngineTest
     }
 
     [Fact]
+    public void Upsell_miss_from_the_story_map_sold_free_by_the_guide_button_plays_one_more()
+    {
+        // The story map's start: no hub has run, so there is no DevelopManager.
+        typeof(DevelopManager).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+        ES3.Save("NewSellGuide", true);
+        Utils.InitForm();
+        var save = new GameData(Utils.devForm) { firstIn = 1 };
+        save.AddLevel();
+        save.AddLevel(); // level 3: the play button leads straight into the level
+        save.Save();
+        Shift.Hub();
+        Host.LoadScene("MainScene");
+        Host.Run(1.5f);
+        Assert.True(Host.Click("MainUI(Clone)/play"));
+        LevelData.Instance.SetUsedLevelData();
+        Shift.Row(LevelData.Instance.playLevel, 1, new[] { 1 }, new[] { 2, 2 })(LevelData.Instance);
+        Host.Run(0.5f);
+        Assert.Equal("RubBack", Host.ActiveScene);
+        PlayPox();
+        Host.Run(0.6f);
+        while (!Shift.OnTarget(false)) Host.Step(0.01f);
+        Assert.True(Host.Click("Canvas/NewSell/sellBtn"));
+        Host.Run(2f);
+        Assert.True(Host.Click("Canvas/NewSell/failPop/bg/guideClaim"));
+        Host.Run(1f);
+        Assert.True(ES3.Load("sellFailGuide", false));
+        Assert.False(Shift.Shown("Canvas/NewSell"));
+        Assert.Empty(Host.Errors);
+    }
+
+    [Fact]
     public void Upsell_miss_sold_by_ad_plays_one_more_then_the_bill()
     {
         MissTheBar();
@@ -387,14 +419,22 @@ public class LevelTests : EngineTest
         Shift.Rows(9, 5f); // the back scrubbed clean
         Host.Run(1.2f);
         int paid = -1;
-        Shift.Rows(9, 5f, 1, t => { if (paid < 0 && Shift.Shown("Canvas/Settle")) paid = ES3.Load("money", 0); }); // the ball rolls up the mud
+        bool claimed = false;
+        void Look()
+        {
+            if (paid >= 0 || !Shift.Shown("Canvas/Settle")) return;
+            paid = ES3.Load("money", 0);
+            claimed = Host.Click("Canvas/Settle/bg/Mask/CheckList/down/Claim");
+        }
+        Shift.Rows(9, 5f, 1, t => Look()); // the ball rolls up the mud
         for (float t = 0; t < 3 && paid < 0; t += 0.1f)
         {
             Host.Step(0.1f);
-            if (Shift.Shown("Canvas/Settle")) paid = ES3.Load("money", 0);
+            Look();
         }
-        // the guide's bill: nothing paid until its animation ends
+        // the guide's bill: nothing paid, nor claimed, until its animation ends
         Assert.Equal(0, paid);
+        Assert.False(claimed);
         Assert.False(Shift.Shown("Canvas/Settle/bg/Mask/CheckList/grid/vip"));
         Host.Run(1.2f);
         Assert.Equal(500, ES3.Load("money", 0)); // 100 x 5
