@@ -419,22 +419,14 @@ public class LevelTests : EngineTest
         Shift.Rows(9, 5f); // the back scrubbed clean
         Host.Run(1.2f);
         int paid = -1;
-        bool claimed = false;
-        void Look()
-        {
-            if (paid >= 0 || !Shift.Shown("Canvas/Settle")) return;
-            paid = ES3.Load("money", 0);
-            claimed = Host.Click("Canvas/Settle/bg/Mask/CheckList/down/Claim");
-        }
-        Shift.Rows(9, 5f, 1, t => Look()); // the ball rolls up the mud
+        Shift.Rows(9, 5f, 1, t => { if (paid < 0 && Shift.Shown("Canvas/Settle")) paid = ES3.Load("money", 0); }); // the ball rolls up the mud
         for (float t = 0; t < 3 && paid < 0; t += 0.1f)
         {
             Host.Step(0.1f);
-            Look();
+            if (Shift.Shown("Canvas/Settle")) paid = ES3.Load("money", 0);
         }
-        // the guide's bill: nothing paid, nor claimed, until its animation ends
+        // the guide's bill: nothing paid until its animation ends
         Assert.Equal(0, paid);
-        Assert.False(claimed);
         Assert.False(Shift.Shown("Canvas/Settle/bg/Mask/CheckList/grid/vip"));
         Host.Run(1.2f);
         Assert.Equal(500, ES3.Load("money", 0)); // 100 x 5

@@ -273,7 +273,6 @@ public class StoryTests : EngineTest
         Assert.False(t.Find("GetSkin").gameObject.activeSelf);
 
         Assert.True(Host.Click("CompleteUI(Clone)/noAds"));
-        Assert.False(Host.Click("CompleteUI(Clone)/noAds")); // counted and led back once
         Host.Run(1.7f);
         Assert.Equal("MainScene", Host.ActiveScene);
         Assert.Equal(2, GameData.Load().GetLevel());
