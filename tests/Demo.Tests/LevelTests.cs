@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -256,6 +257,37 @@ public class LevelTests : EngineTest
         Assert.True(Shift.Shown("Canvas/Settle"));
         Assert.Equal("100", Shift.Bill("down/Normal/Reward")); // only the first treatment
         Assert.False(Shift.Shown("Canvas/Settle/bg/Mask/CheckList/grid/vip"));
+        Assert.Empty(Host.Errors);
+    }
+
+    [Fact]
+    public void Upsell_miss_from_the_story_map_sold_free_by_the_guide_button_plays_one_more()
+    {
+        // The story map's start: no hub has run, so there is no DevelopManager.
+        typeof(DevelopManager).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+        ES3.Save("NewSellGuide", true);
+        Utils.InitForm();
+        var save = new GameData(Utils.devForm) { firstIn = 1 };
+        save.AddLevel();
+        save.AddLevel(); // level 3: the play button leads straight into the level
+        save.Save();
+        Shift.Hub();
+        Host.LoadScene("MainScene");
+        Host.Run(1.5f);
+        Assert.True(Host.Click("MainUI(Clone)/play"));
+        LevelData.Instance.SetUsedLevelData();
+        Shift.Row(LevelData.Instance.playLevel, 1, new[] { 1 }, new[] { 2, 2 })(LevelData.Instance);
+        Host.Run(0.5f);
+        Assert.Equal("RubBack", Host.ActiveScene);
+        PlayPox();
+        Host.Run(0.6f);
+        while (!Shift.OnTarget(false)) Host.Step(0.01f);
+        Assert.True(Host.Click("Canvas/NewSell/sellBtn"));
+        Host.Run(2f);
+        Assert.True(Host.Click("Canvas/NewSell/failPop/bg/guideClaim"));
+        Host.Run(1f);
+        Assert.True(ES3.Load("sellFailGuide", false));
+        Assert.False(Shift.Shown("Canvas/NewSell"));
         Assert.Empty(Host.Errors);
     }
 
