@@ -27,8 +27,6 @@ public static class World
     /// LevelData before it wakes; Load() puts it into the scene.</summary>
     public static SceneBuilder Build(string spec)
     {
-        // The game reads "Assets/Excel/..." from the folder it runs in, as from a Unity project.
-        Directory.SetCurrentDirectory(AppContext.BaseDirectory);
         SceneBuilder b = SceneBuilder.Build(spec);
         foreach (GameObject root in b.Roots)
             foreach (LevelData data in root.GetComponentsInChildren<LevelData>(true))

@@ -13,9 +13,9 @@ public class Conversion : MonoBehaviour {
 		}
 		else
 		{
-			// The "##" format rounds to an integer; very large floats are not guaranteed to give
-			// plain digits.
-			s = v.ToString("##");
+			// The "0" format rounds to an integer, 0.3 giving "0"; very large floats are not
+			// guaranteed to give plain digits.
+			s = v.ToString("0");
 		}
 		int len = s.Length;
 		if(len <= 6)

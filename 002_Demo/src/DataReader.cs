@@ -104,9 +104,9 @@ public class DataReader : MonoBehaviour
 
     private void InitData()
     {
-        // The path is relative to the project folder, so it only resolves where the Assets folder
-        // exists on disk. UseExcel is not consulted here.
-        book = new WorkBook("Assets/Excel/BathCenterData.xlsx");
+        // Read from StreamingAssets, which a built player ships as it is, like Utils.InitForm's
+        // workbook. UseExcel is not consulted here.
+        book = new WorkBook(Application.streamingAssetsPath + "/BathCenterData.xlsx");
 
         // Each Init method reads its own sheet by name and writes its own fields, so their order
         // here does not matter.

@@ -1727,6 +1727,7 @@ public class DevelopManager : MonoBehaviour
                     upgradeBtnAdVersionA.gameObject.SetActive(false);
                     upgradeBtnAd.gameObject.SetActive(true);
                 }
+                Button adBtn = index == 8 || index == 9 ? upgradeBtnAdVersionA : upgradeBtnAd;
                 var maxCount = allEquipAdCount[area][index];
                 var curEquipAdCount = ES3.Load($"equipAdCount{area}_{index}", 0);
                 var totalCount = ES3.Load("totalAdCount", 0);
@@ -1741,11 +1742,11 @@ public class DevelopManager : MonoBehaviour
                 else
                 {
                     ShowBuffGos(false);
-                    upgradeBtnAdVersionA.transform.Find("count").GetComponent<Text>().text =
+                    adBtn.transform.Find("count").GetComponent<Text>().text =
                         curEquipAdCount + "/" + maxCount;
 
-                    upgradeBtnAdVersionA.onClick.RemoveAllListeners();
-                    upgradeBtnAdVersionA.onClick.AddListener(() =>
+                    adBtn.onClick.RemoveAllListeners();
+                    adBtn.onClick.AddListener(() =>
                     {
                         instance.ButtonHaptic();
                         Destroy(AudioManager.Instance.PlayAudio("normalClick"), 5f);
@@ -1757,7 +1758,7 @@ public class DevelopManager : MonoBehaviour
                             // becomes bought once the count reaches its maximum, for example the
                             // 3rd ad of 3.
                             curEquipAdCount++;
-                            upgradeBtnAdVersionA.transform.Find("count").GetComponent<Text>().text =
+                            adBtn.transform.Find("count").GetComponent<Text>().text =
                                 curEquipAdCount + "/" + maxCount;
                             ES3.Save($"equipAdCount{area}_{index}", curEquipAdCount);
                             if (curEquipAdCount >= maxCount)
@@ -1767,7 +1768,7 @@ public class DevelopManager : MonoBehaviour
                                 equipList.GetChild(index).Find("tagDisUnlock").gameObject.SetActive(false);
                                 equipList.GetChild(index).Find("tagDisUpgrade").gameObject.SetActive(false);
                                 equipList.GetChild(index).Find("tagUpgrade").gameObject.SetActive(false);
-                                upgradeBtnAdVersionA.gameObject.SetActive(false);
+                                adBtn.gameObject.SetActive(false);
                                 upgradeBtn.gameObject.SetActive(false);
                                 upgradeFinishImage.SetActive(true);
 

@@ -275,6 +275,10 @@ public class FlyGold : MonoBehaviour
         number = LevelData.Instance.settleMoney;
         if (number > 0)
         {
+            // A mud sale pending on the same start flies with the settlement, as the icons share
+            // one per-icon amount and one start value.
+            number += LevelData.Instance.mudMoney;
+            LevelData.Instance.mudMoney = 0;
             ResetGold();
             FlyGoldGenerate(targetPos, 8, 1);
             Invoke("PlayAudio", 0.8f);
@@ -293,8 +297,7 @@ public class FlyGold : MonoBehaviour
 
     private void ShowMudSaleAnima()
 	{
-        // ShowAnima and this both write number and reset the gold counter, so when both run on the
-        // same frame the later call sets the shown start value.
+        // A mud sale pending with a settlement has already flown with it in ShowAnima.
         number = LevelData.Instance.mudMoney;
         if (number > 0)
         {
@@ -346,6 +349,10 @@ public class FlyGold : MonoBehaviour
             ResetGold();
             FlyGoldGenerate(targetPos, 8f, 1);
             Invoke("PlayAudio", 0.8f);
+            transform.DOScale(1f, 2.3f).OnComplete(() =>
+            {
+                MoneyManager2.Instance.UpdateMoney();
+            });
         }
     }
 

@@ -147,9 +147,10 @@ public class LingganManager : MonoBehaviour {
         for (int i = 0; i < starParent.childCount; i++)
         {
             Transform t = starParent.GetChild(i);
-            t.localScale = Vector3.one;
             // Infinite yoyo loops keep running after StopCoroutine, since the coroutine has
-            // already ended.
+            // already ended, so the last opening's loop is killed before a new one starts.
+            t.DOKill();
+            t.localScale = Vector3.one;
             t.DOScale(0f, 0.5f).SetLoops(-1, LoopType.Yoyo).SetDelay(Random.Range(0f, 1f));
         }
         yield return null;

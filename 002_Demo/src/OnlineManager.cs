@@ -248,9 +248,9 @@ public class OnlineManager : MonoBehaviour
         offTime.text = TimeManager.Instance.FormatTime(offlineTime,3);
         // Rates are per hour, so reward = rate * seconds / 3600, truncated. Example: 600/hour for
         // 5400 s gives 900; at the 7200 s cap it gives 1200.
-        int moneyReward = (int)((moneyRate * offlineTime*1f / 60f / 60f));
+        int moneyReward = (int)((moneyRate * 1f * offlineTime / 60f / 60f));
         offMoneyReward.text = Conversion.StringUnit(moneyReward);
-        int expReward = (int)(expRate * offlineTime * 1f / 60f / 60f);
+        int expReward = (int)(expRate * 1f * offlineTime / 60f / 60f);
         offExpReward.text = Conversion.StringUnit(expReward);
         doubleMoneyReward.text = Conversion.StringUnit(moneyReward * 2);
         doubleExpReward.text = Conversion.StringUnit(expReward * 2);

@@ -25,6 +25,8 @@ public class DevelopData
         // "100;250;400" gives {100, 250, 400}; a blank or non-numeric part throws.
         this.cost = row[3].Convert<string>().Split(';').Select(x => { return int.Parse(x); }).ToArray();
         this.chInfo = row[4].Convert<string>();
+        // The sheet has no English column, so other languages show this text as well.
+        this.enInfo = this.chInfo;
     }
 
     public string GetText()

@@ -1,3 +1,4 @@
+using System.IO;
 using UnityEngine;
 using Xunit;
 
@@ -11,12 +12,16 @@ public class DataTests : EngineTest
             Global: Global
             LevelData: LevelData
             LevelDataInit: LevelDataInit
-            DataReader: DataReader").Load();
+            DataReader: DataReader");
+        Directory.SetCurrentDirectory(Path.GetTempPath());   // a built player: no project folder where it runs
+        b.Load();
 
         // Utils.InitForm: three areas, rows grouped by area in sheet order, stopping at the note row.
         Assert.Equal(new[] { 1, 2, 3 }, Utils.devForm.Keys);
         Assert.All(Utils.devForm.Values, rows => Assert.Equal(10, rows.Count));
         Assert.Equal(3, Utils.devForm[1][0].cost.Length);
+        Assert.False(string.IsNullOrEmpty(Utils.devForm[1][0].GetText()));
+        Application.systemLanguage = SystemLanguage.English;   // the sheet's text on any other device too
         Assert.False(string.IsNullOrEmpty(Utils.devForm[1][0].GetText()));
 
         LevelData data = LevelData.Instance;

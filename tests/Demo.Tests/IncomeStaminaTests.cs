@@ -139,6 +139,16 @@ public class IncomeStaminaTests : EngineTest
     }
 
     [Fact]
+    public void J9_a_gold_flight_of_coins_not_a_multiple_of_twenty_ends_on_the_saved_total()
+    {
+        SceneBuilder b = Open(("money", 500));
+        FlyGold.Instance.ShowGoldAnima(30);
+        Host.Run(3f);
+        Assert.Equal("500", TextOf(b, "Canvas/Common/bg/money/moneyText"));
+        Assert.Empty(Host.Errors);
+    }
+
+    [Fact]
     public void J9_offline_pop_needs_three_minutes_away_and_title_two_and_comes_on_resume_too()
     {
         Open();
