@@ -87,19 +87,19 @@ public class Conversion : MonoBehaviour {
 		}else if (len <= unit.Length * 3) {
 			// Keeps one to three leading digits with up to two decimals; 1234567 (len 7) gives
 			// "1.23M", 12345 gives "12.34k".
-			int v1 = len / 3;
-			int v2 = len % 3;
-			if (v2 == 1) {
-				s = s.Remove ((len+2) - 3 * v1, 3 * v1 - 2);
+			int groups = len / 3;
+			int remainder = len % 3;
+			if (remainder == 1) {
+				s = s.Remove ((len+2) - 3 * groups, 3 * groups - 2);
 				s = s.Insert (1, ".");
 				if(s.EndsWith("0"))
 					s = s.Remove (s.Length -1, 1);
 			}
-			else if (v2 == 2) {
-				s = s.Remove ((len+1) - 3 * v1, 3 * v1 - 1);
+			else if (remainder == 2) {
+				s = s.Remove ((len+1) - 3 * groups, 3 * groups - 1);
 				s = s.Insert (2, ".");
 			} else {
-				s = s.Remove ((len+3) - 3 * v1, 3 * v1 - 3);
+				s = s.Remove ((len+3) - 3 * groups, 3 * groups - 3);
 			}
 			// Suffix index is (len - 1) / 3; length above unit.Length * 3 returns "0".
 			return s + unit [(len - 1) / 3];

@@ -53,18 +53,18 @@ public class SmallPoxManager : MonoBehaviour
             //先把prefab中的删掉
             Destroy(leftTool.GetChild(i).gameObject);
         }
-        int index2;
+        int skinLevel;
         if (sellLevel == -1)
         {
-            index2 = ES3.Load<int>("toolSkinLevel" + 1, 1);//这一关使用的是挖土工具
+            skinLevel = ES3.Load<int>("toolSkinLevel" + 1, 1);//这一关使用的是挖土工具
         }
         else
         {
-            index2 = sellLevel;//这里说明是广告购买的皮肤，那么就需要使用广告的皮肤
+            skinLevel = sellLevel;//这里说明是广告购买的皮肤，那么就需要使用广告的皮肤
         }
         // Skin levels start at 1, so level 1 picks element 0 of the tool arrays.
-        Instantiate(MainManager.Instance.poxLeftTool[index2 - 1], leftTool);
-        Instantiate(MainManager.Instance.poxRightTool[index2 - 1], rightTool);
+        Instantiate(MainManager.Instance.poxLeftTool[skinLevel - 1], leftTool);
+        Instantiate(MainManager.Instance.poxRightTool[skinLevel - 1], rightTool);
     }
     public void Guide(Transform pit)
     {

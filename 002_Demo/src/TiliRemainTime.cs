@@ -43,8 +43,8 @@ public class TiliRemainTime : MonoBehaviour
         }
         updateTimeFinish = true;
         // Example: 150 offline seconds gives 2 stamina; a leftover 30 seconds is dropped.
-        int offliceCount = TimeManager.Instance.GetOfflineSeconds() / 60;
-        TiliManager.Instance.AddTili(offliceCount);
+        int offlineMinutes = TimeManager.Instance.GetOfflineSeconds() / 60;
+        TiliManager.Instance.AddTili(offlineMinutes);
     }
     private IEnumerator StartCd()
     {
