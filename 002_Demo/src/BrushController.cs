@@ -46,7 +46,7 @@ public class BrushController : MonoBehaviour {
     IEnumerator ControllerMove()
     {
         Vector3 downPos = Vector3.zero;
-        Vector3 effectPos = Vector3.zero;
+        Vector3 dragDelta = Vector3.zero;
         Vector3 transPos = Vector3.zero;
 
         BrushManager managerBrush;
@@ -87,10 +87,10 @@ public class BrushController : MonoBehaviour {
             {
                 // Mouse delta in pixels scaled to world units, e.g. 100 px gives 0.03 before the
                 // screen correction below.
-                effectPos = (Input.mousePosition - downPos) * .001f * .3f;
+                dragDelta = (Input.mousePosition - downPos) * .001f * .3f;
                 // Rescales to a 750x1334 reference screen so a drag covers the same world distance
                 // at any resolution; screen y maps to world z.
-                Vector3 nextPos = transPos + new Vector3(effectPos.x * (750f / Screen.width), 0, effectPos.y * (1334f / Screen.height));
+                Vector3 nextPos = transPos + new Vector3(dragDelta.x * (750f / Screen.width), 0, dragDelta.y * (1334f / Screen.height));
                 Vector3 downPoint = GetDownPoint();
                 // x and z are clamped to the bounds while y follows the surface under the brush.
                 transform.position = new Vector3(Mathf.Clamp(nextPos.x, boundLeft.x,boundRight.x), downPoint.y, Mathf.Clamp(nextPos.z, boundDown.z, boundUp.z));
@@ -111,8 +111,8 @@ public class BrushController : MonoBehaviour {
             {
                 Vector3 downPos = Input.mousePosition;
                 yield return null;
-                Vector3 effectPos = Input.mousePosition - downPos;
-                transform.RotateAround(Vector3.Cross(new Vector3(-effectPos.x,0,-effectPos.y),Vector3.up), .2f);
+                Vector3 dragDelta = Input.mousePosition - downPos;
+                transform.RotateAround(Vector3.Cross(new Vector3(-dragDelta.x,0,-dragDelta.y),Vector3.up), .2f);
             }
             yield return null;
         }
@@ -122,11 +122,11 @@ public class BrushController : MonoBehaviour {
     {
         // Casts from 10 units above downward over 100 units, hitting only layer 12; with no hit
         // the brush keeps its height.
-        Ray vR = new Ray(transform.position + Vector3.up * 10, Vector3.down);
-        RaycastHit vHit;
-        if (Physics.Raycast(vR, out vHit, 100, 1 << 12))
+        Ray ray = new Ray(transform.position + Vector3.up * 10, Vector3.down);
+        RaycastHit hit;
+        if (Physics.Raycast(ray, out hit, 100, 1 << 12))
         {
-            return vHit.point;
+            return hit.point;
         }
         return transform.position;
     }
