@@ -47,10 +47,10 @@ public class MudGenerate : MonoBehaviour
         // null.
         Destroy(brushAudio.gameObject);
         // mudDestroy is hidden 0.3 s after the brush stops, not at once.
-        Invoke(nameof(DelayHideMudD),0.3f);
+        Invoke(nameof(DelayHideMudDestroy),0.3f);
     }
     
-    private void DelayHideMudD()
+    private void DelayHideMudDestroy()
     {
         if (MainManager.Instance!=null)
         {
@@ -74,13 +74,13 @@ public class MudGenerate : MonoBehaviour
     IEnumerator Generate()
     {
         Vector3 downPos=Vector3.zero;
-        Vector3 tempPos = downPos;
+        Vector3 prevHitPos = downPos;
         float duration = 0;
         float tongkuDuration = 0;
-        float a = 1.5f;
+        float painInterval = 1.5f;
         float holdTime = 0f;
         //第一个为加速度/s，第二个为梳子爪子下降速度/s
-        float AddSpeed = 0.5f;
+        float addSpeed = 0.5f;
         float subSpeed = 1f;
         Vector3 lastMousePos = Input.mousePosition;
         Vector3 lastPos = Vector3.zero;
@@ -102,25 +102,25 @@ public class MudGenerate : MonoBehaviour
                 // The meter rises 0.5 per second while pressed and falls 1 per second when
                 // released, clamped to 0..1 below. It takes 0.9 s of holding to reach 0.45 and 1.8
                 // s to reach 0.9.
-                holdTime += Time.deltaTime * AddSpeed;                 
+                holdTime += Time.deltaTime * addSpeed;                 
                 tongkuDuration += Time.deltaTime * 2;
-                // tongkuDuration also advances at 2 per second. With a = 0.7 a pain reaction fires
-                // every 0.35 s, and with a = 0.3 every 0.15 s. The value 9999 means no reaction
-                // while the meter is below 0.45.
+                // tongkuDuration also advances at 2 per second. With painInterval = 0.7 a pain
+                // reaction fires every 0.35 s, and with painInterval = 0.3 every 0.15 s. The value
+                // 9999 means no reaction while the meter is below 0.45.
                 if (holdTime >= 0.9f)
                 {
-                    a = 0.3f;
+                    painInterval = 0.3f;
                 }
                 else if (holdTime >= 0.45f)
                 {
-                    a = 0.7f;
+                    painInterval = 0.7f;
                 }
                 else
                 {
-                    a = 9999;
+                    painInterval = 9999;
                 }
                             
-                if (tongkuDuration > a)
+                if (tongkuDuration > painInterval)
                 {
                     tongkuDuration = 0;
                     if (youthAnimator != null)
@@ -149,10 +149,10 @@ public class MudGenerate : MonoBehaviour
                     }
                     else
                     {
-                        var temp = FindObjectOfType<BrushManager>();
-                        if (!temp.tongkuGuideAudio.isPlaying)
+                        var brushManager = FindObjectOfType<BrushManager>();
+                        if (!brushManager.tongkuGuideAudio.isPlaying)
                         {
-                            temp.tongkuGuideAudio.Play();
+                            brushManager.tongkuGuideAudio.Play();
                         }
                     }
                 }
@@ -161,11 +161,11 @@ public class MudGenerate : MonoBehaviour
                 // previous frame.
                 if (duration>Random.Range(0.04f,0.06f)&&Vector3.Distance(lastMousePos,Input.mousePosition)>0.5f)
                 {
-                    // The hit point is sampled one frame apart, so downPos - tempPos gives the
-                    // stroke direction. If the first ray misses, tempPos keeps the previous point.
+                    // The hit point is sampled one frame apart, so downPos - prevHitPos gives the
+                    // stroke direction. If the first ray misses, prevHitPos keeps the previous point.
                     if (GetRayTargetPoint(ref downPos))
                     {
-                        tempPos = downPos;
+                        prevHitPos = downPos;
                     }
                     yield return null;
                     if (GetRayTargetPoint(ref downPos))
@@ -173,11 +173,11 @@ public class MudGenerate : MonoBehaviour
                         // Clumps are created by Instantiate, so any collider named "(Clone)"
                         // within 0.005 of the clamped point is an existing clump. In that case
                         // nothing is spawned, which keeps clumps from stacking.
-                        var cds = Physics.OverlapSphere(LimitDownPos(downPos), 0.005f);
+                        var overlaps = Physics.OverlapSphere(LimitDownPos(downPos), 0.005f);
                         bool isRepeat= false;
-                        foreach (var cd in cds)
+                        foreach (var overlap in overlaps)
                         {
-                            if (cd.name.EndsWith("(Clone)"))
+                            if (overlap.name.EndsWith("(Clone)"))
                             {
                                 //重复了
                                 isRepeat = true;
@@ -185,14 +185,14 @@ public class MudGenerate : MonoBehaviour
                         }
                         if (!isRepeat)
                         {
-                            Vector3 vector3 = downPos - tempPos;
+                            Vector3 strokeDir = downPos - prevHitPos;
                             // The integer Random.Range excludes its upper bound, so this picks
                             // index 0, 1 or 2. mudPrefab needs at least three entries.
                             Transform mudTran = Instantiate(mudPrefab[Random.Range(0,3)], mudParent).transform;
                             mudTran.position = LimitDownPos(downPos);
                             // The clump faces along the stroke. The rotation is then jittered ±10°
                             // around y, with z forced to 90.
-                            mudTran.forward = vector3;
+                            mudTran.forward = strokeDir;
                             mudTran.position += mudTran.right * Random.Range(-0.01f, 0.01f);
                             mudTran.eulerAngles = new Vector3(mudTran.eulerAngles.x, mudTran.eulerAngles.y + Random.Range(-10f, 10f),
                                 90);
@@ -202,7 +202,7 @@ public class MudGenerate : MonoBehaviour
                             // its own jitter.
                             mudTran  = Instantiate(mudPrefab[0], mudParent).transform;
                             mudTran.position = LimitDownPos(downPos);
-                            mudTran.forward = vector3;
+                            mudTran.forward = strokeDir;
                             mudTran.position += mudTran.right * Random.Range(-0.01f, 0.01f);
                             mudTran.eulerAngles = new Vector3(mudTran.eulerAngles.x, mudTran.eulerAngles.y + Random.Range(-10f, 10f),
                                 90);
@@ -264,7 +264,7 @@ public class MudGenerate : MonoBehaviour
         }
     }
     
-    public bool GetRayTargetPoint(ref Vector3 v3)
+    public bool GetRayTargetPoint(ref Vector3 point)
     {
         // The ray is cast straight down from 5 units above the brush, with length 100, against
         // layer 12 only. Only a collider named "Rub" counts as a hit.
@@ -275,11 +275,11 @@ public class MudGenerate : MonoBehaviour
                 if (LevelData.Instance.inGuide && LevelData.Instance.guideSceneType == 2)
                 {
                     // In guide scene type 2 the point is raised 0.01 above the surface.
-                    v3 = hitInfo.point + Vector3.up * 0.01f;
+                    point = hitInfo.point + Vector3.up * 0.01f;
                 }
                 else
                 {
-                    v3 = hitInfo.point;
+                    point = hitInfo.point;
                 }
                 return true;
             }
@@ -294,27 +294,27 @@ public class MudGenerate : MonoBehaviour
     /// </summary>
     private Vector3 LimitDownPos(Vector3 downPos)
     {
-        BrushManager bm;
+        BrushManager brushManager;
         if (MainManager.Instance != null)
         {
-            bm = MainManager.BrushInstance;
+            brushManager = MainManager.BrushInstance;
         }
         else
         {
-            bm = FindObjectOfType<BrushManager>();
+            brushManager = FindObjectOfType<BrushManager>();
         }
-        float up = bm.boundUp.position.z;
-        float down = bm.boundDown.position.z;
-        Vector3 general = downPos;
-        if (general.z > up - 0.04f)
+        float up = brushManager.boundUp.position.z;
+        float down = brushManager.boundDown.position.z;
+        Vector3 limitedPos = downPos;
+        if (limitedPos.z > up - 0.04f)
         {
-            general = new Vector3(general.x, general.y, up - 0.04f);
+            limitedPos = new Vector3(limitedPos.x, limitedPos.y, up - 0.04f);
         }
-        if (general.z < down + 0.02f)
+        if (limitedPos.z < down + 0.02f)
         {
-            general = new Vector3(general.x, general.y, down + 0.02f);
+            limitedPos = new Vector3(limitedPos.x, limitedPos.y, down + 0.02f);
         }
 
-        return general;
+        return limitedPos;
     }
 }
