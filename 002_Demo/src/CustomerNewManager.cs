@@ -151,18 +151,18 @@ public class CustomerNewManager : MonoBehaviour
         
         // Copies aiInitPos so removing the first pick cannot change the inspector array, which
         // keeps the two start positions distinct; aiInitPos needs at least two entries.
-        List<Transform> temp =new List<Transform>(aiInitPos);
+        List<Transform> initPositions =new List<Transform>(aiInitPos);
         
-        var cc = Instantiate(customers[Random.Range(0, customers.Length)]);
-        cc.SetActive(true);
-        var pos = temp[Random.Range(0, temp.Count)];
-        temp.Remove(pos);
-        cc.transform.position = pos.position;
+        var c1 = Instantiate(customers[Random.Range(0, customers.Length)]);
+        c1.SetActive(true);
+        var pos = initPositions[Random.Range(0, initPositions.Count)];
+        initPositions.Remove(pos);
+        c1.transform.position = pos.position;
         
         // pos2 is picked after the removal, so it can never equal pos.
-        Transform pos2 = temp[Random.Range(0, temp.Count)];
+        Transform pos2 = initPositions[Random.Range(0, initPositions.Count)];
         
-        cc.GetComponent<DevelopCustomer>().GotoShower1();
+        c1.GetComponent<DevelopCustomer>().GotoShower1();
 
 
         GameObject c2 = Instantiate(customers[Random.Range(0, customers.Length)]);

@@ -203,9 +203,9 @@ public class VipManager : MonoBehaviour
         // Example: level 13 gives 0 (active, man), 14 gives 1 (inactive), 16 gives 3 (active,
         // woman), 19 gives 6 (active, man). isMan is set even on inactive levels and used by
         // OpenVipPop.
-        var tempLevel = totalLevel - vipUnlockLevel;
-        var canActive = tempLevel % 3 == 0;
-        isMan = tempLevel / 3 % 2 == 0;
+        var levelsSinceUnlock = totalLevel - vipUnlockLevel;
+        var canActive = levelsSinceUnlock % 3 == 0;
+        isMan = levelsSinceUnlock / 3 % 2 == 0;
         if (!canActive) return;
         if (ES3.Load($"vipHasPop{totalLevel}", false)) return;
         if (TitleManager.Instance.inExpPop) return;
@@ -236,8 +236,7 @@ public class VipManager : MonoBehaviour
             return false;
         }
 
-        var tempLevel = totalLevel - vipUnlockLevel;
-        var canActive = tempLevel % 3 == 0;
-        return canActive;
+        var levelsSinceUnlock = totalLevel - vipUnlockLevel;
+        return levelsSinceUnlock % 3 == 0;
     }
 }
