@@ -82,7 +82,7 @@ public class SellManager : MonoBehaviour
 
         Sprite[] normal = new Sprite[toolQueue.Length];
         Sprite[] rate = new Sprite[toolQueue.Length];
-        Sprite[] success = new Sprite[toolQueue.Length];
+        Sprite[] ad = new Sprite[toolQueue.Length];
 
         Dictionary<string, Sprite> spritesDic1 = new Dictionary<string, Sprite> {
             {"搓背",cellSprites1[0]},
@@ -131,14 +131,14 @@ public class SellManager : MonoBehaviour
         };
         for (int i = 0; i < spritesDic3.Count; i++)
         {
-            success[i] = spritesDic3[toolQueue[i]];
+            ad[i] = spritesDic3[toolQueue[i]];
 
         }
         // List order must match the cell order, because cell i reads cellSprites[i].
         cellSprites = new List<Sprite[]>();
         cellSprites.Add(normal);
         cellSprites.Add(rate);
-        cellSprites.Add(success);
+        cellSprites.Add(ad);
     }
 
     private void CloseSell()
@@ -214,7 +214,7 @@ public class SellManager : MonoBehaviour
             var cellButton = cell.Find("Btn").GetComponent<Button>();
             // A per-iteration copy, so each listener keeps its own cell number instead of the
             // loop's last value.
-            int degree = i;
+            int cellIndex = i;
             cellButton.onClick.RemoveAllListeners();
             cellButton.onClick.AddListener(() =>
             {
@@ -231,7 +231,7 @@ public class SellManager : MonoBehaviour
                     tempDescrip.SetActive(false);
                 }
 
-                tempSelectedIndex = degree;
+                tempSelectedIndex = cellIndex;
                 // A locked tool always routes the selection to the ad button and description;
                 // otherwise the cell's own button is used.
                 if (!ES3.Load("toolUnlock" + index, false))
@@ -241,8 +241,8 @@ public class SellManager : MonoBehaviour
                 }
                 else
                 {
-                    tempBtn = buttonParent.GetChild(degree).gameObject;
-                    tempDescrip = descripParent.GetChild(degree).gameObject;
+                    tempBtn = buttonParent.GetChild(cellIndex).gameObject;
+                    tempDescrip = descripParent.GetChild(cellIndex).gameObject;
                 }
                 tempSelected = cell.Find("selected").gameObject;
 
@@ -478,13 +478,13 @@ public class SellManager : MonoBehaviour
         }
         // The candidate pool holds only these seven tools; any queue entry not listed can never be
         // offered.
-        List<int> toolCount = new List<int>() { toolIndex["拔火罐"], toolIndex["刮痧"], toolIndex["红酒浴"], toolIndex["奶浴"], toolIndex["采耳"], toolIndex["脱毛"], toolIndex["针灸"] };
+        List<int> toolPool = new List<int>() { toolIndex["拔火罐"], toolIndex["刮痧"], toolIndex["红酒浴"], toolIndex["奶浴"], toolIndex["采耳"], toolIndex["脱毛"], toolIndex["针灸"] };
         int titleLevel = ES3.Load("titleLevel", 1);
         // Takes out the first titleLevel queue entries. Entries that are not in the pool are
         // ignored, because List.Remove just returns false.
         for (int i = 0; i < titleLevel; i++)
         {
-            toolCount.Remove(toolIndex[queue[i]]);
+            toolPool.Remove(toolIndex[queue[i]]);
         }
         int[] result = new int[3];
 
@@ -492,8 +492,7 @@ public class SellManager : MonoBehaviour
         for (int i = 0; i < result.Length; i++)
         {
             // An empty pool makes Random.Range(0, 0) return 0, so indexing the pool throws.
-            int index = toolCount[Random.Range(0, toolCount.Count)];
-            result[i] = index;
+            result[i] = toolPool[Random.Range(0, toolPool.Count)];
         }
         return result;
     }
