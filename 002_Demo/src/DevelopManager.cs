@@ -223,40 +223,39 @@ public class DevelopManager : MonoBehaviour
     /// </summary>
     private IEnumerator EnterUpgradeArea()
     {
-        int index = LevelData.Instance.unlockNewArea;
-        if (index==0)
+        int area = LevelData.Instance.unlockNewArea;
+        if (area==0)
         {
             FindObjectOfType<AreaTrigger>().EnterQiantai();
         }
 
-        if (index==1)
+        if (area==1)
         {
             FindObjectOfType<AreaTrigger>().EnterLinyu();
         }
 
-        if (index==2)
+        if (area==2)
         {
             FindObjectOfType<AreaTrigger>().EnterPaozao();
         }
 
-        if (index==3)
+        if (area==3)
         {
             FindObjectOfType<AreaTrigger>().EnterCuozao();
         }
 
-        if (index==4)
+        if (area==4)
         {
             FindObjectOfType<AreaTrigger>().EnterZuoyu();
         }
 
-        if (index==5)
+        if (area==5)
         {
             FindObjectOfType<AreaTrigger>().EnterSangna();
         }
 
         yield return new WaitForSeconds(0.1f);
-        int newIndex = LevelData.Instance.unlockNewIndex;
-        equipList.GetChild(newIndex).Find("btn").GetComponent<Button>().onClick.Invoke();
+        equipList.GetChild(LevelData.Instance.unlockNewIndex).Find("btn").GetComponent<Button>().onClick.Invoke();
     }
     
     /// <summary>
@@ -721,19 +720,19 @@ public class DevelopManager : MonoBehaviour
     /// Pads the level to three digits: 7 gives "007", 42 gives "042", 123 stays "123". Values with
     /// four or more digits are returned as they are.
     /// </summary>
-    private string TranslateLevel(int index)
+    private string TranslateLevel(int level)
     {
-        if (index.ToString().Length == 1)
+        if (level.ToString().Length == 1)
         {
-            return "00" + index;
+            return "00" + level;
         }
 
-        if (index.ToString().Length == 2)
+        if (level.ToString().Length == 2)
         {
-            return "0" + index;
+            return "0" + level;
         }
 
-        return index.ToString();
+        return level.ToString();
     }
 
     /// <summary>
@@ -752,10 +751,10 @@ public class DevelopManager : MonoBehaviour
     /// </summary>
     public void UpdateTitle()
     {
-        int index = ES3.Load("titleLevel", 1);
+        int titleLevel = ES3.Load("titleLevel", 1);
         
-        personTitleText.text = LevelData.Instance.titleName[index - 1];
-        personTitleLevel.text = "Lv." + index;
+        personTitleText.text = LevelData.Instance.titleName[titleLevel - 1];
+        personTitleLevel.text = "Lv." + titleLevel;
     }
     
     /// <summary>
