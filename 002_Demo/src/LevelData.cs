@@ -544,13 +544,13 @@ public class LevelData : MonoBehaviour
         for (int i = 1; i < row.Count; i++)
         {
             // '+' separates body parts within one level. For example, "背+手" becomes [1, 2].
-            string[] temp = ((string)row[i]).Split('+');
-            int[] temp2 = new int[temp.Length];
-            for (int j = 0; j < temp.Length; j++)
+            string[] parts = ((string)row[i]).Split('+');
+            int[] partIds = new int[parts.Length];
+            for (int j = 0; j < parts.Length; j++)
             {
-                temp2[j] = bodyTypeDic[temp[j]];
+                partIds[j] = bodyTypeDic[parts[j]];
             }
-            bodyTypeArrayTitle.Add(temp2);
+            bodyTypeArrayTitle.Add(partIds);
         }
 
         //搓澡
@@ -561,19 +561,19 @@ public class LevelData : MonoBehaviour
             // '+' separates body parts and '_' separates the steps on each part. For example,
             // "搓背_挤痘+奶浴" becomes [[1, 2], [3]]. Each part lines up with the same position in the
             // body-part row.
-            string[] temp = ((string)row[i]).Split('+');
-            int[][] temp2 = new int[temp.Length][];
-            for (int j = 0; j < temp.Length; j++)
+            string[] parts = ((string)row[i]).Split('+');
+            int[][] partSteps = new int[parts.Length][];
+            for (int j = 0; j < parts.Length; j++)
             {
-                string[] temp3 = temp[j].Split('_');
-                int[] temp4 = new int[temp3.Length];
-                for (int k = 0; k < temp3.Length; k++)
+                string[] steps = parts[j].Split('_');
+                int[] stepIds = new int[steps.Length];
+                for (int k = 0; k < steps.Length; k++)
                 {
-                    temp4[k] = bodyPlayDic[temp3[k]];
+                    stepIds[k] = bodyPlayDic[steps[k]];
                 }
-                temp2[j] = temp4;
+                partSteps[j] = stepIds;
             }
-            bodyPlayArrayTitle.Add(temp2);
+            bodyPlayArrayTitle.Add(partSteps);
         }
 
         //泥
@@ -583,38 +583,38 @@ public class LevelData : MonoBehaviour
         {
             // Same shape as the tool row. For example, "泥_null+数量3" becomes [[1, -1], [3]]. Each
             // step should line up with the step at the same position in the tool row.
-            string[] temp = ((string)row[i]).Split('+');
-            int[][] temp2 = new int[temp.Length][];
-            for (int j = 0; j < temp.Length; j++)
+            string[] parts = ((string)row[i]).Split('+');
+            int[][] partParams = new int[parts.Length][];
+            for (int j = 0; j < parts.Length; j++)
             {
-                string[] temp3 = temp[j].Split('_');
-                int[] temp4 = new int[temp3.Length];
-                for (int k = 0; k < temp3.Length; k++)
+                string[] steps = parts[j].Split('_');
+                int[] stepParams = new int[steps.Length];
+                for (int k = 0; k < steps.Length; k++)
                 {
-                    temp4[k] = parameterDic[temp3[k]];
+                    stepParams[k] = parameterDic[steps[k]];
                 }
-                temp2[j] = temp4;
+                partParams[j] = stepParams;
             }
-            parameter1ArrayTitle.Add(temp2);
+            parameter1ArrayTitle.Add(partParams);
         }
         //油
         row = sheet.Rows[4];
         parameter2ArrayTitle = new List<int[][]>();
         for (int i = 1; i < row.Count; i++)
         {
-            string[] temp = ((string)row[i]).Split('+');
-            int[][] temp2 = new int[temp.Length][];
-            for (int j = 0; j < temp.Length; j++)
+            string[] parts = ((string)row[i]).Split('+');
+            int[][] partParams = new int[parts.Length][];
+            for (int j = 0; j < parts.Length; j++)
             {
-                string[] temp3 = temp[j].Split('_');
-                int[] temp4 = new int[temp3.Length];
-                for (int k = 0; k < temp3.Length; k++)
+                string[] steps = parts[j].Split('_');
+                int[] stepParams = new int[steps.Length];
+                for (int k = 0; k < steps.Length; k++)
                 {
-                    temp4[k] = parameterDic[temp3[k]];
+                    stepParams[k] = parameterDic[steps[k]];
                 }
-                temp2[j] = temp4;
+                partParams[j] = stepParams;
             }
-            parameter2ArrayTitle.Add(temp2);
+            parameter2ArrayTitle.Add(partParams);
         }
         //解锁要求
         row = sheet.Rows[5];
@@ -656,43 +656,37 @@ public class LevelData : MonoBehaviour
         string[] pTempName = new string[10];
         for (int i = 1; i < 11; i++)
         {
-            string temp = pRowName[i].Convert<string>();
-            pTempName[i - 1] = temp;
+            pTempName[i - 1] = pRowName[i].Convert<string>();
         }
         Row cRowName = cSheetNew.Rows[0];
         string[] cTempName = new string[10];
         for (int i = 1; i < 11; i++)
         {
-            string temp = cRowName[i].Convert<string>();
-            cTempName[i - 1] = temp;
+            cTempName[i - 1] = cRowName[i].Convert<string>();
         }
         Row xRowName = xSheetNew.Rows[0];
         string[] xTempName = new string[10];
         for (int i = 1; i < 11; i++)
         {
-            string temp = xRowName[i].Convert<string>();
-            xTempName[i - 1] = temp;
+            xTempName[i - 1] = xRowName[i].Convert<string>();
         }
         Row cbRowName = cbSheetNew.Rows[0];
         string[] cbTempName = new string[10];
         for (int i = 1; i < 11; i++)
         {
-            string temp = cbRowName[i].Convert<string>();
-            cbTempName[i - 1] = temp;
+            cbTempName[i - 1] = cbRowName[i].Convert<string>();
         }
         Row zRowName = zSheetNew.Rows[0];
         string[] zTempName = new string[10];
         for (int i = 1; i < 11; i++)
         {
-            string temp = zRowName[i].Convert<string>();
-            zTempName[i - 1] = temp;
+            zTempName[i - 1] = zRowName[i].Convert<string>();
         }
         Row sRowName = sSheetNew.Rows[0];
         string[] sTempName = new string[10];
         for (int i = 1; i < 11; i++)
         {
-            string temp = sRowName[i].Convert<string>();
-            sTempName[i - 1] = temp;
+            sTempName[i - 1] = sRowName[i].Convert<string>();
         }
 
         // The list order here must match the sheet order above, because callers index these lists
@@ -704,43 +698,37 @@ public class LevelData : MonoBehaviour
         int[] pTempIndex = new int[10];
         for (int i = 1; i < 11; i++)
         {
-            int temp = pRowIndex[i].Convert<int>();
-            pTempIndex[i - 1] = temp;
+            pTempIndex[i - 1] = pRowIndex[i].Convert<int>();
         }
         Row cRowIndex = cSheetNew.Rows[5];
         int[] cTempIndex = new int[10];
         for (int i = 1; i < 11; i++)
         {
-            int temp = cRowIndex[i].Convert<int>();
-            cTempIndex[i - 1] = temp;
+            cTempIndex[i - 1] = cRowIndex[i].Convert<int>();
         }
         Row xRowIndex = xSheetNew.Rows[5];
         int[] xTempIndex = new int[10];
         for (int i = 1; i < 11; i++)
         {
-            int temp = xRowIndex[i].Convert<int>();
-            xTempIndex[i - 1] = temp;
+            xTempIndex[i - 1] = xRowIndex[i].Convert<int>();
         }
         Row cbRowIndex = cbSheetNew.Rows[5];
         int[] cbTempIndex = new int[10];
         for (int i = 1; i < 11; i++)
         {
-            int temp = cbRowIndex[i].Convert<int>();
-            cbTempIndex[i - 1] = temp;
+            cbTempIndex[i - 1] = cbRowIndex[i].Convert<int>();
         }
         Row zRowIndex = zSheetNew.Rows[5];
         int[] zTempIndex = new int[10];
         for (int i = 1; i < 11; i++)
         {
-            int temp = zRowIndex[i].Convert<int>();
-            zTempIndex[i - 1] = temp;
+            zTempIndex[i - 1] = zRowIndex[i].Convert<int>();
         }
         Row sRowIndex = sSheetNew.Rows[5];
         int[] sTempIndex = new int[10];
         for (int i = 1; i < 11; i++)
         {
-            int temp = sRowIndex[i].Convert<int>();
-            sTempIndex[i - 1] = temp;
+            sTempIndex[i - 1] = sRowIndex[i].Convert<int>();
         }
 
         allEquipIndex = new List<int[]> { pTempIndex, cTempIndex, xTempIndex, cbTempIndex, zTempIndex, sTempIndex };
@@ -750,43 +738,37 @@ public class LevelData : MonoBehaviour
         int[] pTempPrice = new int[10];
         for (int i = 1; i < 11; i++)
         {
-            int temp = pRowPrice[i].Convert<int>();
-            pTempPrice[i - 1] = temp;
+            pTempPrice[i - 1] = pRowPrice[i].Convert<int>();
         }
         Row cRowPrice = cSheetNew.Rows[1];
         int[] cTempPrice = new int[10];
         for (int i = 1; i < 11; i++)
         {
-            int temp = cRowPrice[i].Convert<int>();
-            cTempPrice[i - 1] = temp;
+            cTempPrice[i - 1] = cRowPrice[i].Convert<int>();
         }
         Row xRowPrice = xSheetNew.Rows[1];
         int[] xTempPrice = new int[10];
         for (int i = 1; i < 11; i++)
         {
-            int temp = xRowPrice[i].Convert<int>();
-            xTempPrice[i - 1] = temp;
+            xTempPrice[i - 1] = xRowPrice[i].Convert<int>();
         }
         Row cbRowPrice = cbSheetNew.Rows[1];
         int[] cbTempPrice = new int[10];
         for (int i = 1; i < 11; i++)
         {
-            int temp = cbRowPrice[i].Convert<int>();
-            cbTempPrice[i - 1] = temp;
+            cbTempPrice[i - 1] = cbRowPrice[i].Convert<int>();
         }
         Row zRowPrice = zSheetNew.Rows[1];
         int[] zTempPrice = new int[10];
         for (int i = 1; i < 11; i++)
         {
-            int temp = zRowPrice[i].Convert<int>();
-            zTempPrice[i - 1] = temp;
+            zTempPrice[i - 1] = zRowPrice[i].Convert<int>();
         }
         Row sRowPrice = sSheetNew.Rows[1];
         int[] sTempPrice = new int[10];
         for (int i = 1; i < 11; i++)
         {
-            int temp = sRowPrice[i].Convert<int>();
-            sTempPrice[i - 1] = temp;
+            sTempPrice[i - 1] = sRowPrice[i].Convert<int>();
         }
         allEquipPrice = new List<int[]> { pTempPrice, cTempPrice, xTempPrice, cbTempPrice, zTempPrice, sTempPrice };
 
@@ -795,43 +777,37 @@ public class LevelData : MonoBehaviour
         string[] pTempContent = new string[10];
         for (int i = 1; i < 11; i++)
         {
-            string temp = pRowContent[i].Convert<string>();
-            pTempContent[i - 1] = temp;
+            pTempContent[i - 1] = pRowContent[i].Convert<string>();
         }
         Row cRowContent = cSheetNew.Rows[2];
         string[] cTempContent = new string[10];
         for (int i = 1; i < 11; i++)
         {
-            string temp = cRowContent[i].Convert<string>();
-            cTempContent[i - 1] = temp;
+            cTempContent[i - 1] = cRowContent[i].Convert<string>();
         }
         Row xRowContent = xSheetNew.Rows[2];
         string[] xTempContent = new string[10];
         for (int i = 1; i < 11; i++)
         {
-            string temp = xRowContent[i].Convert<string>();
-            xTempContent[i - 1] = temp;
+            xTempContent[i - 1] = xRowContent[i].Convert<string>();
         }
         Row cbRowContent = cbSheetNew.Rows[2];
         string[] cbTempContent = new string[10];
         for (int i = 1; i < 11; i++)
         {
-            string temp = cbRowContent[i].Convert<string>();
-            cbTempContent[i - 1] = temp;
+            cbTempContent[i - 1] = cbRowContent[i].Convert<string>();
         }
         Row zRowContent = zSheetNew.Rows[2];
         string[] zTempContent = new string[10];
         for (int i = 1; i < 11; i++)
         {
-            string temp = zRowContent[i].Convert<string>();
-            zTempContent[i - 1] = temp;
+            zTempContent[i - 1] = zRowContent[i].Convert<string>();
         }
         Row sRowContent = sSheetNew.Rows[2];
         string[] sTempContent = new string[10];
         for (int i = 1; i < 11; i++)
         {
-            string temp = sRowContent[i].Convert<string>();
-            sTempContent[i - 1] = temp;
+            sTempContent[i - 1] = sRowContent[i].Convert<string>();
         }
         allEquipContent = new List<string[]> { pTempContent, cTempContent, xTempContent, cbTempContent, zTempContent, sTempContent };
 
@@ -840,43 +816,37 @@ public class LevelData : MonoBehaviour
         float[] pTempBuff = new float[10];
         for (int i = 1; i < 11; i++)
         {
-            float temp = pRowBuff[i].Convert<float>();
-            pTempBuff[i - 1] = temp;
+            pTempBuff[i - 1] = pRowBuff[i].Convert<float>();
         }
         Row cRowBuff = cSheetNew.Rows[3];
         float[] cTempBuff = new float[10];
         for (int i = 1; i < 11; i++)
         {
-            float temp = cRowBuff[i].Convert<float>();
-            cTempBuff[i - 1] = temp;
+            cTempBuff[i - 1] = cRowBuff[i].Convert<float>();
         }
         Row xRowBuff = xSheetNew.Rows[3];
         float[] xTempBuff = new float[10];
         for (int i = 1; i < 11; i++)
         {
-            float temp = xRowBuff[i].Convert<float>();
-            xTempBuff[i - 1] = temp;
+            xTempBuff[i - 1] = xRowBuff[i].Convert<float>();
         }
         Row cbRowBuff = cbSheetNew.Rows[3];
         float[] cbTempBuff = new float[10];
         for (int i = 1; i < 11; i++)
         {
-            float temp = cbRowBuff[i].Convert<float>();
-            cbTempBuff[i - 1] = temp;
+            cbTempBuff[i - 1] = cbRowBuff[i].Convert<float>();
         }
         Row zRowBuff = zSheetNew.Rows[3];
         float[] zTempBuff = new float[10];
         for (int i = 1; i < 11; i++)
         {
-            float temp = zRowBuff[i].Convert<float>();
-            zTempBuff[i - 1] = temp;
+            zTempBuff[i - 1] = zRowBuff[i].Convert<float>();
         }
         Row sRowBuff = sSheetNew.Rows[3];
         float[] sTempBuff = new float[10];
         for (int i = 1; i < 11; i++)
         {
-            float temp = sRowBuff[i].Convert<float>();
-            sTempBuff[i - 1] = temp;
+            sTempBuff[i - 1] = sRowBuff[i].Convert<float>();
         }
         allEquipBuff = new List<float[]> { pTempBuff, cTempBuff, xTempBuff, cbTempBuff, zTempBuff, sTempBuff };
         // Row 4 holds the number of ads tied to each upgrade level.
@@ -884,43 +854,37 @@ public class LevelData : MonoBehaviour
         int[] pTempAdCount = new int[10];
         for (int i = 1; i < 11; i++)
         {
-            int temp = pRowAdCount[i].Convert<int>();
-            pTempAdCount[i - 1] = temp;
+            pTempAdCount[i - 1] = pRowAdCount[i].Convert<int>();
         }
         Row cRowAdCount = cSheetNew.Rows[4];
         int[] cTempAdCount = new int[10];
         for (int i = 1; i < 11; i++)
         {
-            int temp = cRowAdCount[i].Convert<int>();
-            cTempAdCount[i - 1] = temp;
+            cTempAdCount[i - 1] = cRowAdCount[i].Convert<int>();
         }
         Row xRowAdCount = xSheetNew.Rows[4];
         int[] xTempAdCount = new int[10];
         for (int i = 1; i < 11; i++)
         {
-            int temp = xRowAdCount[i].Convert<int>();
-            xTempAdCount[i - 1] = temp;
+            xTempAdCount[i - 1] = xRowAdCount[i].Convert<int>();
         }
         Row cbRowAdCount = cbSheetNew.Rows[4];
         int[] cbTempAdCount = new int[10];
         for (int i = 1; i < 11; i++)
         {
-            int temp = cbRowAdCount[i].Convert<int>();
-            cbTempAdCount[i - 1] = temp;
+            cbTempAdCount[i - 1] = cbRowAdCount[i].Convert<int>();
         }
         Row zRowAdCount = zSheetNew.Rows[4];
         int[] zTempAdCount = new int[10];
         for (int i = 1; i < 11; i++)
         {
-            int temp = zRowAdCount[i].Convert<int>();
-            zTempAdCount[i - 1] = temp;
+            zTempAdCount[i - 1] = zRowAdCount[i].Convert<int>();
         }
         Row sRowAdCount = sSheetNew.Rows[4];
         int[] sTempAdCount = new int[10];
         for (int i = 1; i < 11; i++)
         {
-            int temp = sRowAdCount[i].Convert<int>();
-            sTempAdCount[i - 1] = temp;
+            sTempAdCount[i - 1] = sRowAdCount[i].Convert<int>();
         }
         allEquipAdCount = new List<int[]> { pTempAdCount, cTempAdCount, xTempAdCount, cbTempAdCount, zTempAdCount, sTempAdCount };
         // Row 6 holds the money multiplier for each upgrade level.
@@ -928,43 +892,37 @@ public class LevelData : MonoBehaviour
         int[] pTempMoneyRate = new int[10];
         for (int i = 1; i < 11; i++)
         {
-            int temp = pRowMoneyRate[i].Convert<int>();
-            pTempMoneyRate[i - 1] = temp;
+            pTempMoneyRate[i - 1] = pRowMoneyRate[i].Convert<int>();
         }
         Row cRowMoneyRate = cSheetNew.Rows[6];
         int[] cTempMoneyRate = new int[10];
         for (int i = 1; i < 11; i++)
         {
-            int temp = cRowMoneyRate[i].Convert<int>();
-            cTempMoneyRate[i - 1] = temp;
+            cTempMoneyRate[i - 1] = cRowMoneyRate[i].Convert<int>();
         }
         Row xRowMoneyRate = xSheetNew.Rows[6];
         int[] xTempMoneyRate = new int[10];
         for (int i = 1; i < 11; i++)
         {
-            int temp = xRowMoneyRate[i].Convert<int>();
-            xTempMoneyRate[i - 1] = temp;
+            xTempMoneyRate[i - 1] = xRowMoneyRate[i].Convert<int>();
         }
         Row cbRowMoneyRate = cbSheetNew.Rows[6];
         int[] cbTempMoneyRate = new int[10];
         for (int i = 1; i < 11; i++)
         {
-            int temp = cbRowMoneyRate[i].Convert<int>();
-            cbTempMoneyRate[i - 1] = temp;
+            cbTempMoneyRate[i - 1] = cbRowMoneyRate[i].Convert<int>();
         }
         Row zRowMoneyRate = zSheetNew.Rows[6];
         int[] zTempMoneyRate = new int[10];
         for (int i = 1; i < 11; i++)
         {
-            int temp = zRowMoneyRate[i].Convert<int>();
-            zTempMoneyRate[i - 1] = temp;
+            zTempMoneyRate[i - 1] = zRowMoneyRate[i].Convert<int>();
         }
         Row sRowMoneyRate = sSheetNew.Rows[6];
         int[] sTempMoneyRate = new int[10];
         for (int i = 1; i < 11; i++)
         {
-            int temp = sRowMoneyRate[i].Convert<int>();
-            sTempMoneyRate[i - 1] = temp;
+            sTempMoneyRate[i - 1] = sRowMoneyRate[i].Convert<int>();
         }
 
         allEquipMoneyRate = new List<int[]> { pTempMoneyRate, cTempMoneyRate, xTempMoneyRate, cbTempMoneyRate, zTempMoneyRate, sTempMoneyRate };
@@ -973,43 +931,37 @@ public class LevelData : MonoBehaviour
         int[] pTempExpRate = new int[10];
         for (int i = 1; i < 11; i++)
         {
-            int temp = pRowExpRate[i].Convert<int>();
-            pTempExpRate[i - 1] = temp;
+            pTempExpRate[i - 1] = pRowExpRate[i].Convert<int>();
         }
         Row cRowExpRate = cSheetNew.Rows[7];
         int[] cTempExpRate = new int[10];
         for (int i = 1; i < 11; i++)
         {
-            int temp = cRowExpRate[i].Convert<int>();
-            cTempExpRate[i - 1] = temp;
+            cTempExpRate[i - 1] = cRowExpRate[i].Convert<int>();
         }
         Row xRowExpRate = xSheetNew.Rows[7];
         int[] xTempExpRate = new int[10];
         for (int i = 1; i < 11; i++)
         {
-            int temp = xRowExpRate[i].Convert<int>();
-            xTempExpRate[i - 1] = temp;
+            xTempExpRate[i - 1] = xRowExpRate[i].Convert<int>();
         }
         Row cbRowExpRate = cbSheetNew.Rows[7];
         int[] cbTempExpRate = new int[10];
         for (int i = 1; i < 11; i++)
         {
-            int temp = cbRowExpRate[i].Convert<int>();
-            cbTempExpRate[i - 1] = temp;
+            cbTempExpRate[i - 1] = cbRowExpRate[i].Convert<int>();
         }
         Row zRowExpRate = zSheetNew.Rows[7];
         int[] zTempExpRate = new int[10];
         for (int i = 1; i < 11; i++)
         {
-            int temp = zRowExpRate[i].Convert<int>();
-            zTempExpRate[i - 1] = temp;
+            zTempExpRate[i - 1] = zRowExpRate[i].Convert<int>();
         }
         Row sRowExpRate = sSheetNew.Rows[7];
         int[] sTempExpRate = new int[10];
         for (int i = 1; i < 11; i++)
         {
-            int temp = sRowExpRate[i].Convert<int>();
-            sTempExpRate[i - 1] = temp;
+            sTempExpRate[i - 1] = sRowExpRate[i].Convert<int>();
         }
         allEquipExpRate = new List<int[]> { pTempExpRate, cTempExpRate, xTempExpRate, cbTempExpRate, zTempExpRate, sTempExpRate };
         // The old sheets are read up to their actual column count into fixed 10-slot arrays. Fewer
@@ -1019,43 +971,37 @@ public class LevelData : MonoBehaviour
         string[] pTempNameOld = new string[10];
         for (int i = 1; i < pRowNameOld.Count; i++)
         {
-            string temp = pRowNameOld[i].Convert<string>();
-            pTempNameOld[i - 1] = temp;
+            pTempNameOld[i - 1] = pRowNameOld[i].Convert<string>();
         }
         Row cRowNameOld = cSheetOld.Rows[0];
         string[] cTempNameOld = new string[10];
         for (int i = 1; i < cRowNameOld.Count; i++)
         {
-            string temp = cRowNameOld[i].Convert<string>();
-            cTempNameOld[i - 1] = temp;
+            cTempNameOld[i - 1] = cRowNameOld[i].Convert<string>();
         }
         Row xRowNameOld = xSheetOld.Rows[0];
         string[] xTempNameOld = new string[10];
         for (int i = 1; i < xRowNameOld.Count; i++)
         {
-            string temp = xRowNameOld[i].Convert<string>();
-            xTempNameOld[i - 1] = temp;
+            xTempNameOld[i - 1] = xRowNameOld[i].Convert<string>();
         }
         Row cbRowNameOld = cbSheetOld.Rows[0];
         string[] cbTempNameOld = new string[10];
         for (int i = 1; i < cbRowNameOld.Count; i++)
         {
-            string temp = cbRowNameOld[i].Convert<string>();
-            cbTempNameOld[i - 1] = temp;
+            cbTempNameOld[i - 1] = cbRowNameOld[i].Convert<string>();
         }
         Row zRowNameOld = zSheetOld.Rows[0];
         string[] zTempNameOld = new string[10];
         for (int i = 1; i < zRowNameOld.Count; i++)
         {
-            string temp = zRowNameOld[i].Convert<string>();
-            zTempNameOld[i - 1] = temp;
+            zTempNameOld[i - 1] = zRowNameOld[i].Convert<string>();
         }
         Row sRowNameOld = sSheetOld.Rows[0];
         string[] sTempNameOld = new string[10];
         for (int i = 1; i < sRowNameOld.Count; i++)
         {
-            string temp = sRowNameOld[i].Convert<string>();
-            sTempNameOld[i - 1] = temp;
+            sTempNameOld[i - 1] = sRowNameOld[i].Convert<string>();
         }
 
         allEquipNameOld = new List<string[]> { pTempNameOld, cTempNameOld, xTempNameOld, cbTempNameOld, zTempNameOld, sTempNameOld };
@@ -1065,43 +1011,37 @@ public class LevelData : MonoBehaviour
         string[] pTempDesOld = new string[10];
         for (int i = 1; i < pRowDesOld.Count; i++)
         {
-            string temp = pRowDesOld[i].Convert<string>();
-            pTempDesOld[i - 1] = temp;
+            pTempDesOld[i - 1] = pRowDesOld[i].Convert<string>();
         }
         Row cRowDesOld = cSheetOld.Rows[1];
         string[] cTempDesOld = new string[10];
         for (int i = 1; i < cRowDesOld.Count; i++)
         {
-            string temp = cRowDesOld[i].Convert<string>();
-            cTempDesOld[i - 1] = temp;
+            cTempDesOld[i - 1] = cRowDesOld[i].Convert<string>();
         }
         Row xRowDesOld = xSheetOld.Rows[1];
         string[] xTempDesOld = new string[10];
         for (int i = 1; i < xRowDesOld.Count; i++)
         {
-            string temp = xRowDesOld[i].Convert<string>();
-            xTempDesOld[i - 1] = temp;
+            xTempDesOld[i - 1] = xRowDesOld[i].Convert<string>();
         }
         Row cbRowDesOld = cbSheetOld.Rows[1];
         string[] cbTempDesOld = new string[10];
         for (int i = 1; i < cbRowDesOld.Count; i++)
         {
-            string temp = cbRowDesOld[i].Convert<string>();
-            cbTempDesOld[i - 1] = temp;
+            cbTempDesOld[i - 1] = cbRowDesOld[i].Convert<string>();
         }
         Row zRowDesOld = zSheetOld.Rows[1];
         string[] zTempDesOld = new string[10];
         for (int i = 1; i < zRowDesOld.Count; i++)
         {
-            string temp = zRowDesOld[i].Convert<string>();
-            zTempDesOld[i - 1] = temp;
+            zTempDesOld[i - 1] = zRowDesOld[i].Convert<string>();
         }
         Row sRowDesOld = sSheetOld.Rows[1];
         string[] sTempDesOld = new string[10];
         for (int i = 1; i < sRowDesOld.Count; i++)
         {
-            string temp = sRowDesOld[i].Convert<string>();
-            sTempDesOld[i - 1] = temp;
+            sTempDesOld[i - 1] = sRowDesOld[i].Convert<string>();
         }
 
         allEquipContentOld = new List<string[]> { pTempDesOld, cTempDesOld, xTempDesOld, cbTempDesOld, zTempDesOld, sTempDesOld };
@@ -1349,34 +1289,33 @@ public class LevelData : MonoBehaviour
     /// 3, and "区域_2" gives type 2, param1 2, param2 0. A non-numeric number part makes int.Parse
     /// throw FormatException.
     /// </summary>
-    void SetRequire(Row titleRow)
+    void SetRequire(Row row)
     {
-        Row row = titleRow;
         int[] type = new int[row.Count - 1];
         int[] param1 = new int[row.Count - 1];
         int[] param2 = new int[row.Count - 1];
         for (int i = 1; i < row.Count; i++)
         {
-            string temp = row[i].Convert<string>();
+            string cellText = row[i].Convert<string>();
             // This branch must run before the split, because "null" has no '_' and typeDic has no
             // "null" key.
-            if (temp == "null")
+            if (cellText == "null")
             {
                 type[i - 1] = -1;
                 continue;
             }
-            string[] temp2 = temp.Split('_');
-            type[i - 1] = typeDic[temp2[0]];
+            string[] parts = cellText.Split('_');
+            type[i - 1] = typeDic[parts[0]];
             // Three parts mean the middle part is a tool name looked up in param1Dic. Two parts
             // mean it is a plain number.
-            if (temp2.Length >= 3)
+            if (parts.Length >= 3)
             {
-                param1[i - 1] = param1Dic[temp2[1]];
-                param2[i - 1] = int.Parse(temp2[2]);
+                param1[i - 1] = param1Dic[parts[1]];
+                param2[i - 1] = int.Parse(parts[2]);
             }
             else
             {
-                param1[i - 1] = int.Parse(temp2[1]);
+                param1[i - 1] = int.Parse(parts[1]);
             }
         }
         List<int[]> list = new List<int[]>();
@@ -1398,148 +1337,148 @@ public class LevelData : MonoBehaviour
         WorkSheet sheet = danmuBook["弹幕"];
         Row row1 = sheet.Rows[0];
         // A row with fewer than two cells gives a negative size and throws.
-        string[] tempName1 = new string[row1.Count - 2];
+        string[] lines1 = new string[row1.Count - 2];
         for (int i = 2; i < row1.Count; i++)
         {
-            tempName1[i - 2] = row1[i].Convert<string>();
+            lines1[i - 2] = row1[i].Convert<string>();
         }
         Row row2 = sheet.Rows[1];
-        string[] tempName2 = new string[row2.Count - 2];
+        string[] lines2 = new string[row2.Count - 2];
         for (int i = 2; i < row2.Count; i++)
         {
-            tempName2[i - 2] = row2[i].Convert<string>();
+            lines2[i - 2] = row2[i].Convert<string>();
         }
         Row row3 = sheet.Rows[2];
-        string[] tempName3 = new string[row3.Count - 2];
+        string[] lines3 = new string[row3.Count - 2];
         for (int i = 2; i < row3.Count; i++)
         {
-            tempName3[i - 2] = row3[i].Convert<string>();
+            lines3[i - 2] = row3[i].Convert<string>();
         }
         Row row4 = sheet.Rows[3];
-        string[] tempName4 = new string[row4.Count - 2];
+        string[] lines4 = new string[row4.Count - 2];
         for (int i = 2; i < row4.Count; i++)
         {
-            tempName4[i - 2] = row4[i].Convert<string>();
+            lines4[i - 2] = row4[i].Convert<string>();
         }
         Row row5 = sheet.Rows[4];
-        string[] tempName5 = new string[row5.Count - 2];
+        string[] lines5 = new string[row5.Count - 2];
         for (int i = 2; i < row5.Count; i++)
         {
-            tempName5[i - 2] = row5[i].Convert<string>();
+            lines5[i - 2] = row5[i].Convert<string>();
         }
         Row row6 = sheet.Rows[5];
-        string[] tempName6 = new string[row6.Count - 2];
+        string[] lines6 = new string[row6.Count - 2];
         for (int i = 2; i < row6.Count; i++)
         {
-            tempName6[i - 2] = row6[i].Convert<string>();
+            lines6[i - 2] = row6[i].Convert<string>();
         }
         Row row7 = sheet.Rows[6];
-        string[] tempName7 = new string[row7.Count - 2];
+        string[] lines7 = new string[row7.Count - 2];
         for (int i = 2; i < row7.Count; i++)
         {
-            tempName7[i - 2] = row7[i].Convert<string>();
+            lines7[i - 2] = row7[i].Convert<string>();
         }
         Row row8 = sheet.Rows[7];
-        string[] tempName8 = new string[row8.Count - 2];
+        string[] lines8 = new string[row8.Count - 2];
         for (int i = 2; i < row8.Count; i++)
         {
-            tempName8[i - 2] = row8[i].Convert<string>();
+            lines8[i - 2] = row8[i].Convert<string>();
         }
         Row row9 = sheet.Rows[8];
-        string[] tempName9 = new string[row9.Count - 2];
+        string[] lines9 = new string[row9.Count - 2];
         for (int i = 2; i < row9.Count; i++)
         {
-            tempName9[i - 2] = row9[i].Convert<string>();
+            lines9[i - 2] = row9[i].Convert<string>();
         }
 
         Row row10 = sheet.Rows[9];
-        string[] tempName10 = new string[row10.Count - 2];
+        string[] lines10 = new string[row10.Count - 2];
         for (int i = 2; i < row10.Count; i++)
         {
-            tempName10[i - 2] = row10[i].Convert<string>();
+            lines10[i - 2] = row10[i].Convert<string>();
         }
         Row row11 = sheet.Rows[10];
-        string[] tempName11 = new string[row11.Count - 2];
+        string[] lines11 = new string[row11.Count - 2];
         for (int i = 2; i < row11.Count; i++)
         {
-            tempName11[i - 2] = row11[i].Convert<string>();
+            lines11[i - 2] = row11[i].Convert<string>();
         }
         Row row12 = sheet.Rows[11];
-        string[] tempName12 = new string[row12.Count - 2];
+        string[] lines12 = new string[row12.Count - 2];
         for (int i = 2; i < row12.Count; i++)
         {
-            tempName12[i - 2] = row12[i].Convert<string>();
+            lines12[i - 2] = row12[i].Convert<string>();
         }
         Row row13 = sheet.Rows[12];
-        string[] tempName13 = new string[row13.Count - 2];
+        string[] lines13 = new string[row13.Count - 2];
         for (int i = 2; i < row13.Count; i++)
         {
-            tempName13[i - 2] = row13[i].Convert<string>();
+            lines13[i - 2] = row13[i].Convert<string>();
         }
         Row row14 = sheet.Rows[13];
-        string[] tempName14 = new string[row14.Count - 2];
+        string[] lines14 = new string[row14.Count - 2];
         for (int i = 2; i < row14.Count; i++)
         {
-            tempName14[i - 2] = row14[i].Convert<string>();
+            lines14[i - 2] = row14[i].Convert<string>();
         }
         Row row15 = sheet.Rows[14];
-        string[] tempName15 = new string[row15.Count - 2];
+        string[] lines15 = new string[row15.Count - 2];
         for (int i = 2; i < row15.Count; i++)
         {
-            tempName15[i - 2] = row15[i].Convert<string>();
+            lines15[i - 2] = row15[i].Convert<string>();
         }
         Row row16 = sheet.Rows[15];
-        string[] tempName16 = new string[row16.Count - 2];
+        string[] lines16 = new string[row16.Count - 2];
         for (int i = 2; i < row16.Count; i++)
         {
-            tempName16[i - 2] = row16[i].Convert<string>();
+            lines16[i - 2] = row16[i].Convert<string>();
         }
         Row row17 = sheet.Rows[16];
-        string[] tempName17 = new string[row17.Count - 2];
+        string[] lines17 = new string[row17.Count - 2];
         for (int i = 2; i < row17.Count; i++)
         {
-            tempName17[i - 2] = row17[i].Convert<string>();
+            lines17[i - 2] = row17[i].Convert<string>();
         }
         Row row18 = sheet.Rows[17];
-        string[] tempName18 = new string[row18.Count - 2];
+        string[] lines18 = new string[row18.Count - 2];
         for (int i = 2; i < row18.Count; i++)
         {
-            tempName18[i - 2] = row18[i].Convert<string>();
+            lines18[i - 2] = row18[i].Convert<string>();
         }
         Row row19 = sheet.Rows[18];
-        string[] tempName19 = new string[row19.Count - 2];
+        string[] lines19 = new string[row19.Count - 2];
         for (int i = 2; i < row19.Count; i++)
         {
-            tempName19[i - 2] = row19[i].Convert<string>();
+            lines19[i - 2] = row19[i].Convert<string>();
         }
         Row row20 = sheet.Rows[19];
-        string[] tempName20 = new string[row20.Count - 2];
+        string[] lines20 = new string[row20.Count - 2];
         for (int i = 2; i < row20.Count; i++)
         {
-            tempName20[i - 2] = row20[i].Convert<string>();
+            lines20[i - 2] = row20[i].Convert<string>();
         }
         // The sheet's row order is not toolQueue order. For example, 挤痘 uses rows 14 and 15 and 搓背
         // uses rows 16 and 17. Keep this mapping in step if rows are moved.
-        danmuSuccessDic.Add("奶浴", tempName1);
-        danmuSuccessDic.Add("脱毛", tempName3);
-        danmuSuccessDic.Add("拔火罐", tempName5);
-        danmuSuccessDic.Add("采耳", tempName7);
-        danmuSuccessDic.Add("针灸", tempName9);
-        danmuSuccessDic.Add("刮痧", tempName11);
-        danmuSuccessDic.Add("红酒浴", tempName13);
-        danmuSuccessDic.Add("搓背", tempName17);
-        danmuSuccessDic.Add("挤痘", tempName15);
-        danmuSuccessDic.Add("通用", tempName19);
-        danmuFailDic.Add("奶浴", tempName2);
-        danmuFailDic.Add("脱毛", tempName4);
-        danmuFailDic.Add("拔火罐", tempName6);
-        danmuFailDic.Add("采耳", tempName8);
-        danmuFailDic.Add("针灸", tempName10);
-        danmuFailDic.Add("刮痧", tempName12);
-        danmuFailDic.Add("红酒浴", tempName14);
-        danmuFailDic.Add("搓背", tempName18);
-        danmuFailDic.Add("挤痘", tempName16);
-        danmuFailDic.Add("通用", tempName20);
+        danmuSuccessDic.Add("奶浴", lines1);
+        danmuSuccessDic.Add("脱毛", lines3);
+        danmuSuccessDic.Add("拔火罐", lines5);
+        danmuSuccessDic.Add("采耳", lines7);
+        danmuSuccessDic.Add("针灸", lines9);
+        danmuSuccessDic.Add("刮痧", lines11);
+        danmuSuccessDic.Add("红酒浴", lines13);
+        danmuSuccessDic.Add("搓背", lines17);
+        danmuSuccessDic.Add("挤痘", lines15);
+        danmuSuccessDic.Add("通用", lines19);
+        danmuFailDic.Add("奶浴", lines2);
+        danmuFailDic.Add("脱毛", lines4);
+        danmuFailDic.Add("拔火罐", lines6);
+        danmuFailDic.Add("采耳", lines8);
+        danmuFailDic.Add("针灸", lines10);
+        danmuFailDic.Add("刮痧", lines12);
+        danmuFailDic.Add("红酒浴", lines14);
+        danmuFailDic.Add("搓背", lines18);
+        danmuFailDic.Add("挤痘", lines16);
+        danmuFailDic.Add("通用", lines20);
     }
 
 
@@ -1551,68 +1490,67 @@ public class LevelData : MonoBehaviour
     /// </summary>
     void InitScratch()
     {
-        WorkSheet sheet = scratchBook["刮刮乐"];
-        WorkSheet sheet2 = scratchBook["大乐透"];
-        WorkSheet sheet3 = scratchBook["购买价格"];
+        WorkSheet scratchSheet = scratchBook["刮刮乐"];
+        WorkSheet lotterySheet = scratchBook["大乐透"];
+        WorkSheet priceSheet = scratchBook["购买价格"];
 
-        Row row = sheet3.Rows[1];
+        Row row = priceSheet.Rows[1];
         scratchPrice = new int[row.Count - 1];
         for (int i = 1; i < row.Count; i++)
         {
             scratchPrice[i - 1] = row[i].Convert<int>();
         }
 
-        row = sheet.Rows[0];
+        row = scratchSheet.Rows[0];
         scratchRewardType = new string[row.Count - 1];
         for (int i = 1; i < row.Count; i++)
         {
             scratchRewardType[i - 1] = row[i].Convert<string>();
         }
-        row = sheet.Rows[1];
+        row = scratchSheet.Rows[1];
         scratchRewardBase = new int[row.Count - 1];
         for (int i = 1; i < row.Count; i++)
         {
             scratchRewardBase[i - 1] = row[i].Convert<int>();
         }
-        row = sheet.Rows[2];
+        row = scratchSheet.Rows[2];
         scratchRewardRandom1 = new int[row.Count - 1];
         for (int i = 1; i < row.Count; i++)
         {
             scratchRewardRandom1[i - 1] = row[i].Convert<int>();
         }
-        row = sheet.Rows[3];
+        row = scratchSheet.Rows[3];
         scratchRewardRandom2 = new int[row.Count - 1];
         for (int i = 1; i < row.Count; i++)
         {
             scratchRewardRandom2[i - 1] = row[i].Convert<int>();
         }
 
-        // The lottery price comes from the price sheet, not from sheet2, despite the variable
-        // name.
-        Row sheet2Row = sheet3.Rows[2];
-        lotteryPrice = new int[sheet2Row.Count - 1];
-        for (int i = 1; i < sheet2Row.Count; i++)
+        // The lottery price comes from the price sheet, not from lotterySheet.
+        Row lotteryRow = priceSheet.Rows[2];
+        lotteryPrice = new int[lotteryRow.Count - 1];
+        for (int i = 1; i < lotteryRow.Count; i++)
         {
-            lotteryPrice[i - 1] = sheet2Row[i].Convert<int>();
+            lotteryPrice[i - 1] = lotteryRow[i].Convert<int>();
         }
 
-        sheet2Row = sheet2.Rows[1];
-        lotteryRate3 = new int[sheet2Row.Count - 1];
-        for (int i = 1; i < sheet2Row.Count; i++)
+        lotteryRow = lotterySheet.Rows[1];
+        lotteryRate3 = new int[lotteryRow.Count - 1];
+        for (int i = 1; i < lotteryRow.Count; i++)
         {
-            lotteryRate3[i - 1] = sheet2Row[i].Convert<int>();
+            lotteryRate3[i - 1] = lotteryRow[i].Convert<int>();
         }
-        sheet2Row = sheet2.Rows[2];
-        lotteryRate4 = new int[sheet2Row.Count - 1];
-        for (int i = 1; i < sheet2Row.Count; i++)
+        lotteryRow = lotterySheet.Rows[2];
+        lotteryRate4 = new int[lotteryRow.Count - 1];
+        for (int i = 1; i < lotteryRow.Count; i++)
         {
-            lotteryRate4[i - 1] = sheet2Row[i].Convert<int>();
+            lotteryRate4[i - 1] = lotteryRow[i].Convert<int>();
         }
-        sheet2Row = sheet2.Rows[3];
-        lotteryRate5 = new int[sheet2Row.Count - 1];
-        for (int i = 1; i < sheet2Row.Count; i++)
+        lotteryRow = lotterySheet.Rows[3];
+        lotteryRate5 = new int[lotteryRow.Count - 1];
+        for (int i = 1; i < lotteryRow.Count; i++)
         {
-            lotteryRate5[i - 1] = sheet2Row[i].Convert<int>();
+            lotteryRate5[i - 1] = lotteryRow[i].Convert<int>();
         }
     }
 
