@@ -136,12 +136,12 @@ public class SettleManager : MonoBehaviour
             trans.Find("name").GetComponent<Text>().text = cellName[index];
             var price = cellPrice[index];
             totalReward += price;
-            var ex = ES3.Load("toolExp" + index, 0);
+            var toolExp = ES3.Load("toolExp" + index, 0);
             trans.Find("price").GetComponent<Text>().text = Conversion.StringUnit((int)price);
             starCount += 1;
             // Each settled tool gains one exp, but cellPrice was already computed in Start, so
             // this level pays at the old exp.
-            ES3.Save("toolExp" + index, ex + 1);
+            ES3.Save("toolExp" + index, toolExp + 1);
             LevelData.Instance.settleSkillIndex.Add(index);
             LevelData.Instance.settleSkillCount.Add(1);
 
@@ -149,8 +149,7 @@ public class SettleManager : MonoBehaviour
             // upper bound).
             if (index == 0)
             {
-                var m = Random.Range(80, 100);
-                totalMud += m;
+                totalMud += Random.Range(80, 100);
             }
 
             var level = ES3.Load("toolLevel" + index, 1);
@@ -170,17 +169,16 @@ public class SettleManager : MonoBehaviour
             trans.Find("name").GetComponent<Text>().text = cellName[index];
             var price = cellPrice[index] * rate;
             totalReward += price;
-            var ex = ES3.Load("toolExp" + index, 0);
+            var toolExp = ES3.Load("toolExp" + index, 0);
             trans.Find("price").GetComponent<Text>().text = Conversion.StringUnit((int)price);
             starCount += 1;
-            ES3.Save("toolExp" + index, ex + 1);
+            ES3.Save("toolExp" + index, toolExp + 1);
             LevelData.Instance.settleSkillIndex.Add(index);
             LevelData.Instance.settleSkillCount.Add(1);
 
             if (index == 0)
             {
-                var m = Random.Range(80, 100);
-                totalMud += m;
+                totalMud += Random.Range(80, 100);
             }
 
             var level = ES3.Load("toolLevel" + index, 1);
@@ -275,10 +273,10 @@ public class SettleManager : MonoBehaviour
         // row, the VIP section (108, holding the first VIP row) is removed, and each other unused
         // row removes 42.5. For example, with cellCount 1 or 2 the height is 841 - 3 * 42.5, less
         // 108 for 1: 605.5.
-        var dif = 561f + 280f;
+        var listHeight = 561f + 280f;
         if (cellCount == 1)
         {
-            dif -= 108;
+            listHeight -= 108;
 
             var parent = vipCell.parent;
             parent.gameObject.SetActive(false);
@@ -296,18 +294,18 @@ public class SettleManager : MonoBehaviour
             }
         }
 
-        dif -= (5 - Mathf.Max(cellCount, 2)) * 42.5f;
+        listHeight -= (5 - Mathf.Max(cellCount, 2)) * 42.5f;
 
-        var targetHigh = new Vector2(596, dif);
+        var targetHigh = new Vector2(596, listHeight);
         list.GetComponent<RectTransform>().sizeDelta = targetHigh;
 
         var targetHighMask = new Vector2(shadow.GetComponent<RectTransform>().sizeDelta.x,
-            shadow.GetComponent<RectTransform>().sizeDelta.y * (dif / 841));
+            shadow.GetComponent<RectTransform>().sizeDelta.y * (listHeight / 841));
         shadow.GetComponent<RectTransform>().sizeDelta = targetHighMask;
 
-        // Both panels slide in From() an offset of (dif - 29) below, keeping their relative
+        // Both panels slide in From() an offset of (listHeight - 29) below, keeping their relative
         // position.
-        var target = Vector3.up * (29 - dif);
+        var target = Vector3.up * (29 - listHeight);
         list.DOLocalMove(list.localPosition - target, 1).From().SetEase(ease);
         shadow.DOLocalMove(shadow.localPosition - target, 1).From().SetEase(ease);
         shadow.GetComponent<Image>().DOFade(0, 1).From().SetEase(ease);
@@ -379,18 +377,16 @@ public class SettleManager : MonoBehaviour
         trans.Find("name").GetComponent<Text>().text = cellName[0];
         var price = cellPrice[0];
         totalReward += price;
-        var ex = ES3.Load("toolExp" + 0, 0);
+        var toolExp = ES3.Load("toolExp" + 0, 0);
         trans.Find("price").GetComponent<Text>().text = Conversion.StringUnit((int)price);
-        ES3.Save("toolExp" + 0, ex + 1);
+        ES3.Save("toolExp" + 0, toolExp + 1);
         LevelData.Instance.settleSkillCount.Add(1);
         
         
         LevelData.Instance.settleSkillIndex.Add(0);
 
 
-        var m = Random.Range(80, 100);
-
-        totalMud += m;
+        totalMud += Random.Range(80, 100);
 
         var level = ES3.Load("toolLevel" + 0, 1);
         trans.Find("exp").GetComponent<Text>().text = "+" + level;
@@ -488,20 +484,20 @@ public class SettleManager : MonoBehaviour
         });
 
 
-        var dif = 561f + 280f;
-        dif -= 108;
+        var listHeight = 561f + 280f;
+        listHeight -= 108;
         var parent = vipCell.parent;
         parent.gameObject.SetActive(false);
-        dif -= (4 - 1) * 42.5f;
+        listHeight -= (4 - 1) * 42.5f;
 
-        var targetHigh = new Vector2(596, dif);
+        var targetHigh = new Vector2(596, listHeight);
         list.GetComponent<RectTransform>().sizeDelta = targetHigh;
 
         var targetHighMask = new Vector2(shadow.GetComponent<RectTransform>().sizeDelta.x,
-            shadow.GetComponent<RectTransform>().sizeDelta.y * (dif / 841));
+            shadow.GetComponent<RectTransform>().sizeDelta.y * (listHeight / 841));
         shadow.GetComponent<RectTransform>().sizeDelta = targetHighMask;
 
-        var target = Vector3.up * (29 - dif);
+        var target = Vector3.up * (29 - listHeight);
         list.DOLocalMove(list.localPosition - target, 1).From().SetEase(ease);
         shadow.DOLocalMove(shadow.localPosition - target, 1).From().SetEase(ease);
         shadow.GetComponent<Image>().DOFade(0, 1).From().SetEase(ease);
