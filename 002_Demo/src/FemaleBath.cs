@@ -510,34 +510,34 @@ public class FemaleBath : MonoBehaviour
 
         // curCount still holds the saved count from before the cartload here, so the children from
         // curCount on are the ones delivered: 50, or as many as remain unbuilt.
-        Transform[] tempArr = new Transform[Mathf.Min(50, totalCount - curCount)];
+        Transform[] cartBricks = new Transform[Mathf.Min(50, totalCount - curCount)];
 
-        for (int i = 0; i < tempArr.Length; i++)
+        for (int i = 0; i < cartBricks.Length; i++)
         {
             Transform tempBrick = Instantiate(building.GetChild(curCount + i), Vector3.zero, Quaternion.identity, tuiche.Find("mixamorig:Hips").Find("parent")).transform;
             tempBrick.gameObject.SetActive(true);
             tempBrick.localPosition = Vector3.zero + new Vector3(Random.Range(-0.1f, 0.1f), 
                 Random.Range(-0.1f, 0.1f), Random.Range(-0.1f, 0.1f));
 
-            tempArr[i] = tempBrick;
+            cartBricks[i] = tempBrick;
         }
 
         yield return new WaitForSeconds(3f);
 
-        for(int i = 0; i < tempArr.Length; i++)
+        for(int i = 0; i < cartBricks.Length; i++)
         {
             // The index is copied so each completion callback destroys its own brick.
             int index = i;
             Transform targetBrick = building.GetChild(curCount + i);
 
-            tempArr[i].SetParent(nvZaoTang);
-            tempArr[i].DOMove(building.GetChild(curCount + i).position, 0.5f).OnComplete(() =>
+            cartBricks[i].SetParent(nvZaoTang);
+            cartBricks[i].DOMove(building.GetChild(curCount + i).position, 0.5f).OnComplete(() =>
             {
-                Destroy(tempArr[index].gameObject);
+                Destroy(cartBricks[index].gameObject);
                 targetBrick.gameObject.SetActive(true);
             });
 
-            tempArr[i].DORotate(building.GetChild(curCount + i).eulerAngles, 0.5f);
+            cartBricks[i].DORotate(building.GetChild(curCount + i).eulerAngles, 0.5f);
 
             // The bricks fly off one every 0.1s, so 50 bricks take about 5s.
             yield return new WaitForSeconds(0.1f);

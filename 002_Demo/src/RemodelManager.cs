@@ -71,7 +71,7 @@ public class RemodelManager : MonoBehaviour
             Text contentText = t.Find("content").GetComponent<Text>();
             Text priceText = t.Find("upgrade").Find("price").GetComponent<Text>();
             Button remodelBtn = t.Find("upgrade").GetComponent<Button>();
-            GameObject remodeFinish = t.Find("finish").gameObject;
+            GameObject remodelFinish = t.Find("finish").gameObject;
 
             titleText.text = cellTitle[index];
             contentText.text = cellContent[index];
@@ -80,12 +80,12 @@ public class RemodelManager : MonoBehaviour
             if (ES3.Load<bool>("remodelUnlock" + index, false))
             {
                 remodelBtn.gameObject.SetActive(false);
-                remodeFinish.SetActive(true);
+                remodelFinish.SetActive(true);
             }
             else
             {
                 remodelBtn.gameObject.SetActive(true);
-                remodeFinish.SetActive(false);
+                remodelFinish.SetActive(false);
                 priceText.text = Conversion.StringUnit(remodelPrice[index]);
                 remodelBtn.onClick.RemoveAllListeners();
                 remodelBtn.onClick.AddListener(() => {
@@ -99,7 +99,7 @@ public class RemodelManager : MonoBehaviour
                             // Only this cell is switched to finished; other cells keep their
                             // handlers and recheck the order when clicked.
                             remodelBtn.gameObject.SetActive(false);
-                            remodeFinish.SetActive(true);
+                            remodelFinish.SetActive(true);
                         }
                         else
                         {
