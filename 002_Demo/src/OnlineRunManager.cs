@@ -68,11 +68,11 @@ public class OnlineRunManager : MonoBehaviour
             yield return null;
             // Rates are per hour, so each tick adds one 3600th; a rate of 7200 adds 2 per tick.
             // Nothing accrues once the counter is at the cap.
-            float _totalMoneyRate = time < maxOnlineTime ? ((float)GetTotalMoneyRate()) / 3600 : 0;
-            float _totalExpRate = time < maxOnlineTime ? ((float)GetTotalExpRate()) / 3600 : 0;
-            totalMoney += _totalMoneyRate;
+            float moneyPerTick = time < maxOnlineTime ? ((float)GetTotalMoneyRate()) / 3600 : 0;
+            float expPerTick = time < maxOnlineTime ? ((float)GetTotalExpRate()) / 3600 : 0;
+            totalMoney += moneyPerTick;
             yield return null;
-            totalExp += _totalExpRate;
+            totalExp += expPerTick;
             yield return null;
             // The saved counter is advanced before the cap check, so the tick that reaches the cap
             // is still stored.
