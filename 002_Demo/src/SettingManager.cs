@@ -94,17 +94,17 @@ public class SettingManager : MonoBehaviour
         hapticBtn.onClick.RemoveAllListeners();
         hapticBtn.onClick.AddListener(()=>{
             // A missing key defaults to true, so the first tap turns vibration off.
-            var haptic2 = ES3.Load<bool>("haptic",true);
-            ES3.Save<bool>("haptic",!haptic2);
-            MoreMountains.NiceVibrations.MMVibrationManager.SetHapticsActive(!haptic2);
+            var haptic = ES3.Load<bool>("haptic",true);
+            ES3.Save<bool>("haptic",!haptic);
+            MoreMountains.NiceVibrations.MMVibrationManager.SetHapticsActive(!haptic);
             UpdateUi();
             DevelopManager.Instance.ButtonHaptic();
             Destroy(AudioManager.Instance.PlayAudio("normalClick"),5);
         });
         audioBtn.onClick.RemoveAllListeners();
         audioBtn.onClick.AddListener(()=>{
-            var haptic2 = ES3.Load<bool>("audio",true);
-            ES3.Save<bool>("audio",!haptic2);
+            var audio = ES3.Load<bool>("audio",true);
+            ES3.Save<bool>("audio",!audio);
             UpdateUi();
             DevelopManager.Instance.ButtonHaptic();
             Destroy(AudioManager.Instance.PlayAudio("normalClick"),5);
@@ -124,10 +124,10 @@ public class SettingManager : MonoBehaviour
     }
     void UpdateUi()
     {
-        var haptic2 = ES3.Load<bool>("haptic",true);
+        var haptic = ES3.Load<bool>("haptic",true);
         var audio = ES3.Load<bool>("audio",true);
-        hapticTrans.Find("true").gameObject.SetActive(haptic2);
-        hapticTrans.Find("false").gameObject.SetActive(!haptic2);
+        hapticTrans.Find("true").gameObject.SetActive(haptic);
+        hapticTrans.Find("false").gameObject.SetActive(!haptic);
         audioTrans.Find("true").gameObject.SetActive(audio);
         audioTrans.Find("false").gameObject.SetActive(!audio);
     }
