@@ -14,7 +14,7 @@ public class New_AcuCtr
     private System.Action cb;
     private List<New_AcuCircle> points;
     private List<Transform> pins = new List<Transform>();
-    private Vector3? staPos;
+    private Vector3? startPos;
     /// <summary>
     /// Spawns one pin per point, then moves the first pin forward and lights only the first circle.
     /// Throws on an empty point list because pins[0] is read.
@@ -58,16 +58,16 @@ public class New_AcuCtr
         }
         if (Input.GetMouseButtonDown(0))
         {
-            staPos = Input.mousePosition;
+            startPos = Input.mousePosition;
         }
-        if (Input.GetMouseButtonUp(0) && staPos.HasValue && Vector3.Distance(staPos.Value, Input.mousePosition) > 5)
+        if (Input.GetMouseButtonUp(0) && startPos.HasValue && Vector3.Distance(startPos.Value, Input.mousePosition) > 5)
         {
-            Vector3 temp = Input.mousePosition - staPos.Value;
-            float speed = Vector3.Distance(temp, Vector3.zero);
+            Vector3 swipe = Input.mousePosition - startPos.Value;
+            float speed = Vector3.Distance(swipe, Vector3.zero);
             Vector3 xz = points[0].transform.position - pins[0].transform.position;
             // Angle in degrees between the screen swipe and the pin-to-target direction on the
             // ground plane; 10 or less counts as an aimed throw.
-            float inputAngle = Vector2.Angle(temp, new Vector2(xz.x, xz.z));
+            float inputAngle = Vector2.Angle(swipe, new Vector2(xz.x, xz.z));
             // Input is locked here and reopened only when a follow-up pin finishes moving, so one
             // swipe drops one pin.
             canCtr = false;
@@ -75,7 +75,7 @@ public class New_AcuCtr
             {
                 // The random offset keeps the swipe side: a rightward swipe lands up to 0.01 right
                 // of the target, a leftward one up to 0.01 left.
-                float randomX = temp.x >= 0f ? Random.Range(0, 0.01f) : Random.Range(-0.01f ,0);
+                float randomX = swipe.x >= 0f ? Random.Range(0, 0.01f) : Random.Range(-0.01f ,0);
                 Vector3 pinPos = points[0].transform.position + new Vector3(randomX, 0, Random.Range(-0.01f, 0.01f));
                 pins[0].transform.DORotate(Vector3.zero, 0.5f).SetEase(Ease.InQuint);
                 pins[0].transform.DOMoveX(pinPos.x, 0.5f).SetEase(Ease.Linear);
@@ -89,9 +89,9 @@ public class New_AcuCtr
             {
                 // The angle is signed by swipe direction, for example 30 for a rightward swipe and
                 // -30 for a leftward one.
-                pins[0].GetComponent<New_Pin>().FreeDrop(inputAngle * (temp.x > 0? 1 : -1), speed, DropComplete);
+                pins[0].GetComponent<New_Pin>().FreeDrop(inputAngle * (swipe.x > 0? 1 : -1), speed, DropComplete);
             }
-            staPos = null;
+            startPos = null;
         }
     }
 

@@ -40,9 +40,9 @@ public class New_Ear_Tumour : MonoBehaviour, New_Ear_Illness
         }
         else if (hitCount == 3)
         {
-            GameObject up = Utils.LoadPrefabs("EarMode/Blood", transform);
-            up.transform.localPosition = Vector3.zero;
-            up.transform.localEulerAngles = new Vector3(-83f, 99.5f, 2.9f);
+            GameObject blood = Utils.LoadPrefabs("EarMode/Blood", transform);
+            blood.transform.localPosition = Vector3.zero;
+            blood.transform.localEulerAngles = new Vector3(-83f, 99.5f, 2.9f);
         }
     }
 

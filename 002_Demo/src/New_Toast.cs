@@ -20,9 +20,9 @@ public static class New_Toast
         {
             return int.Parse(x);
         }).ToArray();
-        var thisTime = new DateTime(timeInt[0], timeInt[1], timeInt[2], timeInt[3], timeInt[4], timeInt[5]);
+        var lastTime = new DateTime(timeInt[0], timeInt[1], timeInt[2], timeInt[3], timeInt[4], timeInt[5]);
 
-        if (Math.Abs((DateTime.Now - thisTime).TotalSeconds) >= SPACE)
+        if (Math.Abs((DateTime.Now - lastTime).TotalSeconds) >= SPACE)
         {
             var obj = Utils.LoadPrefabs("Toast", null);
             obj.transform.GetChild(0).GetChild(0).GetComponent<Text>().text = text;

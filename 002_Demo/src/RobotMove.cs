@@ -26,24 +26,24 @@ public class RobotMove : MonoBehaviour {
 
     IEnumerator StartMove () {
         while (true) {
-            Vector3 petPos = GetRandomPos ();
+            Vector3 targetPos = GetRandomPos ();
             // Duration is distance divided by 2, giving a constant speed of 2 units per second.
-            float time = Vector3.Distance (petPos, transform.position) / 2;
-            transform.DOMove (petPos, time).SetEase (Ease.Linear);
+            float time = Vector3.Distance (targetPos, transform.position) / 2;
+            transform.DOMove (targetPos, time).SetEase (Ease.Linear);
             // The wait matches the tween, so the next move starts as this one ends.
             yield return new WaitForSeconds (time);
         }
     }
 
     Vector3 GetRandomPos () {
-        List<Transform> moveArealist = new List<Transform> ();
-        moveArealist.Add (area1);
-        moveArealist.Add (area2);
-        moveArealist.Add (area3);
-        Transform moveArea = moveArealist[Random.Range (0, 3)];
+        List<Transform> areaList = new List<Transform> ();
+        areaList.Add (area1);
+        areaList.Add (area2);
+        areaList.Add (area3);
+        Transform area = areaList[Random.Range (0, 3)];
 
-        Vector3 p1 = moveArea.GetChild (0).position;
-        Vector3 p2 = moveArea.GetChild (1).position;
+        Vector3 p1 = area.GetChild (0).position;
+        Vector3 p2 = area.GetChild (1).position;
         // Picks a random point on the segment between the area's two points.
         return p1 + (p2 - p1) * Random.Range (0, 1f);
 
