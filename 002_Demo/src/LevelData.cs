@@ -213,7 +213,7 @@ public class LevelData : MonoBehaviour
     /// <summary>
     /// Number of title sheets (称号1 to 称号9). It is also the cap applied to the saved titleLevel.
     /// </summary>
-    int skillCount = 9;
+    int titleCount = 9;
     [HideInInspector] public string[] titleName;
     [HideInInspector] public List<List<int[]>> requireList;
     [HideInInspector] public int[] unlockSkill;
@@ -323,15 +323,15 @@ public class LevelData : MonoBehaviour
     }
 
     /// <summary>
-    /// Returns the 1-based level number to play for the saved title. Titles above skillCount are
-    /// clamped to skillCount, and a saved title below 1 makes the list lookup throw.
+    /// Returns the 1-based level number to play for the saved title. Titles above titleCount are
+    /// clamped to titleCount, and a saved title below 1 makes the list lookup throw.
     /// </summary>
     public int GetCurLevelIndex()
     {
         int titleLevel = ES3.Load("titleLevel", 1);
-        if (titleLevel > skillCount)
+        if (titleLevel > titleCount)
         {
-            titleLevel = skillCount;
+            titleLevel = titleCount;
         }
         // Progress is stored per title under its own key. For example, title 3 reads
         // "titleLevelIndex3" and starts at 1 when nothing is saved.
@@ -372,9 +372,9 @@ public class LevelData : MonoBehaviour
     public void SetLevelIndex()
     {
         int titleLevel = ES3.Load("titleLevel", 1);
-        if (titleLevel > skillCount)
+        if (titleLevel > titleCount)
         {
-            titleLevel = skillCount;
+            titleLevel = titleCount;
         }
         int titleLevelIndex = ES3.Load("titleLevelIndex" + titleLevel, 1);
         ES3.Save("titleLevelIndex" + titleLevel, titleLevelIndex + 1);
@@ -400,9 +400,9 @@ public class LevelData : MonoBehaviour
     public void SetUsedLevelData()
     {
         int titleLevel = ES3.Load("titleLevel", 1);
-        if (titleLevel > skillCount)
+        if (titleLevel > titleCount)
         {
-            titleLevel = skillCount;
+            titleLevel = titleCount;
         }
         int titleLevelIndex = ES3.Load("titleLevelIndex" + titleLevel, 1);
         List<int[]> levelIndexArrayList = new List<int[]>();
@@ -466,10 +466,10 @@ public class LevelData : MonoBehaviour
         levelRequireList.Add(levelRequire_8);
         levelRequireList.Add(levelRequire_9);
 
-        // The titleLevel <= skillCount test always holds after the clamp above, so only the
+        // The titleLevel <= titleCount test always holds after the clamp above, so only the
         // progress check decides the branch.
         int levelCount = levelRequireList[titleLevel - 1].Length;
-        if (titleLevelIndex <= levelCount && titleLevel <= skillCount)
+        if (titleLevelIndex <= levelCount && titleLevel <= titleCount)
         {
             // The public fields take the per-title lists themselves, not copies. Changing their
             // contents also changes the stored title data.
