@@ -25,7 +25,7 @@ public class MudSaleManager : MonoBehaviour
 	private Transform sale2;
 	//解脱前
 	private Text sale1TimeText;
-	private Text sale1TimeText2;
+	private Text carTimeText;
 	private Image sale1FillImage;
 	private Button sale1BackBtn;
 	private Button continueBtn;
@@ -100,7 +100,7 @@ public class MudSaleManager : MonoBehaviour
 		sale1 = mudSale.Find("sale1");
 		sale2 = mudSale.Find("sale2");
 		sale1TimeText = sale1.Find("remainTime").GetComponent<Text>();
-		sale1TimeText2 = GameObject.Find("Canvas").transform.Find("Main").Find("Car").Find("Text").GetComponent<Text>();
+		carTimeText = GameObject.Find("Canvas").transform.Find("Main").Find("Car").Find("Text").GetComponent<Text>();
 		sale1FillImage = sale1.Find("fillBg").Find("fill").GetComponent<Image>();
 		sale1BackBtn = sale1.Find("back").GetComponent<Button>();
 		continueBtn = sale1.Find("claim").GetComponent<Button>();
@@ -266,7 +266,7 @@ public class MudSaleManager : MonoBehaviour
 		if (mudSale != null && sale1TimeText!=null)
 		{
 			sale1TimeText.text = TimeManager.Instance.FormatTime(MudSaleRemainTime.Instance.GetRemainTime(), 3);
-			sale1TimeText2.text = sale1TimeText.text;
+			carTimeText.text = sale1TimeText.text;
 		}
 		else if (GameObject.Find("Canvas") != null)
 		{
@@ -274,7 +274,7 @@ public class MudSaleManager : MonoBehaviour
 			mudSale = GameObject.Find("Canvas").transform.Find("mudSale");
 			sale1 = mudSale.Find("sale1");
 			sale1TimeText = sale1.Find("remainTime").GetComponent<Text>();
-			sale1TimeText2 = GameObject.Find("Canvas").transform.Find("Main").Find("Car").Find("Text").GetComponent<Text>();
+			carTimeText = GameObject.Find("Canvas").transform.Find("Main").Find("Car").Find("Text").GetComponent<Text>();
 		}
 	}
 
@@ -283,7 +283,7 @@ public class MudSaleManager : MonoBehaviour
 		UpdateUi();
 		UpdateEnter();
 		sale1TimeText.text = "已就绪";
-		sale1TimeText2.text = sale1TimeText.text;
+		carTimeText.text = sale1TimeText.text;
 	}
 
 	private void SetCarState(int state)
