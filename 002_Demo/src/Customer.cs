@@ -240,7 +240,7 @@ public class Customer : MonoBehaviour
     /// Same arrival wait as ExcuteReception, followed by a short pause with no progress ring before
     /// the callback runs.
     /// </summary>
-    IEnumerator ExcuteCar(CarFinish receptionFinish, float time)
+    IEnumerator ExcuteCar(CarFinish carFinish, float time)
     {
         yield return null;
         while (true)
@@ -259,7 +259,7 @@ public class Customer : MonoBehaviour
             yield return null;
         }
 
-        receptionFinish();
+        carFinish();
     }
 
 
