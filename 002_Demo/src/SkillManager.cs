@@ -468,23 +468,23 @@ public class SkillManager : MonoBehaviour
     {
         for (int i = 0; i < skillSprite1.Length; i++)
         {
-            Transform temp = skillGrid.GetChild(i).Find("upgradeTag");
+            Transform upgradeTag = skillGrid.GetChild(i).Find("upgradeTag");
             if (ES3.Load("toolUnlock" + i, false))
             {
                 int index = i;
                 int exp = ES3.Load("toolExp" + index, 0);
                 int level = ES3.Load("toolLevel" + i, 1);
                 // As in CheckPoint, level 10 has no next entry, so a maxed skill shows no tag.
-                int meExp = level >= 10 ? 9999999 : toolExperience[index][level];
-                temp.gameObject.SetActive(exp >= meExp);
+                int needExp = level >= 10 ? 9999999 : toolExperience[index][level];
+                upgradeTag.gameObject.SetActive(exp >= needExp);
                 if (SkillRemainTimeManager.Instance.CheckOneInCd(index))
                 {
-                    temp.gameObject.SetActive(false);
+                    upgradeTag.gameObject.SetActive(false);
                 }
             }
             else
             {
-                temp.gameObject.SetActive(false);
+                upgradeTag.gameObject.SetActive(false);
             }
         }
     }
@@ -498,8 +498,8 @@ public class SkillManager : MonoBehaviour
         Image tool = unlockDownBg.Find("toolBg").Find("tool").GetComponent<Image>();
         Text content = unlockDownBg.Find("content").GetComponent<Text>();
         tool.sprite = skillSpriteShadow[index];
-        string[] desc = LevelData.Instance.titleName;
-        content.text = "Lv."+(index+1) +" "+ desc[index];
+        string[] titleName = LevelData.Instance.titleName;
+        content.text = "Lv."+(index+1) +" "+ titleName[index];
     }
 
     private void UpdateDownInfo(int index)
@@ -534,12 +534,12 @@ public class SkillManager : MonoBehaviour
 
             return;
         }
-        int meExp = toolExperience[index][level];
+        int needExp = toolExperience[index][level];
 
         bool upgrade = false;
         // Below the threshold the panel shows the jinxiu (training) controls. At or above it, the
         // panel shows tupo, which compares the current and next level's reward.
-        if (exp < meExp)
+        if (exp < needExp)
         {
             normalBuff.gameObject.SetActive(true);
             upgradeBuff.gameObject.SetActive(false);
@@ -563,10 +563,10 @@ public class SkillManager : MonoBehaviour
         }
 
         manjiBtn.SetActive(false);
-        curToolFillText.text = exp + "/" + meExp;
+        curToolFillText.text = exp + "/" + needExp;
         // The multiplication by 1f forces float division. For example, 30/120 gives a fill of 0.25
         // instead of 0 from integer division.
-        curToolFillImage.fillAmount = exp * 1f / meExp;
+        curToolFillImage.fillAmount = exp * 1f / needExp;
 
         int star = ES3.Load<int>("star", 0);
         if (upgrade)
@@ -895,13 +895,13 @@ public class SkillManager : MonoBehaviour
     /// </summary>
     private void GenerateExpUp()
     {
-        Transform downbg = skillPop.Find("bg").Find("downBg").Find("fillBg");
-        Transform flygold = Instantiate(OnlineManager.Instance.flySkillExp, downbg);
-        flygold.localPosition = new Vector3(0f, 0, 0);
-        flygold.DOLocalMove(flygold.localPosition + Vector3.up * 50, 1.0f)
+        Transform fillBg = skillPop.Find("bg").Find("downBg").Find("fillBg");
+        Transform flyExp = Instantiate(OnlineManager.Instance.flySkillExp, fillBg);
+        flyExp.localPosition = new Vector3(0f, 0, 0);
+        flyExp.DOLocalMove(flyExp.localPosition + Vector3.up * 50, 1.0f)
             .OnComplete(() =>
             {
-                Destroy(flygold.gameObject);
+                Destroy(flyExp.gameObject);
             });
     }
 }
