@@ -413,7 +413,7 @@ public class NewCellManager : MonoBehaviour
     private void GenerateDanmu(bool success)
     {
         string text = "";
-        Transform generation = null;
+        Transform danmuLine = null;
         int index = MainManager.Instance.GetPlayIndex(sellCount) - 1;
         // Both dictionaries must hold a key for every tool in toolQueue and the common key, or the
         // lookup throws.
@@ -433,7 +433,7 @@ public class NewCellManager : MonoBehaviour
             {
                 text = commonSuccessDanmu[Random.Range(0, commonSuccessDanmu.Length)];
             }
-            generation = Instantiate(successText, successText.transform.parent).transform;
+            danmuLine = Instantiate(successText, successText.transform.parent).transform;
         }
         else
         {
@@ -446,15 +446,15 @@ public class NewCellManager : MonoBehaviour
             {
                 text = commonFailDanmu[Random.Range(0, commonFailDanmu.Length)];
             }
-            generation = Instantiate(failText, failText.transform.parent).transform;
+            danmuLine = Instantiate(failText, failText.transform.parent).transform;
         }
-        generation.GetComponent<Text>().text = text;
-        generation.localPosition = new Vector3(generation.localPosition.x, Random.Range(danmuDown.y, danmuUp.y), generation.localPosition.z);
+        danmuLine.GetComponent<Text>().text = text;
+        danmuLine.localPosition = new Vector3(danmuLine.localPosition.x, Random.Range(danmuDown.y, danmuUp.y), danmuLine.localPosition.z);
         // The line is reparented to the Canvas so it keeps scrolling after the panel hides. It
         // loops endlessly and is destroyed after 10 seconds.
-        generation.SetParent(GameObject.Find("Canvas").transform);
-        generation.DOLocalMoveX(generation.localPosition.x - 300, 1.5f).SetEase(Ease.Linear).SetLoops(-1, LoopType.Incremental);
-        Destroy(generation.gameObject, 10);
+        danmuLine.SetParent(GameObject.Find("Canvas").transform);
+        danmuLine.DOLocalMoveX(danmuLine.localPosition.x - 300, 1.5f).SetEase(Ease.Linear).SetLoops(-1, LoopType.Incremental);
+        Destroy(danmuLine.gameObject, 10);
     }
     private void Fail(UnityAction action)
     {
