@@ -192,7 +192,7 @@ public class BrandManager : MonoBehaviour
     private void UpdateMarket()
     {
         Text speed = marketingPop.Find("grand").Find("state").Find("number").GetComponent<Text>();
-        Text UpgradePrice = marketingPop.Find("grand").Find("upgrade").Find("price").GetComponent<Text>();
+        Text upgradePrice = marketingPop.Find("grand").Find("upgrade").Find("price").GetComponent<Text>();
         Button upgrade = marketingPop.Find("grand").Find("upgrade").GetComponent<Button>();
         Image marketProgress = marketingPop.Find("grand").Find("progress").Find("fill").GetComponent<Image>();
 
@@ -213,7 +213,7 @@ public class BrandManager : MonoBehaviour
         Button adUpgrade = marketingPop.Find("ad").Find("upgrade").GetComponent<Button>();
 
         speed.text = GetMarketCustomerSpeed().ToString();
-        UpgradePrice.text = Conversion.StringUnit(GetMarketUpgradePrice());
+        upgradePrice.text = Conversion.StringUnit(GetMarketUpgradePrice());
         var marketLevel = GetMarketLevel();
         // Level over 20: level 1 fills 0.05, level 20 fills 1.
         marketProgress.fillAmount = marketLevel * 1f / marketMaxLevel;
@@ -370,21 +370,21 @@ public class BrandManager : MonoBehaviour
         // tag1; <= moves tag2 to the last of equal lowest incomes.
         int maxEquip = 0;
         int minEquip = 0;
-        double temp = EquipmentManager.Instance.GetIncome(0);
-        double minTemp = temp;
+        double maxIncome = EquipmentManager.Instance.GetIncome(0);
+        double minIncome = maxIncome;
         for (int i = 0; i < equipmentName.Length; i++)
         {
             if (i < equipUnlockCount)
             {
                 var income = EquipmentManager.Instance.GetIncome(i);
-                if (income > temp)
+                if (income > maxIncome)
                 {
-                    temp = income;
+                    maxIncome = income;
                     maxEquip = i;
                 }
-                if (income <= minTemp)
+                if (income <= minIncome)
                 {
-                    minTemp = income;
+                    minIncome = income;
                     minEquip = i;
                 }
             }
@@ -431,15 +431,15 @@ public class BrandManager : MonoBehaviour
     /// </summary>
     public int GetEquipmentUnlockCount()
     {
-        int index = 0;
+        int count = 0;
         for (int i = 0; i < equipmentName.Length; i++)
         {
             if (ES3.Load("equipmentUnlock" + i, false))
             {
-                index++;
+                count++;
             }
         }
-        return index;
+        return count;
     }
     private double GetTotalReward()
     {
