@@ -27,7 +27,7 @@ public class MSMgr : MonoBehaviour
     /// </summary>
     public void FreshScene()
     {
-        for (int i = 1; i <= 3; i++)
+        for (int i = 1; i <= Utils.MAX_AREA; i++)
         {
             for (int j = 1; j <= Global.ins.data.GetAreaMaxEventCount(i); j++)
             {
@@ -97,9 +97,9 @@ public class MSMgr : MonoBehaviour
         if (Global.ins.data.GetEventStatus() == 0)
         {
             Transform sceneSlot = GetSceneSlot();
-            Vector3 targetTrans = new Vector3(sceneSlot.position.x + 51.7f, Camera.main.transform.position.y, sceneSlot.position.z + 47.5f);
+            Vector3 targetPos = new Vector3(sceneSlot.position.x + 51.7f, Camera.main.transform.position.y, sceneSlot.position.z + 47.5f);
             if (Global.ins.data.GetLevel() > 2)
-                Camera.main.transform.DOMove(targetTrans, 0.25f).OnComplete(() =>
+                Camera.main.transform.DOMove(targetPos, 0.25f).OnComplete(() =>
                 {
                     AniControl.Ani_Before(Global.ins.data.CurAreaIndex, Global.ins.data.CurEventIndex, () =>
                     {

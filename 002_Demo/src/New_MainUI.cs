@@ -167,11 +167,10 @@ public class New_MainUI : MonoBehaviour
 
         int areaIndex = Global.ins.data.CurAreaIndex;
         // Areas above 3 count as finished: the bar is full and the label reads MAX.
-        if (areaIndex <= 3)
+        if (areaIndex <= Utils.MAX_AREA)
         {
             // Completed events over the area total. Event 3 of 8 shows 2/8 and a 0.25 fill.
-            float proV = (float)(Global.ins.data.CurEventIndex - 1) / (float)Global.ins.data.GetCurAreaMaxEventCount();
-            proValue.fillAmount = proV;
+            proValue.fillAmount = (float)(Global.ins.data.CurEventIndex - 1) / Global.ins.data.GetCurAreaMaxEventCount();
             sliderText.text = (Global.ins.data.CurEventIndex - 1) + "/" + Global.ins.data.GetCurAreaMaxEventCount();
         }
         else
@@ -181,7 +180,7 @@ public class New_MainUI : MonoBehaviour
         }
 
         // The shown area number is capped at 3.
-        areaIndex = areaIndex > 3 ? 3 : areaIndex;
+        areaIndex = areaIndex > Utils.MAX_AREA ? Utils.MAX_AREA : areaIndex;
         areaText.text = areaIndex.ToString();
 
         FreshEventBtnPos();
@@ -206,7 +205,7 @@ public class New_MainUI : MonoBehaviour
             }
         }
 
-        if(Global.ins.data.CurAreaIndex <= 3)
+        if(Global.ins.data.CurAreaIndex <= Utils.MAX_AREA)
         {
             DevelopData data = Utils.devForm[Global.ins.data.CurAreaIndex][Global.ins.data.CurEventIndex - 1];
             string sprName = data.type == 1 ? "EventImg" : "BuyImg";
@@ -231,10 +230,10 @@ public class New_MainUI : MonoBehaviour
     /// </summary>
     public void ShowPlayBtn(bool show)
     {
-        int one_watercolor = Global.ins.data.GetEventStatus(1, 1);
+        int firstEventStatus = Global.ins.data.GetEventStatus(1, 1);
         if(Global.ins.data.GetLevel() == 2)
         {
-            if(one_watercolor == 0 || one_watercolor == -1)
+            if(firstEventStatus == 0 || firstEventStatus == -1)
             {
                 playBtn.gameObject.SetActive(false);
                 return;
@@ -258,7 +257,7 @@ public class New_MainUI : MonoBehaviour
             eventBtn.gameObject.SetActive(show);
         }
 
-        if(Global.ins.data.CurAreaIndex > 3)
+        if(Global.ins.data.CurAreaIndex > Utils.MAX_AREA)
         {
             (eventBtn.transform as RectTransform).sizeDelta = Vector2.zero;
         }
