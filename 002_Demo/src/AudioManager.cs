@@ -83,11 +83,11 @@ public class AudioManager : MonoBehaviour
         // something to pass to Destroy.
         if (!ES3.Load("audio", true))
         {
-            GameObject obj1 = GameObject.Instantiate(audioSource, audioParent);
-            AudioSource audio1 = obj1.GetComponent<AudioSource>();
-            audio1.clip = normalClick;
-            audio1.volume = 0.0f;
-            return obj1;
+            GameObject silentObj = GameObject.Instantiate(audioSource, audioParent);
+            AudioSource silentAudio = silentObj.GetComponent<AudioSource>();
+            silentAudio.clip = normalClick;
+            silentAudio.volume = 0.0f;
+            return silentObj;
         }
         
 

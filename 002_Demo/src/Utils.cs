@@ -150,9 +150,9 @@ public static class Utils
         int numLength = value.ToString().Length;
         // Digits kept before the point: 1234567 has 7 digits, so 1 digit and suffix M gives
         // "1.2M".
-        int bNum = (((numLength - 1) % 3) + 1);
+        int leadDigits = (((numLength - 1) % 3) + 1);
         // Suffix index is digit groups minus one: 4–6 digits use K, 7–9 use M.
-        return (value / Mathf.Pow(10, numLength - bNum)).ToString("0.0") + strTable[((numLength - 1) / 3) - 1];
+        return (value / Mathf.Pow(10, numLength - leadDigits)).ToString("0.0") + strTable[((numLength - 1) / 3) - 1];
     }
 
     public static bool IsTouchUI()
