@@ -14,7 +14,7 @@ public class PluckController : MonoBehaviour
     private Vector3 initPosY;
     private Vector3 transInitPos;
     private Vector3 targetPos;
-    private Vector3 brithPos;
+    private Vector3 birthPos;
     private GameObject paint;
     private AudioSource pluckIn;
     private void Init()
@@ -24,7 +24,7 @@ public class PluckController : MonoBehaviour
         initPosY = GetDownPoint();
         transInitPos = transform.position;
         targetPos = transform.parent.Find("initPos").position;
-        brithPos = transform.parent.Find("birthPos").position;
+        birthPos = transform.parent.Find("birthPos").position;
         paint = transform.Find("paint").gameObject;
     }
 
@@ -143,7 +143,7 @@ public class PluckController : MonoBehaviour
         Init();
         // Init must run first, because it reads the birth and target positions that this move
         // uses.
-        transform.position = brithPos;
+        transform.position = birthPos;
         transform.DOMove(targetPos, 1).OnComplete(()=> 
         {
             // Dragging is enabled only after the entry move ends.

@@ -31,13 +31,13 @@ public class PoxLeftHandController : MonoBehaviour {
     void Start () {
         allPit = new Transform[pitParent.childCount];
         for (int i = 0; i < pitParent.childCount; i++) {
-            Transform pox = pitParent.GetChild (i);
+            Transform pitSlot = pitParent.GetChild (i);
             // Each pit slot shows exactly one random child variant; the others are hidden.
-            int index = Random.Range (0, pox.childCount);
-            for (int j = 0; j < pox.childCount; j++) {
-                pox.GetChild (j).gameObject.SetActive (j == index);
+            int index = Random.Range (0, pitSlot.childCount);
+            for (int j = 0; j < pitSlot.childCount; j++) {
+                pitSlot.GetChild (j).gameObject.SetActive (j == index);
             }
-            allPit[i] = pox.GetChild (index);
+            allPit[i] = pitSlot.GetChild (index);
         }
         for (int i = 0; i < allPit.Length; i++) {
             allPit[i].parent.gameObject.SetActive (false);
@@ -50,16 +50,16 @@ public class PoxLeftHandController : MonoBehaviour {
         // Reactivating the parent marks a slot as taken, so retries only pick slots not yet
         // chosen.
         while (pitCount > 0) {
-            Transform a = allPit[Random.Range (0, allPit.Length)].parent;
-            if (!a.gameObject.activeSelf) {
-                for (int i = 0; i < a.childCount; i++) {
-                    if (a.GetChild (i).gameObject.activeSelf) {
-                        pitList.Add (a.GetChild (i));
+            Transform pitSlot = allPit[Random.Range (0, allPit.Length)].parent;
+            if (!pitSlot.gameObject.activeSelf) {
+                for (int i = 0; i < pitSlot.childCount; i++) {
+                    if (pitSlot.GetChild (i).gameObject.activeSelf) {
+                        pitList.Add (pitSlot.GetChild (i));
 
                         break;
                     }
                 }
-                a.gameObject.SetActive (true);
+                pitSlot.gameObject.SetActive (true);
                 pitCount--;
             }
         }
@@ -180,7 +180,7 @@ public class PoxLeftHandController : MonoBehaviour {
 
                     // pitList was already popped for this pit, so with 4 total and 3 left this
                     // gives 0.25.
-                    float fillAmount = 1 - ((float) pitList.Count / (float) poxTotalCount);
+                    float fillAmount = 1 - ((float) pitList.Count / poxTotalCount);
                     MainManager.PoxInstance.UpdateFill (fillAmount);
                     yield return new WaitForSeconds (1f);
                     bowFx.Stop ();
