@@ -23,22 +23,22 @@ public class CuppingPoint : MonoBehaviour
         var sphere = GetComponent<P3dPaintSphere>();
         while (true)
         {
-            var myValue2 = 40f;
-            float time1 = 0.8f;
-            float time2 = 0.8f;
-            DOTween.To(() => myValue2, (float x) => myValue2 = x, 100f, time1).OnUpdate(() =>
+            var alpha = 40f;
+            float riseTime = 0.8f;
+            float fallTime = 0.8f;
+            DOTween.To(() => alpha, (float x) => alpha = x, 100f, riseTime).OnUpdate(() =>
             {
                 // The alpha pulses 40 → 100 → 40 out of 255, roughly 0.16 to 0.39, once every 1.6
                 // s.
-                sphere.Color = new Color(1f, 1f, 1f, myValue2 / 255);
+                sphere.Color = new Color(1f, 1f, 1f, alpha / 255);
             }).OnComplete(() =>
             {
-                DOTween.To(() => myValue2, (float x) => myValue2 = x, 40f, time2).OnUpdate(() =>
+                DOTween.To(() => alpha, (float x) => alpha = x, 40f, fallTime).OnUpdate(() =>
                 {
-                    sphere.Color = new Color(1f, 1f, 1f, myValue2 / 255);
+                    sphere.Color = new Color(1f, 1f, 1f, alpha / 255);
                 });
             });
-            yield return new WaitForSeconds(time1 + time2);
+            yield return new WaitForSeconds(riseTime + fallTime);
         }
     }
 }

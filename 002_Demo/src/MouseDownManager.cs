@@ -50,8 +50,8 @@ public class MouseDownManager : MonoBehaviour
                     {
                         // Equipment names must look like "equipment_N"; without a numeric part
                         // after '_', indexing or int.Parse throws.
-                        string[] splite = goName.Split('_');
-                        int index = int.Parse(splite[1]);
+                        string[] parts = goName.Split('_');
+                        int index = int.Parse(parts[1]);
                         OpenEquipment(index);
                     }
                 }

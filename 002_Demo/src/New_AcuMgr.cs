@@ -9,7 +9,7 @@ public class New_AcuMgr : MonoBehaviour
     private Action cb;
     private New_AcuCtr ctr;
     private Transform ui;
-    private List<New_AcuCircle> desL;
+    private List<New_AcuCircle> points;
 
     private void Awake()
     {
@@ -54,11 +54,11 @@ public class New_AcuMgr : MonoBehaviour
 
         var scene = Utils.LoadPrefabs($"PinMode/{path}").transform;
 
-        desL = new List<New_AcuCircle>();
-        foreach (Transform des in scene.GetChild(0))
-            desL.Add(des.GetComponent<New_AcuCircle>());
+        points = new List<New_AcuCircle>();
+        foreach (Transform point in scene.GetChild(0))
+            points.Add(point.GetComponent<New_AcuCircle>());
 
-        ctr = New_AcuCtr.CreateCtr(desL, CheckGame, scene);
+        ctr = New_AcuCtr.CreateCtr(points, CheckGame, scene);
         ui = Utils.LoadPrefabs("PinMode/PinUI").transform;
         ctr.canCtr = true;
     }
@@ -78,12 +78,12 @@ public class New_AcuMgr : MonoBehaviour
     /// </summary>
     private void CheckGame()
     {
-        int triggerD = desL.FindAll(x => x.isDone).Count;
-        ui.GetChild(0).GetChild(0).GetComponent<Image>().fillAmount = (float)triggerD / desL.Count;
+        int doneCount = points.FindAll(x => x.isDone).Count;
+        ui.GetChild(0).GetChild(0).GetComponent<Image>().fillAmount = (float)doneCount / points.Count;
 
-        foreach (var des in desL)
+        foreach (var point in points)
         {
-            if (!des.isDone)
+            if (!point.isDone)
                 return;
         }
 

@@ -42,8 +42,8 @@ public class TimeManager : MonoBehaviour
         DateTime nowTime = UnbiasedTime.Instance.Now();
         // With no saved value the default is the current time, so a first launch reports zero
         // offline seconds.
-        DateTime initTime = DateTime.FromBinary(Convert.ToInt64(ES3.Load("offlineTime", nowTime.ToBinary().ToString())));
-        TimeSpan timeSpan = nowTime.Subtract(initTime);
+        DateTime savedTime = DateTime.FromBinary(Convert.ToInt64(ES3.Load("offlineTime", nowTime.ToBinary().ToString())));
+        TimeSpan timeSpan = nowTime.Subtract(savedTime);
         // Negative if the clock reads earlier than the saved time; the cast truncates fractional
         // seconds.
         return (int)timeSpan.TotalSeconds;
