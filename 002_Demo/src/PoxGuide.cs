@@ -45,10 +45,9 @@ public class PoxGuide : MonoBehaviour
         // The coroutine then uses the value read below.
         Init();
 
-        var pos = Camera.main.WorldToScreenPoint(pit.position);
         // Places the screen-space UI over the pit at this moment only; it does not track later
         // camera moves.
-        transform.position = pos;
+        transform.position = Camera.main.WorldToScreenPoint(pit.position);
 
         fingerInitPos = transform.Find("initPos").localPosition;
 

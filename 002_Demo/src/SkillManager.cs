@@ -498,8 +498,7 @@ public class SkillManager : MonoBehaviour
         Image tool = unlockDownBg.Find("toolBg").Find("tool").GetComponent<Image>();
         Text content = unlockDownBg.Find("content").GetComponent<Text>();
         tool.sprite = skillSpriteShadow[index];
-        string[] titleName = LevelData.Instance.titleName;
-        content.text = "Lv."+(index+1) +" "+ titleName[index];
+        content.text = "Lv."+(index+1) +" "+ LevelData.Instance.titleName[index];
     }
 
     private void UpdateDownInfo(int index)
