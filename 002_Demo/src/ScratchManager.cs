@@ -214,10 +214,10 @@ public class ScratchManager : MonoBehaviour
             UpdateRemainPerson();
         });
 
-        int[] scartchPrice = LevelData.Instance.scratchPrice;
+        int[] scratchPrices = LevelData.Instance.scratchPrice;
         // The price table is indexed by title level − 1, so level must be at least 1 and within
         // the table.
-        int onePrice = scartchPrice[ES3.Load<int>("titleLevel", 1) - 1];
+        int onePrice = scratchPrices[ES3.Load<int>("titleLevel", 1) - 1];
 
 
 
@@ -264,15 +264,15 @@ public class ScratchManager : MonoBehaviour
         Transform content = totalPop.Find("content");
         // A missing key reads as 0, so a new save starts with a free card available. The guide
         // sets it to 5 on first open.
-        int reamin = ES3.Load<int>("ticketRemainPerson", 0);
-        bool free = reamin <= 0;
+        int remain = ES3.Load<int>("ticketRemainPerson", 0);
+        bool free = remain <= 0;
         if (free)
         {
             content.Find("scratch").Find("personCount").GetComponent<Text>().text = "免费抽取一次";
         }
         else
         {
-            content.Find("scratch").Find("personCount").GetComponent<Text>().text = "接待" + reamin + "位客人后免费抽一次";
+            content.Find("scratch").Find("personCount").GetComponent<Text>().text = "接待" + remain + "位客人后免费抽一次";
         }
         content.Find("scratch").Find("BuyOne").gameObject.SetActive(!free);
         content.Find("scratch").Find("BuyFree").gameObject.SetActive(free);
@@ -734,97 +734,97 @@ public class ScratchManager : MonoBehaviour
     {
         string[] type = LevelData.Instance.scratchRewardType;
         int[] baseValue = LevelData.Instance.scratchRewardBase;
-        int[] rage1 = LevelData.Instance.scratchRewardRandom1;
-        int[] rage2 = LevelData.Instance.scratchRewardRandom2;
+        int[] weights1 = LevelData.Instance.scratchRewardRandom1;
+        int[] weights2 = LevelData.Instance.scratchRewardRandom2;
 
         //计算总权值
         int totalMax1 = 0;
         int totalMax2 = 0;
 
-        foreach (var item in rage1)
+        foreach (var item in weights1)
         {
             totalMax1 += item;
         }
-        foreach (var item in rage2)
+        foreach (var item in weights2)
         {
             totalMax2 += item;
         }
 
         //累计数组
-        int[] rageArr1 = new int[11];
-        rageArr1[0] = rage1[0];
-        for (int i = 1; i < rage1.Length; i++)
+        int[] runningSums1 = new int[11];
+        runningSums1[0] = weights1[0];
+        for (int i = 1; i < weights1.Length; i++)
         {
-            rageArr1[i] = rageArr1[i - 1] + rage1[i];
+            runningSums1[i] = runningSums1[i - 1] + weights1[i];
         }
-        int[] rageArr2 = new int[11];
-        rageArr2[0] = rage2[0];
-        for (int i = 1; i < rage2.Length; i++)
+        int[] runningSums2 = new int[11];
+        runningSums2[0] = weights2[0];
+        for (int i = 1; i < weights2.Length; i++)
         {
-            rageArr2[i] = rageArr2[i - 1] + rage2[i];
+            runningSums2[i] = runningSums2[i - 1] + weights2[i];
         }
 
         int currentLevel = ES3.Load<int>("titleLevel", 1);
 
         int totalMax = 0;
-        int[] rageArray;
+        int[] runningSums;
         // Title levels 1 and 2 draw from the first weight table; level 3 and above draw from the
         // second.
         if (currentLevel <= 2)
         {
             totalMax = totalMax1;
-            rageArray = rageArr1;
+            runningSums = runningSums1;
         }
         else
         {
             totalMax = totalMax2;
-            rageArray = rageArr2;
+            runningSums = runningSums2;
         }
 
         // Draws a ticket from 1 to totalMax inclusive; slot k wins when the ticket is at or below
         // its running sum. Weights {5,3,2} give sums {5,8,10}, so 1..5 picks slot 0, 6..8 slot 1
         // and 9..10 slot 2.
-        int index = UnityEngine.Random.Range(1, totalMax + 1);
-        if (index <= rageArray[0])
+        int ticket = UnityEngine.Random.Range(1, totalMax + 1);
+        if (ticket <= runningSums[0])
         {
             // Slots 0 to 6 scale by (title level − 1), so at level 1 they yield 0. The reveal and
             // summary code treat a value of 0 as a "thank you" result.
             return new KeyValuePair<string, int>(type[0], baseValue[0] * (currentLevel - 1));
         }
-        else if (index <= rageArray[1])
+        else if (ticket <= runningSums[1])
         {
             return new KeyValuePair<string, int>(type[1], baseValue[1] * (currentLevel - 1));
         }
-        else if (index <= rageArray[2])
+        else if (ticket <= runningSums[2])
         {
             return new KeyValuePair<string, int>(type[2], baseValue[2] * (currentLevel - 1));
         }
-        else if (index <= rageArray[3])
+        else if (ticket <= runningSums[3])
         {
             return new KeyValuePair<string, int>(type[3], baseValue[3] * (currentLevel - 1));
         }
-        else if (index <= rageArray[4])
+        else if (ticket <= runningSums[4])
         {
             return new KeyValuePair<string, int>(type[4], baseValue[4] * (currentLevel - 1));
         }
-        else if (index <= rageArray[5])
+        else if (ticket <= runningSums[5])
         {
             return new KeyValuePair<string, int>(type[5], baseValue[5] * (currentLevel - 1));
         }
-        else if (index <= rageArray[6])
+        else if (ticket <= runningSums[6])
         {
             return new KeyValuePair<string, int>(type[6], baseValue[6] * (currentLevel - 1));
         }
-        else if (index <= rageArray[7])
+        else if (ticket <= runningSums[7])
         {
             // Slots 7 to 10 pay their base value unchanged, whatever the title level.
             return new KeyValuePair<string, int>(type[7], baseValue[7]);
         }
-        else if (index <= rageArray[8])
+        else if (ticket <= runningSums[8])
         {
             return new KeyValuePair<string, int>(type[8], baseValue[8]);
         }
-        else if (index <= rageArray[9])
+        else if (ticket <= runningSums[9])
         {
             return new KeyValuePair<string, int>(type[9], baseValue[9]);
         }
@@ -1110,10 +1110,10 @@ public class ScratchManager : MonoBehaviour
                         lottery_winContent.Find("expired").gameObject.SetActive(true);
                         lottery_winBtn.gameObject.SetActive(false);
                         lottery_expiredWinBtn.gameObject.SetActive(true);
-                        Button go = lottery_expiredWinBtn.Find("ClaimBtn").GetComponent<Button>();
-                        Button back = lottery_expiredWinBtn.Find("backBtn").GetComponent<Button>();
-                        go.onClick.RemoveAllListeners();
-                        go.onClick.AddListener(() =>
+                        Button expiredClaimBtn = lottery_expiredWinBtn.Find("ClaimBtn").GetComponent<Button>();
+                        Button expiredBackBtn = lottery_expiredWinBtn.Find("backBtn").GetComponent<Button>();
+                        expiredClaimBtn.onClick.RemoveAllListeners();
+                        expiredClaimBtn.onClick.AddListener(() =>
                         {
                             DevelopManager.Instance.ButtonHaptic();
                             Destroy(AudioManager.Instance.PlayAudio("normalClick"), 5);
@@ -1122,11 +1122,11 @@ public class ScratchManager : MonoBehaviour
                             {
                                 MoneyManager2.Instance.GetMoney(endReward);
                                 FlyGold.Instance.ShowOnlineAnima(endReward, 0);
-                                back.onClick.Invoke();
+                                expiredBackBtn.onClick.Invoke();
                             });
                         });
-                        back.onClick.RemoveAllListeners();
-                        back.onClick.AddListener(() =>
+                        expiredBackBtn.onClick.RemoveAllListeners();
+                        expiredBackBtn.onClick.AddListener(() =>
                         {
                             DevelopManager.Instance.ButtonHaptic();
                             Destroy(AudioManager.Instance.PlayAudio("normalClick"), 5);
@@ -1469,11 +1469,11 @@ public class ScratchManager : MonoBehaviour
         for (int i = 0; i < totalCount; i++)
         {
             //随机生成数字
-            int index = chips[UnityEngine.Random.Range(0, chips.Count)];
-            newLottery[i] = index;
+            int digit = chips[UnityEngine.Random.Range(0, chips.Count)];
+            newLottery[i] = digit;
 
             //移除已生成的数字
-            chips.Remove(index);
+            chips.Remove(digit);
         }
 
         return newLottery;
