@@ -292,11 +292,11 @@ public class MainManager : MonoBehaviour
         mudPlayCount = 0;
 
         // A level of 0 or below falls back to tempLevel set in the inspector; level numbers are
-        // 1-based, so index - 1 selects the row.
-        int index = LevelData.Instance.playLevel;
-        if (index <= 0)
+        // 1-based, so level - 1 selects the row.
+        int level = LevelData.Instance.playLevel;
+        if (level <= 0)
         {
-            index = tempLevel;
+            level = tempLevel;
         }
 
         if (bodyTypeArray == null)
@@ -305,23 +305,23 @@ public class MainManager : MonoBehaviour
         }
 
         //第几关
-        bodyTypeArray = LevelData.Instance.bodyTypeArray[index - 1];
+        bodyTypeArray = LevelData.Instance.bodyTypeArray[level - 1];
 
-        int[][] tmpArr = LevelData.Instance.bodyPlayArray[index - 1];
-        bodyPlayArray = new int[tmpArr.Length][];
+        int[][] levelPlays = LevelData.Instance.bodyPlayArray[level - 1];
+        bodyPlayArray = new int[levelPlays.Length][];
         for (int i = 0; i < bodyPlayArray.Length; i++)
         {
-            int[] tmpArr1 = tmpArr[i];
-            int[] tmpArr2 = new int[tmpArr1.Length];
-            for (int j = 0; j < tmpArr1.Length; j++)
+            int[] sourcePlays = levelPlays[i];
+            int[] copiedPlays = new int[sourcePlays.Length];
+            for (int j = 0; j < sourcePlays.Length; j++)
             {
-                tmpArr2[j] = tmpArr1[j];
+                copiedPlays[j] = sourcePlays[j];
             }
-            bodyPlayArray[i] = tmpArr2;
+            bodyPlayArray[i] = copiedPlays;
         }
         toolIndex = LevelData.Instance.toolIndex;
-        parameter1Array = LevelData.Instance.parameter1Array[index - 1];
-        parameter2Array = LevelData.Instance.parameter2Array[index - 1];
+        parameter1Array = LevelData.Instance.parameter1Array[level - 1];
+        parameter2Array = LevelData.Instance.parameter2Array[level - 1];
         bodyTypeCount = bodyTypeArray.Length;
 
 
