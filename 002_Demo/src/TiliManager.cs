@@ -59,7 +59,7 @@ public class TiliManager : MonoBehaviour
     public void OpenTiliPop()
     {
         DevelopManager.Instance.HideHighlighter();
-        Button btn1 = pop1.Find("claim").GetComponent<Button>();
+        Button claimBtn = pop1.Find("claim").GetComponent<Button>();
         Button backBtn = pop1.Find("back").GetComponent<Button>();
         tiliPop.gameObject.SetActive(true);
         popContent.DOScale(0, 0.5f).From().SetEase(Ease.OutBack).OnComplete(() =>
@@ -74,8 +74,8 @@ public class TiliManager : MonoBehaviour
             pop1.gameObject.SetActive(true);
             pop2.gameObject.SetActive(false);
             backBtn.gameObject.SetActive(false);
-            btn1.onClick.RemoveAllListeners();
-            btn1.onClick.AddListener(() =>
+            claimBtn.onClick.RemoveAllListeners();
+            claimBtn.onClick.AddListener(() =>
             {
                 DevelopManager.Instance.ButtonHaptic();
                 Destroy(AudioManager.Instance.PlayAudio("normalClick"), 5);

@@ -124,25 +124,25 @@ public class TitleManager:MonoBehaviour{
     /// </summary>
     public void CheckPoint()
     {
-        bool flag = true;
+        bool showPoint = true;
         if(SetRequire(0) == false)
         {
-            flag = false;
+            showPoint = false;
         }
         if (SetRequire(1) == false)
         {
-            flag = false;
+            showPoint = false;
         }
         if (SetRequire(2) == false)
         {
-            flag = false;
+            showPoint = false;
         }
         if (ES3.Load("titleLevel", 1) >= maxTitleLevel)
         {
-            flag = false;
+            showPoint = false;
             titleBtnImage.transform.Find("Text").GetComponent<Text>().text = "MAX";
         }
-        titlePoint.SetActive(flag);
+        titlePoint.SetActive(showPoint);
     }
     void UpdateUi()
     {
@@ -488,10 +488,10 @@ public class TitleManager:MonoBehaviour{
         {
             titleBtnImage.gameObject.SetActive(false);
             titleProgress.gameObject.SetActive(true);
-            Image fillIamge = titleProgress.Find("fillBg").Find("fill").GetComponent<Image>();
+            Image fillImage = titleProgress.Find("fillBg").Find("fill").GetComponent<Image>();
             Text fillText = titleProgress.Find("fillBg").Find("fillText").GetComponent<Text>();
             // Multiplying by 1.0f forces float division; e.g. 30/120 fills 0.25.
-            fillIamge.fillAmount = titleExp * 1.0f / targetExp;
+            fillImage.fillAmount = titleExp * 1.0f / targetExp;
             fillText.text = titleExp  + "/" + targetExp;
         }
     }
