@@ -40,24 +40,24 @@ public class MudSphereController : MonoBehaviour
         // Falls back to a scene search when no MainManager exists, so the scene can run on its
         // own.
         var brushInstance = MainManager.Instance != null ? MainManager.BrushInstance : FindObjectOfType<BrushManager>();
-        var maxRatioa = counter.RatioA;
+        var startRatioA = counter.RatioA;
         while (true)
         {
             var ratioA = counter.RatioA;
             var min = 0.0001f;
-            var isIn51 = 1;
+            var bodyType = 1;
             if (MainManager.Instance != null)
             {
-                isIn51 = MainManager.Instance.bodyType;
+                bodyType = MainManager.Instance.bodyType;
             }
 
             // Bodies 2 and 3 finish at a higher remaining ratio (0.02, or 0.005 when isYouqi),
             // body 1 needs nearly all dirt gone.
-            if (isIn51 == 1)
+            if (bodyType == 1)
             {
                 min = 0.0001f;
             }
-            else if (isIn51 == 2)
+            else if (bodyType == 2)
             {
                 min = 0.02f;
                 if (brushInstance.isYouqi)
@@ -65,7 +65,7 @@ public class MudSphereController : MonoBehaviour
                     min = 0.005f;
                 }
             }
-            else if (isIn51 == 3)
+            else if (bodyType == 3)
             {
                 min = 0.02f;
                 if (brushInstance.isYouqi)
@@ -75,7 +75,7 @@ public class MudSphereController : MonoBehaviour
             }
             // Normalises progress against the starting ratio; e.g. start 0.5, min 0.02, now 0.26
             // gives fill 1 - 0.24/0.48 = 0.5.
-            var fill = 1 - ((ratioA - min) / (maxRatioa - min));
+            var fill = 1 - ((ratioA - min) / (startRatioA - min));
             if (MainManager.BrushInstance != null)
             {
                 MainManager.BrushInstance.UpdateBrushFill(fill);
@@ -400,7 +400,7 @@ public class MudSphereController : MonoBehaviour
     /// Raycasts down on layer 12 and accepts only a hit on the object named Rub; tutorial type 2
     /// lifts the point by 0.01.
     /// </summary>
-    private bool GetRayTargetPoint(ref Vector3 v3)
+    private bool GetRayTargetPoint(ref Vector3 point)
     {
         if (Physics.Raycast(new Ray(transform.position, Vector3.down), out var hit, 100f, 1 << 12))
         {
@@ -408,11 +408,11 @@ public class MudSphereController : MonoBehaviour
             {
                 if (LevelData.Instance.inGuide && LevelData.Instance.guideSceneType == 2)
                 {
-                    v3 = hit.point + Vector3.up * 0.01f;
+                    point = hit.point + Vector3.up * 0.01f;
                 }
                 else
                 {
-                    v3 = hit.point;
+                    point = hit.point;
                 }   
 				return true;
             }

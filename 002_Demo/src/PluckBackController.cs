@@ -29,7 +29,7 @@ public class PluckBackController : MonoBehaviour
     private IEnumerator CheckProgress()
     {
         Vector3 downPos = Input.mousePosition;
-        Vector3 dir = Vector3.zero;
+        Vector3 dragOffset = Vector3.zero;
         float curNormalizedTime = animator.GetCurrentAnimatorStateInfo(0).normalizedTime;
         float hapticTime = 0;
         Vector3 lastPos = Vector3.zero;
@@ -49,12 +49,12 @@ public class PluckBackController : MonoBehaviour
             if (Input.GetMouseButton(0) & firstDown)
             {
 
-                dir = (Input.mousePosition - downPos) * 0.001f * 0.5f;
+                dragOffset = (Input.mousePosition - downPos) * 0.001f * 0.5f;
                 // The drag is rescaled to a 750x1334 reference screen, so the same physical swipe
                 // gives the same progress on any resolution.
-                Vector3 realDir = new Vector3(dir.x *(750.0f/Screen.width), 0, dir.y * (1334.0f / Screen.height));
+                Vector3 scaledDrag = new Vector3(dragOffset.x *(750.0f/Screen.width), 0, dragOffset.y * (1334.0f / Screen.height));
 
-                float time = curNormalizedTime + realDir.z;
+                float time = curNormalizedTime + scaledDrag.z;
                 time = Mathf.Clamp(time, 0, 1);
 
                 GetComponent<Animator>().Play("jiaoshui", -1, time);

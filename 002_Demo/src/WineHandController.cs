@@ -62,7 +62,7 @@ public class WineHandController : MonoBehaviour
 
 		Vector3 downPos = Input.mousePosition;
 
-		Vector3 targetPos = Vector3.zero;
+		Vector3 dragOffset = Vector3.zero;
 
 		Vector3 transPos = transform.position;
 
@@ -111,9 +111,9 @@ public class WineHandController : MonoBehaviour
 
 				// The drag is scaled to a 750x1334 reference screen. On a 1500 px wide screen, 100
 				// px gives 100 * 0.00035 * 0.5 = 0.0175 units of x.
-				targetPos = (Input.mousePosition - downPos) * 0.001f * 0.35f;
+				dragOffset = (Input.mousePosition - downPos) * 0.001f * 0.35f;
 
-				Vector3 transTargetPos = transPos + new Vector3(targetPos.x * (750 / (float)Screen.width), 0, targetPos.y * (1334f / (float)Screen.height));
+				Vector3 transTargetPos = transPos + new Vector3(dragOffset.x * (750 / (float)Screen.width), 0, dragOffset.y * (1334f / Screen.height));
 
 				// The height follows the surface under the hands, measured against the first
 				// sample.
@@ -336,13 +336,13 @@ public class WineHandController : MonoBehaviour
 		}
 		P3dPaintDecal decal = lianyi.GetComponent<P3dPaintDecal>();
 		
-		float s = 0.02f;
-		float e = 0.5f;
-		decal.Radius = s;
+		float radius = 0.02f;
+		float duration = 0.5f;
+		decal.Radius = radius;
 		
-		DOTween.To(() => s, x => s = x, 0.3f, e).OnUpdate(delegate
+		DOTween.To(() => radius, x => radius = x, 0.3f, duration).OnUpdate(delegate
 		{
-			decal.Radius = s;
+			decal.Radius = radius;
 		}).OnComplete(delegate
 		{
 			
@@ -354,10 +354,10 @@ public class WineHandController : MonoBehaviour
 		float alpha = 0.5f;
 		
 		
-		DOTween.To(() => alpha, x => alpha = x, 0.1f, e).OnUpdate(delegate
+		DOTween.To(() => alpha, x => alpha = x, 0.1f, duration).OnUpdate(delegate
 		{
 			decal.Color = new Color(decal.Color.r, decal.Color.g, decal.Color.b, alpha);
-		}).SetEase(Ease.Linear);;
+		}).SetEase(Ease.Linear);
 		
 
 
