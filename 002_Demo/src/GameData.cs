@@ -109,22 +109,22 @@ public class GameData
     /// </summary>
     public int GetEventStatus(int area, int slot)
     {
-        int[] the;
+        int[] events;
         switch (area)
         {
             case 1:
-                the = area1_event;
+                events = area1_event;
                 break;
             case 2:
-                the = area2_event;
+                events = area2_event;
                 break;
             default:
-                the = area3_event;
+                events = area3_event;
                 break;
         }
         // Status values: 0 means not triggered, 1 means triggered and unhandled, and -1 means
         // handled.
-        return the[slot - 1];
+        return events[slot - 1];
     }
 
     /// <summary>
@@ -140,20 +140,20 @@ public class GameData
 
     public void SetEventStatus(int area, int slot, int status)
     {
-        int[] the;
+        int[] events;
         switch (area)
         {
             case 1:
-                the = area1_event;
+                events = area1_event;
                 break;
             case 2:
-                the = area2_event;
+                events = area2_event;
                 break;
             default:
-                the = area3_event;
+                events = area3_event;
                 break;
         }
-        the[slot - 1] = status;
+        events[slot - 1] = status;
     }
 
     public int GetCurAreaMaxEventCount()
@@ -163,20 +163,20 @@ public class GameData
 
     public int GetAreaMaxEventCount(int area)
     {
-        int[] the;
+        int[] events;
         switch (area)
         {
             case 1:
-                the = area1_event;
+                events = area1_event;
                 break;
             case 2:
-                the = area2_event;
+                events = area2_event;
                 break;
             default:
-                the = area3_event;
+                events = area3_event;
                 break;
         }
-        return the.Length;
+        return events.Length;
     }
 
     /// <summary>
@@ -234,9 +234,9 @@ public class GameData
     /// <summary>
     /// 设置皮肤状态
     /// </summary>
-    public void SetSkinStatus(int type, int index)
+    public void SetSkinStatus(int type, int status)
     {
-        skins[type] = index;
+        skins[type] = status;
     }
 
     /// <summary>
@@ -269,12 +269,9 @@ public class GameData
         curAreaIndex = 1;
         curEventIndex = 1;
         // Event array lengths come from devForm, which must contain keys 1, 2 and 3.
-        int count1 = devForm[1].Count;
-        area1_event = new int[count1];
-        int count2 = devForm[2].Count;
-        area2_event = new int[count2];
-        int count3 = devForm[3].Count;
-        area3_event = new int[count3];
+        area1_event = new int[devForm[1].Count];
+        area2_event = new int[devForm[2].Count];
+        area3_event = new int[devForm[3].Count];
         firstIn = 0;
 
         // Eight skins, each starting at state 1.

@@ -97,15 +97,15 @@ public class PlotManager : MonoBehaviour
         // Title levels start at 1; the level selects a row of popList, and "null" entries mark the
         // end of a row.
         int level = ES3.Load<int>("titleLevel",1);
-        List<string> tempList = qiantaiPopList[level - 1];
-        for (int i = 0; i < tempList.Count; i++)
+        List<string> levelHints = qiantaiPopList[level - 1];
+        for (int i = 0; i < levelHints.Count; i++)
         {
-            if (tempList[i] == "null") break;
+            if (levelHints[i] == "null") break;
             // The index within the row is also the requirement index, so hints are shown only for
             // requirements not yet finished.
             if (!TitleManager.Instance.GetRequireIsFinish(i))
             {
-                popList.Add(tempList[i]);
+                popList.Add(levelHints[i]);
             }
         }
 
@@ -133,8 +133,7 @@ public class PlotManager : MonoBehaviour
         vipPop.gameObject.SetActive(true);
         vip2Person.SetActive(true);
         int level = ES3.Load<int>("titleLevel", 1);
-        string vipTempStr = vipPopStr[level - 1];
-        vipText.text = vipTempStr;
+        vipText.text = vipPopStr[level - 1];
         ShowVipLihui();
     }
 
