@@ -7,16 +7,16 @@ public class GuideScenePlayCheck : MonoBehaviour
     public GameObject[] playType;
 
     void Awake() {
-        int index = LevelData.Instance.guideSceneType;
+        int sceneType = LevelData.Instance.guideSceneType;
         // guideSceneType is 1-based, so type 1 maps to playType[0]; a value of 0 or above the
         // array length throws here.
-        playType[index - 1].SetActive(true);
+        playType[sceneType - 1].SetActive(true);
 
-        if (index == 1) {
-            playType[index - 1].GetComponentInChildren<BrushManager>().enabled = true;
+        if (sceneType == 1) {
+            playType[sceneType - 1].GetComponentInChildren<BrushManager>().enabled = true;
         } else {
             // Other types wait 2.3 seconds before starting, handled in Delay.
-            StartCoroutine(Delay(playType[index - 1]));
+            StartCoroutine(Delay(playType[sceneType - 1]));
         }
     }
 

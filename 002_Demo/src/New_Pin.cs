@@ -27,10 +27,10 @@ public class New_Pin : MonoBehaviour
 
         transform.eulerAngles = new Vector3(transform.eulerAngles.x, angle, transform.eulerAngles.z);
 
-        Vector3 pinV = -transform.up * ratio / 1500;
-        Debug.Log(pinV);
-        pinV = new Vector3(pinV.x, pinV.y, Mathf.Max(0.2f, pinV.z));
-        GetComponent<Rigidbody>().velocity = pinV;
+        Vector3 velocity = -transform.up * ratio / 1500;
+        Debug.Log(velocity);
+        velocity = new Vector3(velocity.x, velocity.y, Mathf.Max(0.2f, velocity.z));
+        GetComponent<Rigidbody>().velocity = velocity;
 
         this.cb = cb;
         over = false;

@@ -79,30 +79,30 @@ public class StartGameBuild : MonoBehaviour
     {
         //直接刷新
         //遍历，寻找最便宜的，并且小于我们当前钱的
-        float temPrice = 9999999;
+        float cheapestPrice = 9999999;
         int money = ES3.Load<int>("money", 0);
-        int temArea = -1;
-        int temIndex = 0;
+        int cheapestArea = -1;
+        int cheapestIndex = 0;
         for (int i = 0; i < allEquipPrice.Count; i++)
         {
             for (int j = 0; j < allEquipPrice[i].Length; j++)
             {
                 if (ES3.Load<bool>("equip" + i + "_" + j, false) == false && allEquipAdCount[i][j] <= 0)
                 {
-                    int tPrice = allEquipPrice[i][j];
-                    if (tPrice < temPrice)
+                    int price = allEquipPrice[i][j];
+                    if (price < cheapestPrice)
                     {
                         //标记当前寻找到的最便宜的
-                        temPrice = tPrice;
-                        temArea = i;
-                        temIndex = j;
+                        cheapestPrice = price;
+                        cheapestArea = i;
+                        cheapestIndex = j;
                     }
                 }
             }
         }
         // -1 means nothing is left to buy; the cell also stays hidden until the build purchase
         // guide is done.
-        if (temArea == -1)
+        if (cheapestArea == -1)
         {
             //说明没有需要购买的了
             buildCell.gameObject.SetActive(false);
@@ -114,10 +114,10 @@ public class StartGameBuild : MonoBehaviour
         else
         {
             //代表找到了
-            buildImage.sprite = allEquipSprites[temArea][temIndex];
-            goldText.text = Conversion.StringUnit(allEquipPrice[temArea][temIndex]);
+            buildImage.sprite = allEquipSprites[cheapestArea][cheapestIndex];
+            goldText.text = Conversion.StringUnit(allEquipPrice[cheapestArea][cheapestIndex]);
             // Example: 500 money against a price of 1000 shows half full.
-            fill.fillAmount = money * 1.0f / allEquipPrice[temArea][temIndex];
+            fill.fillAmount = money * 1.0f / allEquipPrice[cheapestArea][cheapestIndex];
             // Old tweens are killed and the position and rotation reset before new loops start, so
             // repeated updates don't stack shakes.
             buildCell.DOKill(false);
@@ -138,7 +138,7 @@ public class StartGameBuild : MonoBehaviour
         }
         // Stored even when nothing was found, so the click handler holds -1 then; the cell is
         // hidden in that case.
-        curArea = temArea;
-        curIndex = temIndex;
+        curArea = cheapestArea;
+        curIndex = cheapestIndex;
     }
 }
