@@ -19,7 +19,7 @@ public class SkillCellAnima : MonoBehaviour
         // level outside 1 to 3 throws.
         int skillLevel = ES3.Load("toolSkinLevel" + index, 1);
 
-        image.sprite = skillSprite[(int)skillLevel - 1][index];
+        image.sprite = skillSprite[skillLevel - 1][index];
         text.text =  "+" + count;
 
         transform.DOLocalMove(transform.localPosition + Vector3.up * 100f, 1f);

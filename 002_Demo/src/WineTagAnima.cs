@@ -29,16 +29,16 @@ public class WineTagAnima : MonoBehaviour
             {
                 float time = Random.Range(0.2f, 0.3f);
 
-                float a = Random.Range(0.025f, 0.027f);
-                DOTween.To(() => a, x => a = x, Random.Range(0.025f, 0.027f), time).OnUpdate(delegate
+                float radius = Random.Range(0.025f, 0.027f);
+                DOTween.To(() => radius, x => radius = x, Random.Range(0.025f, 0.027f), time).OnUpdate(delegate
                 {
-                    decal.Radius = a;
+                    decal.Radius = radius;
                 });
 
-                float b = Random.Range(-18f, 18f);
-                DOTween.To(() => b, x => b = x, Random.Range(-18f, 18f), time).OnUpdate(delegate
+                float angle = Random.Range(-18f, 18f);
+                DOTween.To(() => angle, x => angle = x, Random.Range(-18f, 18f), time).OnUpdate(delegate
                 {
-                    decal.Angle = b;
+                    decal.Angle = angle;
                 });
                 yield return new WaitForSeconds(time);
             }
