@@ -82,10 +82,9 @@ public class MudSaleRemainTime : MonoBehaviour
     {
         ES3.Save("mudSaleTime", cdTime);
         remainTime = ES3.Load("mudSaleTime", 2);
-        int time = remainTime;
         mudTimeFinish = false;
         startCdCoroutine =
-            StartCoroutine(StartCd(time, new UnityAction(mudSale.UpdateRemainTime), new UnityAction(mudSale.FinishRemainTime)));
+            StartCoroutine(StartCd(remainTime, new UnityAction(mudSale.UpdateRemainTime), new UnityAction(mudSale.FinishRemainTime)));
     }
 
     IEnumerator StartCd(int time,UnityAction action,UnityAction finish)
