@@ -97,14 +97,14 @@ public class GuashaManager : MonoBehaviour
             // loop.
             Destroy(toolParent.GetChild(i).gameObject);
         }
-        int v;
+        int skinLevel;
         // -1 means no level was set, so the saved level (default 1) is used; levels are 1-based,
-        // hence v-1.
+        // hence skinLevel-1.
         if(cellLevel == -1)
-            v = ES3.Load<int>("toolSkinLevel"+7,1); 
+            skinLevel = ES3.Load<int>("toolSkinLevel"+7,1); 
         else
-            v = cellLevel; 
-        GameObject g  = Instantiate(MainManager.Instance.guashaTool[v-1],toolParent);
+            skinLevel = cellLevel; 
+        Instantiate(MainManager.Instance.guashaTool[skinLevel-1],toolParent);
     }
 
     /// <summary>
@@ -112,11 +112,11 @@ public class GuashaManager : MonoBehaviour
     /// </summary>
     public void CheckFinish()
     {
-        float v = counter.RatioA;
-        float v2 = counter2.RatioA;
-        // Removes the share counter2 has not yet reached from counter's ratio, e.g. v 0.99 and v2
-        // 0.98 give 0.97.
-        v -= (1-v2);
+        float ratio = counter.RatioA;
+        float ratio2 = counter2.RatioA;
+        // Removes the share counter2 has not yet reached from counter's ratio, e.g. ratio 0.99 and
+        // ratio2 0.98 give 0.97.
+        ratio -= (1-ratio2);
 
         // Used for any body type other than 1 to 3.
         float finishStandard = 0.997f;
@@ -133,12 +133,12 @@ public class GuashaManager : MonoBehaviour
                 break;
         }
 
-        // Progress grows as v falls toward the standard, e.g. v 0.99 against 0.973 gives
+        // Progress grows as ratio falls toward the standard, e.g. ratio 0.99 against 0.973 gives
         // 0.01/0.027 ≈ 0.37; it passes 1 only once finished.
-        float fv = (1-v)/(1-finishStandard);
-        fillImage.fillAmount = fv;
+        float progress = (1-ratio)/(1-finishStandard);
+        fillImage.fillAmount = progress;
 
-        if(v<finishStandard)
+        if(ratio<finishStandard)
         {
             // 完成刮痧
             controller.Exit();
