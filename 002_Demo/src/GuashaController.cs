@@ -51,7 +51,7 @@ public class GuashaController : MonoBehaviour
     IEnumerator GuashaMove()
 	{
         var downPos = Input.mousePosition;
-        var offi = Vector3.zero;
+        var dragOffset = Vector3.zero;
         var transPos = transform.position;
 
         bool inDown = false;
@@ -103,9 +103,9 @@ public class GuashaController : MonoBehaviour
 
                 // Drag is scaled by 1/zuli, so stroking longer makes the tool follow the finger
                 // more slowly; the 750 and 1334 factors normalise to that reference resolution.
-                offi = (Input.mousePosition - downPos) * 0.001f * 0.35f / zuli;
-                var xzV3 = transPos + new Vector3(offi.x * (750f / Screen.width), 0, offi.y * (1334f / Screen.height));
-                var yV3 = GetDownPoint() - initPosY;
+                dragOffset = (Input.mousePosition - downPos) * 0.001f * 0.35f / zuli;
+                var dragPos = transPos + new Vector3(dragOffset.x * (750f / Screen.width), 0, dragOffset.y * (1334f / Screen.height));
+                var heightOffset = GetDownPoint() - initPosY;
 
 
                 var mousePos = Input.mousePosition;
@@ -147,7 +147,7 @@ public class GuashaController : MonoBehaviour
                             ShowPaint(true);
                         }
                         // X stays fixed while scraping; only height and depth follow.
-                        transform.position = new Vector3(transform.position.x, transInitPos.y + yV3.y, Mathf.Clamp(xzV3.z, boundDown.z, boundUp.z));
+                        transform.position = new Vector3(transform.position.x, transInitPos.y + heightOffset.y, Mathf.Clamp(dragPos.z, boundDown.z, boundUp.z));
 
                         //数值越大舒服刮痧的范围越大
                         if(Input.mousePosition.y - mousePos.y < -0.1f)
@@ -177,7 +177,7 @@ public class GuashaController : MonoBehaviour
                     {
                         HidePaint();
                         inDown = false;
-                        offi = Vector3.zero;
+                        dragOffset = Vector3.zero;
                         downPos = Input.mousePosition;
                         transPos = transform.position;
                         StopCoroutine("HoldTongku");
@@ -195,7 +195,7 @@ public class GuashaController : MonoBehaviour
                     if (Input.mousePosition.y - mousePos.y > 0)
                     {
                         // While not scraping, the tool hovers 0.015 above the surface.
-                        transform.position = new Vector3(Mathf.Clamp(xzV3.x, boundLeft.x, boundRight.x), transInitPos.y + yV3.y + 0.015f, Mathf.Clamp(xzV3.z, boundDown.z, boundUp.z));
+                        transform.position = new Vector3(Mathf.Clamp(dragPos.x, boundLeft.x, boundRight.x), transInitPos.y + heightOffset.y + 0.015f, Mathf.Clamp(dragPos.z, boundDown.z, boundUp.z));
                     }
                 }
                 // If the ray misses, up is set to zero.
@@ -205,7 +205,7 @@ public class GuashaController : MonoBehaviour
             if (Input.GetMouseButtonUp(0))
             {
                 inDown = false;
-                offi = Vector3.zero;
+                dragOffset = Vector3.zero;
                 downPos = Input.mousePosition;
                 transPos = transform.position;
                 StopCoroutine("HoldTongku");
