@@ -101,24 +101,24 @@ public class CuppingController : MonoBehaviour
         // of 1.6 s lines the next pass up with the end of the previous one.
         while (true)
         {
-            var myValue2 = 0.04f;
+            var radius = 0.04f;
             float time1 = 0.8f;
             float time2 = 0.8f;
-            DOTween.To(() => myValue2, (float x) => myValue2 = x, 0.015f, time1).OnUpdate(() =>
+            DOTween.To(() => radius, (float x) => radius = x, 0.015f, time1).OnUpdate(() =>
             {
                 // The tweens are not killed when the ring finishes, so this flag keeps a tween
                 // that is still running from writing the radius afterwards.
                 if (!ringFinish)
                 {
-                    decal.Radius = myValue2;
+                    decal.Radius = radius;
                 }
             }).OnComplete(() =>
             {
-                DOTween.To(() => myValue2, (float x) => myValue2 = x, 0.04f, time2).OnUpdate(() =>
+                DOTween.To(() => radius, (float x) => radius = x, 0.04f, time2).OnUpdate(() =>
                 {
                     if (!ringFinish)
                     {
-                        decal.Radius = myValue2;
+                        decal.Radius = radius;
                     }
                 }).SetEase(Ease.Linear);
             }).SetEase(Ease.Linear);
@@ -151,18 +151,18 @@ public class CuppingController : MonoBehaviour
                     var knife = transform.Find("knife");
                     knife.gameObject.SetActive(true);
                     var path = transform.Find("knifePath");
-                    Vector3[] p1 = new Vector3[path.childCount];
-                    Vector3[] p2 = new Vector3[path.childCount];
-                    for (int i = 0; i < p1.Length; i++)
+                    Vector3[] outPoints = new Vector3[path.childCount];
+                    Vector3[] backPoints = new Vector3[path.childCount];
+                    for (int i = 0; i < outPoints.Length; i++)
                     {
-                        // p1 runs the knife path from the last child to the first and p2 from
-                        // first to last, so the blade goes out one way and comes back along the
-                        // same points.
-                        p1[i] = path.GetChild(path.childCount - i - 1).position;
-                        p2[i] = path.GetChild(i).position;
+                        // outPoints runs the knife path from the last child to the first and
+                        // backPoints from first to last, so the blade goes out one way and comes
+                        // back along the same points.
+                        outPoints[i] = path.GetChild(path.childCount - i - 1).position;
+                        backPoints[i] = path.GetChild(i).position;
                     }
                     knife.Find("knife").DOLocalRotate(Vector3.zero, 0.5f);
-                    knife.DOPath(p1, 0.65f, PathType.Linear, PathMode.Full3D, 10).OnComplete(()=> 
+                    knife.DOPath(outPoints, 0.65f, PathType.Linear, PathMode.Full3D, 10).OnComplete(()=> 
                     {
                         knife.Find("knife").DOLocalRotate(knife.Find("target").localEulerAngles, 0.5f).OnComplete(() =>
                         {
@@ -170,7 +170,7 @@ public class CuppingController : MonoBehaviour
                         });
                         knife.DOLocalRotate(knife.localEulerAngles + new Vector3(0, 0, 360), 0.45f, RotateMode.LocalAxisAdd).OnComplete(() =>
                         {
-                            knife.DOPath(p2, 0.65f, PathType.Linear, PathMode.Full3D, 10).SetEase(Ease.Linear).OnComplete(() =>
+                            knife.DOPath(backPoints, 0.65f, PathType.Linear, PathMode.Full3D, 10).SetEase(Ease.Linear).OnComplete(() =>
                             {
                                 knife.gameObject.SetActive(false);
                             });
@@ -237,7 +237,7 @@ public class CuppingController : MonoBehaviour
 
     private IEnumerator GenerateClear(Vector3 pos)
     {
-        var cuppingClear = Instantiate(MainManager.Instance.cuppingClear, pos, MainManager.Instance.cuppingClear.transform.rotation);
+        Instantiate(MainManager.Instance.cuppingClear, pos, MainManager.Instance.cuppingClear.transform.rotation);
         yield return new WaitForSeconds(1f);
     }
 
@@ -247,10 +247,10 @@ public class CuppingController : MonoBehaviour
     /// </summary>
     public void End()
     {
-        var up = transform.Find("Sphere");
-        up.SetParent(transform.parent);
-        up.DOLocalMove(up.localPosition - up.up * 0.01f, 1f);
-        up.DOScale(new Vector3(up.localScale.x, up.localScale.y / 3.5f, up.localScale.z), 1f).OnComplete(() =>
+        var sphere = transform.Find("Sphere");
+        sphere.SetParent(transform.parent);
+        sphere.DOLocalMove(sphere.localPosition - sphere.up * 0.01f, 1f);
+        sphere.DOScale(new Vector3(sphere.localScale.x, sphere.localScale.y / 3.5f, sphere.localScale.z), 1f).OnComplete(() =>
         {
             fx5.Play();
             Destroy(AudioManager.Instance.PlayAudio("cupOut"), 5f);
@@ -269,7 +269,7 @@ public class CuppingController : MonoBehaviour
     private IEnumerator CuppingMove()
     {
         Vector3 downPos = Input.mousePosition;
-        Vector3 temp = Vector3.zero;
+        Vector3 dragOffset = Vector3.zero;
         Vector3 transPos = transform.position;
         Vector3 boundUp = MainManager.CuppingInstance.boundUp.position;
         Vector3 boundDown = MainManager.CuppingInstance.boundDown.position;
@@ -287,11 +287,11 @@ public class CuppingController : MonoBehaviour
             }
             if (Input.GetMouseButton(0)&firstDown)
             {
-                temp = (Input.mousePosition - downPos) * 0.001f * 0.35f;
+                dragOffset = (Input.mousePosition - downPos) * 0.001f * 0.35f;
                 // The drag is scaled against a 750×1334 reference screen so the same swipe moves
                 // the cup the same distance at any resolution. Screen X maps to world X and screen
                 // Y to world Z.
-                Vector3 pos = transPos + new Vector3(temp.x * (750f / Screen.width), 0, temp.y * (1334f / Screen.height));
+                Vector3 pos = transPos + new Vector3(dragOffset.x * (750f / Screen.width), 0, dragOffset.y * (1334f / Screen.height));
                 // Height follows the ground under the cup, offset from its height at arrival, so
                 // the cup tracks the curve of the body.
                 Vector3 yOffset = GetDownPoint() - initPosY;
