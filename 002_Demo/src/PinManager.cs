@@ -83,7 +83,7 @@ public class PinManager : MonoBehaviour
 
     private void DelayInvoke()
     {
-        List<Transform> tempList = new List<Transform>();
+        List<Transform> freeSpots = new List<Transform>();
         tempCircle = new List<GameObject>();
         shizhenList = new List<Transform>();
         shizhenLife = new List<int>();
@@ -93,18 +93,18 @@ public class PinManager : MonoBehaviour
         pointParent = transform.Find("PointParent");
         for (int i = 0; i < pointParent.childCount; i++)
         {
-            tempList.Add(pointParent.GetChild(i));
+            freeSpots.Add(pointParent.GetChild(i));
         }
 
         var points = MainManager.Instance.shizhen;
         for (int i = 0; i < shizhenCount; i++)
         {
-            // Each pick is removed from tempList below, so no spot gets two targets; this needs at
+            // Each pick is removed from freeSpots below, so no spot gets two targets; this needs at
             // least shizhenCount children under PointParent.
-            Transform temp = tempList[Random.Range(0, tempList.Count)];
-            temp.gameObject.SetActive(true);
-            tempCircle.Add(temp.gameObject);
-            tempList.Remove(temp);
+            Transform spot = freeSpots[Random.Range(0, freeSpots.Count)];
+            spot.gameObject.SetActive(true);
+            tempCircle.Add(spot.gameObject);
+            freeSpots.Remove(spot);
 
             int pointIndex = Random.Range(0, points.Length);
             Transform shizhen = Instantiate(points[pointIndex]).transform;
@@ -114,7 +114,7 @@ public class PinManager : MonoBehaviour
             // A target's life is its prefab index plus one, so prefab 0 takes one hit and prefab 2
             // takes three.
             shizhenLife.Add(pointIndex + 1);
-            shizhen.position = temp.position;
+            shizhen.position = spot.position;
 
             totalLife += pointIndex + 1;
             maxLife += pointIndex + 1;
@@ -209,8 +209,7 @@ public class PinManager : MonoBehaviour
                 pinPos.GetChild(0).localEulerAngles = Vector3.forward * dir.x * 0.1f;
 
                 // A drag of 100 pixels moves the aim cube 0.1 world units.
-                Vector3 pos = pinPos.GetChild(0).position + new Vector3(dir.x, 0, dir.y) * 0.001f;
-                cube.position = pos;
+                cube.position = pinPos.GetChild(0).position + new Vector3(dir.x, 0, dir.y) * 0.001f;
 
 
                 DrawLine(linepoint.transform, GetDownPoint(cube.position));
