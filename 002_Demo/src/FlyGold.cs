@@ -433,12 +433,10 @@ public class FlyGold : MonoBehaviour
 
     /// <summary>
     /// type picks the prefab and counter: 1 gold, 2 stamina, 3 star, 4 title exp. Any other value
-    /// leaves flygold null and the next line throws.
+    /// leaves icon null and the next line throws.
     /// </summary>
-    private void GenerateFlyGoldWithPos(Vector3 goldPo, float offsetV3X, Transform tarPos, float percent, int type)
+    private void GenerateFlyGoldWithPos(Vector3 startPos, float offsetV3X, Transform tarPos, float percent, int type)
     {
-        var pos1 = goldPo;
-
         //金币向最终目标点的一个散弹
         var offsetV3 = new Vector3(offsetV3X, Random.Range(-3.5f, -2.5f) / percent, 0);
         //金币向最终目标点白黄消失的时间
@@ -447,46 +445,46 @@ public class FlyGold : MonoBehaviour
         var goldEulerAngles = flyGold.rotation.eulerAngles + new Vector3(0, 0, Random.Range(0, 360));
 
         //产生金币
-        Transform flygold = null;
+        Transform icon = null;
         if (type == 1)
         {
-            flygold = Instantiate(flyGold, pos1, Quaternion.Euler(goldEulerAngles), transform);
+            icon = Instantiate(flyGold, startPos, Quaternion.Euler(goldEulerAngles), transform);
         }
         else if (type == 2)
 		{
-            flygold = Instantiate(flyTili, pos1, Quaternion.identity, transform);
+            icon = Instantiate(flyTili, startPos, Quaternion.identity, transform);
             // Stamina icons stay upright, unlike gold and stars, which get a random roll.
-            flygold.localEulerAngles = Vector3.zero;
+            icon.localEulerAngles = Vector3.zero;
         }
         else if (type == 3)
         {
-            flygold = Instantiate(flyStar, pos1, Quaternion.Euler(goldEulerAngles), transform);
+            icon = Instantiate(flyStar, startPos, Quaternion.Euler(goldEulerAngles), transform);
         }
         else if (type == 4)
         {
-            flygold = Instantiate(flyTitle, pos1, Quaternion.identity, transform);
+            icon = Instantiate(flyTitle, startPos, Quaternion.identity, transform);
         }
         // Fades in over 0.5 s, waits 1 s, then fades out over 1 s and is destroyed, 2.5 s in
         // total.
-        flygold.GetComponent<Image>().DOFade(0, 0.5f).From().OnComplete(() => 
+        icon.GetComponent<Image>().DOFade(0, 0.5f).From().OnComplete(() => 
         {
-            flygold.GetComponent<Image>().DOFade(0, 1f).OnComplete(()=> 
+            icon.GetComponent<Image>().DOFade(0, 1f).OnComplete(()=> 
             {
-                Destroy(flygold.gameObject);
+                Destroy(icon.gameObject);
             }).SetDelay(1f);
         });
 
 
-        var move = tarPos.position - pos1;
+        var move = tarPos.position - startPos;
 
         // Two blendable moves run together: the main move subtracts offsetV3 and the short one
         // adds it back, so the icon still ends exactly on the target after an initial scatter.
-        flygold.DOBlendableMoveBy(move - offsetV3, Random.Range(1.5f, 2.5f)).OnComplete(() => 
+        icon.DOBlendableMoveBy(move - offsetV3, Random.Range(1.5f, 2.5f)).OnComplete(() => 
         {
             
         }).SetEase(Ease.InOutQuart);
 
-        flygold.DOBlendableMoveBy(offsetV3, colorChangeDuration);
+        icon.DOBlendableMoveBy(offsetV3, colorChangeDuration);
         // The counter ticks after a random 1 to 2 s, independent of when the icon arrives, so the
         // ticks are spread out.
         transform.DOScale(1f, Random.Range(1f, 2f)).OnComplete(() => {
