@@ -139,8 +139,8 @@ public class EquipmentManager : MonoBehaviour
 
     void UpdateUi(int index)
     {
-        nameText.text = equipmentName[index][GetLevelSetp(index)];
-        contentText.text = equipmentContent[index][GetLevelSetp(index)];
+        nameText.text = equipmentName[index][GetLevelStep(index)];
+        contentText.text = equipmentContent[index][GetLevelStep(index)];
         incomeText.text = $"{Conversion.StringUnit(GetIncome(index))}/分钟";
         targetLevelText.text = $"等级 {GetEquipmentTargetLevel(index)}";
         buffText.text = $"x{GetEquipmentLevelTargetBuff(index)}";
@@ -1372,7 +1372,7 @@ public class EquipmentManager : MonoBehaviour
     /// Index of the milestone reached so far. It picks the name and description strings, so each
     /// name and content array needs at least as many entries as the matching level table (21 here).
     /// </summary>
-    int GetLevelSetp(int index)
+    int GetLevelStep(int index)
     {
         int level = GetEquipmentLevel(index);
         int[] priceLevel = priceChangeLevel[index];
