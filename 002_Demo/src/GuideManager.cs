@@ -375,18 +375,18 @@ public class GuideManager : MonoBehaviour
     /// </summary>
     private void ShowAllBuild()
     {
-        Transform[] new_tf = DevelopManager.Instance.newEquip;
-        Transform[] old_tf = DevelopManager.Instance.oldEquip;
+        Transform[] newEquip = DevelopManager.Instance.newEquip;
+        Transform[] oldEquip = DevelopManager.Instance.oldEquip;
 
-        for (int i = 0; i < new_tf.Length; i++)
+        for (int i = 0; i < newEquip.Length; i++)
         {
-            // The limit of 10 is fixed here and is not read from the child count of new_tf[i].
+            // The limit of 10 is fixed here and is not read from the child count of newEquip[i].
             for (int j = 0; j < 10; j++)
             {
-                new_tf[i].GetChild(j).gameObject.SetActive(true);
-                if (j < old_tf[i].childCount)
+                newEquip[i].GetChild(j).gameObject.SetActive(true);
+                if (j < oldEquip[i].childCount)
                 {
-                    old_tf[i].GetChild(j).gameObject.SetActive(true);
+                    oldEquip[i].GetChild(j).gameObject.SetActive(true);
                 }
             }
         }
@@ -1121,7 +1121,7 @@ public class GuideManager : MonoBehaviour
 
     
     //遮罩被遮挡
-    void wx()
+    void HideGuideMask()
     {
         guideMask.gameObject.SetActive(false);
     }
