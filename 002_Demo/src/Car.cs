@@ -23,22 +23,21 @@ public class Car : MonoBehaviour {
 
     public void RunToParking()
     {
-        Transform tempPark = null;
-        int tempIndex = 0;
+        Transform park = null;
+        int index = 0;
         // UseParking reserves a spot; parkIndex is kept so RunToLeave can release the same spot.
-        if (environmentManager.UseParking(ref tempPark, ref tempIndex))
+        if (environmentManager.UseParking(ref park, ref index))
         {
-            aIDestinationSetter.target = tempPark.Find("pos");
+            aIDestinationSetter.target = park.Find("pos");
             StartCoroutine(ExcuteParking(() =>
             {
-                GameObject cartemp = Instantiate(CustomerManager.Instance.customer);
+                GameObject customer = Instantiate(CustomerManager.Instance.customer);
                 // The customer spawns 2 units behind the car and keeps a reference to it for the
                 // return trip.
-                Vector3 temp = transform.position - transform.forward * 2;
-                cartemp.transform.position = temp;
-                cartemp.GetComponent<Customer>().car = transform;
+                customer.transform.position = transform.position - transform.forward * 2;
+                customer.GetComponent<Customer>().car = transform;
             }, .5f));
-            parkIndex = tempIndex;
+            parkIndex = index;
         }
         else
         {
@@ -56,7 +55,7 @@ public class Car : MonoBehaviour {
         StartCoroutine("ExcuteLeave");
     }
 
-    IEnumerator ExcuteParking(ParkingFinish receptionFinish,float time)
+    IEnumerator ExcuteParking(ParkingFinish parkingFinish,float time)
     {
         // Waits one frame so the new destination is taken up before reachedDestination is checked.
         yield return null;
@@ -75,7 +74,7 @@ public class Car : MonoBehaviour {
             curTime += Time.deltaTime;
             yield return null;
         }
-        receptionFinish();
+        parkingFinish();
     }
 
     IEnumerator ExcuteLeave()

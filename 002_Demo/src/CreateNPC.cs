@@ -30,12 +30,12 @@ public class CreateNPC : MonoBehaviour
         var direction = Random.Range(0, 2) == 1;
         // Walks along z at a random x between the corners at y 0. The direction picks which z edge
         // is the start.
-        float js1 = Random.Range(leftDown.position.x, rightUp.position.x);
-        float js2 = direction ? leftDown.position.z : rightUp.position.z;
-        float js3 = direction ? rightUp.position.z : leftDown.position.z;
-        Vector3 js4 = new Vector3(js1, 0, js2);
-        Vector3 js5 = new Vector3(js1, 0, js3);
-        npc.transform.position = js4;
-        npc.GetComponent<NPCWalk>().Init(js5);
+        float x = Random.Range(leftDown.position.x, rightUp.position.x);
+        float startZ = direction ? leftDown.position.z : rightUp.position.z;
+        float endZ = direction ? rightUp.position.z : leftDown.position.z;
+        Vector3 startPos = new Vector3(x, 0, startZ);
+        Vector3 endPos = new Vector3(x, 0, endZ);
+        npc.transform.position = startPos;
+        npc.GetComponent<NPCWalk>().Init(endPos);
     }
 }

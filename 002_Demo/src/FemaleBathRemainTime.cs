@@ -46,15 +46,15 @@ public class FemaleBathRemainTime : MonoBehaviour
 
         updateTimeFinish = true;
 
-        int temp = TimeManager.Instance.GetOfflineSeconds();
+        int offlineSeconds = TimeManager.Instance.GetOfflineSeconds();
 
         // Offline time is capped at 7200s, which is 2 hours.
-        if (temp > 7200)
+        if (offlineSeconds > 7200)
         {
-            temp = 7200;
+            offlineSeconds = 7200;
         }
 
-        time += temp;
+        time += offlineSeconds;
     }
 
     public void StartTime()

@@ -32,12 +32,12 @@ public class New_EarCtr_Mod3 : New_EarCtr
                 }
                 // Horizontal drag turns child 0 about its z axis at 15 degrees per scaled pixel,
                 // instead of moving it sideways.
-                float x = moveObj.GetChild(0).eulerAngles.z + ipt.x * 15f;
+                float angle = moveObj.GetChild(0).eulerAngles.z + ipt.x * 15f;
                 // eulerAngles reports 0 to 360, so the angle is mapped to -180 to 180 before
                 // clamping. Otherwise 350 would clamp to 90 when it means -10.
-                x = x > 180f ? x - 360f : x;
-                x = Mathf.Clamp(x, -90f, 90f);
-                moveObj.GetChild(0).eulerAngles = new Vector3(moveObj.GetChild(0).eulerAngles.x, moveObj.GetChild(0).eulerAngles.y, x);
+                angle = angle > 180f ? angle - 360f : angle;
+                angle = Mathf.Clamp(angle, -90f, 90f);
+                moveObj.GetChild(0).eulerAngles = new Vector3(moveObj.GetChild(0).eulerAngles.x, moveObj.GetChild(0).eulerAngles.y, angle);
             }
             lastMousePos = Input.mousePosition;
         }
