@@ -30,12 +30,12 @@ public class New_EarMgr : MonoBehaviour
 
         cb = () => { CheckPlayEnd(); };
 
-        Transform up = Utils.LoadPrefabs("EarMode/" + levelIndex, transform).transform;
+        Transform level = Utils.LoadPrefabs("EarMode/" + levelIndex, transform).transform;
         illList = new List<List<New_Ear_Illness>>();
         gameTypes = new List<int>();
         // Every child of the level prefab must have a New_Ear_Illness component. Groups are kept
         // in order of first appearance, and gameTypes[i] matches illList[i].
-        foreach (Transform child in up)//按类型分类问题
+        foreach (Transform child in level)//按类型分类问题
         {
             New_Ear_Illness illness = child.GetComponent<New_Ear_Illness>();
             int type = illness.Type;
@@ -94,9 +94,9 @@ public class New_EarMgr : MonoBehaviour
     /// </summary>
     void CheckGame()
     {
-        int num = illList[0].FindAll(x => x.IsDone).Count;
-        ui.GetChild(0).GetChild(0).GetComponent<Image>().fillAmount = (float)num / illList[0].Count;
-        if (num == illList[0].Count)
+        int doneCount = illList[0].FindAll(x => x.IsDone).Count;
+        ui.GetChild(0).GetChild(0).GetComponent<Image>().fillAmount = (float)doneCount / illList[0].Count;
+        if (doneCount == illList[0].Count)
         {
             EndGame();
         }

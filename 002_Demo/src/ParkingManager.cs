@@ -125,8 +125,7 @@ public class ParkingManager : MonoBehaviour
     /// </summary>
     private int GetParkingCount()
     {
-        int level = GetParkingLevel();
-        return 6 * level;
+        return 6 * GetParkingLevel();
     }
     public int GetParkingLevel()
     {

@@ -76,9 +76,9 @@ public class WineController : MonoBehaviour
                                       offset.y * (1334f / Screen.height));
                 // Height follows the ground under the bottle relative to its start; x and z are
                 // clamped to the bath bounds.
-                Vector3 curWineVec = GetDownPoint() - initPosY;
+                Vector3 groundDelta = GetDownPoint() - initPosY;
                 transform.position = new Vector3(Mathf.Clamp(wineVec.x, boundLeft.x, boundRight.x),
-                    transInitPos.y + curWineVec.y, Mathf.Clamp(wineVec.z, boundDown.z, boundUp.z));
+                    transInitPos.y + groundDelta.y, Mathf.Clamp(wineVec.z, boundDown.z, boundUp.z));
                 milkBathManager.CheckStep1Progress();
 
                 hapticTime += Time.deltaTime;
