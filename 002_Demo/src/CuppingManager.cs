@@ -123,12 +123,12 @@ public class CuppingManager : MonoBehaviour
 
     private void GenerateTool()
     {
-        int inuseIndex;
+        int skinLevel;
         // With no level forced, the saved skin level is used, defaulting to 1; levels start at 1,
         // so index 0 is level 1.
-        if (cellLevel == -1) inuseIndex = ES3.Load("toolSkinLevel" + 4, 1);
-        else inuseIndex = cellLevel;
-        cuppingPrefab = MainManager.Instance.cuppingTool[inuseIndex - 1];
+        if (cellLevel == -1) skinLevel = ES3.Load("toolSkinLevel" + 4, 1);
+        else skinLevel = cellLevel;
+        cuppingPrefab = MainManager.Instance.cuppingTool[skinLevel - 1];
     }
 
     public void CheckEnd()

@@ -57,20 +57,20 @@ public class New_CompleteUI : MonoBehaviour
         Coin_ADSBtnText.text = Utils.FormartNum(getCoin * 3);
 
         // Progress is counted in steps of 5, so 5 means a full bar.
-        int newPro = 5;
+        int lastPro = 5;
         bool getNewSkin = false;
 
         if (!Global.ins.data.CheckGetAllSkin())
         {
-            newPro = Global.ins.data.SkinPro;
+            lastPro = Global.ins.data.SkinPro;
             getNewSkin = Global.ins.data.AddSkinPro();
-            StartCoroutine(Ani(newPro, getNewSkin));
+            StartCoroutine(Ani(lastPro, getNewSkin));
         }
         else
         {
             GiftBoxRatio.text = "100%";
             proMask.fillAmount = 1;
-            StartCoroutine(Ani(newPro, getNewSkin));
+            StartCoroutine(Ani(lastPro, getNewSkin));
         }
 
         // The day label uses the level before AddLevel below, while the coroutine reads the level
@@ -134,13 +134,13 @@ public class New_CompleteUI : MonoBehaviour
     /// Fills the bar from the old progress to the new one over about one second. With 2 of 5 old
     /// and 3 of 5 new, it moves from 40% to 60%.
     /// </summary>
-    private IEnumerator Ani(int lastSkillPro, bool getNewSkin)
+    private IEnumerator Ani(int lastSkinPro, bool getNewSkin)
     {
-        float ratio = lastSkillPro / 5f * 100;
+        float ratio = lastSkinPro / 5f * 100;
         GiftBoxRatio.text = ((int)ratio) + "%";
         proMask.fillAmount = ratio / 100;
-        float curValue = getNewSkin || lastSkillPro == 5 ? 100 : Global.ins.data.SkinPro / 5f * 100;
-        float temp = ratio;
+        float targetValue = getNewSkin || lastSkinPro == 5 ? 100 : Global.ins.data.SkinPro / 5f * 100;
+        float shownValue = ratio;
         float time = 0;
 
         while(time < 1)
@@ -148,14 +148,14 @@ public class New_CompleteUI : MonoBehaviour
             time += Time.deltaTime;
             // The step scales with frame time, so the total added over one second is close to the
             // gap; the values after the loop snap it to the exact target.
-            temp += (curValue - ratio) * Time.deltaTime;
-            GiftBoxRatio.text = ((int)temp) + "%";
-            proMask.fillAmount = temp / 100;
+            shownValue += (targetValue - ratio) * Time.deltaTime;
+            GiftBoxRatio.text = ((int)shownValue) + "%";
+            proMask.fillAmount = shownValue / 100;
             yield return new WaitForEndOfFrame();
         }
 
-        GiftBoxRatio.text = ((int)curValue) + "%";
-        proMask.fillAmount = curValue / 100;
+        GiftBoxRatio.text = ((int)targetValue) + "%";
+        proMask.fillAmount = targetValue / 100;
 
         // This is the level already advanced in Init, so the popup shows after finishing level 2.
         if(Global.ins.data.GetLevel() == 3)
@@ -247,13 +247,13 @@ public class New_CompleteUI : MonoBehaviour
     private IEnumerator AddCoin(int last, int now, float time)
     {
         float recordTime = 0;
-        float startValue = last;
+        float shownCoins = last;
         float delta = (now - last) / time * Time.deltaTime;
         while (recordTime < time)
         {
             recordTime += Time.deltaTime;
-            startValue += delta;
-            coinText.text = Utils.FormartNum((int)startValue);
+            shownCoins += delta;
+            coinText.text = Utils.FormartNum((int)shownCoins);
             yield return new WaitForEndOfFrame();
         }
         coinText.text = Utils.FormartNum(Global.ins.data.GetCoins());
