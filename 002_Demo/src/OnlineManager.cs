@@ -113,7 +113,7 @@ public class OnlineManager : MonoBehaviour
             int money = (int)ES3.Load("OnlineMoney",0f);
             int exp = (int)ES3.Load("OnlineExp", 0f);
             MoneyManager2.Instance.GetMoney(money);
-            ES3.Save("titleExp", (int)ES3.Load("titleExp", 0)+exp);
+            ES3.Save("titleExp", ES3.Load("titleExp", 0)+exp);
             FlyGold.Instance.ShowOnlineAnima(money,exp);
             // The stored amounts and time are reset only after they are granted, and before
             // UpdateUi redraws them as zero.
@@ -140,7 +140,7 @@ public class OnlineManager : MonoBehaviour
                  int money = (int)ES3.Load("OnlineMoney", 0f)*2;
                 int exp = (int)ES3.Load("OnlineExp", 0f)*2;
                 MoneyManager2.Instance.GetMoney(money);
-                ES3.Save("titleExp", (int)ES3.Load("titleExp", 0) + exp);
+                ES3.Save("titleExp", ES3.Load("titleExp", 0) + exp);
                 FlyGold.Instance.ShowOnlineAnima(money,exp);
                 ES3.Save("OnlineMoney", 0f);
                 ES3.Save("OnlineExp", 0f);
@@ -186,7 +186,7 @@ public class OnlineManager : MonoBehaviour
         if (OnlineRunManager.Instance.inOfflinePop)
             return;
         OnlineRunManager.Instance.inOfflinePop = true;
-        if ((int)ES3.Load("titleLevel", 1) < 2)
+        if (ES3.Load("titleLevel", 1) < 2)
             return;
         int offlineTime = TimeManager.Instance.GetOfflineSeconds();
         // Absences under 180 seconds (three minutes) give no offline reward.
@@ -262,7 +262,7 @@ public class OnlineManager : MonoBehaviour
         claimBtn.onClick.AddListener(() => {
             DevelopManager.Instance.ButtonHaptic(); Destroy(AudioManager.Instance.PlayAudio("normalClick"),5f);
             MoneyManager2.Instance.GetMoney(moneyReward);
-            ES3.Save("titleExp", (int)ES3.Load("titleExp", 0) + expReward);
+            ES3.Save("titleExp", ES3.Load("titleExp", 0) + expReward);
             FlyGold.Instance.ShowOnlineAnima(moneyReward, expReward);
             offlinePop.gameObject.SetActive(false);
             TitleManager.Instance.UpdateTitleProgress();
@@ -279,7 +279,7 @@ public class OnlineManager : MonoBehaviour
                 
             }, () => {
                 MoneyManager2.Instance.GetMoney(moneyReward*2);
-                ES3.Save("titleExp", (int)ES3.Load("titleExp", 0) + expReward * 2);
+                ES3.Save("titleExp", ES3.Load("titleExp", 0) + expReward * 2);
                 FlyGold.Instance.ShowOnlineAnima(moneyReward*2, expReward*2);
                 offlinePop.gameObject.SetActive(false);
                 TitleManager.Instance.UpdateTitleProgress();
@@ -303,7 +303,7 @@ public class OnlineManager : MonoBehaviour
     {
         // The entry unlocks at title level 3; below that both the entry and the locked placeholder
         // are hidden.
-        if ((int)ES3.Load("titleLevel",1) >= 3)
+        if (ES3.Load("titleLevel",1) >= 3)
         {
             onlineEnter.gameObject.SetActive(true);
             onlineEnterUnlock.gameObject.SetActive(false);    
@@ -355,7 +355,7 @@ public class OnlineManager : MonoBehaviour
         
 
         //时间
-        if ((int)ES3.Load("OnlineTime", 0) >= OnlineRunManager.Instance.maxOnlineTime)
+        if (ES3.Load("OnlineTime", 0) >= OnlineRunManager.Instance.maxOnlineTime)
         {
             full.SetActive(true);
             popTime.gameObject.SetActive(false);
@@ -372,7 +372,7 @@ public class OnlineManager : MonoBehaviour
     /// </summary>
     public void UpdateTime()
     {
-        popTime.text = TimeManager.Instance.FormatTime((int)ES3.Load("OnlineTime", 0),3);
+        popTime.text = TimeManager.Instance.FormatTime(ES3.Load("OnlineTime", 0),3);
     }
 
     /// <summary>

@@ -199,12 +199,12 @@ public class SkillRemainTimeManager : MonoBehaviour
     {
         //这里为什么加1，是因为后面的数字才能解锁后面的，加1刚好匹配上了data数据中的
         int toolLevel = ES3.Load<int>("toolLevel" + index, 1) + 1;
-        string unlockSkilLevel = toolUnlockSkin[index][toolLevel - 1];
-        if (unlockSkilLevel != "null")
+        string unlockEntry = toolUnlockSkin[index][toolLevel - 1];
+        if (unlockEntry != "null")
         {
-            int unlockInt = int.Parse(unlockSkilLevel);
+            int unlockSkinLevel = int.Parse(unlockEntry);
             //解锁到十以下的皮肤
-            ES3.Save<int>("toolSkinLevel" + index, unlockInt);
+            ES3.Save<int>("toolSkinLevel" + index, unlockSkinLevel);
         }
     }
     public int GetToolSkinLevel(int index)
