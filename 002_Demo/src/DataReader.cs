@@ -134,11 +134,11 @@ public class DataReader : MonoBehaviour
             remodelTitle[i - 1] =  firstRow[i].Convert<string>();
         }
 
-        Row nameRow = remodel.Rows[1];
-        remodelContent = new string[nameRow.Count - 1];
-        for (int i = 1; i < nameRow.Count; i++)
+        Row contentRow = remodel.Rows[1];
+        remodelContent = new string[contentRow.Count - 1];
+        for (int i = 1; i < contentRow.Count; i++)
         {
-            remodelContent[i - 1] = nameRow[i].Convert<string>();
+            remodelContent[i - 1] = contentRow[i].Convert<string>();
         }
 
         Row buffRow = remodel.Rows[2];
@@ -164,11 +164,11 @@ public class DataReader : MonoBehaviour
         // All eleven rows, 0 to 10, are read by fixed index, and each array is indexed by
         // equipment column. The rows can differ in length, so the arrays only line up when every
         // row has the same number of filled cells.
-        WorkSheet remodel = book["设备"];
+        WorkSheet equipment = book["设备"];
 
         #region 名称
 
-        Row firstRow = remodel.Rows[0];
+        Row firstRow = equipment.Rows[0];
         equipmentName = new string[firstRow.Count - 1];
         for (int i = 1; i < firstRow.Count; i++)
         {
@@ -179,7 +179,7 @@ public class DataReader : MonoBehaviour
 
         #region 解锁价格
 
-        Row unlockPriceRow = remodel.Rows[1];
+        Row unlockPriceRow = equipment.Rows[1];
         equipmentUnlockPrice = new double[unlockPriceRow.Count - 1];
         for (int i = 1; i < unlockPriceRow.Count; i++)
         {
@@ -190,7 +190,7 @@ public class DataReader : MonoBehaviour
 
         #region 升级系数
 
-        Row upgradeCoeRow = remodel.Rows[2];
+        Row upgradeCoeRow = equipment.Rows[2];
         equipmentUpgradeCoe = new float[upgradeCoeRow.Count - 1];
         for (int i = 1; i < upgradeCoeRow.Count; i++)
         {
@@ -201,7 +201,7 @@ public class DataReader : MonoBehaviour
 
         #region 基础升级价格
 
-        Row basePriceRow = remodel.Rows[3];
+        Row basePriceRow = equipment.Rows[3];
         equipmentBasePrice = new double[basePriceRow.Count - 1];
         for (int i = 1; i < basePriceRow.Count; i++)
         {
@@ -212,7 +212,7 @@ public class DataReader : MonoBehaviour
 
         #region 基础升级增长值
 
-        Row basePriceIncreaseRow = remodel.Rows[4];
+        Row basePriceIncreaseRow = equipment.Rows[4];
         equipmentBaseIncrease = new double[basePriceIncreaseRow.Count - 1];
         for (int i = 1; i < basePriceIncreaseRow.Count; i++)
         {
@@ -223,7 +223,7 @@ public class DataReader : MonoBehaviour
 
         #region 升级速度基础价格
 
-        Row baseTimePriceRow = remodel.Rows[5];
+        Row baseTimePriceRow = equipment.Rows[5];
         equipmentBaseTimePrice = new double[baseTimePriceRow.Count - 1];
         for (int i = 1; i < baseTimePriceRow.Count; i++)
         {
@@ -234,7 +234,7 @@ public class DataReader : MonoBehaviour
 
         #region 升级速度系数
 
-        Row timePriceCoeRow = remodel.Rows[6];
+        Row timePriceCoeRow = equipment.Rows[6];
         equipmentTimeCoe = new float[timePriceCoeRow.Count - 1];
         for (int i = 1; i < timePriceCoeRow.Count; i++)
         {
@@ -245,7 +245,7 @@ public class DataReader : MonoBehaviour
 
         #region 基础时间
 
-        Row baseTimeRow = remodel.Rows[7];
+        Row baseTimeRow = equipment.Rows[7];
         equipmentBaseTime = new float[baseTimeRow.Count - 1];
         for (int i = 1; i < baseTimeRow.Count; i++)
         {
@@ -256,7 +256,7 @@ public class DataReader : MonoBehaviour
 
         #region 加速时间
 
-        Row fastTimeRow = remodel.Rows[8];
+        Row fastTimeRow = equipment.Rows[8];
         equipmentFastTime = new float[fastTimeRow.Count - 1];
         for (int i = 1; i < fastTimeRow.Count; i++)
         {
@@ -267,7 +267,7 @@ public class DataReader : MonoBehaviour
 
         #region 升级一次价格
 
-        Row countPriceRow = remodel.Rows[9];
+        Row countPriceRow = equipment.Rows[9];
         equipmentCountPrice = new double[countPriceRow.Count - 1];
         for (int i = 1; i < countPriceRow.Count; i++)
         {
@@ -278,7 +278,7 @@ public class DataReader : MonoBehaviour
 
         #region 基础收益
 
-        Row baseIncomeRow = remodel.Rows[10];
+        Row baseIncomeRow = equipment.Rows[10];
         equipmentBaseIncome = new double[baseIncomeRow.Count - 1];
         for (int i = 1; i < baseIncomeRow.Count; i++)
         {
@@ -309,23 +309,23 @@ public class DataReader : MonoBehaviour
         {
             if (i % 2 == 0)
             {
-                Row idRow = priceChange.Rows[i];
-                int[] idList = new int[idRow.Count - 1];
-                for (int j = 1; j < idRow.Count; j++)
+                Row row = priceChange.Rows[i];
+                int[] values = new int[row.Count - 1];
+                for (int j = 1; j < row.Count; j++)
                 {
-                    idList[j - 1] = idRow[j].Convert<int>();
+                    values[j - 1] = row[j].Convert<int>();
                 }
-                priceChangeLevel.Add(idList);
+                priceChangeLevel.Add(values);
             }
             else
             {
-                Row idRow = priceChange.Rows[i];
-                int[] idList = new int[idRow.Count - 1];
-                for (int j = 1; j < idRow.Count; j++)
+                Row row = priceChange.Rows[i];
+                int[] values = new int[row.Count - 1];
+                for (int j = 1; j < row.Count; j++)
                 {
-                    idList[j - 1] = idRow[j].Convert<int>();
+                    values[j - 1] = row[j].Convert<int>();
                 }
-                priceChangeMulti.Add(idList);
+                priceChangeMulti.Add(values);
             }
         }
     }
@@ -346,24 +346,24 @@ public class DataReader : MonoBehaviour
         // read independently.
         for (int i = 0; i < name.Count; i++)
         {
-            string[] ss = new string[name.Rows[i].Count - 1];
+            string[] values = new string[name.Rows[i].Count - 1];
             for (int j = 1; j < name.Rows[i].Count; j++)
             {
-                ss[j - 1] = name.Rows[i][j].Convert<string>();
+                values[j - 1] = name.Rows[i][j].Convert<string>();
             }
-            equipmentNameList.Add(ss);
+            equipmentNameList.Add(values);
         }
 
         // equipmentContentList has one entry per row of the descriptions sheet. It only matches
         // equipmentNameList index for index if both sheets have the same row layout.
         for (int i = 0; i < content.Count; i++)
         {
-            string[] ss = new string[content.Rows[i].Count - 1];
+            string[] values = new string[content.Rows[i].Count - 1];
             for (int j = 1; j < content.Rows[i].Count; j++)
             {
-                ss[j - 1] = content.Rows[i][j].Convert<string>();
+                values[j - 1] = content.Rows[i][j].Convert<string>();
             }
-            equipmentContentList.Add(ss);
+            equipmentContentList.Add(values);
         }
     }
 
@@ -413,11 +413,11 @@ public class DataReader : MonoBehaviour
         #region 速度系数
 
         // Row 4 fills receptionSpeedCoe.
-        Row timePriceCoeRow = reception.Rows[4];
-        receptionSpeedCoe = new float[timePriceCoeRow.Count - 1];
-        for (int i = 1; i < timePriceCoeRow.Count; i++)
+        Row speedCoeRow = reception.Rows[4];
+        receptionSpeedCoe = new float[speedCoeRow.Count - 1];
+        for (int i = 1; i < speedCoeRow.Count; i++)
         {
-            receptionSpeedCoe[i - 1] = timePriceCoeRow[i].Convert<float>();
+            receptionSpeedCoe[i - 1] = speedCoeRow[i].Convert<float>();
         }
 
         #endregion
@@ -433,11 +433,11 @@ public class DataReader : MonoBehaviour
         #region 升级价格
 
         // Only row 1 is read, and row 0 is not used.
-        Row countPriceRow = parking.Rows[1];
-        parkingUpgradePrice = new double[countPriceRow.Count - 1];
-        for (int i = 1; i < countPriceRow.Count; i++)
+        Row upgradePriceRow = parking.Rows[1];
+        parkingUpgradePrice = new double[upgradePriceRow.Count - 1];
+        for (int i = 1; i < upgradePriceRow.Count; i++)
         {
-            parkingUpgradePrice[i - 1] = countPriceRow[i].Convert<double>();
+            parkingUpgradePrice[i - 1] = upgradePriceRow[i].Convert<double>();
         }
 
         #endregion
@@ -452,10 +452,9 @@ public class DataReader : MonoBehaviour
 
         #region 基础价格
 
-        // Only the single cell at row 0, column 1 is read. The variable name does not match the
-        // field it fills.
-        Row speedRow = dressing.Rows[0];
-        dressingBasePrice = speedRow[1].Convert<float>();
+        // Only the single cell at row 0, column 1 is read.
+        Row basePriceRow = dressing.Rows[0];
+        dressingBasePrice = basePriceRow[1].Convert<float>();
 
         #endregion
     }
