@@ -35,13 +35,13 @@ public class DevelopCustomer : MonoBehaviour
         // One random factor scales both movement and animation, so a visitor at factor 0.8 moves
         // at 0.8 of the prefab's AIPath max speed and plays the walk animation at 1.4 * 0.8 =
         // 1.12, keeping feet and ground speed roughly matched.
-        float maxSpeed = Random.Range(0.7f, 1f);
+        float speedFactor = Random.Range(0.7f, 1f);
         // This multiplies the prefab value, so it must run only once per instance; calling it
         // again would compound the slowdown.
-        aiPath.maxSpeed *= maxSpeed;
+        aiPath.maxSpeed *= speedFactor;
         // walkSpeed is reapplied by SetWalk every time the visitor starts walking again, because
         // the use animations reset animator speed to the default of 1.
-        walkSpeed = 1.4f * maxSpeed;
+        walkSpeed = 1.4f * speedFactor;
         SetWalk();
         // The bath mesh starts hidden and inShop false, so the first ChangeClose call switches to
         // bath clothes and the second switches back.
@@ -57,15 +57,15 @@ public class DevelopCustomer : MonoBehaviour
     {
         var hairTransform = transform.Find("youth").Find("hair");
         var normalTransform = transform.Find("youth").Find("normal");
-        var tempHairIndex = Random.Range(0, hairTransform.childCount);
-        var tempClothIndex = Random.Range(0, normalTransform.childCount);
+        var hairIndex = Random.Range(0, hairTransform.childCount);
+        var clothIndex = Random.Range(0, normalTransform.childCount);
         for (int i = 0; i < hairTransform.childCount; i++)
         {
-            hairTransform.GetChild(i).gameObject.SetActive(i == tempHairIndex);
+            hairTransform.GetChild(i).gameObject.SetActive(i == hairIndex);
         }
         for(int i = 0; i < normalTransform.childCount; i++)
         {
-            normalTransform.GetChild(i).gameObject.SetActive(i == tempClothIndex);
+            normalTransform.GetChild(i).gameObject.SetActive(i == clothIndex);
         }
     }
 
