@@ -296,7 +296,7 @@ public class EnvironmentManager : MonoBehaviour
         if (parkingState == null) { return; }
         // Old flags are copied back by index onto the new list. A spot keeps its busy flag only
         // while the order of the children stays the same.
-        List<bool> tempDatas = new List<bool>(parkingState.ToArray());
+        List<bool> oldStates = new List<bool>(parkingState.ToArray());
         parkingState = new List<bool>();
         foreach (Transform item in parkingArea)
         {
@@ -305,9 +305,9 @@ public class EnvironmentManager : MonoBehaviour
                 parkingState.Add(false);
             }
         }
-        for (int i = 0; i < tempDatas.Count; i++)
+        for (int i = 0; i < oldStates.Count; i++)
         {
-            parkingState[i] = tempDatas[i];
+            parkingState[i] = oldStates[i];
         }
     }
 
@@ -315,11 +315,11 @@ public class EnvironmentManager : MonoBehaviour
     {
         // The saved parking level is 1-based and defaults to 1. Level 1 shows child 0 of
         // parkingArea and hides the rest.
-        int count = ES3.Load<int>("parkingLevel", 1);
+        int level = ES3.Load<int>("parkingLevel", 1);
         Transform areas = environment.Find("parkingArea");
         for (int i = 0; i < areas.childCount; i++)
         {
-            if (count - 1 == i)
+            if (level - 1 == i)
             {
                 areas.GetChild(i).gameObject.SetActive(true);
                 // The parkingArea field is switched to the spot list of the active level. Later
@@ -340,17 +340,17 @@ public class EnvironmentManager : MonoBehaviour
     /// </summary>
     private int GetIdleParking()
     {
-        List<int> indexArray = new List<int>();
+        List<int> idleIndexes = new List<int>();
         for (int i = 0; i < parkingState.Count; i++)
         {
             if (!parkingState[i])
             {
-                indexArray.Add(i);
+                idleIndexes.Add(i);
             }
         }
-        if (indexArray.Count > 0)
+        if (idleIndexes.Count > 0)
         {
-            return indexArray[UnityEngine.Random.Range(0, indexArray.Count)];
+            return idleIndexes[UnityEngine.Random.Range(0, idleIndexes.Count)];
         } else
         {
             return -1;
@@ -429,9 +429,9 @@ public class EnvironmentManager : MonoBehaviour
         if (receptionState == null) { return; }
         // All three parallel lists are rebuilt together, then refilled by index, so they stay the
         // same length.
-        List<bool> tempDatas = new List<bool>(receptionState.ToArray());
-        List<int> tempDatas2 = new List<int>(receptionQueueCount.ToArray());
-        List<int> tempDatas3 = new List<int>(receptionQueueMaxCount.ToArray());
+        List<bool> oldStates = new List<bool>(receptionState.ToArray());
+        List<int> oldQueueCounts = new List<int>(receptionQueueCount.ToArray());
+        List<int> oldQueueMaxCounts = new List<int>(receptionQueueMaxCount.ToArray());
         receptionState = new List<bool>();
         receptionQueueCount = new List<int>();
         receptionQueueMaxCount = new List<int>();
@@ -444,17 +444,17 @@ public class EnvironmentManager : MonoBehaviour
                 receptionQueueMaxCount.Add(item.Find("queue").childCount);
             }
         }
-        for (int i = 0; i < tempDatas.Count; i++)
+        for (int i = 0; i < oldStates.Count; i++)
         {
-            receptionState[i] = tempDatas[i];
+            receptionState[i] = oldStates[i];
         }
-        for (int i = 0; i < tempDatas2.Count; i++)
+        for (int i = 0; i < oldQueueCounts.Count; i++)
         {
-            receptionQueueCount[i] = tempDatas2[i];
+            receptionQueueCount[i] = oldQueueCounts[i];
         }
-        for (int i = 0; i < tempDatas3.Count; i++)
+        for (int i = 0; i < oldQueueMaxCounts.Count; i++)
         {
-            receptionQueueMaxCount[i] = tempDatas3[i];
+            receptionQueueMaxCount[i] = oldQueueMaxCounts[i];
         }
     }
 
@@ -483,17 +483,17 @@ public class EnvironmentManager : MonoBehaviour
 
     private int GetIdleReception()
     {
-        List<int> indexArray = new List<int>();
+        List<int> idleIndexes = new List<int>();
         for (int i = 0; i < receptionState.Count; i++)
         {
             if (!receptionState[i])
             {
-                indexArray.Add(i);
+                idleIndexes.Add(i);
             }
         }
-        if (indexArray.Count > 0)
+        if (idleIndexes.Count > 0)
         {
-            return indexArray[UnityEngine.Random.Range(0, indexArray.Count)];
+            return idleIndexes[UnityEngine.Random.Range(0, idleIndexes.Count)];
         }
         else
         {
@@ -642,7 +642,7 @@ public class EnvironmentManager : MonoBehaviour
     private void ReInitDressingState()
     {
         if (dressingState == null) { return; }
-        List<bool> tempDatas = new List<bool>(dressingState.ToArray());
+        List<bool> oldStates = new List<bool>(dressingState.ToArray());
         dressingState = new List<bool>();
         foreach (Transform item in dressingArea)
         {
@@ -651,9 +651,9 @@ public class EnvironmentManager : MonoBehaviour
                 dressingState.Add(false);
             }
         }
-        for (int i = 0; i < tempDatas.Count; i++)
+        for (int i = 0; i < oldStates.Count; i++)
         {
-            dressingState[i] = tempDatas[i];
+            dressingState[i] = oldStates[i];
         }
     }
 
@@ -661,13 +661,13 @@ public class EnvironmentManager : MonoBehaviour
     {
         // The dressing level is 1-based. The matching child under dressingArea/equipment becomes
         // the active layout.
-        int count = DressingManager.Instance.GetDressingLevel(true);
+        int level = DressingManager.Instance.GetDressingLevel(true);
         Transform areas = environment.Find("dressingArea").Find("equipment");
         // dressQueue is found here, but none of the methods shown hand out places from it.
         dressQueue = environment.Find("dressingArea").Find("dressQueue");
         for (int i = 0; i < areas.childCount; i++)
         {
-            if (count - 1 == i)
+            if (level - 1 == i)
             {
                 areas.GetChild(i).gameObject.SetActive(true);
                 dressingArea = areas.GetChild(i);
@@ -683,17 +683,17 @@ public class EnvironmentManager : MonoBehaviour
 
     private int GetIdleDressing()
     {
-        List<int> indexArray = new List<int>();
+        List<int> idleIndexes = new List<int>();
         for (int i = 0; i < dressingState.Count; i++)
         {
             if (!dressingState[i])
             {
-                indexArray.Add(i);
+                idleIndexes.Add(i);
             }
         }
-        if (indexArray.Count > 0)
+        if (idleIndexes.Count > 0)
         {
-            return indexArray[UnityEngine.Random.Range(0, indexArray.Count)];
+            return idleIndexes[UnityEngine.Random.Range(0, idleIndexes.Count)];
         }
         else
         {
@@ -754,7 +754,7 @@ public class EnvironmentManager : MonoBehaviour
     private void ReInitDressingFemaleState()
     {
         if (dressingFemaleState == null) { return; }
-        List<bool> tempDatas = new List<bool>(dressingFemaleState.ToArray());
+        List<bool> oldStates = new List<bool>(dressingFemaleState.ToArray());
         dressingFemaleState = new List<bool>();
         foreach (Transform item in dressingFemaleArea)
         {
@@ -763,9 +763,9 @@ public class EnvironmentManager : MonoBehaviour
                 dressingFemaleState.Add(false);
             }
         }
-        for (int i = 0; i < tempDatas.Count; i++)
+        for (int i = 0; i < oldStates.Count; i++)
         {
-            dressingFemaleState[i] = tempDatas[i];
+            dressingFemaleState[i] = oldStates[i];
         }
     }
 
@@ -778,11 +778,11 @@ public class EnvironmentManager : MonoBehaviour
         int equipmentUnlock = BrandManager.Instance.GetEquipmentUnlockCount();
         environment.Find("dressingFemaleArea").gameObject.SetActive(equipmentUnlock >= 5);
 
-        int count = DressingManager.Instance.GetDressingLevel(false);
+        int level = DressingManager.Instance.GetDressingLevel(false);
         Transform areas = environment.Find("dressingFemaleArea").Find("equipment");
         for (int i = 0; i < areas.childCount; i++)
         {
-            if (count - 1 == i)
+            if (level - 1 == i)
             {
                 areas.GetChild(i).gameObject.SetActive(true);
                 dressingFemaleArea = areas.GetChild(i);
@@ -798,17 +798,17 @@ public class EnvironmentManager : MonoBehaviour
 
     private int GetIdleDressingFemale()
     {
-        List<int> indexArray = new List<int>();
+        List<int> idleIndexes = new List<int>();
         for (int i = 0; i < dressingFemaleState.Count; i++)
         {
             if (!dressingFemaleState[i])
             {
-                indexArray.Add(i);
+                idleIndexes.Add(i);
             }
         }
-        if (indexArray.Count > 0)
+        if (idleIndexes.Count > 0)
         {
-            return indexArray[UnityEngine.Random.Range(0, indexArray.Count)];
+            return idleIndexes[UnityEngine.Random.Range(0, idleIndexes.Count)];
         }
         else
         {
@@ -874,7 +874,7 @@ public class EnvironmentManager : MonoBehaviour
     /// </summary>
     private void ReInitShowerState()
     {
-        List<bool> tempDatas = new List<bool>(showerState.ToArray());
+        List<bool> oldStates = new List<bool>(showerState.ToArray());
         showerState = new List<bool>();
         foreach (Transform item in showerArea)
         {
@@ -883,25 +883,25 @@ public class EnvironmentManager : MonoBehaviour
                 showerState.Add(false);
             }
         }
-        for (int i = 0; i < tempDatas.Count; i++)
+        for (int i = 0; i < oldStates.Count; i++)
         {
-            showerState[i] = tempDatas[i];
+            showerState[i] = oldStates[i];
         }
     }
 
     private int GetIdleShower()
     {
-        List<int> indexArray = new List<int>();
+        List<int> idleIndexes = new List<int>();
         for (int i = 0; i < showerState.Count; i++)
         {
             if (!showerState[i])
             {
-                indexArray.Add(i);
+                idleIndexes.Add(i);
             }
         }
-        if (indexArray.Count > 0)
+        if (idleIndexes.Count > 0)
         {
-            return indexArray[UnityEngine.Random.Range(0, indexArray.Count)];
+            return idleIndexes[UnityEngine.Random.Range(0, idleIndexes.Count)];
         }
         else
         {
@@ -985,7 +985,7 @@ public class EnvironmentManager : MonoBehaviour
 
     private void ReInitShowerFemaleState()
     {
-        List<bool> tempDatas = new List<bool>(showerFemaleState.ToArray());
+        List<bool> oldStates = new List<bool>(showerFemaleState.ToArray());
         showerFemaleState = new List<bool>();
         foreach (Transform item in showerFemaleArea)
         {
@@ -994,25 +994,25 @@ public class EnvironmentManager : MonoBehaviour
                 showerFemaleState.Add(false);
             }
         }
-        for (int i = 0; i < tempDatas.Count; i++)
+        for (int i = 0; i < oldStates.Count; i++)
         {
-            showerFemaleState[i] = tempDatas[i];
+            showerFemaleState[i] = oldStates[i];
         }
     }
 
     private int GetIdleShowerFemale()
     {
-        List<int> indexArray = new List<int>();
+        List<int> idleIndexes = new List<int>();
         for (int i = 0; i < showerFemaleState.Count; i++)
         {
             if (!showerFemaleState[i])
             {
-                indexArray.Add(i);
+                idleIndexes.Add(i);
             }
         }
-        if (indexArray.Count > 0)
+        if (idleIndexes.Count > 0)
         {
-            return indexArray[UnityEngine.Random.Range(0, indexArray.Count)];
+            return idleIndexes[UnityEngine.Random.Range(0, idleIndexes.Count)];
         }
         else
         {
@@ -1087,7 +1087,7 @@ public class EnvironmentManager : MonoBehaviour
 
     private void ReInitPoolState()
     {
-        List<bool> tempDatas = new List<bool>(poolState.ToArray());
+        List<bool> oldStates = new List<bool>(poolState.ToArray());
         poolState = new List<bool>();
         foreach (Transform item in poolArea)
         {
@@ -1096,25 +1096,25 @@ public class EnvironmentManager : MonoBehaviour
                 poolState.Add(false);
             }
         }
-        for (int i = 0; i < tempDatas.Count; i++)
+        for (int i = 0; i < oldStates.Count; i++)
         {
-            poolState[i] = tempDatas[i];
+            poolState[i] = oldStates[i];
         }
     }
 
     private int GetIdlePool()
     {
-        List<int> indexArray = new List<int>();
+        List<int> idleIndexes = new List<int>();
         for (int i = 0; i < poolState.Count; i++)
         {
             if (!poolState[i])
             {
-                indexArray.Add(i);
+                idleIndexes.Add(i);
             }
         }
-        if (indexArray.Count > 0)
+        if (idleIndexes.Count > 0)
         {
-            return indexArray[UnityEngine.Random.Range(0, indexArray.Count)];
+            return idleIndexes[UnityEngine.Random.Range(0, idleIndexes.Count)];
         }
         else
         {
@@ -1190,7 +1190,7 @@ public class EnvironmentManager : MonoBehaviour
 
     private void ReInitPoolFemaleState()
     {
-        List<bool> tempDatas = new List<bool>(poolFemaleState.ToArray());
+        List<bool> oldStates = new List<bool>(poolFemaleState.ToArray());
         poolFemaleState = new List<bool>();
         foreach (Transform item in poolFemaleArea)
         {
@@ -1199,25 +1199,25 @@ public class EnvironmentManager : MonoBehaviour
                 poolFemaleState.Add(false);
             }
         }
-        for (int i = 0; i < tempDatas.Count; i++)
+        for (int i = 0; i < oldStates.Count; i++)
         {
-            poolFemaleState[i] = tempDatas[i];
+            poolFemaleState[i] = oldStates[i];
         }
     }
 
     private int GetIdlePoolFemale()
     {
-        List<int> indexArray = new List<int>();
+        List<int> idleIndexes = new List<int>();
         for (int i = 0; i < poolFemaleState.Count; i++)
         {
             if (!poolFemaleState[i])
             {
-                indexArray.Add(i);
+                idleIndexes.Add(i);
             }
         }
-        if (indexArray.Count > 0)
+        if (idleIndexes.Count > 0)
         {
-            return indexArray[UnityEngine.Random.Range(0, indexArray.Count)];
+            return idleIndexes[UnityEngine.Random.Range(0, idleIndexes.Count)];
         }
         else
         {
@@ -1292,7 +1292,7 @@ public class EnvironmentManager : MonoBehaviour
 
     private void ReInitSaunaState()
     {
-        List<bool> tempDatas = new List<bool>(saunaState.ToArray());
+        List<bool> oldStates = new List<bool>(saunaState.ToArray());
         saunaState = new List<bool>();
         foreach (Transform item in saunaArea)
         {
@@ -1301,25 +1301,25 @@ public class EnvironmentManager : MonoBehaviour
                 saunaState.Add(false);
             }
         }
-        for (int i = 0; i < tempDatas.Count; i++)
+        for (int i = 0; i < oldStates.Count; i++)
         {
-            saunaState[i] = tempDatas[i];
+            saunaState[i] = oldStates[i];
         }
     }
 
     private int GetIdleSauna()
     {
-        List<int> indexArray = new List<int>();
+        List<int> idleIndexes = new List<int>();
         for (int i = 0; i < saunaState.Count; i++)
         {
             if (!saunaState[i])
             {
-                indexArray.Add(i);
+                idleIndexes.Add(i);
             }
         }
-        if (indexArray.Count > 0)
+        if (idleIndexes.Count > 0)
         {
-            return indexArray[UnityEngine.Random.Range(0, indexArray.Count)];
+            return idleIndexes[UnityEngine.Random.Range(0, idleIndexes.Count)];
         }
         else
         {
@@ -1395,7 +1395,7 @@ public class EnvironmentManager : MonoBehaviour
 
     private void ReInitSaunaFemaleState()
     {
-        List<bool> tempDatas = new List<bool>(saunaFemaleState.ToArray());
+        List<bool> oldStates = new List<bool>(saunaFemaleState.ToArray());
         saunaFemaleState = new List<bool>();
         foreach (Transform item in saunaFemaleArea)
         {
@@ -1404,25 +1404,25 @@ public class EnvironmentManager : MonoBehaviour
                 saunaFemaleState.Add(false);
             }
         }
-        for (int i = 0; i < tempDatas.Count; i++)
+        for (int i = 0; i < oldStates.Count; i++)
         {
-            saunaFemaleState[i] = tempDatas[i];
+            saunaFemaleState[i] = oldStates[i];
         }
     }
 
     private int GetIdleSaunaFemale()
     {
-        List<int> indexArray = new List<int>();
+        List<int> idleIndexes = new List<int>();
         for (int i = 0; i < saunaFemaleState.Count; i++)
         {
             if (!saunaFemaleState[i])
             {
-                indexArray.Add(i);
+                idleIndexes.Add(i);
             }
         }
-        if (indexArray.Count > 0)
+        if (idleIndexes.Count > 0)
         {
-            return indexArray[UnityEngine.Random.Range(0, indexArray.Count)];
+            return idleIndexes[UnityEngine.Random.Range(0, idleIndexes.Count)];
         }
         else
         {
@@ -1497,7 +1497,7 @@ public class EnvironmentManager : MonoBehaviour
 
     private void ReInitRubState()
     {
-        List<bool> tempDatas = new List<bool>(rubState.ToArray());
+        List<bool> oldStates = new List<bool>(rubState.ToArray());
         rubState = new List<bool>();
         foreach (Transform item in rubArea)
         {
@@ -1506,25 +1506,25 @@ public class EnvironmentManager : MonoBehaviour
                 rubState.Add(false);
             }
         }
-        for (int i = 0; i < tempDatas.Count; i++)
+        for (int i = 0; i < oldStates.Count; i++)
         {
-            rubState[i] = tempDatas[i];
+            rubState[i] = oldStates[i];
         }
     }
 
     private int GetIdleRub()
     {
-        List<int> indexArray = new List<int>();
+        List<int> idleIndexes = new List<int>();
         for (int i = 0; i < rubState.Count; i++)
         {
             if (!rubState[i])
             {
-                indexArray.Add(i);
+                idleIndexes.Add(i);
             }
         }
-        if (indexArray.Count > 0)
+        if (idleIndexes.Count > 0)
         {
-            return indexArray[UnityEngine.Random.Range(0, indexArray.Count)];
+            return idleIndexes[UnityEngine.Random.Range(0, idleIndexes.Count)];
         }
         else
         {
@@ -1600,7 +1600,7 @@ public class EnvironmentManager : MonoBehaviour
 
     private void ReInitRubFemaleState()
     {
-        List<bool> tempDatas = new List<bool>(rubFemaleState.ToArray());
+        List<bool> oldStates = new List<bool>(rubFemaleState.ToArray());
         rubFemaleState = new List<bool>();
         foreach (Transform item in rubFemaleArea)
         {
@@ -1609,25 +1609,25 @@ public class EnvironmentManager : MonoBehaviour
                 rubFemaleState.Add(false);
             }
         }
-        for (int i = 0; i < tempDatas.Count; i++)
+        for (int i = 0; i < oldStates.Count; i++)
         {
-            rubFemaleState[i] = tempDatas[i];
+            rubFemaleState[i] = oldStates[i];
         }
     }
 
     private int GetIdleRubFemale()
     {
-        List<int> indexArray = new List<int>();
+        List<int> idleIndexes = new List<int>();
         for (int i = 0; i < rubFemaleState.Count; i++)
         {
             if (!rubFemaleState[i])
             {
-                indexArray.Add(i);
+                idleIndexes.Add(i);
             }
         }
-        if (indexArray.Count > 0)
+        if (idleIndexes.Count > 0)
         {
-            return indexArray[UnityEngine.Random.Range(0, indexArray.Count)];
+            return idleIndexes[UnityEngine.Random.Range(0, idleIndexes.Count)];
         }
         else
         {
@@ -1701,7 +1701,7 @@ public class EnvironmentManager : MonoBehaviour
 
     private void ReInitBuffetState()
     {
-        List<bool> tempDatas = new List<bool>(buffetState.ToArray());
+        List<bool> oldStates = new List<bool>(buffetState.ToArray());
         buffetState = new List<bool>();
         foreach (Transform item in buffetArea)
         {
@@ -1710,25 +1710,25 @@ public class EnvironmentManager : MonoBehaviour
                 buffetState.Add(false);
             }
         }
-        for (int i = 0; i < tempDatas.Count; i++)
+        for (int i = 0; i < oldStates.Count; i++)
         {
-            buffetState[i] = tempDatas[i];
+            buffetState[i] = oldStates[i];
         }
     }
 
     private int GetIdleBuffet()
     {
-        List<int> indexArray = new List<int>();
+        List<int> idleIndexes = new List<int>();
         for (int i = 0; i < buffetState.Count; i++)
         {
             if (!buffetState[i])
             {
-                indexArray.Add(i);
+                idleIndexes.Add(i);
             }
         }
-        if (indexArray.Count > 0)
+        if (idleIndexes.Count > 0)
         {
-            return indexArray[UnityEngine.Random.Range(0, indexArray.Count)];
+            return idleIndexes[UnityEngine.Random.Range(0, idleIndexes.Count)];
         }
         else
         {
@@ -1804,7 +1804,7 @@ public class EnvironmentManager : MonoBehaviour
 
     private void ReInitSweatingState()
     {
-        List<bool> tempDatas = new List<bool>(sweatingState.ToArray());
+        List<bool> oldStates = new List<bool>(sweatingState.ToArray());
         sweatingState = new List<bool>();
         foreach (Transform item in sweatingArea)
         {
@@ -1813,25 +1813,25 @@ public class EnvironmentManager : MonoBehaviour
                 sweatingState.Add(false);
             }
         }
-        for (int i = 0; i < tempDatas.Count; i++)
+        for (int i = 0; i < oldStates.Count; i++)
         {
-            sweatingState[i] = tempDatas[i];
+            sweatingState[i] = oldStates[i];
         }
     }
 
     private int GetIdleSweating()
     {
-        List<int> indexArray = new List<int>();
+        List<int> idleIndexes = new List<int>();
         for (int i = 0; i < sweatingState.Count; i++)
         {
             if (!sweatingState[i])
             {
-                indexArray.Add(i);
+                idleIndexes.Add(i);
             }
         }
-        if (indexArray.Count > 0)
+        if (idleIndexes.Count > 0)
         {
-            return indexArray[UnityEngine.Random.Range(0, indexArray.Count)];
+            return idleIndexes[UnityEngine.Random.Range(0, idleIndexes.Count)];
         }
         else
         {
@@ -1907,7 +1907,7 @@ public class EnvironmentManager : MonoBehaviour
 
     private void ReInitSpaState()
     {
-        List<bool> tempDatas = new List<bool>(spaState.ToArray());
+        List<bool> oldStates = new List<bool>(spaState.ToArray());
         spaState = new List<bool>();
         foreach (Transform item in spaArea)
         {
@@ -1916,25 +1916,25 @@ public class EnvironmentManager : MonoBehaviour
                 spaState.Add(false);
             }
         }
-        for (int i = 0; i < tempDatas.Count; i++)
+        for (int i = 0; i < oldStates.Count; i++)
         {
-            spaState[i] = tempDatas[i];
+            spaState[i] = oldStates[i];
         }
     }
 
     private int GetIdleSpa()
     {
-        List<int> indexArray = new List<int>();
+        List<int> idleIndexes = new List<int>();
         for (int i = 0; i < spaState.Count; i++)
         {
             if (!spaState[i])
             {
-                indexArray.Add(i);
+                idleIndexes.Add(i);
             }
         }
-        if (indexArray.Count > 0)
+        if (idleIndexes.Count > 0)
         {
-            return indexArray[UnityEngine.Random.Range(0, indexArray.Count)];
+            return idleIndexes[UnityEngine.Random.Range(0, idleIndexes.Count)];
         }
         else
         {
@@ -2009,7 +2009,7 @@ public class EnvironmentManager : MonoBehaviour
 
     private void ReInitCinemaState()
     {
-        List<bool> tempDatas = new List<bool>(cinemaState.ToArray());
+        List<bool> oldStates = new List<bool>(cinemaState.ToArray());
         cinemaState = new List<bool>();
         foreach (Transform item in cinemaArea)
         {
@@ -2018,25 +2018,25 @@ public class EnvironmentManager : MonoBehaviour
                 cinemaState.Add(false);
             }
         }
-        for (int i = 0; i < tempDatas.Count; i++)
+        for (int i = 0; i < oldStates.Count; i++)
         {
-            cinemaState[i] = tempDatas[i];
+            cinemaState[i] = oldStates[i];
         }
     }
 
     private int GetIdleCinema()
     {
-        List<int> indexArray = new List<int>();
+        List<int> idleIndexes = new List<int>();
         for (int i = 0; i < cinemaState.Count; i++)
         {
             if (!cinemaState[i])
             {
-                indexArray.Add(i);
+                idleIndexes.Add(i);
             }
         }
-        if (indexArray.Count > 0)
+        if (idleIndexes.Count > 0)
         {
-            return indexArray[UnityEngine.Random.Range(0, indexArray.Count)];
+            return idleIndexes[UnityEngine.Random.Range(0, idleIndexes.Count)];
         }
         else
         {
@@ -2112,7 +2112,7 @@ public class EnvironmentManager : MonoBehaviour
 
     private void ReInitChessState()
     {
-        List<bool> tempDatas = new List<bool>(chessState.ToArray());
+        List<bool> oldStates = new List<bool>(chessState.ToArray());
         chessState = new List<bool>();
         foreach (Transform item in chessArea)
         {
@@ -2121,25 +2121,25 @@ public class EnvironmentManager : MonoBehaviour
                 chessState.Add(false);
             }
         }
-        for (int i = 0; i < tempDatas.Count; i++)
+        for (int i = 0; i < oldStates.Count; i++)
         {
-            chessState[i] = tempDatas[i];
+            chessState[i] = oldStates[i];
         }
     }
 
     private int GetIdleChess()
     {
-        List<int> indexArray = new List<int>();
+        List<int> idleIndexes = new List<int>();
         for (int i = 0; i < chessState.Count; i++)
         {
             if (!chessState[i])
             {
-                indexArray.Add(i);
+                idleIndexes.Add(i);
             }
         }
-        if (indexArray.Count > 0)
+        if (idleIndexes.Count > 0)
         {
-            return indexArray[UnityEngine.Random.Range(0, indexArray.Count)];
+            return idleIndexes[UnityEngine.Random.Range(0, idleIndexes.Count)];
         }
         else
         {
