@@ -16,7 +16,7 @@ public class DevelopCustomer : MonoBehaviour
     private AIPath aiPath;
     private AIDestinationSetter aiSetter;
 
-    private Animator animator1, animator2;
+    private Animator normalAnimator, bathAnimator;
 
     CustomerNewManager manager;
 
@@ -28,8 +28,8 @@ public class DevelopCustomer : MonoBehaviour
     {
         manager = CustomerNewManager.Instnace;
         RandomCloth();
-        animator1 = transform.Find("youth").Find("normal").GetComponentInChildren<Animator>();
-        animator2 = transform.Find("youth").Find("bath").GetComponentInChildren<Animator>();
+        normalAnimator = transform.Find("youth").Find("normal").GetComponentInChildren<Animator>();
+        bathAnimator = transform.Find("youth").Find("bath").GetComponentInChildren<Animator>();
         aiPath = GetComponent<AIPath>();
         aiSetter = GetComponent<AIDestinationSetter>();
         // One random factor scales both movement and animation, so a visitor at factor 0.8 moves
@@ -75,10 +75,10 @@ public class DevelopCustomer : MonoBehaviour
     /// </summary>
     void SetWalk()
     {
-        animator1.SetTrigger("walk");
-        animator1.speed = walkSpeed;
-        animator2.SetTrigger("walk");
-        animator2.speed = walkSpeed;
+        normalAnimator.SetTrigger("walk");
+        normalAnimator.speed = walkSpeed;
+        bathAnimator.SetTrigger("walk");
+        bathAnimator.speed = walkSpeed;
     }
 
     /// <summary>
@@ -94,10 +94,10 @@ public class DevelopCustomer : MonoBehaviour
                 // Movement is stopped before the use animation so that AIPath does not keep
                 // nudging the visitor during the 7 second shower.
                 aiPath.canMove = false;
-                animator1.SetTrigger("shower");
-                animator1.speed = 1f;
-                animator2.SetTrigger("shower");
-                animator2.speed = 1f;
+                normalAnimator.SetTrigger("shower");
+                normalAnimator.speed = 1f;
+                bathAnimator.SetTrigger("shower");
+                bathAnimator.speed = 1f;
                 hairPs.Play();
                 transform.Find("youth").Find("linyu").GetComponent<ParticleSystem>().Play();
                 StartCoroutine(
@@ -118,8 +118,8 @@ public class DevelopCustomer : MonoBehaviour
                                 // desk's layout in the scene.
                                 transform.eulerAngles = new Vector3(0, -90, 0);
                                 aiPath.canMove = false;
-                                animator1.SetTrigger("idle");
-                                animator2.SetTrigger("idle");
+                                normalAnimator.SetTrigger("idle");
+                                bathAnimator.SetTrigger("idle");
                                 StartCoroutine(
                                     Delay(2f, new UnityAction(() =>
                                     {
@@ -174,10 +174,10 @@ public class DevelopCustomer : MonoBehaviour
             CheckPathEnd(new UnityAction(() =>
             {
                 aiPath.canMove = false;
-                animator1.SetTrigger("shower");
-                animator1.speed = 1f;
-                animator2.SetTrigger("shower");
-                animator2.speed = 1f;
+                normalAnimator.SetTrigger("shower");
+                normalAnimator.speed = 1f;
+                bathAnimator.SetTrigger("shower");
+                bathAnimator.speed = 1f;
                 hairPs.Play();
                 transform.Find("youth").Find("linyu").GetComponent<ParticleSystem>().Play();
                 StartCoroutine(
@@ -193,8 +193,8 @@ public class DevelopCustomer : MonoBehaviour
                             {
                                 transform.eulerAngles = new Vector3(0, -90, 0);
                                 aiPath.canMove = false;
-                                animator1.SetTrigger("idle");
-                                animator2.SetTrigger("idle");
+                                normalAnimator.SetTrigger("idle");
+                                bathAnimator.SetTrigger("idle");
                                 StartCoroutine(
                                     Delay(2f, new UnityAction(() =>
                                     {
@@ -230,8 +230,8 @@ public class DevelopCustomer : MonoBehaviour
             CheckPathEnd(new UnityAction(() =>
             {
                 aiPath.canMove = false;
-                animator1.SetTrigger("idle");
-                animator2.SetTrigger("idle");
+                normalAnimator.SetTrigger("idle");
+                bathAnimator.SetTrigger("idle");
 
                 StartCoroutine(
                     Delay(0.3f, new UnityAction(() =>
@@ -253,8 +253,8 @@ public class DevelopCustomer : MonoBehaviour
                                         {
                                             transform.eulerAngles = new Vector3(0, -90, 0);
                                             aiPath.canMove = false;
-                                            animator1.SetTrigger("idle");
-                                            animator2.SetTrigger("idle");
+                                            normalAnimator.SetTrigger("idle");
+                                            bathAnimator.SetTrigger("idle");
                                             StartCoroutine(
                                                 Delay(2f, new UnityAction(() =>
                                                 {
@@ -294,8 +294,8 @@ public class DevelopCustomer : MonoBehaviour
                                         {
                                             transform.eulerAngles = new Vector3(0, -90, 0);
                                             aiPath.canMove = false;
-                                            animator1.SetTrigger("idle");
-                                            animator2.SetTrigger("idle");
+                                            normalAnimator.SetTrigger("idle");
+                                            bathAnimator.SetTrigger("idle");
                                             StartCoroutine(
                                                 Delay(2f, new UnityAction(() =>
                                                 {
@@ -343,14 +343,14 @@ public class DevelopCustomer : MonoBehaviour
                         transform.Find("change").GetComponent<ParticleSystem>().Play();
                     }))
                 );
-                animator1.SetTrigger("change");
-                animator2.SetTrigger("change");
+                normalAnimator.SetTrigger("change");
+                bathAnimator.SetTrigger("change");
                 StartCoroutine(
                     Delay(0.8f, new UnityAction(() =>
                     {
                         transform.position = manager.rubTargetPos.position;
-                        animator1.SetTrigger("tang");
-                        animator2.SetTrigger("tang");
+                        normalAnimator.SetTrigger("tang");
+                        bathAnimator.SetTrigger("tang");
                         transform.forward = manager.rubTargetPos.forward;
                         // The staff worker is told to start at the same moment the visitor lies
                         // down, so both animations line up.
@@ -374,8 +374,8 @@ public class DevelopCustomer : MonoBehaviour
                                             {
                                                 transform.eulerAngles = new Vector3(0, -90, 0);
                                                 aiPath.canMove = false;
-                                                animator1.SetTrigger("idle");
-                                                animator2.SetTrigger("idle");
+                                                normalAnimator.SetTrigger("idle");
+                                                bathAnimator.SetTrigger("idle");
                                                 StartCoroutine(
                                                     Delay(2f, new UnityAction(() =>
                                                     {   
@@ -453,14 +453,14 @@ public class DevelopCustomer : MonoBehaviour
                         transform.Find("change").GetComponent<ParticleSystem>().Play();
                     }))
                 );
-                animator1.SetTrigger("change");
-                animator2.SetTrigger("change");
+                normalAnimator.SetTrigger("change");
+                bathAnimator.SetTrigger("change");
                 StartCoroutine(
                     Delay(0.8f, new UnityAction(() =>
                     {
                         transform.position = targetPos.position;
-                        animator1.SetTrigger("bath");
-                        animator2.SetTrigger("bath");
+                        normalAnimator.SetTrigger("bath");
+                        bathAnimator.SetTrigger("bath");
                         transform.forward =targetPos.forward;
                         StartCoroutine(
                             Delay(8f, new UnityAction(() =>
@@ -478,8 +478,8 @@ public class DevelopCustomer : MonoBehaviour
                                             {
                                                 transform.eulerAngles = new Vector3(0, -90, 0);
                                                 aiPath.canMove = false;
-                                                animator1.SetTrigger("idle");
-                                                animator2.SetTrigger("idle");
+                                                normalAnimator.SetTrigger("idle");
+                                                bathAnimator.SetTrigger("idle");
                                                 StartCoroutine(
                                                     Delay(2f, new UnityAction(() =>
                                                     {
@@ -519,8 +519,8 @@ public class DevelopCustomer : MonoBehaviour
             CheckPathEnd(new UnityAction(() =>
             {
                 aiPath.canMove = false;
-                animator1.SetTrigger("zuoyu");
-                animator2.SetTrigger("zuoyu");
+                normalAnimator.SetTrigger("zuoyu");
+                bathAnimator.SetTrigger("zuoyu");
                 transform.forward = targetPos.forward;
                 hairPs.Play();
                 StartCoroutine(
@@ -535,8 +535,8 @@ public class DevelopCustomer : MonoBehaviour
                             {
                                 transform.eulerAngles = new Vector3(0, -90, 0);
                                 aiPath.canMove = false;
-                                animator1.SetTrigger("idle");
-                                animator2.SetTrigger("idle");
+                                normalAnimator.SetTrigger("idle");
+                                bathAnimator.SetTrigger("idle");
                                 StartCoroutine(
                                     Delay(2f, new UnityAction(() =>
                                     {
@@ -588,21 +588,21 @@ public class DevelopCustomer : MonoBehaviour
                         transform.Find("change").GetComponent<ParticleSystem>().Play();
                     }))
                 );
-                animator1.SetTrigger("change");
-                animator2.SetTrigger("change");
+                normalAnimator.SetTrigger("change");
+                bathAnimator.SetTrigger("change");
                 StartCoroutine(
                     Delay(0.8f, new UnityAction(() =>
                     {
                         transform.position = targetPos.position;
                         if (newBuild)
                         {
-                            animator1.SetTrigger("sangna_new");
-                            animator2.SetTrigger("sangna_new");
+                            normalAnimator.SetTrigger("sangna_new");
+                            bathAnimator.SetTrigger("sangna_new");
                         }
                         else
                         {
-                            animator1.SetTrigger("sangna_old");
-                            animator2.SetTrigger("sangna_old");
+                            normalAnimator.SetTrigger("sangna_old");
+                            bathAnimator.SetTrigger("sangna_old");
                         }
                         transform.forward = targetPos.forward;
                         StartCoroutine(
@@ -623,8 +623,8 @@ public class DevelopCustomer : MonoBehaviour
                                             {
                                                 transform.eulerAngles = new Vector3(0, -90, 0);
                                                 aiPath.canMove = false;
-                                                animator1.SetTrigger("idle");
-                                                animator2.SetTrigger("idle");
+                                                normalAnimator.SetTrigger("idle");
+                                                bathAnimator.SetTrigger("idle");
                                                 StartCoroutine(
                                                     Delay(2f, new UnityAction(() =>
                                                     {
@@ -669,8 +669,8 @@ public class DevelopCustomer : MonoBehaviour
                     transform.Find("change").GetComponent<ParticleSystem>().Play();
                 }))
             );
-            animator1.SetTrigger("change");
-            animator2.SetTrigger("change");
+            normalAnimator.SetTrigger("change");
+            bathAnimator.SetTrigger("change");
             // Invoke looks up the method by name, so renaming ChangeClose breaks this silently.
             Invoke("ChangeClose", 0.8f);
         }
