@@ -15,7 +15,7 @@ public class CuppingController : MonoBehaviour
     /// Holds the ground hit point under the cup taken when it reaches the target; drag height is
     /// measured relative to it, and GetDownPoint falls back to it when the ray misses.
     /// </summary>
-    private Vector3 initPosY;
+    private Vector3 initDownPoint;
     private Transform targetPos;
     private bool ringFinish;
     private bool selfFinish;
@@ -45,7 +45,7 @@ public class CuppingController : MonoBehaviour
         transform.DOLocalMove(targetPos.localPosition, 0.5f);
         transform.DOLocalRotate(targetPos.localEulerAngles, 0.5f).OnComplete(() =>
         {
-            initPosY = GetDownPoint();
+            initDownPoint = GetDownPoint();
             StartCoroutine("CuppingMove");
             // mouseDownFinish is set only after the cup arrives, so triggers hit during the
             // approach are ignored.
@@ -294,7 +294,7 @@ public class CuppingController : MonoBehaviour
                 Vector3 pos = transPos + new Vector3(dragOffset.x * (750f / Screen.width), 0, dragOffset.y * (1334f / Screen.height));
                 // Height follows the ground under the cup, offset from its height at arrival, so
                 // the cup tracks the curve of the body.
-                Vector3 yOffset = GetDownPoint() - initPosY;
+                Vector3 yOffset = GetDownPoint() - initDownPoint;
                 transform.position = new Vector3(Mathf.Clamp(pos.x, boundLeft.x, boundRight.x), targetPos.position.y + yOffset.y, Mathf.Clamp(pos.z, boundDown.z, boundUp.z));
             }
             yield return null;
@@ -311,7 +311,7 @@ public class CuppingController : MonoBehaviour
         }
         else
         {
-            return initPosY;
+            return initDownPoint;
         }
     }
 
@@ -325,7 +325,7 @@ public class CuppingController : MonoBehaviour
         else
         {
             // On a miss this returns a position rather than a normal.
-            return initPosY;
+            return initDownPoint;
         }
     }
 }

@@ -7,7 +7,7 @@ using MoreMountains.NiceVibrations;
 
 public class GuashaController : MonoBehaviour
 {
-    private Vector3 initPosY;
+    private Vector3 initDownPoint;
 
     private Vector3 transInitPos;
 
@@ -20,8 +20,8 @@ public class GuashaController : MonoBehaviour
     public void Enter()
 	{
         // The height of the surface under the tool at entry, taken on layer 16. If nothing is hit,
-        // it returns the uninitialised initPosY, which is zero.
-        initPosY = GetDownPoint();
+        // it returns the uninitialised initDownPoint, which is zero.
+        initDownPoint = GetDownPoint();
         transInitPos = transform.position;
         StartCoroutine("GuashaMove");
 
@@ -105,7 +105,7 @@ public class GuashaController : MonoBehaviour
                 // more slowly; the 750 and 1334 factors normalise to that reference resolution.
                 dragOffset = (Input.mousePosition - downPos) * 0.001f * 0.35f / zuli;
                 var dragPos = transPos + new Vector3(dragOffset.x * (750f / Screen.width), 0, dragOffset.y * (1334f / Screen.height));
-                var heightOffset = GetDownPoint() - initPosY;
+                var heightOffset = GetDownPoint() - initDownPoint;
 
 
                 var mousePos = Input.mousePosition;
@@ -199,7 +199,7 @@ public class GuashaController : MonoBehaviour
                     }
                 }
                 // If the ray misses, up is set to zero.
-                transform.up = GetDownAngel();
+                transform.up = GetDownNormal();
             }
 
             if (Input.GetMouseButtonUp(0))
@@ -291,11 +291,11 @@ public class GuashaController : MonoBehaviour
         }
         else
         {
-            return initPosY;
+            return initDownPoint;
         }
     }
 
-    private Vector3 GetDownAngel()
+    private Vector3 GetDownNormal()
     {
         Ray ray = new Ray(transform.position + Vector3.up * 10f, Vector3.down);
         RaycastHit hit;

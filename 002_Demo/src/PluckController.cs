@@ -11,7 +11,7 @@ using UnityEngine.UI;
 /// </summary>
 public class PluckController : MonoBehaviour
 {
-    private Vector3 initPosY;
+    private Vector3 initDownPoint;
     private Vector3 transInitPos;
     private Vector3 targetPos;
     private Vector3 birthPos;
@@ -21,7 +21,7 @@ public class PluckController : MonoBehaviour
     {
         // This baseline height is taken when the tool is at its start position. Later frames add
         // the change in surface height to the tool's start y.
-        initPosY = GetDownPoint();
+        initDownPoint = GetDownPoint();
         transInitPos = transform.position;
         targetPos = transform.parent.Find("initPos").position;
         birthPos = transform.parent.Find("birthPos").position;
@@ -71,12 +71,12 @@ public class PluckController : MonoBehaviour
                 Vector3 realDir = new Vector3(dir.x * (750.0f / Screen.width), 0, dir.y * (1334.0f / Screen.height));
 
                 Vector3 tempPos = transPos + realDir;
-                Vector3 heightDir = GetDownPoint() - initPosY;
+                Vector3 heightDir = GetDownPoint() - initDownPoint;
                 // X and z are clamped to the bound markers, and y follows the surface under the
                 // tool.
                 transform.position = new Vector3(Mathf.Clamp(tempPos.x, boundLeft.x, boundRight.x), transInitPos.y + heightDir.y, Mathf.Clamp(tempPos.z, boundDown.z, boundUp.z));
                 // Without a hit, up is set to the zero vector.
-                transform.up = GetDownAngel();
+                transform.up = GetDownNormal();
 
                 MainManager.PluckInstance.CheckStep1Progress();
 
@@ -125,10 +125,10 @@ public class PluckController : MonoBehaviour
         {
             return hit.point;
         }
-        return initPosY;
+        return initDownPoint;
     }
 
-    private Vector3 GetDownAngel()
+    private Vector3 GetDownNormal()
     {
         RaycastHit hit;
         if (Physics.Raycast(new Ray(transform.position + Vector3.up * 10, Vector3.down), out hit, 100, 131072))

@@ -231,7 +231,7 @@ public class PluckManager : MonoBehaviour
             var trans = Instantiate(hairGo, hairParent).transform;
             trans.position = point;
             // Points each hair along the surface normal of layer 17 below it.
-            trans.up = GetDownAngel(pos);
+            trans.up = GetDownNormal(pos);
             trans.Find("1").Find("1").Find("m").localEulerAngles = new Vector3(-90, 0, Random.Range(0, 360));
 
             // Each hair sways endlessly with a random delay up to 0.5 s so they don't move in
@@ -334,7 +334,7 @@ public class PluckManager : MonoBehaviour
                 trans.position = GetDownPointHair(trans);
                 // Casts along the hair's own up axis, so the normal follows the turned surface
                 // rather than the world vertical.
-                trans.up = GetDownAngelHair(trans);
+                trans.up = GetDownNormalHair(trans);
             }
 
             yield return null;
@@ -345,12 +345,12 @@ public class PluckManager : MonoBehaviour
     {
         if (Physics.Raycast(new Ray(pos + Vector3.up * 10, Vector3.down), out var hit, 100, 1 << 17)) return hit.point;
 
-        // A miss returns the world origin, not a failure value; the same holds for GetDownAngel
+        // A miss returns the world origin, not a failure value; the same holds for GetDownNormal
         // below, while the hair helpers keep the hair's own position and up.
         return Vector3.zero;
     }
 
-    private Vector3 GetDownAngel(Vector3 pos)
+    private Vector3 GetDownNormal(Vector3 pos)
     {
         if (Physics.Raycast(new Ray(pos + Vector3.up * 10, Vector3.down), out var hit, 100, 1 << 17))
             return hit.normal;
@@ -370,7 +370,7 @@ public class PluckManager : MonoBehaviour
         return false;
     }
 
-    private Vector3 GetDownAngelHair(Transform hair)
+    private Vector3 GetDownNormalHair(Transform hair)
     {
         if (Physics.Raycast(new Ray(hair.position + hair.up * 10, -hair.up), out var hit, 100, 1 << 17))
             return hit.normal;

@@ -14,7 +14,7 @@ public class WineHandController : MonoBehaviour
 {
 	Transform leftHand;
 	Transform rightHand;
-	Vector3 initPosY;
+	Vector3 initDownPoint;
 	Vector3 transInitPos;
 
 	public GameObject fx;
@@ -32,9 +32,9 @@ public class WineHandController : MonoBehaviour
 	{
 		leftHand = transform.Find("left");
 		rightHand = transform.Find("right");
-		// Taken while initPosY is still zero, so if the ray misses here the height baseline stays
+		// Taken while initDownPoint is still zero, so if the ray misses here the height baseline stays
 		// at the zero vector.
-		initPosY = GetDownPoint();
+		initDownPoint = GetDownPoint();
 
 		transInitPos = transform.position;
 
@@ -117,7 +117,7 @@ public class WineHandController : MonoBehaviour
 
 				// The height follows the surface under the hands, measured against the first
 				// sample.
-				Vector3 addPosY = GetDownPoint() - initPosY;
+				Vector3 addPosY = GetDownPoint() - initDownPoint;
 
 				transform.position = new Vector3(Mathf.Clamp(transTargetPos.x, boundLeft.x, boundRight.x), transInitPos.y + addPosY.y, Mathf.Clamp(transTargetPos.z, boundDown.z, boundUp.z));
 
@@ -265,7 +265,7 @@ public class WineHandController : MonoBehaviour
 
 	/// <summary>
 	/// Casts 10 units above the hands, straight down for up to 100 units, against layer 15 only. A
-	/// miss returns initPosY, which leaves a zero height offset.
+	/// miss returns initDownPoint, which leaves a zero height offset.
 	/// </summary>
 	Vector3 GetDownPoint()
 	{
@@ -279,7 +279,7 @@ public class WineHandController : MonoBehaviour
 		}
 		else
 		{
-			return initPosY;
+			return initDownPoint;
 		}
 	}
 

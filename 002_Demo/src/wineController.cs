@@ -11,7 +11,7 @@ using UnityEngine.Events;
 public class WineController : MonoBehaviour
 {
     // 酒倒的起始垂直高度
-    private Vector3 initPosY;
+    private Vector3 initDownPoint;
 
     // 起始水平位置
     private Vector3 transInitPos;
@@ -21,9 +21,9 @@ public class WineController : MonoBehaviour
 
     void Awake()
     {
-        // If this first ray misses, initPosY stays Vector3.zero; later misses return initPosY,
+        // If this first ray misses, initDownPoint stays Vector3.zero; later misses return initDownPoint,
         // which gives no height change.
-        initPosY = GetDownPoint();
+        initDownPoint = GetDownPoint();
         transInitPos = transform.position;
     }
 
@@ -76,7 +76,7 @@ public class WineController : MonoBehaviour
                                       offset.y * (1334f / Screen.height));
                 // Height follows the ground under the bottle relative to its start; x and z are
                 // clamped to the bath bounds.
-                Vector3 groundDelta = GetDownPoint() - initPosY;
+                Vector3 groundDelta = GetDownPoint() - initDownPoint;
                 transform.position = new Vector3(Mathf.Clamp(wineVec.x, boundLeft.x, boundRight.x),
                     transInitPos.y + groundDelta.y, Mathf.Clamp(wineVec.z, boundDown.z, boundUp.z));
                 milkBathManager.CheckStep1Progress();
@@ -126,7 +126,7 @@ public class WineController : MonoBehaviour
             return hit.point;
         }
 
-        return initPosY;
+        return initDownPoint;
     }
 
     /// <summary>
