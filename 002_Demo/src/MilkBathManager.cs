@@ -60,7 +60,7 @@ public class MilkBathManager : MonoBehaviour
 
     private Transform tempCucao;
 
-    private float maxRatioa = 0.0f;
+    private float startRatioA = 0.0f;
 
     private void Awake()
     {
@@ -211,7 +211,7 @@ public class MilkBathManager : MonoBehaviour
         }
         // Records the starting paint ratio as step 1's baseline, so it must run before any
         // progress check; the hands record step 2's as they come in.
-        SetMaxRatioa();
+        SetStartRatioA();
         MainManager.Instance.ShowSlider("null");
         gameObject.SetActive(true);
         wineController.Enter();
@@ -241,7 +241,7 @@ public class MilkBathManager : MonoBehaviour
 
     public void GuidePlay()
     {
-        SetMaxRatioa();
+        SetStartRatioA();
         gameObject.SetActive(true);
         wineController.Enter();
         ShowGuide(1);
@@ -293,7 +293,7 @@ public class MilkBathManager : MonoBehaviour
         // Maps the ratio from baseline to target onto 0..1. For example, with a baseline of 0, a
         // target of 0.255 and a current value of 0.1275, this gives 0.5. A target equal to the
         // baseline divides by zero.
-        float p = 1 - (min - current) / (min - maxRatioa);
+        float p = 1 - (min - current) / (min - startRatioA);
         if(isMilk == true)
         {
             UpdateFillMilk(p);
@@ -304,9 +304,9 @@ public class MilkBathManager : MonoBehaviour
         }
     }
 
-    public void SetMaxRatioa()
+    public void SetStartRatioA()
     {
-        maxRatioa = personCounter.RatioA;
+        startRatioA = personCounter.RatioA;
     }
 
     /// <summary>
@@ -335,8 +335,8 @@ public class MilkBathManager : MonoBehaviour
             min = 0.033f;
         }
         
-        // For example, with maxRatioa at 0.2, min at 0.005 and current at 0.1025, p comes to 0.5.
-        float p = 1 - (current - min) / (maxRatioa - min);
+        // For example, with startRatioA at 0.2, min at 0.005 and current at 0.1025, p comes to 0.5.
+        float p = 1 - (current - min) / (startRatioA - min);
         if (current <= min)
         {
             // Coroutines started by name can only be stopped by name, which is why they are

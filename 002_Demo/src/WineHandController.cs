@@ -295,7 +295,7 @@ public class WineHandController : MonoBehaviour
 		rightHand.DOMove(manager.rightBirthPos.position, 1f).From().OnComplete(delegate
 		{
 			// The poured ratio is step 2's baseline before HandMove's first pass checks progress.
-			manager.SetMaxRatioa();
+			manager.SetStartRatioA();
 
 			StartCoroutine("HandMove");
 
