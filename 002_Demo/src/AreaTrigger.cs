@@ -58,7 +58,7 @@ public class AreaTrigger : MonoBehaviour
     }
 
     /// <summary>
-    /// Each Enter method passes the same index to ShowUpgadeUi and ChangeUpgradeArea. Clearing
+    /// Each Enter method passes the same index to ShowUpgradeUi and ChangeUpgradeArea. Clearing
     /// inViewCamera makes OnMouseUp ignore taps until the overview returns.
     /// </summary>
     public void EnterQiantai()
@@ -70,7 +70,7 @@ public class AreaTrigger : MonoBehaviour
         // outranks the rest after HideViewCamera.
         developManager.qiantaiCamera.Priority = 10;
 
-        developManager.ShowUpgadeUi(0);
+        developManager.ShowUpgradeUi(0);
         developManager.inViewCamera = false;
         developManager.ChangeUpgradeArea(0);
     }
@@ -82,7 +82,7 @@ public class AreaTrigger : MonoBehaviour
         developManager.HideViewCamera();
         developManager.linyuCamera.Priority = 10;
 
-        developManager.ShowUpgadeUi(1);
+        developManager.ShowUpgradeUi(1);
         developManager.inViewCamera = false;
         developManager.ChangeUpgradeArea(1);
     }
@@ -94,7 +94,7 @@ public class AreaTrigger : MonoBehaviour
         developManager.HideViewCamera();
         developManager.paozaoCamera.Priority = 10;
 
-        developManager.ShowUpgadeUi(2);
+        developManager.ShowUpgradeUi(2);
         developManager.inViewCamera = false;
         developManager.ChangeUpgradeArea(2);
     }
@@ -106,7 +106,7 @@ public class AreaTrigger : MonoBehaviour
         developManager.HideViewCamera();
         developManager.cuozaoCamera.Priority = 10;
 
-        developManager.ShowUpgadeUi(3);
+        developManager.ShowUpgradeUi(3);
         developManager.inViewCamera = false;
         developManager.ChangeUpgradeArea(3);
     }
@@ -118,7 +118,7 @@ public class AreaTrigger : MonoBehaviour
         developManager.HideViewCamera();
         developManager.zuoyuCamera.Priority = 10;
 
-        developManager.ShowUpgadeUi(4);
+        developManager.ShowUpgradeUi(4);
         developManager.inViewCamera = false;
         developManager.ChangeUpgradeArea(4);
     }
@@ -130,7 +130,7 @@ public class AreaTrigger : MonoBehaviour
         developManager.HideViewCamera();
         developManager.sangnaCamera.Priority = 10;
 
-        developManager.ShowUpgadeUi(5);
+        developManager.ShowUpgradeUi(5);
         developManager.inViewCamera = false;
         developManager.ChangeUpgradeArea(5);
     }

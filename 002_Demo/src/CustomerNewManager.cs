@@ -13,7 +13,7 @@ public class CustomerNewManager : MonoBehaviour
     /// <summary>
     /// The property name is spelled this way and callers depend on it.
     /// </summary>
-    public static CustomerNewManager Instnace => instance;
+    public static CustomerNewManager Instance => instance;
 
     public Transform[] aiTargetPos;
     public Transform[] bathOldPos;

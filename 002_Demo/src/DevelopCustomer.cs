@@ -26,7 +26,7 @@ public class DevelopCustomer : MonoBehaviour
 
     private void Awake()
     {
-        manager = CustomerNewManager.Instnace;
+        manager = CustomerNewManager.Instance;
         RandomCloth();
         normalAnimator = transform.Find("youth").Find("normal").GetComponentInChildren<Animator>();
         bathAnimator = transform.Find("youth").Find("bath").GetComponentInChildren<Animator>();

@@ -821,7 +821,7 @@ public class DevelopManager : MonoBehaviour
     {
         upgradeTrans.gameObject.SetActive(false);
         mainTrans.gameObject.SetActive(true);
-        // The area entered next raises it again in ShowUpgadeUi.
+        // The area entered next raises it again in ShowUpgradeUi.
         LevelData.Instance.inPopCount--;
         qiantaiCamera.Priority = 2;
         linyuCamera.Priority = 2;
@@ -854,7 +854,7 @@ public class DevelopManager : MonoBehaviour
     /// The page slides up 500 units over 0.5 s. The back button is locked for the 0.7 s camera
     /// blend.
     /// </summary>
-    public void ShowUpgadeUi(int areaIndex)
+    public void ShowUpgradeUi(int areaIndex)
     {
         LevelData.Instance.inPop = true;
         LevelData.Instance.inPopCount++;
@@ -905,7 +905,7 @@ public class DevelopManager : MonoBehaviour
             GuideManager.Instance.ShowBuildAdGuideStep5();
             
             
-            // Pairs with the inPopCount++ at the top of ShowUpgadeUi.
+            // Pairs with the inPopCount++ at the top of ShowUpgradeUi.
             LevelData.Instance.inPop = false;
             LevelData.Instance.inPopCount--;
         });

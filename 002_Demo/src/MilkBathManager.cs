@@ -280,12 +280,12 @@ public class MilkBathManager : MonoBehaviour
             min = 0.015f;
         }
 
-        // There is no latch, so every call at or above the target runs Exit and EnterStpe2 again.
+        // There is no latch, so every call at or above the target runs Exit and EnterStep2 again.
         if (current >= min)
         {
             wineController.Exit();
             step1fx.Play();
-            EnterStpe2();
+            EnterStep2();
 
             ShowGuide(2);
             HideAllFill();
@@ -416,7 +416,7 @@ public class MilkBathManager : MonoBehaviour
         }
     }
 
-    public void EnterStpe2()
+    public void EnterStep2()
     {
         step1.SetActive(false);
         step2.SetActive(true);

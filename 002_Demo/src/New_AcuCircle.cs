@@ -8,7 +8,7 @@ public class New_AcuCircle : MonoBehaviour
 
     public bool isDone { get; set; }
 
-    public void CtrCirCle(bool show)
+    public void CtrCircle(bool show)
     {
         transform.GetChild(0).gameObject.SetActive(show);
     }

@@ -34,7 +34,7 @@ public class New_AcuCtr
         // Only the first pin gets this z; the rest sit 0.005 back, so the active pin stands one
         // step ahead of the queue.
         ctr.pins[0].transform.position = new Vector3(-0.020f, -0.682f, 1.3685f);
-        points[0].CtrCirCle(true);
+        points[0].CtrCircle(true);
         return ctr;
     }
 
@@ -107,14 +107,14 @@ public class New_AcuCtr
     private void DropComplete()
     {
         points[0].isDone = true;
-        points[0].CtrCirCle(false);
+        points[0].CtrCircle(false);
         points.RemoveAt(0);
         pins.RemoveAt(0);
         for (int i = 0; i < pins.Count; i++)
         {
             if (i == 0)
             {
-                points[0].CtrCirCle(true);
+                points[0].CtrCircle(true);
             }
             int index = i;
             DoMoveToPos(pins[i].transform, ()=> canCtr = true, new Vector3(-0.01f * 2 - 0.01f * index, -0.682f, 1.3685f - 0.005f * (i==0 ? 0 : 1)));

@@ -49,12 +49,12 @@ public class New_CompleteUI : MonoBehaviour
 
         // The balance is shown before the award is added, so the counting animation can start from
         // the old value.
-        coinText.text = Utils.FormartNum(Global.ins.data.GetCoins());
+        coinText.text = Utils.FormatNum(Global.ins.data.GetCoins());
         
         int getCoin = Utils.LevelRewardCoin(Global.ins.data.GetLevel());
         Global.ins.data.AddCoins(getCoin);
         InfoText2.text = getCoin.ToString();
-        Coin_ADSBtnText.text = Utils.FormartNum(getCoin * 3);
+        Coin_ADSBtnText.text = Utils.FormatNum(getCoin * 3);
 
         // Progress is counted in steps of 5, so 5 means a full bar.
         int lastPro = 5;
@@ -253,9 +253,9 @@ public class New_CompleteUI : MonoBehaviour
         {
             recordTime += Time.deltaTime;
             shownCoins += delta;
-            coinText.text = Utils.FormartNum((int)shownCoins);
+            coinText.text = Utils.FormatNum((int)shownCoins);
             yield return new WaitForEndOfFrame();
         }
-        coinText.text = Utils.FormartNum(Global.ins.data.GetCoins());
+        coinText.text = Utils.FormatNum(Global.ins.data.GetCoins());
     }
 }

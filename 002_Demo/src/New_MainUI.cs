@@ -163,7 +163,7 @@ public class New_MainUI : MonoBehaviour
     /// </summary>
     public void FreshUI()
     {
-        coinText.text = Utils.FormartNum(Global.ins.data.GetCoins());
+        coinText.text = Utils.FormatNum(Global.ins.data.GetCoins());
 
         int areaIndex = Global.ins.data.CurAreaIndex;
         // Areas above 3 count as finished: the bar is full and the label reads MAX.

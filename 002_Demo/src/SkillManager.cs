@@ -761,7 +761,7 @@ public class SkillManager : MonoBehaviour
     /// Updates the countdown label on the cell. The advert button's timer is mirrored only for the
     /// currently selected skill.
     /// </summary>
-    public void UpdatRemainTimeText(int index)
+    public void UpdateRemainTimeText(int index)
     {
         Text remainTimeText= skillGrid.GetChild(index).Find("cd").Find("time").GetComponent<Text>();
         remainTimeText.text= TimeManager.Instance.FormatTime(SkillRemainTimeManager.Instance.GetRemainTime(index),3);

@@ -101,7 +101,7 @@ public class SkillRemainTimeManager : MonoBehaviour
                 toolRemainTime[i] = offlineRemainTime;
                 Coroutine coroutine = StartCoroutine(StartCd(j, () =>
                 {
-                    skillManager.UpdatRemainTimeText(j);
+                    skillManager.UpdateRemainTimeText(j);
                 }, () =>
                 {
                     skillManager.FinishRemainTime(j);
@@ -226,7 +226,7 @@ public class SkillRemainTimeManager : MonoBehaviour
     {
         Coroutine coroutine = StartCoroutine(StartCd(index, () =>
         {
-            skillManager.UpdatRemainTimeText(index);
+            skillManager.UpdateRemainTimeText(index);
         }, () =>
         {
             skillManager.FinishRemainTime(index);

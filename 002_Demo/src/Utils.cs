@@ -135,7 +135,7 @@ public static class Utils
     }
 
     //数字转字符串
-    public static string FormartNum(int value)
+    public static string FormatNum(int value)
     {
         if (value < 1000)
         {
