@@ -57,7 +57,7 @@ public class New_CompleteUI : MonoBehaviour
         Coin_ADSBtnText.text = Utils.FormatNum(getCoin * 3);
 
         // Progress is counted in steps of 5, so 5 means a full bar.
-        int lastPro = 5;
+        int lastPro = GameData.skinMaxPro;
         bool getNewSkin = false;
 
         if (!Global.ins.data.CheckGetAllSkin())
@@ -136,10 +136,10 @@ public class New_CompleteUI : MonoBehaviour
     /// </summary>
     private IEnumerator Ani(int lastSkinPro, bool getNewSkin)
     {
-        float ratio = lastSkinPro / 5f * 100;
+        float ratio = lastSkinPro / (float)GameData.skinMaxPro * 100;
         GiftBoxRatio.text = ((int)ratio) + "%";
         proMask.fillAmount = ratio / 100;
-        float targetValue = getNewSkin || lastSkinPro == 5 ? 100 : Global.ins.data.SkinPro / 5f * 100;
+        float targetValue = getNewSkin || lastSkinPro == GameData.skinMaxPro ? 100 : Global.ins.data.SkinPro / (float)GameData.skinMaxPro * 100;
         float shownValue = ratio;
         float time = 0;
 

@@ -1344,12 +1344,12 @@ public class ScratchManager : MonoBehaviour
                     clear.gameObject.SetActive(true);
                     select.gameObject.SetActive(false);
                     numberList.Add(index);
-                    string temp = "";
+                    string numbersText = "";
                     for (int k = 0; k < numberList.Count; k++)
                     {
-                        temp += numberList[k] + "  ";
+                        numbersText += numberList[k] + "  ";
                     }
-                    curNumber.text = temp;
+                    curNumber.text = numbersText;
                 });
                 clear.onClick.AddListener(() =>
                 {
@@ -1360,12 +1360,12 @@ public class ScratchManager : MonoBehaviour
                     select.gameObject.SetActive(true);
                     // Removes by value, because the pad's digit is its index.
                     numberList.Remove(index);
-                    string temp = "";
+                    string numbersText = "";
                     for (int k = 0; k < numberList.Count; k++)
                     {
-                        temp += numberList[k] + "  ";
+                        numbersText += numberList[k] + "  ";
                     }
-                    curNumber.text = temp;
+                    curNumber.text = numbersText;
                 });
             }
         };
@@ -1390,18 +1390,18 @@ public class ScratchManager : MonoBehaviour
             Destroy(AudioManager.Instance.PlayAudio("normalClick"), 5);
 
             numberList.Clear();
-            List<int> temp = new List<int>(GenerateLotteryNumber());
+            List<int> drawn = new List<int>(GenerateLotteryNumber());
             // Replaces the list object; the pad closures read the captured variable, so they see
             // the new list.
-            numberList = new List<int>(temp);
+            numberList = new List<int>(drawn);
             for (int i = 0; i < grid.childCount; i++)
             {
                 Transform pad = grid.GetChild(i);
-                bool v = temp.Contains(i);
-                pad.Find("select").gameObject.SetActive(!v);
-                pad.Find("clear").gameObject.SetActive(v);
+                bool picked = drawn.Contains(i);
+                pad.Find("select").gameObject.SetActive(!picked);
+                pad.Find("clear").gameObject.SetActive(picked);
             }
-            curNumber.text = temp[0] + "  " + temp[1] + "  " + temp[2] + "  " + temp[3] + "  " + temp[4];
+            curNumber.text = drawn[0] + "  " + drawn[1] + "  " + drawn[2] + "  " + drawn[3] + "  " + drawn[4];
         });
 
         int price = GetLotteryPrice();
