@@ -189,14 +189,14 @@ public class MudSphereController : MonoBehaviour
         {
             // Fill is the share of mud already removed; mud leaves mudParent when the trigger
             // re-parents it to the sphere.
-            var fill = 1 - (((float)mudParent.childCount) / ((float)totalMudCount));
+            var fill = 1 - (((float)mudParent.childCount) / totalMudCount);
             if (MainManager.BrushInstance != null)
             {
                 MainManager.BrushInstance.UpdateMudFill(fill);   
             }
             // Finishes at 4 or fewer pieces, or under 5% left, e.g. 200 pieces total finish at 9
             // remaining.
-            if (mudParent.childCount <= 4 || ((float)mudParent.childCount) / ((float)totalMudCount) < 0.05f)
+            if (mudParent.childCount <= 4 || ((float)mudParent.childCount) / totalMudCount < 0.05f)
             {
                 StopCoroutine("Percent80Step2");
                 StopCoroutine("Percent90Step2");
