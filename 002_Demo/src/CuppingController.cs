@@ -102,9 +102,9 @@ public class CuppingController : MonoBehaviour
         while (true)
         {
             var radius = 0.04f;
-            float time1 = 0.8f;
-            float time2 = 0.8f;
-            DOTween.To(() => radius, (float x) => radius = x, 0.015f, time1).OnUpdate(() =>
+            float shrinkTime = 0.8f;
+            float growTime = 0.8f;
+            DOTween.To(() => radius, (float x) => radius = x, 0.015f, shrinkTime).OnUpdate(() =>
             {
                 // The tweens are not killed when the ring finishes, so this flag keeps a tween
                 // that is still running from writing the radius afterwards.
@@ -114,7 +114,7 @@ public class CuppingController : MonoBehaviour
                 }
             }).OnComplete(() =>
             {
-                DOTween.To(() => radius, (float x) => radius = x, 0.04f, time2).OnUpdate(() =>
+                DOTween.To(() => radius, (float x) => radius = x, 0.04f, growTime).OnUpdate(() =>
                 {
                     if (!ringFinish)
                     {
@@ -126,7 +126,7 @@ public class CuppingController : MonoBehaviour
             {
                 break;
             }
-            yield return new WaitForSeconds(time1 + time2);
+            yield return new WaitForSeconds(shrinkTime + growTime);
         }
     }
 

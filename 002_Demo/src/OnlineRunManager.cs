@@ -247,31 +247,30 @@ public class OnlineRunManager : MonoBehaviour
         Vector3 screen = Camera.main.WorldToScreenPoint(OnlineManager.Instance.qiantaiPos.position);
         Vector3 start = new Vector3(screen.x, screen.y, 0);
         Transform targetTransform = GameObject.Find("CanvasFlyGold").transform.Find("target");
-        Vector3 end = start;
         // Random values in [-35, -25] shift the icon downward first before it travels to the
         // target.
-        float yup = Random.Range(-3.5f, -2.5f) * 10;
+        float scatterY = Random.Range(-3.5f, -2.5f) * 10;
         float upTime = Random.Range(0.1f, 1);
         Vector3 rot = new Vector3(0, 0, Random.Range(0, 360));
         Transform flygold = null;
         if (type == 1)
         {
-            flygold = Instantiate(OnlineManager.Instance.flyGold, end, Quaternion.Euler(rot), targetTransform);
+            flygold = Instantiate(OnlineManager.Instance.flyGold, start, Quaternion.Euler(rot), targetTransform);
         }
         else if(type == 2)
         {
-            flygold = Instantiate(OnlineManager.Instance.flyExp, end, Quaternion.identity, targetTransform);
+            flygold = Instantiate(OnlineManager.Instance.flyExp, start, Quaternion.identity, targetTransform);
         }
 
         // Fades in over 0.5 seconds, then fades out over 1 second after a 1 second delay and is
         // destroyed.
         flygold.GetComponent<Image>().DOFade(0, 0.5f).From().OnComplete(() => { flygold.GetComponent<Image>().DOFade(0 ,1).SetDelay(1).OnComplete(()=> {Destroy(flygold.gameObject);}); });
-        Vector3 flytrans = targetTransform.position - end;
-        Vector3 mark = new Vector3(Random.Range(-0.6f, -0.4f) * 10, yup, 0);
+        Vector3 flytrans = targetTransform.position - start;
+        Vector3 scatterOffset = new Vector3(Random.Range(-0.6f, -0.4f) * 10, scatterY, 0);
         // Two blendable moves stack: the short offset plays over upTime while the main move
         // carries the rest, so the icon ends at the target.
-        flygold.DOBlendableMoveBy(flytrans - mark , Random.Range(1.5f, 2.5f)).SetEase(Ease.InOutQuart).OnComplete(() => { });
-        flygold.DOBlendableMoveBy(mark , upTime);
+        flygold.DOBlendableMoveBy(flytrans - scatterOffset , Random.Range(1.5f, 2.5f)).SetEase(Ease.InOutQuart).OnComplete(() => { });
+        flygold.DOBlendableMoveBy(scatterOffset , upTime);
     }
 
     void GenerateMoneyUp(int type)
